@@ -1,0 +1,188 @@
+using System.Collections.ObjectModel;
+using System.Text;
+using BraveTor.Connections;
+using BraveTor.Models;
+using Wpf.Ui.Controls;
+using static BraveTor.Commons.BuildingStructureManager;
+using static BraveTor.Commons.AreaLevel;
+using RadioButton = System.Windows.Controls.RadioButton;
+using Button = Wpf.Ui.Controls.Button;
+
+namespace BraveTor.DataBaseQueryBuilding
+{
+    internal partial class SelectQuery_Postgre
+    {
+        public async Task<ObservableCollection<SOLDERASensorDataObject>> GetMainControlSensorDataListAsync(int root_level, int root_id, string sortQuery)
+        {
+            string addtWhere = "";
+            if (root_level != Admin)
+            {
+                if (root_level == Site)
+                {
+                    addtWhere += $"AND vf.site_id = {root_id}";
+                }
+                else if (root_level == Building)
+                {
+                    addtWhere += $"AND vf.building_id = {root_id}";
+                }
+            }
+            string selectQuery = new StringBuilder().
+                AppendLine("SELECT ").
+                AppendLine("   sen.mac, ").
+                AppendLine("   sen.name, ").
+                AppendLine("   sen.type, ").
+                
+                AppendLine("   con.request_date, ").
+
+                AppendLine("   COALESCE(sen.control_status, 0) AS sen_control_status, ").
+                AppendLine("   COALESCE(con.control_status, 0) AS con_control_status, ").
+
+                AppendLine("   COALESCE(con.sensor_use, 0) AS con_sensor_use, ").
+                AppendLine("   COALESCE(con.flame_value, 0) AS con_flame_thresh, ").
+                AppendLine("   COALESCE(con.flame_keep_time, 0) AS con_flame_keep_thresh, ").
+                AppendLine("   COALESCE(con.smoke_value, 0) AS con_smoke_thresh, ").
+                AppendLine("   COALESCE(con.temper_value, 0) AS con_temper_thresh, ").
+                AppendLine("   COALESCE(con.diff_temper_value, 0) AS con_difftemper_thresh, ").
+
+                AppendLine("   vf.name, ").
+                AppendLine("   vf.type, ").
+                AppendLine("   vf.site_id, ").
+                AppendLine("   vf.site_name, ").
+                AppendLine("   vf.building_id, ").
+                AppendLine("   vf.building_name, ").
+                AppendLine("   vf.floor_id, ").
+                AppendLine("   vf.floor_no, ").
+                AppendLine("   vf.floor_name ").
+                AppendLine("FROM ds_sensor sen ").
+                AppendLine("left join ds_control con " +
+                    "on sen.mac = con.mac and sen.control_status = con.control_status ").
+                AppendLine("JOIN ds_view_floor vf ON con.mac = vf.mac ").
+                AppendLine("WHERE 1=1 " +
+                    "AND vf.type IN ('ASN-400M') " +
+                    $"and sen.control_status in (1,2,4) " +
+                    $"{addtWhere}").
+                AppendLine($"ORDER BY {sortQuery} con.request_date desc " +
+                    "").
+
+                Append(";").ToString();
+
+            var objects = await SOLDERAQueryClient.Instance.TrySelectQuery(selectQuery);
+
+            ObservableCollection<SOLDERASensorDataObject> sensorList = new ObservableCollection<SOLDERASensorDataObject>();
+            foreach (var o1 in objects)
+            {
+                string mac = Convert.ToString(o1[0]);
+                string type = Convert.ToString(o1[2]);
+                string sensorType = Convert.ToString(o1[3]);
+                if (mac != null)
+                {
+                    SOLDERASensorDataObject o2 = new SOLDERASensorDataObject(uint.Parse(mac), type, sensorType);
+                    o2.SequenceNum = sensorList.Count + 1;
+                    o2.name = o1[1];
+
+
+                    o2.control_request_date = Convert.ToDateTime(o1[3]).ToString("yyyy-MM-dd HH:mm:ss"); ;
+                    o2.control_status = Convert.ToByte(o1[5]);
+
+                    o2.sensor_use= Convert.ToByte(o1[6]);
+                    o2.flame_thresh = Convert.ToByte(o1[7]);
+                    o2.flame_keep_thresh = Convert.ToByte(o1[8]);
+                    o2.smoke_thresh = Convert.ToByte(o1[9]);
+                    o2.temper_thresh = Convert.ToByte(o1[10]);
+                    o2.difftemper_thresh = Convert.ToByte(o1[11]);
+
+                    string site_id = Convert.ToString(o1[14]);
+                    if (site_id != null && !site_id.Trim().Equals(""))
+                    {
+                        o2.site_id = int.Parse(site_id);
+                    }
+                    o2.site_name = Convert.ToString(o1[15]);
+
+                    string building_id = Convert.ToString(o1[16]);
+                    if (building_id != null && !building_id.Trim().Equals(""))
+                    {
+                        o2.building_id = int.Parse(building_id);
+                    }
+                    o2.building_name = Convert.ToString(o1[17]);
+
+                    string floor_id = Convert.ToString(o1[18]);
+                    if (floor_id != null && !floor_id.Trim().Equals(""))
+                    {
+                        o2.floor_id = int.Parse(floor_id);
+                    }
+                    string floor_no = Convert.ToString(o1[19]);
+                    if (floor_no != null && !floor_no.Trim().Equals(""))
+                    {
+                        o2.floor_no = int.Parse(floor_no);
+                    }
+                    o2.floor_name = Convert.ToString(o1[20]);
+
+                    sensorList.Add(o2);
+
+                }
+            }
+            return sensorList;
+        }
+
+        private static void AddCondition(string column, string value, bool like, ref (StringBuilder sb, StringBuilder subSb, StringBuilder sensorSb, StringBuilder fireSb) a)
+        {
+            if (!string.IsNullOrWhiteSpace(value))
+            {
+                value = value.Trim().Replace("'", "''");
+                if (like)
+                {
+                    a.sb.Append($" AND {column} LIKE '%{value}%' ");
+                }
+                else
+                {
+                    a.sb.Append($" AND {column} = '{value}' ");
+                }
+            }
+        }
+        private static void AddCondition2(string column, string value, bool like, ref (StringBuilder sb, StringBuilder subSb) a)
+        {
+            if (!string.IsNullOrWhiteSpace(value))
+            {
+                value = value.Trim().Replace("'", "''");
+                if (like)
+                {
+                    a.sb.Append($" AND {column} LIKE '%{value}%' ");
+                }
+                else
+                {
+                    a.sb.Append($" AND {column} = '{value}' ");
+                }
+            }
+        }
+        private static void AddCondition3(string column, string value, bool like, ref (StringBuilder sb, StringBuilder sensorSb) a)
+        {
+            if (!string.IsNullOrWhiteSpace(value))
+            {
+                value = value.Trim().Replace("'", "''");
+                if (like)
+                {
+                    a.sb.Append($" AND {column} LIKE '%{value}%' ");
+                }
+                else
+                {
+                    a.sb.Append($" AND {column} = '{value}' ");
+                }
+            }
+        }
+        private static void AddCondition4(string column, string value, bool like, ref (StringBuilder sb, StringBuilder fireSb) a)
+        {
+            if (!string.IsNullOrWhiteSpace(value))
+            {
+                value = value.Trim().Replace("'", "''");
+                if (like)
+                {
+                    a.sb.Append($" AND {column} LIKE '%{value}%' ");
+                }
+                else
+                {
+                    a.sb.Append($" AND {column} = '{value}' ");
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System.Windows;
+using System.Windows.Controls;
+using Application = System.Windows.Application;
+using System.Windows.Threading;
+using Wpf.Ui.Controls;
+using MessageBoxResult = Wpf.Ui.Controls.MessageBoxResult;
+using ListViewItem = Wpf.Ui.Controls.ListViewItem;
+using System.Windows.Media.Animation;
+
+using LiveChartsCore;
+using LiveChartsCore.SkiaSharpView;
+using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
+using LiveChartsCore.SkiaSharpView.Extensions;
+using LiveChartsCore.SkiaSharpView.Painting;
+
+using BraveTor.Models;
+using BraveTor.Services;
+using BraveTor.Services.Popup;
+using BraveTor.Utils;
+
+using Page = System.Windows.Controls.Page;
+using SkiaGradientTile = SkiaSharp.SKShaderTileMode;
+using SkiaSharp;
+using Wpf.Ui;
+
+using System.Windows.Controls.Primitives;
+
+using NPOI.XSSF.UserModel;  
+using NPOI.SS.UserModel;    
+namespace BraveTor.Views.Pages.DataAnalyses
+{
+    /// <summary>
+    /// DataAnalysis_HybridFire_Alarm.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class DataAnalysis_HybridFire_Alarm : Page
+    {
+        /// <summary>
+        /// Builds the alarm page: site, building and floor filters, a legend row, the chart in a
+        /// border, and the sensor device list.
+        /// </summary>
+        public DataAnalysis_HybridFire_Alarm()
+        {
+            // The filters, legend panel, chart and list are null until this call, so chart series
+            // or legend items can only be added after it.
+            InitializeComponent();
+        }
+    }
+}

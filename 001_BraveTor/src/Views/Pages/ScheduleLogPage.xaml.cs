@@ -1,0 +1,23 @@
+using BraveTor.Helpers;
+using System.Windows;
+using System.Windows.Controls;
+using Wpf.Ui.Controls;
+using System.Data.Common;
+
+namespace BraveTor.Views.Pages
+{
+    /// <summary>
+    /// ScheduleLogPage.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class ScheduleLogPage : System.Windows.Controls.Page
+    {
+        /// <summary>
+        /// InitializeComponent must run first, because it creates the SiteSearch, BuildingSearch
+        /// and FloorSearch boxes from the XAML.
+        /// </summary>
+        public ScheduleLogPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
