@@ -15,6 +15,7 @@ using System.IO.Compression;
 using System.Net.Http;
 using System.Reflection;
 using System.Text;
+using System.Windows;
 using Wpf.Ui;
 using Wpf.Ui.Abstractions;
 
@@ -120,6 +121,9 @@ public partial class App : System.Windows.Application
                 Environment.Exit(0);
                 return;
             }
+            // AppConfig:ApiBaseUrl and AppConfig:UpdateBaseUrl come from appsettings.json beside the
+            // program or from the environment (AppConfig__ApiBaseUrl); unset, the defaults stay.
+            RestApi.ApiService.BaseUrl = _host.Services.GetRequiredService<IConfiguration>()["AppConfig:ApiBaseUrl"] ?? RestApi.ApiService.BaseUrl;
             await CheckUpdateAsync();   // 업데이트 체크
             await _host.StartAsync();   // 내부 프로그램 시작
         }
@@ -145,6 +149,7 @@ public partial class App : System.Windows.Application
             UpdateLogger.AppInfo("=================================");
 
             using HttpClient client = new HttpClient();
+            string updateBaseUrl = _host.Services.GetRequiredService<IConfiguration>()["AppConfig:UpdateBaseUrl"] ?? "https://cloud.example/update/";
 
             string appData = Path.Combine(
                 Environment.GetFolderPath(
@@ -165,7 +170,7 @@ public partial class App : System.Windows.Application
             // before any text decoding.
             byte[] jsonBytes =
                 await client.GetByteArrayAsync(
-                    "https://cloud.example/update/version.json");
+                    updateBaseUrl + "version.json");
 
             UpdateLogger.AppInfo("VERSION.JSON RECEIVED");
 
@@ -174,7 +179,7 @@ public partial class App : System.Windows.Application
             string signature;
             try
             {
-                signature = await client.GetStringAsync("https://cloud.example/update/version.json.sig");
+                signature = await client.GetStringAsync(updateBaseUrl + "version.json.sig");
             }
             catch (Exception ex)
             {

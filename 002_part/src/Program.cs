@@ -14,7 +14,7 @@ class Program
 
     private static readonly string UpdaterName = "BraveTorUpdater.exe";
     private static readonly string UpdaterDllName = "BraveTorUpdater.dll";
-    private static readonly string VersionJsonUrl = "https://updates.example/update/version.json";
+    private static readonly string VersionJsonUrl = Environment.GetEnvironmentVariable("BRAVETOR_UPDATE_URL") ?? "https://updates.example/update/version.json";
 
     private static readonly string AppDataPath = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),

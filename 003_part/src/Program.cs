@@ -217,9 +217,9 @@ class Program
                 continue;
             }
 
-            // Updater自身は更新しない
+            // Updater自身(BraveTorUpdater*)は更新しない
             if (fileName.StartsWith(
-                    "ZenlaLix",
+                    "BraveTorUpdater",
                     StringComparison.OrdinalIgnoreCase))
             {
                 Log("SKIP UPDATER FILE : " + fileName);

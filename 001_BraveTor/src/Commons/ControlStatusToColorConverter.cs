@@ -1,4 +1,3 @@
-using BraveTor.Controls;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;

@@ -4,6 +4,7 @@ using BraveTor.Protocol;
 using BraveTor.ViewModels.Windows;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;

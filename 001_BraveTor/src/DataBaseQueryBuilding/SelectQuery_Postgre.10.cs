@@ -15,6 +15,7 @@ namespace BraveTor.DataBaseQueryBuilding
 {
     internal partial class SelectQuery_Postgre
     {
+#if KEEP_DUPLICATE_ESCAPE
         /// <summary>
         /// Doubles every single quote so the value stays inside a '...' literal. For example,
         /// O'Neil becomes O''Neil. A null input returns null, and string concatenation then inserts
@@ -25,6 +26,7 @@ namespace BraveTor.DataBaseQueryBuilding
         {
             return value?.Replace("'", "''");
         }
+#endif
 
         /// <summary>
         /// Keeps only letters, digits, underscore and dot, so the ORDER BY text can hold only a

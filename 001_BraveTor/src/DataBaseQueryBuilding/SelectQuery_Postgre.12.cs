@@ -143,6 +143,15 @@ namespace BraveTor.DataBaseQueryBuilding
             { sb.Append($" AND sen.tag_address = {tmp_int}"); }
             if (int.TryParse((TxtLocationMac ?? "").Trim(), out tmp_int))
             { sb.Append($" AND sen.location_mac = {tmp_int}"); }
+
+            // 입력값을 이스케이프하여 ILIKE 조건 추가 (빈 값은 조건 없음)
+            void AddLike(string column, string value)
+            {
+                if (string.IsNullOrWhiteSpace(value))
+                    return;
+                string escaped = value.Replace("'", "''").Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_");
+                sb.Append($" AND {column} ILIKE '%{escaped}%'");
+            }
         }
 
 
@@ -374,6 +383,15 @@ namespace BraveTor.DataBaseQueryBuilding
             { sb.Append($" AND gw.status = {tmp_int}"); }
             if (int.TryParse((TxtMappingAreaId ?? "").Trim(), out tmp_int))
             { sb.Append($" AND gw.mapping_area_id = {tmp_int}"); }
+
+            // 입력값을 이스케이프하여 ILIKE 조건 추가 (빈 값은 조건 없음)
+            void AddLike(string column, string value)
+            {
+                if (string.IsNullOrWhiteSpace(value))
+                    return;
+                string escaped = value.Replace("'", "''").Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_");
+                sb.Append($" AND {column} ILIKE '%{escaped}%'");
+            }
         }
 
 

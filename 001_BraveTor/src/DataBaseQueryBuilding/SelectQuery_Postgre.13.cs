@@ -484,7 +484,7 @@ namespace BraveTor.DataBaseQueryBuilding
             }
             else
             {
-                sql.Append("and F.site_id = " + index.ToString())
+                sql.Append("and F.floor_id = " + index.ToString() + " ")
                     .Append(device_type)
                     .Append(select_type)
                     .Append(" ORDER BY " + sortQuery + " sen.recv_date desc; ");

@@ -3,7 +3,6 @@ using System.Text;
 using BraveTor.Connections;
 using BraveTor.Models;
 using Wpf.Ui.Controls;
-using static BraveTor.Commons.BuildingStructureManager;
 using static BraveTor.Commons.AreaLevel;
 using RadioButton = System.Windows.Controls.RadioButton;
 using Button = Wpf.Ui.Controls.Button;

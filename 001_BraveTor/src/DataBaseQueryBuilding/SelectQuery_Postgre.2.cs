@@ -1,4 +1,3 @@
-using BraveTor.Assets.Network_info;
 using BraveTor.Commons;
 using BraveTor.Connections;
 using BraveTor.Models;

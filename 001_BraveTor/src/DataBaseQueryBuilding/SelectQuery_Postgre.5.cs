@@ -10,7 +10,7 @@ namespace BraveTor.DataBaseQueryBuilding
     /// Reads per-floor device data from PostgreSQL through the shared SOLDERAQueryClient and maps
     /// each result row by column position into client-side data objects.
     /// </summary>
-    internal class SelectQuery_Postgre
+    internal partial class SelectQuery_Postgre
     {
         /// <summary>
         /// Returns the 'ASN-400M' sensors on one floor. A row is kept only if mac, type and

@@ -868,6 +868,7 @@ namespace BraveTor.DataBaseQueryBuilding
             return totalRowCount;
         }
 
+#if KEEP_DUPLICATE_ESCAPE
         /// <summary>
         /// SQL 문자열 리터럴에 넣을 값의 작은따옴표 이스케이프
         /// </summary>
@@ -875,5 +876,6 @@ namespace BraveTor.DataBaseQueryBuilding
         {
             return value == null ? "" : value.Replace("'", "''");
         }
+#endif
     }
 }

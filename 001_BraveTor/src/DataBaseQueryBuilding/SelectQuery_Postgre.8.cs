@@ -1,7 +1,5 @@
 using BraveTor.Connections;
 using BraveTor.Models;
-using BraveTor.Utils;
-using BraveTor.ViewModels.Components;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using static BraveTor.DataBaseQueryBuilding.SearchQueryUtils;
 namespace BraveTor.DataBaseQueryBuilding
 {
     internal partial class SelectQuery_Postgre

@@ -504,6 +504,18 @@ internal partial class SelectQuery_Postgre
         // The status filter is an exact match, not a range.
         if (byte.TryParse((TxtStatus ?? "").Trim(), out byte _status))
             sb.Append($" AND sen.status = {_status}");
+
+        // 입력값을 이스케이프하여 조건 추가 (빈 값은 조건 없음): useLike면 ILIKE 부분 일치, 아니면 일치
+        void bin(string column, string value, bool useLike)
+        {
+            if (string.IsNullOrWhiteSpace(value))
+                return;
+            string escaped = EscapeSqlLiteral(value);
+            if (useLike)
+                sb.Append($" AND {column} ILIKE '%{escaped.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_")}%'");
+            else
+                sb.Append($" AND {column} = '{escaped}'");
+        }
     }
 
     //부가센서 조회

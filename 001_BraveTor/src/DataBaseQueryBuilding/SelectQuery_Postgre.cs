@@ -11,7 +11,7 @@ namespace BraveTor.DataBaseQueryBuilding
     /// building, floor, zone or user objects. Every query goes through
     /// SOLDERAQueryClient.Instance.TrySelectQuery.
     /// </summary>
-    class SelectQuery_Postgre
+    partial class SelectQuery_Postgre
     {
         /// <summary>
         /// Loads the user with the given user_id together with the map image path that applies to

@@ -354,7 +354,7 @@ namespace BraveTor.Protocol
             return arr;
         }
 
-        public ushort SOF { get; } = 0xFEFA;
+        public ushort SOF { get; } = 0xFECA;
 
         BraveTor.DataBaseQueryBuilding.SelectQuery_Postgre selectQuery_Postgre = new BraveTor.DataBaseQueryBuilding.SelectQuery_Postgre();
         BraveTor.DataBaseQueryBuilding.UpdateQuery_Postgre updateQuery_Postgre = new BraveTor.DataBaseQueryBuilding.UpdateQuery_Postgre();
@@ -597,7 +597,7 @@ namespace BraveTor.Protocol
         public byte[] DATA { get => GetDATA(); }
         public byte FCS { get; set; }
 
-        public ushort SOF { get; } = 0xFEFA;
+        public ushort SOF { get; } = 0xFECA;
 
         BraveTor.DataBaseQueryBuilding.UpdateQuery_Postgre updateQuery_Postgre = new BraveTor.DataBaseQueryBuilding.UpdateQuery_Postgre();
 
@@ -784,7 +784,7 @@ namespace BraveTor.Protocol
             return arr;
         }
 
-        public ushort SOF { get; } = 0xFEFA;
+        public ushort SOF { get; } = 0xFECA;
 
         BraveTor.DataBaseQueryBuilding.UpdateQuery_Postgre updateQuery_Postgre = new BraveTor.DataBaseQueryBuilding.UpdateQuery_Postgre();
 

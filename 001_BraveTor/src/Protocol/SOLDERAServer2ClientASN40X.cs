@@ -23,7 +23,7 @@ namespace BraveTor.Protocol
             {
                 return;
             }
-            // SOF is matched high byte first: data[0] must be 0xFE and data[1] 0xFA.
+            // SOF is matched high byte first: data[0] must be 0xFE and data[1] 0xCA.
             if (data[0] != (SOF >> 8 & 0xFF))
             {
                 return;
@@ -513,7 +513,7 @@ namespace BraveTor.Protocol
         /// <summary>
         /// Read-only; the constructor matches the first two frame bytes against it.
         /// </summary>
-        public ushort SOF { get;} = 0xFEFA;
+        public ushort SOF { get;} = 0xFECA;
         private byte _temper_Factor;
         private byte _smoke_Factor;
         private byte _flame_Factor;

@@ -1,8 +1,5 @@
-using SolmeNo.Common.DTConverter;
 using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
-using BraveTor.Server.Messaging;
-using BraveTor.Utiles;
 using BraveTor.ViewModels.Pages;
 using BraveTor.ViewModels.UserControls;
 using BraveTor.ViewModels.Windows;

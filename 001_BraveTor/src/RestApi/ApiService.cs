@@ -13,6 +13,12 @@ namespace BraveTor.RestApi
     public class ApiService
     {
         /// <summary>
+        /// Base of every REST URL below. App sets it at start from the setting AppConfig:ApiBaseUrl
+        /// (appsettings.json beside the program, or the environment variable AppConfig__ApiBaseUrl).
+        /// </summary>
+        public static string BaseUrl { get; set; } = "https://cloud.sensorhub.example/api/v0/";
+
+        /// <summary>
         /// 로그인: 성공 시 message 필드에 JWT 토큰 문자열 반환
         /// </summary>
         public async Task<LoginResponseDataObject> LoginAsync(string id, string pw, string finger_print)
@@ -31,7 +37,7 @@ namespace BraveTor.RestApi
                 string json = JsonSerializer.Serialize(body);
                 StringContent content = new StringContent(json, Encoding.UTF8, "application/json");
 
-                HttpResponseMessage response = await httpClient.PostAsync("https://cloud.sensorhub.example/api/v0/login/pc", content);
+                HttpResponseMessage response = await httpClient.PostAsync(BaseUrl + "login/pc", content);
 
                 string responseString = await response.Content.ReadAsStringAsync();
 
@@ -98,7 +104,7 @@ namespace BraveTor.RestApi
                 using HttpClient httpClient = new HttpClient();
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", jwt);
 
-                HttpResponseMessage response = await httpClient.PostAsync("https://cloud.sensorhub.example/api/v0/tokenLogin/pc", content);
+                HttpResponseMessage response = await httpClient.PostAsync(BaseUrl + "tokenLogin/pc", content);
 
                 string responseString = await response.Content.ReadAsStringAsync();
 
@@ -161,7 +167,7 @@ namespace BraveTor.RestApi
             string json = JsonSerializer.Serialize(body);
             StringContent content = new StringContent(json, Encoding.UTF8, "application/json");
 
-            HttpResponseMessage response = await httpClient.PostAsync("https://cloud.sensorhub.example/api/v0/register", content);
+            HttpResponseMessage response = await httpClient.PostAsync(BaseUrl + "register", content);
 
             string responseString = await response.Content.ReadAsStringAsync();
 
@@ -189,7 +195,7 @@ namespace BraveTor.RestApi
             using HttpClient httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", jwt);
 
-            HttpResponseMessage response = await httpClient.PostAsync("https://cloud.sensorhub.example/api/v0/updatePassword", content);
+            HttpResponseMessage response = await httpClient.PostAsync(BaseUrl + "updatePassword", content);
 
             string responseString = await response.Content.ReadAsStringAsync();
 
@@ -210,7 +216,7 @@ namespace BraveTor.RestApi
             using HttpClient httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", jwt);
 
-            HttpResponseMessage response = await httpClient.PostAsync("https://cloud.sensorhub.example/api/v0/verifyEmail", content);
+            HttpResponseMessage response = await httpClient.PostAsync(BaseUrl + "verifyEmail", content);
 
             string responseString = await response.Content.ReadAsStringAsync();
 
@@ -226,7 +232,7 @@ namespace BraveTor.RestApi
             using HttpClient httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", jwt);
 
-            HttpResponseMessage response = await httpClient.PostAsync("https://cloud.sensorhub.example/api/v0/checkVerifyCode", content);
+            HttpResponseMessage response = await httpClient.PostAsync(BaseUrl + "checkVerifyCode", content);
 
             string responseString = await response.Content.ReadAsStringAsync();
 
@@ -246,7 +252,7 @@ namespace BraveTor.RestApi
 
             using HttpClient httpClient = new HttpClient();
 
-            HttpResponseMessage response = await httpClient.PostAsync("https://cloud.sensorhub.example/api/v0/resetPassword", content);
+            HttpResponseMessage response = await httpClient.PostAsync(BaseUrl + "resetPassword", content);
 
             string responseString = await response.Content.ReadAsStringAsync();
 

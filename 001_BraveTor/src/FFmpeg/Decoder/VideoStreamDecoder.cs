@@ -18,6 +18,28 @@ namespace BraveTor.FFmpeg.Decoder
         public Size FrameSize { get; set; }
         public AVPixelFormat PixelFormat { get; set; }
 
+        public VideoStreamDecoder(string url)
+        {
+            // Opens the stream, picks its best video stream and opens a decoder for it.
+            AVFormatContext* pFormatContext = ffmpeg.avformat_alloc_context();
+            ffmpeg.avformat_open_input(&pFormatContext, url, null, null).ThrowExceptionIfError();
+            formatContext = pFormatContext;
+            ffmpeg.avformat_find_stream_info(formatContext, null).ThrowExceptionIfError();
+
+            AVCodec* codec = null;
+            streamIndex = ffmpeg.av_find_best_stream(formatContext, AVMediaType.AVMEDIA_TYPE_VIDEO, -1, -1, &codec, 0).ThrowExceptionIfError();
+            codecContext = ffmpeg.avcodec_alloc_context3(codec);
+            ffmpeg.avcodec_parameters_to_context(codecContext, formatContext->streams[streamIndex]->codecpar).ThrowExceptionIfError();
+            ffmpeg.avcodec_open2(codecContext, codec, null).ThrowExceptionIfError();
+
+            CodecName = ffmpeg.avcodec_get_name(codec->id);
+            FrameSize = new Size(codecContext->width, codecContext->height);
+            PixelFormat = codecContext->pix_fmt;
+
+            packet = ffmpeg.av_packet_alloc();
+            frame = ffmpeg.av_frame_alloc();
+        }
+
         public IReadOnlyDictionary<string, string> GetContextInfoDictionary()
         {
             var dictionary = new Dictionary<string, string>();

@@ -4,7 +4,6 @@ using NPOI.XSSF.UserModel;
 using BraveTor.Commons;
 using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
-using BraveTor.Models.Common;
 using BraveTor.Views.Pages;
 using BraveTor.ViewModels.Windows;
 using BraveTor.Views.Windows;

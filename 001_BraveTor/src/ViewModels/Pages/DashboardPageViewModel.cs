@@ -6,7 +6,6 @@ using LiveChartsCore.SkiaSharpView.Painting;
 using BraveTor.Commons;
 using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
-using BraveTor.Services.DataBase;
 using BraveTor.ViewModels.Windows;
 using BraveTor.Views.Pages;
 using System;
@@ -77,7 +76,7 @@ namespace BraveTor.ViewModels.Pages
 
                          series.DataLabelsPaint = new SolidColorPaint(SkiaSharp.SKColors.Black)
                          {
-                             SKTypeface = SkiaSharp.SKTypeface.FromFamilyName("Malgun Gothic", SkiaSharp.SKFontStyleWeight.Normal, SkiaSharp.SKFontStyleWidth.Normal)
+                             SKTypeface = SkiaSharp.SKTypeface.FromFamilyName("Malgun Gothic", SkiaSharp.SKFontStyleWeight.Normal, SkiaSharp.SKFontStyleWidth.Normal, SkiaSharp.SKFontStyleSlant.Upright)
                          };
 
                          series.DataLabelsPosition = LiveChartsCore.Measure.PolarLabelsPosition.ChartCenter;

@@ -1088,5 +1088,19 @@ namespace BraveTor.ViewModels.Pages
             else if (IsCheck_DropStatus == true) TxtStatus = "99";
             else TxtStatus = "";
         }
+
+        // Gateway list columns; only their names are used, as ORDER BY columns through nameof.
+        private class GatewayDataModel
+        {
+            public uint mac { get; set; }
+            public string name { get; set; }
+            public string type { get; set; }
+            public string site_name { get; set; }
+            public string building_name { get; set; }
+            public string floor_name { get; set; }
+            public int status { get; set; }
+            public string ip_addr { get; set; }
+            public string create_date { get; set; }
+        }
     }
 }

@@ -5,7 +5,6 @@ using NPOI.XSSF.UserModel;
 using BraveTor.Commons;
 using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
-using BraveTor.Requests;
 using BraveTor.ViewModels.Windows;
 using BraveTor.Views.Pages;
 using BraveTor.Views.Windows;

@@ -16,7 +16,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using BraveTor.Commons;
-using BraveTor.Constants;
 using BraveTor.DataBaseQueryBuilding;
 using BraveTor.ViewModels.Windows;
 using BraveTor.Views.Pages;

@@ -9,7 +9,6 @@ using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
 using BraveTor.Views.Windows;
 using BraveTor.ViewModels;
-using BraveTor.ViewModels.Extend;
 using BraveTor.ViewModels.Windows;
 using BraveTor.Views.Pages;
 using SkiaSharp;

@@ -233,7 +233,7 @@ namespace BraveTor.ViewModels.Windows
             }
         }
 
-        private AlarmJoinDataObject _alarmJoinDataObject = new AlarmJoinDataObject();
+        private AlarmJoinDataObject _alarmJoinDataObject;
         public AlarmJoinDataObject alarmJoinDataObject
         {
             get { return _alarmJoinDataObject; }
@@ -370,6 +370,66 @@ namespace BraveTor.ViewModels.Windows
         private SelectQuery_Postgre selectQuery_Postgre = new SelectQuery_Postgre();
         private UpdateQuery_Postgre updateQuery_Postgre = new UpdateQuery_Postgre();
         #endregion
+
+        /// <summary>
+        /// Sets the title and chart layout from the alarm's device type, builds the chart and wires
+        /// the window, map and camera handlers. The map, camera and history load on Loaded.
+        /// </summary>
+        public AlarmConfirmWindowViewModel(MainWindowViewModel _mainWindowViewModel, AlarmConfirmWindow alarmConfirmWindow, ImageBrush _img, AlarmJoinDataObject _alarmJoinData)
+        {
+            dispatcher = Application.Current.Dispatcher;
+            mainWindowViewModel = _mainWindowViewModel;
+            _alarmConfirmWindow = alarmConfirmWindow;
+            img = _img;
+            alarmJoinDataObject = _alarmJoinData;
+
+            ConfirmCommand = new RelayCommand(OnConfirmCommand);
+            CancelCommand = new RelayCommand(OnCancelCommand);
+            FullScreenCommand = new RelayCommand(CmdFullScreenClick);
+
+            // FFmpeg 라이브러리 path 등록
+            FFmpegBinariesHelper.RegisterFFmpegBinaries();
+
+            // Chart colours come from the application brushes, as in the sensor detail windows.
+            SKColor BrushColor(string resourceKey)
+            {
+                var color = ((SolidColorBrush)Application.Current.Resources[resourceKey]).Color;
+                return new SKColor(color.R, color.G, color.B, color.A);
+            }
+            flamePaint = new SolidColorPaint(BrushColor("AlarmTextBrush"), 2f);
+            smokePaint = new SolidColorPaint(BrushColor("GatewayBorderBrush"), 2f);
+            temperPaint = new SolidColorPaint(BrushColor("TagAlarmTextBrush"), 2f);
+            axisPaint = new SolidColorPaint(BrushColor("GrayBrush")) { SKTypeface = _pretendard };
+
+            // ChartType must be known before the axes and series are built.
+            getTitleAndChartType(alarmJoinDataObject.device_type, alarmJoinDataObject.code, alarmJoinDataObject.lsn_model);
+            setLiveChart();
+
+            // The map canvas is the first child of the Grid inside zoomAndPanControl.
+            System.Windows.Controls.Grid contentGrid = _alarmConfirmWindow.zoomAndPanControl.Content as System.Windows.Controls.Grid;
+            if (contentGrid != null && contentGrid.Children.Count > 0)
+            {
+                content = contentGrid.Children[0] as Canvas;
+            }
+
+            _alarmConfirmWindow.Loaded += Frist_AlarmConfirmWindow_Loaded;
+            _alarmConfirmWindow.Closing += AlarmConfirmWindow_Closing;
+            _alarmConfirmWindow.PreviewMouseWheel += _alarmConfirmWindow_PreviewMouseWheel; // Shift + wheel = zoom
+            _alarmConfirmWindow.zoomAndPanControl.SizeChanged += ZoomAndPanControl_SizeChanged;
+            if (content is not null)
+            {
+                _alarmConfirmWindow.zoomAndPanControl.MouseLeftButtonDown += Content_MouseLeftButtonDown;
+                content.PreviewMouseLeftButtonDown += Content_PreviewMouseLeftButtonDown; // Shift + drag = pan
+                content.PreviewMouseMove += Content_PreviewMouseMove;
+                content.PreviewMouseLeftButtonUp += Content_PreviewMouseLeftButtonUp;
+            }
+
+            // A Button marks its own left-button down/up as handled, so the drag handle listens to
+            // the preview events.
+            _alarmConfirmWindow.btDragCCTV.PreviewMouseLeftButtonDown += btDragCCTV_MouseLeftButtonDown;
+            _alarmConfirmWindow.btDragCCTV.MouseMove += btDragCCTV_MouseMove;
+            _alarmConfirmWindow.btDragCCTV.PreviewMouseLeftButtonUp += btDragCCTV_MouseLeftButtonUp;
+        }
 
         /// <summary>
         /// The map, camera and chart are set up only after the window has loaded, when content

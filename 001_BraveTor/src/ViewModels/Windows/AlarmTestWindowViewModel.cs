@@ -1,5 +1,4 @@
 using BraveTor.Commons;
-using BraveTor.GlobalUI;
 using BraveTor.ViewModels.Pages;
 using BraveTor.ViewModels.UserControls;
 using BraveTor.Views.Windows;

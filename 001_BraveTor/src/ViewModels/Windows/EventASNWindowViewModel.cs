@@ -12,7 +12,6 @@ using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
 using BraveTor.Views.Windows;
 using SkiaSharp;
-using SkiaSharp.Views.WPF;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using Wpf.Ui;
 using Wpf.Ui.Controls;
-using Wpf.Ui.Extensions;
 
 namespace BraveTor.ViewModels.Windows
 {

@@ -1,4 +1,3 @@
-using BraveTor.Helpers;
 using BraveTor.Views.UserControls;
 using System.Net.Http;
 using System.Timers;

@@ -1,4 +1,3 @@
-using BraveTor.Helpers;
 using System.Windows;
 using System.Windows.Controls;
 using Wpf.Ui.Controls;

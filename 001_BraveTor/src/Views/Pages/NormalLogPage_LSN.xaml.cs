@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using BraveTor.Helpers;
 using System.Data.Common;
 
 namespace BraveTor.Views.Pages

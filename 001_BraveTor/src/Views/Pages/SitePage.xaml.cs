@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using BraveTor.Helpers;
 using Wpf.Ui.Controls;
 
 namespace BraveTor.Views.Pages

@@ -1,5 +1,3 @@
-using BraveTor.DataServices;
-using BraveTor.Helpers;
 using BraveTor.ViewModels.Windows;
 using System.Security.Principal;
 using System.Windows;

@@ -5,7 +5,7 @@ namespace BraveTor.Views.Windows
 {
     public partial class MessageBoxWindow : Window
     {
-        public MessageBoxWindow(string title, string msg1, string msg2)
+        public MessageBoxWindow(string title, string msg1, string msg2 = "")
         {
             InitializeComponent();
             tbTitle.Text = title;

@@ -9,7 +9,7 @@ namespace BraveTor.Views.Windows
         /// Yes/no dialog: OK yields true and Cancel yields false. Callers should test for true,
         /// since closing from the title bar does not give true.
         /// </summary>
-        public MessageBoxYesNoWindow(string title, string msg1, string msg2)
+        public MessageBoxYesNoWindow(string title, string msg1, string msg2 = "")
         {
             InitializeComponent();
             tbTitle.Text = title;

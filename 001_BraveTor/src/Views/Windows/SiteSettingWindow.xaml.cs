@@ -1,5 +1,3 @@
-using BraveTor.DataServices;
-using BraveTor.Helpers;
 using System.Windows;
 using System.Windows.Controls;
 using Wpf.Ui.Controls;

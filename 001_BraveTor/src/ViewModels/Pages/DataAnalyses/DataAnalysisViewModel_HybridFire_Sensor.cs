@@ -10,7 +10,6 @@ using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
 using LiveChartsCore.SkiaSharpView.Extensions;
 using LiveChartsCore.SkiaSharpView.Painting;
 using LiveChartsCore.SkiaSharpView.Painting.Effects;
-using LiveChartsCore.SkiaSharpView.Threading;
 using BraveTor.Commons;
 using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;

@@ -1,5 +1,4 @@
 using BraveTor.Commons;
-using BraveTor.Constants;
 using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
 using BraveTor.Views.Pages.DataAnalyses;
@@ -9,6 +8,7 @@ using System.IO;
 using System.Windows.Input;
 using LiveChartsCore;
 using LiveChartsCore.Drawing;
+using LiveChartsCore.Kernel;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
 using LiveChartsCore.SkiaSharpView.Painting;

@@ -1,4 +1,3 @@
-using BraveTor.Bootstraps;
 using BraveTor.Commons;
 
 using System;

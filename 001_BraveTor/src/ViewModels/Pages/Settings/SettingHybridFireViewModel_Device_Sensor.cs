@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Configuration;
 using BraveTor.Commons;
-using BraveTor.Data;
 using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
 using BraveTor.ViewModels.Windows;
@@ -884,7 +883,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             {
                 if (new MessageBoxYesNoWindow("", $"{SelectedDevice.name}({SelectedDevice.mac})", "디바이스를 삭제하시겠습니까?").ShowDialog() == true)
                 {
-                    int resultValue = await deleteQuery_Postgre.DeleteFireSensorDataAsync(SelectedDevice, _selectFlag: 2, _mainWindowViewModel.user.id);
+                    int resultValue = await deleteQuery_Postgre.DeleteFireSensorDataAsync(SelectedDevice, 2, _mainWindowViewModel.user.id);
                     if (!DeleteResult(resultValue))
                     {
                         return;
@@ -902,7 +901,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                     // shows even if some of the deletes fail.
                     foreach (var item in SelectedDevice_List)
                     {
-                        await deleteQuery_Postgre.DeleteFireSensorDataAsync(item, _selectFlag: 2, _mainWindowViewModel.user.id);
+                        await deleteQuery_Postgre.DeleteFireSensorDataAsync(item, 2, _mainWindowViewModel.user.id);
                     }
                     new MessageBoxWindow("알림", "일괄 삭제를 완료하였습니다.").ShowDialog();
                     PageClear();

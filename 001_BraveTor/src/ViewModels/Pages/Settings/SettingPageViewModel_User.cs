@@ -1,9 +1,7 @@
-using BraveTor.ApiParametersModels;
 using BraveTor.Commons;
 using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
 using BraveTor.ViewModels.Windows;
-using BraveTor.ViewModels.Windows.User;
 using BraveTor.Views.Pages.Settings;
 using BraveTor.Views.Windows;
 using System.Collections.ObjectModel;
@@ -13,7 +11,6 @@ using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
-using Wpf.Ui.Abstractions.Controls;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace BraveTor.ViewModels.Pages.Settings

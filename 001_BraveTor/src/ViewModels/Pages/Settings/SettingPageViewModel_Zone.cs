@@ -1,7 +1,6 @@
 using BraveTor.Commons;
 using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
-using BraveTor.Users;
 using BraveTor.ViewModels.UserControls;
 using BraveTor.ViewModels.Windows;
 using BraveTor.Views.Pages.Settings;

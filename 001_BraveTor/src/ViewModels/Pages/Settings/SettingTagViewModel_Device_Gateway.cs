@@ -4,7 +4,6 @@ using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
 using BraveTor.Services;
 using BraveTor.ViewModels.Windows;
-using BraveTor.Views.Pages.RealtimeMonitoring;
 using BraveTor.Views.Pages.Settings;
 using BraveTor.Views.Windows;
 using System.Collections;

@@ -11,14 +11,8 @@ using BraveTor.Commons;
 using BraveTor.Connections;
 using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
-using BraveTor.OblalixDDLib;
-using BraveTor.OblalixDDLib.ClassHelper;
-using BraveTor.OblalixDDLib.OblalixDD;
-using BraveTor.OblalixDDLib.TaskClasses;
-using BraveTor.ViewModels.Pages.DashboardScreen;
 using BraveTor.ViewModels.Windows;
 using BraveTor.Views;
-using BraveTor.Views.Pages.DashboardScreen;
 using BraveTor.Views.Pages.Settings;
 using BraveTor.Views.Windows;
 using System;
@@ -34,7 +28,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Xps;
 using static BraveTor.Connections.SOLDERAQueryClient;
-using static BraveTor.ViewModels.Support.DashboardComboboxItemViewModel;
 
 namespace BraveTor.ViewModels.Pages.Settings
 {

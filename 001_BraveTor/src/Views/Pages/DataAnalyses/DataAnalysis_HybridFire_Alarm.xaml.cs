@@ -15,8 +15,6 @@ using LiveChartsCore.SkiaSharpView.Painting;
 
 using BraveTor.Models;
 using BraveTor.Services;
-using BraveTor.Services.Popup;
-using BraveTor.Utils;
 
 using Page = System.Windows.Controls.Page;
 using SkiaGradientTile = SkiaSharp.SKShaderTileMode;

@@ -1,4 +1,3 @@
-using BraveTor.Helpers;
 using System.Windows.Controls;
 
 namespace BraveTor.Views.Pages.Settings

@@ -1,4 +1,3 @@
-using BraveTor.Helpers;
 using BraveTor.Views.Pages;
 using System.Net.NetworkInformation;
 using System.Windows;

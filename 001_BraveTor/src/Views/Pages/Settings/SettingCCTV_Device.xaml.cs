@@ -1,4 +1,3 @@
-using BraveTor.Helpers;
 using BraveTor.Views.Windows;
 using System.Windows;
 using System.Windows.Controls;

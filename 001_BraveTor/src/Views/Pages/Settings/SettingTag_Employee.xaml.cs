@@ -1,11 +1,9 @@
 using LiveChartsCore.SkiaSharpView.Extensions;
 using BraveTor.Models;
 using BraveTor.Services;
-using BraveTor.Services.Popup;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using BraveTor.Utils;
 
 
 using Page = System.Windows.Controls.Page;

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using BraveTor.Models;
 using BraveTor.Services;
-using BraveTor.Services.Popup;
-using BraveTor.Utils;
 using Application = System.Windows.Application;
 using ListViewItem = Wpf.Ui.Controls.ListViewItem;
 using MessageBox = Wpf.Ui.Controls.MessageBox;

@@ -1,7 +1,5 @@
 using BraveTor.Models;
 using BraveTor.Services;
-using BraveTor.Services.Popup;
-using BraveTor.Utils;
 using System.Windows;
 using System.Windows.Controls;
 using MessageBoxResult = Wpf.Ui.Controls.MessageBoxResult;

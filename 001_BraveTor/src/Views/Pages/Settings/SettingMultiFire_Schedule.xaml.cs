@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace BraveTor.Views.Pages.Settings
+{
+    /// <summary>
+    /// SettingMultiFire_Schedule.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class SettingMultiFire_Schedule : Page
+    {
+        public SettingMultiFire_Schedule()
+        {
+            InitializeComponent();
+        }
+    }
+}
