@@ -4,7 +4,7 @@ namespace BraveTor.Commons
 {
     /// <summary>
     /// One node of the site / building / floor / area tree views. Data holds the data object of
-    /// the level, No its id, Level one of the AreaLevel values.
+    /// the level, No its id, AreaLevel one of the AreaLevel values.
     /// </summary>
     public class TreeNode<T> : NotifyPropertyChanged
     {
@@ -23,7 +23,7 @@ namespace BraveTor.Commons
         }
 
         public int No { get; set; }
-        public int Level { get; set; }
+        public int AreaLevel { get; set; }
 
         private bool _IsChecked;
         public bool IsChecked
@@ -53,7 +53,7 @@ namespace BraveTor.Commons
             _Name = name;
             _Data = data;
             No = no;
-            Level = level;
+            AreaLevel = level;
         }
 
         public TreeNode(string name, T data, int no, bool isChecked)

@@ -455,7 +455,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 {
                     int area_id = Convert.ToInt32(idx);
                     var area_name = item[1].ToString();
-                    TagAreaDataObject tag_dt = new TagAreaDataObject(area_id, site_id, building_id, index, area_name!, AreaLevel.Area);                    
+                    TagAreaDataObject tag_dt = new TagAreaDataObject(area_id, building_id, index, site_id, area_name!, AreaLevel.Area);                    
                     ret.Add(tag_dt);
                 }
             }

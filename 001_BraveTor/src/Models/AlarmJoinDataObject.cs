@@ -174,6 +174,11 @@ namespace BraveTor.Models {
             s_id = s + "_" + id.ToString();
         }
         /// <summary>
+        /// Empty row with id 0 and s_id "_0", until a real alarm takes its place.
+        /// </summary>
+        public AlarmJoinDataObject() : this(0, null) {
+        }
+        /// <summary>
         /// Index is a bit position from 0 to 7. Index 4 tests mask 0x10, so code 0x11 reads true
         /// for both smoke and temperature rise.
         /// </summary>

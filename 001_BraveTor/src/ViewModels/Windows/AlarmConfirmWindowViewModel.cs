@@ -233,7 +233,7 @@ namespace BraveTor.ViewModels.Windows
             }
         }
 
-        private AlarmJoinDataObject _alarmJoinDataObject;
+        private AlarmJoinDataObject _alarmJoinDataObject = new AlarmJoinDataObject();
         public AlarmJoinDataObject alarmJoinDataObject
         {
             get { return _alarmJoinDataObject; }
