@@ -144,14 +144,7 @@ namespace BraveTor.DataBaseQueryBuilding
             if (int.TryParse((TxtLocationMac ?? "").Trim(), out tmp_int))
             { sb.Append($" AND sen.location_mac = {tmp_int}"); }
 
-            // 입력값을 이스케이프하여 ILIKE 조건 추가 (빈 값은 조건 없음)
-            void AddLike(string column, string value)
-            {
-                if (string.IsNullOrWhiteSpace(value))
-                    return;
-                string escaped = value.Replace("'", "''").Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_");
-                sb.Append($" AND {column} ILIKE '%{escaped}%'");
-            }
+            void AddLike(string column, string value) => AppendFilter(sb, column, value, true);
         }
 
 
@@ -384,14 +377,7 @@ namespace BraveTor.DataBaseQueryBuilding
             if (int.TryParse((TxtMappingAreaId ?? "").Trim(), out tmp_int))
             { sb.Append($" AND gw.mapping_area_id = {tmp_int}"); }
 
-            // 입력값을 이스케이프하여 ILIKE 조건 추가 (빈 값은 조건 없음)
-            void AddLike(string column, string value)
-            {
-                if (string.IsNullOrWhiteSpace(value))
-                    return;
-                string escaped = value.Replace("'", "''").Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_");
-                sb.Append($" AND {column} ILIKE '%{escaped}%'");
-            }
+            void AddLike(string column, string value) => AppendFilter(sb, column, value, true);
         }
 
 

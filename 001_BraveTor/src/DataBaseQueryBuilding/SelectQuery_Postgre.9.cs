@@ -15,6 +15,18 @@ internal partial class SelectQuery_Postgre
         return (value ?? "").Replace("'", "''");
     }
 
+    // 입력값을 이스케이프하여 조건 추가 (빈 값은 조건 없음): useLike면 ILIKE 부분 일치, 아니면 일치
+    private static void AppendFilter(StringBuilder sb, string column, string value, bool useLike)
+    {
+        if (string.IsNullOrWhiteSpace(value))
+            return;
+        string escaped = EscapeSqlLiteral(value);
+        if (useLike)
+            sb.Append($" AND {column} ILIKE '%{escaped.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_")}%'");
+        else
+            sb.Append($" AND {column} = '{escaped}'");
+    }
+
     //정렬 칼럼 이름 검증
     private static string SafeOrderColumn(string column, string fallback)
     {
@@ -505,17 +517,7 @@ internal partial class SelectQuery_Postgre
         if (byte.TryParse((TxtStatus ?? "").Trim(), out byte _status))
             sb.Append($" AND sen.status = {_status}");
 
-        // 입력값을 이스케이프하여 조건 추가 (빈 값은 조건 없음): useLike면 ILIKE 부분 일치, 아니면 일치
-        void bin(string column, string value, bool useLike)
-        {
-            if (string.IsNullOrWhiteSpace(value))
-                return;
-            string escaped = EscapeSqlLiteral(value);
-            if (useLike)
-                sb.Append($" AND {column} ILIKE '%{escaped.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_")}%'");
-            else
-                sb.Append($" AND {column} = '{escaped}'");
-        }
+        void bin(string column, string value, bool useLike) => AppendFilter(sb, column, value, useLike);
     }
 
     //부가센서 조회
