@@ -14,49 +14,9 @@ namespace BraveTor.Tests;
 /// stand-in (stubs/DsdbProxy) on 127.0.0.1:15001, in front of a database made from 001_BraveTor/src/schema.sql
 /// (.ci/run starts both). Each test adds the rows it reads under a site of its own.
 /// </summary>
-public class QueryTests : IAsyncLifetime
+[Collection("DSDB")]
+public class QueryTests : QueryTestBase
 {
-    private static readonly Lazy<Task<bool>> Connection = new Lazy<Task<bool>>(() =>
-        SOLDERAQueryClient.Instance.setQueryClient("127.0.0.1", "15001") ? SOLDERAQueryClient.Instance.TryConnectAsync() : Task.FromResult(false));
-
-    private readonly SelectQuery_Postgre select = new SelectQuery_Postgre();
-    private readonly SelectLogQuery_Postgre selectLog = new SelectLogQuery_Postgre();
-    private readonly InsertQuery_Postgre insert = new InsertQuery_Postgre();
-    private readonly UpdateQuery_Postgre update = new UpdateQuery_Postgre();
-    private readonly DeleteQuery_Postgre delete = new DeleteQuery_Postgre();
-
-    private static readonly DateTime From = DateTime.Today.AddDays(-1);
-    private static readonly DateTime To = DateTime.Today.AddDays(1);
-
-    public async Task InitializeAsync() => Assert.True(await Connection.Value, "no DSDB proxy stand-in on 127.0.0.1:15001");
-
-    public Task DisposeAsync() => Task.CompletedTask;
-
-    private static uint NewMac() => (uint)Random.Shared.Next(100_000_000, 1_000_000_000);
-
-    private static string TestData(string name, [CallerFilePath] string here = "") => Path.Combine(Path.GetDirectoryName(here), name);
-
-    /// <summary>The view models that pass themselves to a query need a window to be constructed; only their fields are read.</summary>
-    private static T Uninitialized<T>() => (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-
-    /// <summary>Adds a site, a building and a floor as the settings windows do: insert, then take the newest id.</summary>
-    private async Task<(SiteDataObject, BuildingDataObject, FloorDataObject)> AddPlaceAsync(string siteName)
-    {
-        Assert.Equal(1, await insert.AddDataAsyncRet(new SiteDataObject(0) { name = siteName, str_uri = "", file_name = "" }));
-        SiteDataObject site = new SiteDataObject(await select.GetRecentAdded_SiteID()) { name = siteName };
-        Assert.Equal(1, await insert.AddDataAsyncRet(new BuildingDataObject(0, site.id) { name = "A동", str_uri = "", file_name = "" }));
-        BuildingDataObject building = new BuildingDataObject(await select.GetRecentAdded_BuildingID(), site.id) { name = "A동" };
-        Assert.Equal(1, await insert.AddDataAsyncRet(new FloorDataObject(site.id, building.id, 0) { no = "3", name = "3F", str_uri = "http://127.0.0.1/map/", file_name = "3f.png" }));
-        FloorDataObject floor = new FloorDataObject(site.id, building.id, await select.GetRecentAdded_FloorID()) { no = "3", name = "3F" };
-        return (site, building, floor);
-    }
-
-    private async Task AddSensorAsync(uint mac, string type, string name, SiteDataObject site, FloorDataObject floor)
-    {
-        SOLDERASensorDataObject sensor = new SOLDERASensorDataObject(mac, type, "") { name = name, site_id = site.id, floor_id = floor.id, x_pos = 100, y_pos = 100 };
-        Assert.Equal(1, await insert.InsertFireSensorDataAsync(sensor));
-    }
-
     [Fact]
     public async Task SiteTree_AddRenameDelete()
     {
