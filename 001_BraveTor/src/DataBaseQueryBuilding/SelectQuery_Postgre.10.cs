@@ -92,9 +92,9 @@ namespace BraveTor.DataBaseQueryBuilding
 
             // A bare column name is qualified with "gw." because columns such as name or floor_id
             // could otherwise be ambiguous between gw and vf. A name that already starts with
-            // "gw." is not prefixed again. listOrderColumn must not be null, because StartsWith
-            // would throw.
-            string orderColumn = SanitizeOrderColumn(listOrderColumn.StartsWith("gw.") ? listOrderColumn : "gw." + listOrderColumn);
+            // "gw." is not prefixed again, nor site_name, building_name and floor_name, which are
+            // vf's output columns. listOrderColumn must not be null, because StartsWith would throw.
+            string orderColumn = SanitizeOrderColumn(listOrderColumn.StartsWith("gw.") || listOrderColumn.EndsWith("_name") ? listOrderColumn : "gw." + listOrderColumn);
 
             string query = new StringBuilder()
                 .AppendLine("SELECT ")

@@ -659,8 +659,8 @@ namespace BraveTor.DataBaseQueryBuilding
             int rowsPerPage = rowCount;
             int rowIndex = (currentPage - 1) * rowsPerPage;
 
-            // listOrderColumn이 "gw."으로 시작하지 않으면 "gw."을 붙임
-            string adjustedOrderColumn = listOrderColumn.StartsWith("gw.") ? listOrderColumn : $"gw.{listOrderColumn}";
+            // listOrderColumn이 "gw."으로 시작하지 않으면 "gw."을 붙임; site_name, building_name and floor_name are vf's and stay bare
+            string adjustedOrderColumn = listOrderColumn.StartsWith("gw.") || listOrderColumn.EndsWith("_name") ? listOrderColumn : $"gw.{listOrderColumn}";
 
             string query = new StringBuilder()
                 .AppendLine("SELECT ")

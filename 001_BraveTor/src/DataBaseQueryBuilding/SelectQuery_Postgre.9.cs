@@ -553,7 +553,8 @@ internal partial class SelectQuery_Postgre
         int rows_pass = (currentPage - 1) * limit;
 
         //정렬 순서(테이블 헤더와 DB 칼럼 이름을 매칭 : 테이블 헤더의 클릭으로 정렬 및 정렬 유지)
-        string orderColumnWithAlias = SafeOrderColumn(listOrderColumn.StartsWith("sen.") ? listOrderColumn : $"sen.{listOrderColumn}", "sen.mac");
+        // site_name, building_name and floor_name are vf's output columns and stay bare.
+        string orderColumnWithAlias = SafeOrderColumn(listOrderColumn.StartsWith("sen.") || listOrderColumn.EndsWith("_name") ? listOrderColumn : $"sen.{listOrderColumn}", "sen.mac");
         // Only "DESC" in any letter case sorts descending. Anything else, including null, sorts
         // ascending.
         string orderState = "DESC".Equals((listOrderState ?? "").Trim(), StringComparison.OrdinalIgnoreCase) ? "DESC" : "ASC";

@@ -71,9 +71,10 @@ namespace BraveTor.Models {
         public int low_battery_range { get; set; }
         public int low_battery_alarm { get; set; }
 
-        public uint mapping_cctv_id { get; set; }
-        public string mapping_cctv_name { get; set; }
-        public string mapping_cctv_ip { get; set; }
+        // Notifying: CCTVMappingWindowViewModel links or unlinks a camera on the mapping page's own row object.
+        public uint mapping_cctv_id { get => _mapping_cctv_id; set { _mapping_cctv_id = value; OnPropertyChanged(); } } private uint _mapping_cctv_id;
+        public string mapping_cctv_name { get => _mapping_cctv_name; set { _mapping_cctv_name = value; OnPropertyChanged(); } } private string _mapping_cctv_name;
+        public string mapping_cctv_ip { get => _mapping_cctv_ip; set { _mapping_cctv_ip = value; OnPropertyChanged(); } } private string _mapping_cctv_ip;
 
         public double x_pos { get; set; }
         public double y_pos { get; set; }
