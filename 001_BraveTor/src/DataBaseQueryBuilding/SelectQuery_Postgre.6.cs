@@ -438,10 +438,8 @@ internal partial class SelectQuery_Postgre
 	{
 		// 검색 쿼리문 생성
 		string searchNormalString = "";
-		// This uses LIKE, which is case-sensitive, while the list query uses ILIKE. The total
-		// count can therefore be lower than the number of rows the paged list finds for the same
-		// text.
-		searchNormalString = searchNormalString + "AND ( login_id LIKE '%" + EscapeLiteral(normalSearch) + "%' OR name LIKE '%" + EscapeLiteral(normalSearch) + "%' ) ";
+		// ILIKE, as in the list query, so the total counts the rows that the list pages through.
+		searchNormalString = searchNormalString + "AND ( login_id ILIKE '%" + EscapeLiteral(normalSearch) + "%' OR name ILIKE '%" + EscapeLiteral(normalSearch) + "%' ) ";
 
 		// 검색 쿼리문 생성 완료
 
