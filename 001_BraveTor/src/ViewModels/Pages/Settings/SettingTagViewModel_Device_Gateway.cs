@@ -1004,8 +1004,8 @@ namespace BraveTor.ViewModels.Pages.Settings
                     FloorCategories = new ObservableCollection<FloorDataObject>();
                     FloorCategories.Add(new FloorDataObject(0, 0, 0) { name = "전체" });
                     List<FloorDataObject> floorDatas = await selectQuery_Postgre.GetFloorDataListAsync(SelectedBuilding.id, SelectedBuilding.site_id);
-                    // Replaces the list, so index 1 below refers to the second floor loaded from
-                    // the database.
+                    // Replaces the list (the "전체" entry above is dropped), so the first floor
+                    // loaded from the database is index 0.
                     FloorCategories = new ObservableCollection<FloorDataObject>(floorDatas.Select(x => new FloorDataObject(x.site_id, x.building_id, x.id) { name = x.name, no = x.no }));
                     if (SelectedDevice.Floor != "")
                     {
@@ -1013,7 +1013,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                     }
                     else
                     {
-                        SelectedFloor = FloorCategories[1];
+                        SelectedFloor = FloorCategories[0];
                     }
 
                     AreaCategories = await selectQuery_Postgre.GetAreaDataListAsync(SelectedFloor.id, SelectedFloor.site_id, SelectedFloor.building_id);

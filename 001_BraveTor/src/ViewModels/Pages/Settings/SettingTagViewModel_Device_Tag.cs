@@ -391,7 +391,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                             tag.create_date, tag.update_date,
                                             emp.mapping_yn
                                         FROM ds_tag tag
-                                        LEFT OUTER JOIN ds_employee emp
+                                        LEFT OUTER JOIN ds_view_workers emp
                                         ON tag.mac = emp.mapping_tag
                                         WHERE 1=1
                                     ) AS ""TagDevice""

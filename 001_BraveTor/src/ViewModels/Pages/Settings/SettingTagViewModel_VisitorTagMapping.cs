@@ -836,6 +836,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             if (msg4.ShowDialog() == true) {
                 // Exactly one updated row counts as success. The list is reloaded in the
                 // background and the form is cleared.
+                SelectedVisitor.Guard = TxtGuard;
                 if (await updateQuery_Postgre.UpdateTagVisitorMappingDataAsync(SelectedVisitor, TxtVisitDept, TxtVisitGate, TxtMappingTag, _mainWindowViewModel.user.id) == 1) {
                     GetVisitors();
                     PageClear();
