@@ -11,6 +11,7 @@ namespace BraveTor.Tests;
 /// (stubs/AccountApi) that .ci/run starts over the schema's ds_user table. BRAVETOR_ACCOUNT_API names its base
 /// address (the setting AppConfig:ApiBaseUrl that App copies into ApiService.BaseUrl).
 /// </summary>
+[Collection("AccountApi")]
 public class ApiServiceTests
 {
     private readonly ApiService api = new ApiService();

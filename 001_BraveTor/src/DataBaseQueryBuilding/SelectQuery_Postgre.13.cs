@@ -333,8 +333,8 @@ namespace BraveTor.DataBaseQueryBuilding
             }
             else if (user_level == 3)
             {
-                join = "JOIN ds_view_floor vf ON sen.mac = vf.mac WHERE vf.building_id = " + site_id.ToString();
-                floor = "JOIN vw_tag_location tl ON tag.mac = tl.tag_id WHERE tl.building_id = " + site_id.ToString() + " and w.mapping_yn = 'Y'";
+                join = "JOIN ds_view_floor vf ON sen.mac = vf.mac WHERE vf.building_id = " + building_id.ToString();
+                floor = "JOIN vw_tag_location tl ON tag.mac = tl.tag_id WHERE tl.building_id = " + building_id.ToString() + " and w.mapping_yn = 'Y'";
             }
 
             string query = new StringBuilder()
