@@ -268,7 +268,7 @@ namespace BraveTor.ViewModels.Pages
             foreach (var t in updateFire)
             {
                 int tempIndex =
-                    Events_ALL.IndexOf(Events_ALL.Where(z => z.id == t.id).FirstOrDefault());
+                    Events_ALL.IndexOf(Events_ALL.Where(z => z.s_id == t.s_id).FirstOrDefault());
 
                 if (tempIndex > -1)
                 {
@@ -299,7 +299,7 @@ namespace BraveTor.ViewModels.Pages
             for (int i = 0; i < updateTag.Count; i++)
             {
                 int tempIndex =
-                    Events_ALL.IndexOf(Events_ALL.Where(z => z.id == updateTag[i].id).FirstOrDefault());
+                    Events_ALL.IndexOf(Events_ALL.Where(z => z.s_id == updateTag[i].s_id).FirstOrDefault());
 
                 if (tempIndex > -1)
                 {
