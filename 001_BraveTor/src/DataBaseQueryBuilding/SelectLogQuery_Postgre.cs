@@ -1098,7 +1098,7 @@ namespace BraveTor.DataBaseQueryBuilding
                     uint data_mac = uint.Parse(mac_2);
                     ControlLogDataObject filedata = new ControlLogDataObject();
 
-                    filedata.no = Convert.ToUInt32((currentPage * 30 - 30) + re.Count) + 1;
+                    filedata.no = Convert.ToUInt32((currentPage * pageLow - pageLow) + re.Count) + 1;
                     filedata.log_id = data_log_id;
                     filedata.mac = data_mac;
                     filedata.control_status = Convert.ToInt32(item[2]);

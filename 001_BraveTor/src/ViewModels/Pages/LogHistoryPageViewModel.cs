@@ -28,7 +28,7 @@ namespace BraveTor.ViewModels.Pages
                 if (_DynamicColumns != value)
                 {
                     _DynamicColumns = value;
-                    OnPropertyChanged("dynamicColumns"); // 바인딩 갱신
+                    OnPropertyChanged("DynamicColumns"); // 바인딩 갱신
                 }
             }
         }

@@ -520,12 +520,12 @@ namespace BraveTor.ViewModels.Pages
                     {
                         initSortingFlag();
                         IDOrderByflag = true;
-                        sortQuery = " mac asc, ";
+                        sortQuery = " login_id asc, ";
                     }
                     else
                     {
                         initSortingFlag();
-                        sortQuery = "mac desc, ";
+                        sortQuery = " login_id desc, ";
                     }
                     break;
                 case 2:     //Time 정렬
@@ -546,12 +546,12 @@ namespace BraveTor.ViewModels.Pages
                     {
                         initSortingFlag();
                         LevelOrderByflag = true;
-                        sortQuery = " gwmac asc, ";
+                        sortQuery = " user_level asc, ";
                     }
                     else
                     {
                         initSortingFlag();
-                        sortQuery = " gwmac desc, ";
+                        sortQuery = " user_level desc, ";
                     }
                     break;
                 case 4:     //IPv4 정렬
@@ -559,12 +559,12 @@ namespace BraveTor.ViewModels.Pages
                     {
                         initSortingFlag();
                         IP4OrderByflag = true;
-                        sortQuery = " lf_id asc, ";
+                        sortQuery = " ipv4 asc, ";
                     }
                     else
                     {
                         initSortingFlag();
-                        sortQuery = " lf_id desc, ";
+                        sortQuery = " ipv4 desc, ";
                     }
                     break;
                 case 5:     //IPv6 정렬
@@ -572,12 +572,12 @@ namespace BraveTor.ViewModels.Pages
                     {
                         initSortingFlag();
                         IP6OrderByflag = true;
-                        sortQuery = " temper asc, ";
+                        sortQuery = " ipv6 asc, ";
                     }
                     else
                     {
                         initSortingFlag();
-                        sortQuery = " temper desc, ";
+                        sortQuery = " ipv6 desc, ";
                     }
                     break;
                 case 6:  //Note 정렬
@@ -585,12 +585,12 @@ namespace BraveTor.ViewModels.Pages
                     {
                         initSortingFlag();
                         NoteOrderByflag = true;
-                        sortQuery = " seq_current asc, ";
+                        sortQuery = " note asc, ";
                     }
                     else
                     {
                         initSortingFlag();
-                        sortQuery = " seq_current desc, ";
+                        sortQuery = " note desc, ";
                     }
                     break;
             }
