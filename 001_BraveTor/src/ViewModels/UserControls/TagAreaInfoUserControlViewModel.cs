@@ -321,7 +321,7 @@ namespace BraveTor.ViewModels.UserControls
         /// </summary>
         private void Bg_Area_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (VISI_AREA == Visibility.Hidden)
+            if (VISI_AREA != Visibility.Visible)
             {
                 BringToFront(_tagAreaInfoUserControl);
                 VISI_AREA = Visibility.Visible;

@@ -583,7 +583,7 @@ namespace BraveTor.ViewModels.UserControls
         {
             // Clicking toggles the detail panel, and opening it raises the marker so the panel is
             // not hidden by its neighbours.
-            if (VISI_AP == Visibility.Hidden)
+            if (VISI_AP != Visibility.Visible)
             {
                 BringToFront(_tagGatewayUserControl);
                 VISI_AP = Visibility.Visible;
