@@ -16,8 +16,6 @@ public class DeviceSearchAnalysisTests : QueryTestBase
 {
     private static readonly UserDataObject Admin = new UserDataObject(1, "admin", 0) { level = 1 };
 
-    private static Task<int> Sql(string sql) => SOLDERAQueryClient.Instance.TryExecuteQuery(sql);
-
     private static string Unique() => "검색" + Guid.NewGuid().ToString("N")[..8];
 
     [Fact]

@@ -33,6 +33,9 @@ public abstract class QueryTestBase : IAsyncLifetime
 
     public Task DisposeAsync() => Task.CompletedTask;
 
+    /// <summary>Runs SQL over the proxy link, as the backend writes rows the client only reads.</summary>
+    private protected static Task<int> Sql(string sql) => SOLDERAQueryClient.Instance.TryExecuteQuery(sql);
+
     protected static uint NewMac() => (uint)Random.Shared.Next(100_000_000, 1_000_000_000);
 
     protected static string TestData(string name, [CallerFilePath] string here = "") => Path.Combine(Path.GetDirectoryName(here), name);

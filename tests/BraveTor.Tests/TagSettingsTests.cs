@@ -16,7 +16,6 @@ namespace BraveTor.Tests;
 [Collection("DSDB")]
 public class TagSettingsTests : QueryTestBase
 {
-    private static Task<int> Exec(string sql) => SOLDERAQueryClient.Instance.TryExecuteQuery(sql);
     private static Task<List<List<string>>> Rows(string sql) => SOLDERAQueryClient.Instance.TrySelectQuery(sql);
 
     // SettingTagViewModel_Device_Tag.GetDevices: the count and the page of the tag list.
@@ -43,18 +42,18 @@ public class TagSettingsTests : QueryTestBase
         uint mac = NewMac();
         string search = $" AND ( mac::text ILIKE '%{mac}%' OR name ILIKE '%{mac}%' ) ";
         string insertTag = $"INSERT INTO ds_tag ( mac, name, type, create_date, update_date ) VALUES ( '{mac}', '신분증 {mac}', '신분증 태그', NOW(), NOW() ); ";
-        Assert.Equal(1, await Exec(insertTag));
-        Assert.True(await Exec(insertTag) <= 0);   // InsertResult: "중복된 MAC이 있는지 확인해주세요."
-        Assert.Equal(1, await Exec($"Update ds_tag SET name = '헬멧 {mac}', type = '헬멧형 태그', update_date = NOW() WHERE mac = '{mac}'; "));
+        Assert.Equal(1, await Sql(insertTag));
+        Assert.True(await Sql(insertTag) <= 0);   // InsertResult: "중복된 MAC이 있는지 확인해주세요."
+        Assert.Equal(1, await Sql($"Update ds_tag SET name = '헬멧 {mac}', type = '헬멧형 태그', update_date = NOW() WHERE mac = '{mac}'; "));
         List<string> row = Assert.Single(await Rows(TagPage(search)));
         Assert.Equal(new[] { mac.ToString(), $"헬멧 {mac}", "헬멧형 태그", "" }, new[] { row[0], row[1], row[2], row[5] });
 
-        Assert.Equal(1, await Exec($"INSERT INTO ds_visitor ( name, mapping_yn, mapping_tag ) VALUES ( '방문 {mac}', 'Y', {mac} );"));
+        Assert.Equal(1, await Sql($"INSERT INTO ds_visitor ( name, mapping_yn, mapping_tag ) VALUES ( '방문 {mac}', 'Y', {mac} );"));
         string mapped = search + " AND mapping_yn = 'Y' ";
         Assert.Equal("Y", Assert.Single(await Rows(TagPage(mapped)))[5]);
         Assert.Equal("1", (await Rows(TagCount(mapped)))[0][0]);
 
-        Assert.Equal(1, await Exec($"delete from ds_tag WHERE mac = '{mac}'; "));
+        Assert.Equal(1, await Sql($"delete from ds_tag WHERE mac = '{mac}'; "));
         Assert.Empty(await Rows(TagPage(search)));
         Assert.Equal("0", (await Rows(TagCount(search)))[0][0]);
     }
@@ -75,18 +74,18 @@ public class TagSettingsTests : QueryTestBase
                    JOIN ds_building b ON f.building_id = b.building_id JOIN ds_site s ON b.site_id = s.site_id WHERE 1=1 ) AS ""TagGatewayDevice""
             WHERE 1=1 {levelDivision}  AND ( mac::text ILIKE '%%' OR name ILIKE '%%' )  AND site_name = '게이트웨이 {mac}' ORDER BY create_date asc OFFSET 0 LIMIT 10;";
 
-        Assert.Equal(1, await Exec($"INSERT INTO ds_tag_gateway ( mac, name, type, floor_id, mapping_area_id, gate_yn, create_date, update_date ) VALUES ( '{mac}', '정문 LF', 'LF', {floor.id}, {area.id}, 'Y', NOW(), NOW() ); "));
+        Assert.Equal(1, await Sql($"INSERT INTO ds_tag_gateway ( mac, name, type, floor_id, mapping_area_id, gate_yn, create_date, update_date ) VALUES ( '{mac}', '정문 LF', 'LF', {floor.id}, {area.id}, 'Y', NOW(), NOW() ); "));
         List<string> row = Assert.Single(await Rows(Page("")));
         Assert.Equal(new[] { "정문 LF", "LF", "Y", $"게이트웨이 {mac}", "A동", "3F", "출입구" }, new[] { row[1], row[2], row[3], row[5], row[6], row[7], row[8] });
         Assert.Single(await Rows(Page($" AND site_id = {site.id} ")));
         Assert.Empty(await Rows(Page($" AND site_id = {site.id + 1} ")));
 
         // An AP is never a gate: CmdDeviceTypeChanged sets Gate_n.
-        Assert.Equal(1, await Exec($"Update ds_tag_gateway SET name = '정문 AP', type = 'AP', floor_id = {floor.id}, gate_yn = 'N', mapping_area_id = {area.id}, update_date = NOW() WHERE mac = '{mac}'; "));
+        Assert.Equal(1, await Sql($"Update ds_tag_gateway SET name = '정문 AP', type = 'AP', floor_id = {floor.id}, gate_yn = 'N', mapping_area_id = {area.id}, update_date = NOW() WHERE mac = '{mac}'; "));
         row = Assert.Single(await Rows(Page("")));
         Assert.Equal(new[] { "정문 AP", "AP", "N" }, new[] { row[1], row[2], row[3] });
 
-        Assert.Equal(1, await Exec($"delete from ds_tag_gateway WHERE mac = '{mac}'; "));
+        Assert.Equal(1, await Sql($"delete from ds_tag_gateway WHERE mac = '{mac}'; "));
         Assert.Empty(await Rows(Page("")));
     }
 
@@ -102,26 +101,26 @@ public class TagSettingsTests : QueryTestBase
                    emp.phone, emp.section, emp.department, emp.create_date, emp.update_date, emp.update_user, emp.mapping_yn, emp.mapping_tag FROM ds_employee emp WHERE 1=1 ) AS ""Employee""
             WHERE 1=1 {search} ORDER BY create_date desc OFFSET 0 LIMIT 10;";
 
-        Assert.Equal(1, await Exec($"INSERT INTO ds_employee ( name, birth, phone, section, department, create_date, update_user, mapping_yn) VALUES ( '{name}', '{Convert.ToDateTime("1990-05-01"):yyyyMMdd}', '010-1234-5678', '직원', '반도체사업부/개발팀', NOW(), 'tester', 'N' ); "));
+        Assert.Equal(1, await Sql($"INSERT INTO ds_employee ( name, birth, phone, section, department, create_date, update_user, mapping_yn) VALUES ( '{name}', '{Convert.ToDateTime("1990-05-01"):yyyyMMdd}', '010-1234-5678', '직원', '반도체사업부/개발팀', NOW(), 'tester', 'N' ); "));
         List<string> row = Assert.Single(await Rows(Page($" AND ( name ILIKE '%{name}%' OR section ILIKE '%{name}%' ) ")));
         Assert.Equal(new[] { name, "1990-05-01", "010-1234-5678", "직원", "반도체사업부/개발팀", "N" }, new[] { row[1], row[2], row[3], row[4], row[5], row[9] });
         int id = int.Parse(row[0]);
 
-        Assert.Equal(1, await Exec($"Update ds_employee SET name = '{name}', birth = '{Convert.ToDateTime("1990-05-02"):yyyyMMdd}', phone = '010-1234-5678', section = '상주 외부인력', department = '협력사', update_date = NOW(), update_user = 'tester' WHERE id = {id}; "));
+        Assert.Equal(1, await Sql($"Update ds_employee SET name = '{name}', birth = '{Convert.ToDateTime("1990-05-02"):yyyyMMdd}', phone = '010-1234-5678', section = '상주 외부인력', department = '협력사', update_date = NOW(), update_user = 'tester' WHERE id = {id}; "));
         string detail = $" AND name ILIKE '%{name}%'  AND section ILIKE '%외부%'  AND department ILIKE '%협력%' ";
         Assert.Equal("1990-05-02", Assert.Single(await Rows(Page(detail)))[2]);
 
         // TagEmployeeMappingWindowViewModel: the tag list, UpdateMapping, DeleteMapping.
-        Assert.Equal(1, await Exec($"INSERT INTO ds_tag ( mac, name, type, create_date, update_date ) VALUES ( '{mac}', '태그 {mac}', '신분증 태그', NOW(), NOW() ); "));
+        Assert.Equal(1, await Sql($"INSERT INTO ds_tag ( mac, name, type, create_date, update_date ) VALUES ( '{mac}', '태그 {mac}', '신분증 태그', NOW(), NOW() ); "));
         Assert.False(Assert.Single(await select.GetTagEmployeeMappingDataListAsync(mac.ToString())).MappingYN);
-        Assert.Equal(1, await Exec($"Update ds_employee SET mapping_yn = 'Y', mapping_tag = '{mac}', update_date = NOW(), update_user = 'tester' WHERE id = {id}; "));
+        Assert.Equal(1, await Sql($"Update ds_employee SET mapping_yn = 'Y', mapping_tag = '{mac}', update_date = NOW(), update_user = 'tester' WHERE id = {id}; "));
         TagUserListDataObject tag = Assert.Single(await select.GetTagEmployeeMappingDataListAsync($"태그 {mac}"));
         Assert.Equal((true, name, "상주 외부인력"), (tag.MappingYN, tag.MappingWorker, tag.MappingWorkerType));
         Assert.Equal(new[] { "Y", mac.ToString() }, Assert.Single(await Rows(Page(detail))).Skip(9));
-        Assert.Equal(1, await Exec($"Update ds_employee SET mapping_yn = 'N', mapping_tag = null, update_date = NOW(), update_user = 'tester' WHERE id = {id}; "));
+        Assert.Equal(1, await Sql($"Update ds_employee SET mapping_yn = 'N', mapping_tag = null, update_date = NOW(), update_user = 'tester' WHERE id = {id}; "));
         Assert.False(Assert.Single(await select.GetTagEmployeeMappingDataListAsync(mac.ToString())).MappingYN);
 
-        Assert.Equal(1, await Exec($"delete from ds_employee WHERE id = {id}; "));
+        Assert.Equal(1, await Sql($"delete from ds_employee WHERE id = {id}; "));
         Assert.Empty(await Rows(Page(detail)));
     }
 
@@ -139,16 +138,16 @@ public class TagSettingsTests : QueryTestBase
             WHERE 1=1 {search} ORDER BY create_date desc OFFSET 0 LIMIT 10;";
 
         Assert.Equal("0", (await Rows(duplicate))[0][0]);
-        Assert.Equal(1, await Exec(InsertVisitor(name, zoneLevel)));
+        Assert.Equal(1, await Sql(InsertVisitor(name, zoneLevel)));
         Assert.Equal("1", (await Rows(duplicate))[0][0]);
         List<string> row = Assert.Single(await Rows(Page($" AND ( name ILIKE '%{name}%' OR company_name ILIKE '%{name}%' ) ")));
         Assert.Equal(new[] { "1985-03-02", "일반 방문자", "방문업체", zoneLevel.ToString(), "N" }, new[] { row[2], row[4], row[5], row[6], row[11] });
 
-        Assert.Equal(1, await Exec($"Update ds_visitor SET birth = '19850302', phone = '010-2222-3333', section = '작업/업무 방문자', company_name = '새업체', update_date = NOW(), update_user = 'tester' WHERE id = {row[0]}; "));
+        Assert.Equal(1, await Sql($"Update ds_visitor SET birth = '19850302', phone = '010-2222-3333', section = '작업/업무 방문자', company_name = '새업체', update_date = NOW(), update_user = 'tester' WHERE id = {row[0]}; "));
         string detail = $" AND name ILIKE '%{name}%'  AND section ILIKE '%작업%'  AND company_name ILIKE '%새업체%' ";
         Assert.Single(await Rows(Page(detail)));
 
-        Assert.Equal(1, await Exec($"delete from ds_visitor WHERE id = {row[0]}; "));
+        Assert.Equal(1, await Sql($"delete from ds_visitor WHERE id = {row[0]}; "));
         Assert.Empty(await Rows(Page(detail)));
     }
 
@@ -166,17 +165,17 @@ public class TagSettingsTests : QueryTestBase
             FROM ds_company c WHERE 1=1  AND ( company_name ILIKE '%{search}%' OR ceo_name ILIKE '%{search}%' OR phone ILIKE '%{search}%' ) ORDER BY create_date desc OFFSET 0 LIMIT 10;";
 
         Assert.Equal("0", (await Rows(duplicate))[0][0]);
-        Assert.Equal(1, await Exec($"INSERT INTO ds_company ( company_name, ceo_name, business_number, phone, bigo, create_date, create_user) VALUES ( '{name}', '홍길동', '{number}', '02-123-4567', '', NOW(), 'tester' ); "));
+        Assert.Equal(1, await Sql($"INSERT INTO ds_company ( company_name, ceo_name, business_number, phone, bigo, create_date, create_user) VALUES ( '{name}', '홍길동', '{number}', '02-123-4567', '', NOW(), 'tester' ); "));
         Assert.Equal("1", (await Rows(duplicate))[0][0]);
         List<string> row = Assert.Single(await Rows(Page(name)));
         Assert.Equal(new[] { name, "홍길동", number, "02-123-4567" }, row.Skip(1).Take(4));
         CompanyDataObject found = Assert.Single(await select.GetCompanyDataListAsync(name));
         Assert.Equal((row[0], number), (found.id.ToString(), found.BusinessNumber));
 
-        Assert.Equal(1, await Exec($"Update ds_company SET company_name = '{name}', ceo_name = '김대표', phone = '010-9999-8888', bigo = '협력사', update_date = NOW(), update_user = 'tester' WHERE id = {row[0]}; "));
+        Assert.Equal(1, await Sql($"Update ds_company SET company_name = '{name}', ceo_name = '김대표', phone = '010-9999-8888', bigo = '협력사', update_date = NOW(), update_user = 'tester' WHERE id = {row[0]}; "));
         Assert.Equal(new[] { "김대표", number, "010-9999-8888", "협력사" }, Assert.Single(await Rows(Page(name))).Skip(2).Take(4));
 
-        Assert.Equal(1, await Exec($"delete from ds_company WHERE id = {row[0]}; "));
+        Assert.Equal(1, await Sql($"delete from ds_company WHERE id = {row[0]}; "));
         Assert.Empty(await Rows(Page(name)));
         Assert.Empty(await select.GetCompanyDataListAsync(name));
     }
@@ -233,8 +232,8 @@ public class TagSettingsTests : QueryTestBase
     {
         uint mac = NewMac();
         string name = $"방문자{mac}";
-        Assert.Equal(1, await Exec(InsertVisitor(name, await AddZoneLevelAsync($"데스크등급 {mac}"))));
-        Assert.Equal(1, await Exec($"INSERT INTO ds_tag ( mac, name, type, create_date, update_date ) VALUES ( '{mac}', '방문 태그 {mac}', '신분증 태그', NOW(), NOW() ); "));
+        Assert.Equal(1, await Sql(InsertVisitor(name, await AddZoneLevelAsync($"데스크등급 {mac}"))));
+        Assert.Equal(1, await Sql($"INSERT INTO ds_tag ( mac, name, type, create_date, update_date ) VALUES ( '{mac}', '방문 태그 {mac}', '신분증 태그', NOW(), NOW() ); "));
         // SettingTagViewModel_VisitorTagMapping.GetVisitors (columns 0-22), GetMappingTag and GetRemoveTag.
         string visitorRow = $@"SELECT id, name, birth, phone, section, company_name, zone_level_id, create_date, create_user, update_date, update_user, mapping_yn, mapping_tag,
             individual_check, visit_dept, vehicle_kind, vehicle_number, visit_ppe_pay, phone_sticker, visit_gate, guard, a_visitor, visit_purpose FROM ds_visitor WHERE name = '{name}';";
