@@ -652,9 +652,9 @@ JOIN ds_site s ON b.site_id = s.site_id;
 
 -- Employees and visitors that can carry a tag.
 CREATE VIEW ds_view_workers AS
-SELECT mapping_tag, name, phone, section AS worker_type, mapping_yn FROM ds_employee
+SELECT mapping_tag, name, phone, section AS worker_type, mapping_yn, department FROM ds_employee
 UNION ALL
-SELECT mapping_tag, name, phone, section AS worker_type, mapping_yn FROM ds_visitor;
+SELECT mapping_tag, name, phone, section AS worker_type, mapping_yn, visit_dept AS department FROM ds_visitor;
 
 -- Each tag with the area, floor, building and site of the tag gateway it was last located by.
 CREATE VIEW vw_tag_location AS

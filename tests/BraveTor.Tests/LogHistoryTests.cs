@@ -219,19 +219,32 @@ public class LogHistoryTests : QueryTestBase
     }
 
     [Fact]
-    public async Task EnterLog_SearchByWorkerName_ShowsTheTagsWorker()
+    public async Task EnterLog_SearchByWorkerName_ShowsTheTagsWorker_SortsByDepartment_KeepsASiteManagersSite()
     {
-        int tagMac = (int)NewMac();
+        int tagMac = (int)NewMac(), visitorMac = (int)NewMac(), gatewayMac = (int)NewMac();
         string worker = "출입자" + Tag();
-        await Exec($"INSERT INTO ds_employee (name, phone, section, department, mapping_yn, mapping_tag) VALUES ('{worker}', '010', '직원', '안전팀', 'Y', {tagMac}); " +
+        var (site, building, floor) = await AddPlaceAsync("출입로그 사이트");
+        Assert.Equal(1, await insert.AddDataAsyncRet(new AreaDataObject(site.id, building.id, floor.id, 1) { name = "정문" }));
+        await Exec($"INSERT INTO ds_tag_gateway (mac, name, type, floor_id, mapping_area_id, gate_yn) VALUES ({gatewayMac}, 'AP', 'AP', {floor.id}, {await select.GetRecentAdded_AreaID()}, 'Y'); " +
+                   $"INSERT INTO ds_employee (name, phone, section, department, mapping_yn, mapping_tag) VALUES ('{worker}', '010', '직원', '안전팀', 'Y', {tagMac}); " +
+                   $"INSERT INTO ds_visitor (name, phone, section, visit_dept, mapping_yn, mapping_tag) VALUES ('{worker}님', '010', '방문자', '가팀', 'Y', {visitorMac}); " +
                    "INSERT INTO ds_log_tag_enter (mac, gwmac, lf_id, location_mac, insert_date) VALUES " +
-                   $"({tagMac}, 5, 1, 0, NOW() - INTERVAL '2 minutes'), ({tagMac}, 5, 2, 0, NOW() - INTERVAL '1 minutes'), ({tagMac}, 5, 3, 0, NOW() - INTERVAL '4 days')");
+                   $"({tagMac}, 5, 1, 0, NOW() - INTERVAL '2 minutes'), ({visitorMac}, {gatewayMac}, 4, {gatewayMac}, NOW() - INTERVAL '3 minutes'), " +
+                   $"({tagMac}, 5, 2, 0, NOW() - INTERVAL '1 minutes'), ({tagMac}, 5, 3, 0, NOW() - INTERVAL '4 days')");
 
-        Assert.Equal(2, await selectLog.GetTagEnterLogCountDataListAsync(1, 1, worker, From, To, "", Admin));
+        Assert.Equal(3, await selectLog.GetTagEnterLogCountDataListAsync(1, 1, worker, From, To, "", Admin));
         var page1 = await selectLog.GetTagEnterLogDataListAsync(1, 1, worker, From, To, "", 1, " ", Admin);
         var page2 = await selectLog.GetTagEnterLogDataListAsync(2, 1, tagMac.ToString(), From, To, "", 1, " ", Admin);
         Assert.Equal((2, worker, "직원", tagMac), (Assert.Single(page1).lf_id, page1[0].mapping_user_name, page1[0].mapping_user_dept, page1[0].mac));
         Assert.Equal(1, Assert.Single(page2).lf_id);
+        // The 부서 header (EnterLogPageViewModel_Tag.ColumnHeader_Click case 2) both ways.
+        Assert.Equal(new[] { 4, 2, 1 }, (await selectLog.GetTagEnterLogDataListAsync(1, 10, worker, From, To, "", 1, " department asc, ", Admin)).Select(log => log.lf_id));
+        Assert.Equal(new[] { 2, 1, 4 }, (await selectLog.GetTagEnterLogDataListAsync(1, 10, worker, From, To, "", 1, " department desc, ", Admin)).Select(log => log.lf_id));
+        // A site manager's list holds its site's entries only, as its count does.
+        UserDataObject siteAdmin = new UserDataObject(2, "site-admin", site.id) { level = 2 };
+        Assert.Equal(1, await selectLog.GetTagEnterLogCountDataListAsync(1, 10, worker, From, To, "", siteAdmin));
+        var scoped = await selectLog.GetTagEnterLogDataListAsync(1, 10, worker, From, To, "", 1, " ", siteAdmin);
+        Assert.Equal((4, "정문"), (Assert.Single(scoped).lf_id, scoped[0].location_area_name));
     }
 
     [Fact]

@@ -7,6 +7,10 @@ using BraveTor.DataBaseQueryBuilding;
 using BraveTor.Models;
 using BraveTor.ViewModels.Windows;
 
+// ApiService.BaseUrl is static: SettingsBasicTests (collection "DSDB") and the mailed-code tests (collection
+// "AccountApi") point it at different account API stand-ins, so no two collections run at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BraveTor.Tests;
 
 /// <summary>

@@ -50,10 +50,13 @@ public class QueryTests : QueryTestBase
     [Fact]
     public async Task Users_ListEditDelete()
     {
-        string loginId = "qt" + Guid.NewGuid().ToString("N")[..10];
+        string loginId = "Qt" + Guid.NewGuid().ToString("N")[..10];
         Assert.Equal(1, await insert.InsertUserDataAsync(new UserDataObject(0, loginId, 0) { login_pw = "x", name = "김철수", phone = "010-1234-5678", level = 2, sms = true }));
 
         Assert.Equal(1, await select.GetUserCountAsync(loginId));
+        // A search typed in another letter case is counted as it is listed (the total sizes the pager).
+        string typed = loginId.ToLowerInvariant();
+        Assert.Equal((1, 1), (await select.GetUserCountAsync(typed), (await select.GetUserDataListAsync(1, "name", "ASC", typed)).Count));
         UserDataObject listed = Assert.Single(await select.GetUserDataListAsync(1, "login_id", "asc", loginId));
         Assert.Equal(("김철수", 2, true, false), (listed.name, listed.level, listed.sms, listed.account_approval));
 

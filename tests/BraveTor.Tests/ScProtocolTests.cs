@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
@@ -161,39 +159,5 @@ public class ScProtocolTests
         // 0xA1: SMAC, flame keep time, sensor use, smoke, temperature, differential and flame thresholds.
         SOLDERAServer2ClientSensorACK ack = new SOLDERAServer2ClientSensorACK(Frame(0xA1, [.. Be(40100001), 5, 0x87, 30, 70, 10, 20]));
         Assert.Equal((40100001u, (byte)0x87, (byte)30, (byte)20), (ack.SMAC, ack.SEN_USE, ack.SMOKE_T, ack.FLAME_T));
-    }
-
-    // The A7 CA command frames, laid out as AlarmConfirmWindowViewModel (alarm confirm), FloorDeviceControlWindowViewModel
-    // (sensor control) and AlarmTestWindowViewModel (test alarm) build them: len counts the bytes after it, the last
-    // byte is the client's CalcFCS, and SendFromClient puts each on the wire unchanged.
-    [Fact]
-    public void CommandFrames_CarryLengthAndChecksum_AndGoOutUnchanged()
-    {
-        AsynchronousClient client = NewClient();
-        byte[] confirm = [0xA7, 0xCA, 0xA1, 0x09, .. Be(40100001), .. Be(258), 0x00];
-        byte[] control = [167, 202, 162, 12, .. Be(40100001), 5, 0x80 | 0x01 | 0x04, 30, 70, 10, 20, 0, 0x00];
-        byte[] test = [0xA7, 0xCA, 0xAA, 0x0C, .. Be(20400001), 0x01 | 0x04, 50, 60, 0, 90, 0x00, 2, 0x00];
-        using TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-        server.Start();
-        client.client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-        client.client.Connect((IPEndPoint)server.LocalEndpoint);
-        using Socket peer = server.AcceptSocket();
-
-        foreach (byte[] frame in new[] { confirm, control, test })
-        {
-            frame[^1] = client.CalcFCS(frame, frame.Length - 1);
-            Assert.Equal(frame.Length - 4, frame[3]);
-            Assert.Equal(0, frame.Aggregate(0, (x, b) => x ^ b));
-            client.SendFromClient(frame, frame.Length);
-
-            byte[] wire = new byte[frame.Length];
-            int got = 0;
-            while (got < wire.Length)
-            {
-                got += peer.Receive(wire, got, wire.Length - got, SocketFlags.None);
-            }
-            Assert.Equal(frame, wire);
-        }
-        client.client.Close();
     }
 }

@@ -19,20 +19,6 @@ public class SettingsBasicTests : QueryTestBase
         return Assert.Single(await select.GetUserDataListAsync(1, "login_id", "ASC", loginId));
     }
 
-    // SettingPage_User search: the total that sizes the pager counts the rows the list pages through, in any case.
-    [Fact]
-    public async Task UserSearch_TotalCountsWhatTheListShows_IgnoringCase()
-    {
-        string loginId = "QtCase" + Guid.NewGuid().ToString("N")[..10];
-        UserDataObject user = await AddUserAsync(loginId);
-
-        string typed = loginId.ToLowerInvariant();
-        Assert.Single(await select.GetUserDataListAsync(1, "name", "ASC", typed));
-        Assert.Equal(1, await select.GetUserCountAsync(typed));
-
-        Assert.Equal(1, await delete.DeleteUserDataAsync(user));
-    }
-
     // PasswordResetCommand: the reset stores the SHA-256 of the default password, so the user logs in with it, and is logged.
     [Fact]
     public async Task PasswordReset_UserLogsInWithTheDefault()

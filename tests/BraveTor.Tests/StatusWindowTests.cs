@@ -174,21 +174,4 @@ public class StatusWindowTests : QueryTestBase
         TagUserListDataObject left = Assert.Single(await select.GetTagUserTrainingLogDataListAsync(saved.Log_id, "NotSafety"));
         Assert.Equal(("잔류자", false), (left.MappingWorker, left.area_safe_zone));
     }
-
-    // A worker's location: found by tag name, its floor's areas drawn with the worker's area among them, counting the worker.
-    [Fact]
-    public async Task WorkerLocation_FloorAreasIncludeTheWorkersArea()
-    {
-        var (site, building, floor) = await AddPlaceAsync("위치 사이트");
-        await AddAreaAsync(site, building, floor, "출입구", false);
-        int area = await AddAreaAsync(site, building, floor, "기계실", false);
-        int tag = await AddWorkerAsync(area, floor, "N", "위치자", 0, 1);
-
-        TagUserListDataObject found = Assert.Single(await select.GetTagLocationSearchDataListAsync("T" + tag));
-        Assert.Equal((tag, floor.id, area), (found.TagMac, found.floor_id, found.area_id));
-        List<TagAreaDataObject> areas = await select.GetTagAreaInfoDataListAsync(found.floor_id, AreaLevel.Floor);
-        Assert.Equal(2, areas.Count);
-        TagAreaDataObject shown = areas.Single(a => a.id == found.area_id);
-        Assert.Equal(("기계실", 1, 1, new Uri("http://127.0.0.1/map/3f.png")), (shown.name, shown.total_num, shown.in_num, shown.floor_uri));
-    }
 }

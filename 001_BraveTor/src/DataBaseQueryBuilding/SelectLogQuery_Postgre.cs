@@ -2586,6 +2586,8 @@ namespace BraveTor.DataBaseQueryBuilding
                 }
             }
 
+            AppendEnterLogSiteScope(query, user);
+
             query.Append("ORDER BY " + sortQuery + "log_id desc ");
             if (type == 1)
             {
@@ -2658,6 +2660,19 @@ namespace BraveTor.DataBaseQueryBuilding
                 }
             }
 
+            AppendEnterLogSiteScope(query, user);
+
+            string mquery = query.ToString();
+
+            var box = await SOLDERAQueryClient.Instance.TrySelectQuery(mquery);
+            int countRow = Convert.ToInt32(box[0][0]);
+
+            return countRow;
+        }
+
+        /// <summary>A site manager (level 2) sees the entries of its own site's tag gateways; the list and its count share this.</summary>
+        private static void AppendEnterLogSiteScope(StringBuilder query, UserDataObject user)
+        {
             if (user.level == 2)
             {
                 query.Append(" AND EXISTS ( ")
@@ -2669,13 +2684,6 @@ namespace BraveTor.DataBaseQueryBuilding
                     .Append("     WHERE tg.mac = T.gwmac ")
                     .Append("     AND b.site_id = " + user.site + ") ");
             }
-
-            string mquery = query.ToString();
-
-            var box = await SOLDERAQueryClient.Instance.TrySelectQuery(mquery);
-            int countRow = Convert.ToInt32(box[0][0]);
-
-            return countRow;
         }
 
         #endregion

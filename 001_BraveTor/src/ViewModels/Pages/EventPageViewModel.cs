@@ -310,10 +310,7 @@ namespace BraveTor.ViewModels.Pages
                     Events_ALL[tempIndex].floor_id = updateTag[i].floor_id;
                     Events_ALL[tempIndex].floor_name = updateTag[i].floor_name;
 
-                    // The Uri constructor throws when the joined string is not a valid absolute
-                    // URI. The exception ends this refresh in RunListUpdateAndCooldown's catch, so
-                    // the removals, additions and sound update below are skipped that time.
-                    Events_ALL[tempIndex].floor_uri = new Uri(updateTag[i].floor_str_uri + updateTag[i].floor_file_name);
+                    Events_ALL[tempIndex].floor_uri = updateTag[i].floor_uri;
 
                     Events_ALL[tempIndex].site_name = updateTag[i].site_name;
                     Events_ALL[tempIndex].area_id = updateTag[i].area_id;
@@ -339,7 +336,7 @@ namespace BraveTor.ViewModels.Pages
                     Events_Tag[tempIndex].floor_id = updateTag[i].floor_id;
                     Events_Tag[tempIndex].floor_name = updateTag[i].floor_name;
 
-                    Events_Tag[tempIndex].floor_uri = new Uri(updateTag[i].floor_str_uri + updateTag[i].floor_file_name);
+                    Events_Tag[tempIndex].floor_uri = updateTag[i].floor_uri;
 
                     Events_Tag[tempIndex].site_name = updateTag[i].site_name;
                     Events_Tag[tempIndex].area_id = updateTag[i].area_id;

@@ -571,7 +571,7 @@ namespace BraveTor.ViewModels.Pages
 
                 // Reads client.Connected directly after StartClient, so login only succeeds if
                 // StartClient has already connected by the time it returns.
-                if (!_mainWindowViewModel.TcpAsyncClient.client.Connected)
+                if (_mainWindowViewModel.TcpAsyncClient.client?.Connected != true)
                 {
                     LoginErrorMsg = "접속관리의 TCP를 연결해주세요.";
                     AuthLogger.AuthError($"SC Server CONNECT FAIL ({Convert.ToString(connectTcp["host"])}:{Convert.ToString(connectTcp["port"])}, ssl={tcpSsl})");

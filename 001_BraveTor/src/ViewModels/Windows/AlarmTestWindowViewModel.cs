@@ -246,7 +246,7 @@ namespace BraveTor.ViewModels.Windows
             {
                 // Sending is skipped with a message when the socket is down, so no partial frame
                 // goes out.
-                if ( _monitoringPageViewModel_Total.mainWindowViewModel.TcpAsyncClient.client.Connected == false )
+                if ( _monitoringPageViewModel_Total.mainWindowViewModel.TcpAsyncClient.client?.Connected != true )
                 {
                     MessageBoxWindow messageBoxWindow = new MessageBoxWindow("전송 실패", "서버에 연결 할 수 없습니다.", "");
                     messageBoxWindow.ShowDialog();

@@ -93,7 +93,7 @@ namespace BraveTor.ViewModels.Windows
                 return;
             }
 
-            if (_tcpAsyncClient.client.Connected == false)
+            if (_tcpAsyncClient.client?.Connected != true)
             {
                 new MessageBoxWindow("전송 실패", "서버에 연결 할 수 없습니다.").ShowDialog();
                 return;

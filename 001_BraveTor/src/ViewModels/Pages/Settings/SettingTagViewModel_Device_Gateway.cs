@@ -963,6 +963,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                 }
                 else if (mainWindowViewModel.user.level == 2)
                 {
+                    SiteCategories = new ObservableCollection<SiteDataObject>();
                     SiteCategories.Add(new SiteDataObject(0) { name = "전체" });
                     SiteCategories.Add(new SiteDataObject(mainWindowViewModel.user.site) { name = mainWindowViewModel.user.site_name });
                     // Index 1 is the user's own site, after the "전체" placeholder at index 0.
@@ -1025,11 +1026,6 @@ namespace BraveTor.ViewModels.Pages.Settings
                     EnableFloor = true;
                     EnableArea = true;
                 }
-            }
-            else
-            {
-                MessageBoxWindow messageWindow = new MessageBoxWindow("에러", "선택된 장비가 없습니다.");
-                messageWindow.ShowDialog();
             }
         }
 
