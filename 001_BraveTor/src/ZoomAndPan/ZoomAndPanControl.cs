@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
 namespace BraveTor.ZoomAndPan
@@ -7,10 +8,14 @@ namespace BraveTor.ZoomAndPan
     /// <summary>
     /// Shows its content at ContentScale, shifted by ContentOffsetX/Y. The offsets are in viewport
     /// pixels: a content point p appears at p * ContentScale - ContentOffset. The content keeps
-    /// its own size; the control clips it to the viewport.
+    /// its own size; the control clips it to the viewport. Inside a ScrollViewer with
+    /// CanContentScroll the control is the viewport and does the scrolling (IScrollInfo): the
+    /// scroll offsets are ContentOffsetX/Y and the extent is the scaled content.
     /// </summary>
-    public class ZoomAndPanControl : ContentControl
+    public class ZoomAndPanControl : ContentControl, IScrollInfo
     {
+        private const double ScrollLine = 16;
+
         public static readonly DependencyProperty ContentScaleProperty =
             DependencyProperty.Register(nameof(ContentScale), typeof(double), typeof(ZoomAndPanControl),
                 new FrameworkPropertyMetadata(1.0, OnContentTransformChanged));
@@ -32,6 +37,9 @@ namespace BraveTor.ZoomAndPan
         /// the content.
         /// </summary>
         private FrameworkElement _fitElement;
+
+        /// <summary>The content's own (unscaled) size, from the last measure.</summary>
+        private Size _unscaledExtent;
 
         public ZoomAndPanControl()
         {
@@ -60,6 +68,30 @@ namespace BraveTor.ZoomAndPan
 
         public double ViewportWidth => ActualWidth;
         public double ViewportHeight => ActualHeight;
+
+        public bool CanHorizontallyScroll { get; set; }
+        public bool CanVerticallyScroll { get; set; }
+        public ScrollViewer ScrollOwner { get; set; }
+        public double ExtentWidth => _unscaledExtent.Width * ContentScale;
+        public double ExtentHeight => _unscaledExtent.Height * ContentScale;
+        public double HorizontalOffset => ContentOffsetX;
+        public double VerticalOffset => ContentOffsetY;
+
+        public void SetHorizontalOffset(double offset) => ContentOffsetX = Math.Max(0, Math.Min(offset, ExtentWidth - ViewportWidth));
+        public void SetVerticalOffset(double offset) => ContentOffsetY = Math.Max(0, Math.Min(offset, ExtentHeight - ViewportHeight));
+        public void LineUp() => SetVerticalOffset(VerticalOffset - ScrollLine);
+        public void LineDown() => SetVerticalOffset(VerticalOffset + ScrollLine);
+        public void LineLeft() => SetHorizontalOffset(HorizontalOffset - ScrollLine);
+        public void LineRight() => SetHorizontalOffset(HorizontalOffset + ScrollLine);
+        public void PageUp() => SetVerticalOffset(VerticalOffset - ViewportHeight);
+        public void PageDown() => SetVerticalOffset(VerticalOffset + ViewportHeight);
+        public void PageLeft() => SetHorizontalOffset(HorizontalOffset - ViewportWidth);
+        public void PageRight() => SetHorizontalOffset(HorizontalOffset + ViewportWidth);
+        public void MouseWheelUp() => SetVerticalOffset(VerticalOffset - 3 * ScrollLine);
+        public void MouseWheelDown() => SetVerticalOffset(VerticalOffset + 3 * ScrollLine);
+        public void MouseWheelLeft() => SetHorizontalOffset(HorizontalOffset - 3 * ScrollLine);
+        public void MouseWheelRight() => SetHorizontalOffset(HorizontalOffset + 3 * ScrollLine);
+        public Rect MakeVisible(Visual visual, Rect rectangle) => rectangle;
 
         /// <summary>
         /// Content point shown at the centre of the viewport, the focus for the zoom buttons.
@@ -145,12 +177,15 @@ namespace BraveTor.ZoomAndPan
         }
 
         /// <summary>
-        /// The content is measured without limit so it keeps its own size. Inside a ScrollViewer
-        /// (no limit either) the control takes the scaled content size and the scroll bars pan.
+        /// The content is measured without limit so it keeps its own size. The control takes the
+        /// space it is given (as the scroll owner's viewport, that is the visible area); where it
+        /// is given no limit, it takes the scaled content size.
         /// </summary>
         protected override Size MeasureOverride(Size constraint)
         {
             Size contentSize = base.MeasureOverride(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            _unscaledExtent = contentSize;
+            ScrollOwner?.InvalidateScrollInfo();
             double width = double.IsInfinity(constraint.Width) ? contentSize.Width * ContentScale : constraint.Width;
             double height = double.IsInfinity(constraint.Height) ? contentSize.Height * ContentScale : constraint.Height;
             return new Size(width, height);
@@ -176,6 +211,12 @@ namespace BraveTor.ZoomAndPan
             {
                 control.InvalidateMeasure();
             }
+            else
+            {
+                // A layout pass lets the scroll owner read the new offset into its scroll bars.
+                control.InvalidateArrange();
+            }
+            control.ScrollOwner?.InvalidateScrollInfo();
         }
     }
 }

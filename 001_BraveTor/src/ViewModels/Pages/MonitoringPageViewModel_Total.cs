@@ -931,7 +931,8 @@ namespace BraveTor.ViewModels.Pages {
         private HitTestResultBehavior SelectSingleNodeHitTestCallback(HitTestResult hit)
         {
             FrameworkElement frameworkElement = hit?.VisualHit as FrameworkElement;
-            if (frameworkElement != null)
+            // A button of a map panel (an area's or a tag gateway's counts, 지도 보기) takes its own click.
+            if (frameworkElement != null && frameworkElement.FindParent<System.Windows.Controls.Primitives.ButtonBase>() == null)
             {
                 ASNNodeUserControlViewModel asnNodeUserControlViewModel = frameworkElement.DataContext as ASNNodeUserControlViewModel;
                 if (asnNodeUserControlViewModel != null)
