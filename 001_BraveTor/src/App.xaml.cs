@@ -282,7 +282,6 @@ public partial class App : System.Windows.Application
                         "SHA256 VERIFY FAILED");
 
                     updateWindow.Close();
-                    ValidateInstalledFiles(AppContext.BaseDirectory, info, crypto);
 
                     System.Windows.MessageBox.Show(
         "업데이트 파일 검증 실패\n" +
