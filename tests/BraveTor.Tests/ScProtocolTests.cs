@@ -79,6 +79,11 @@ public class ScProtocolTests
         Assert.Equal(notice[^1], client.CalcFCS(notice, notice.Length - 1));
         notice[5] ^= 0x01;
         Assert.NotEqual(notice[^1], client.CalcFCS(notice, notice.Length - 1));
+
+        // A plain send while not connected fails and returns instead of waiting for ever.
+        Thread send = new Thread(() => client.SendFromClient(next, next.Length)) { IsBackground = true };
+        send.Start();
+        Assert.True(send.Join(5000));
     }
 
     // Types 1 (ASN40X), 2 in a mode other than 06 (ASN40XM), 0x82 (GW) and 0x86 (GWA) decode the FE CA frames that

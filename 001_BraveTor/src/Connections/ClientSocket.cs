@@ -33,6 +33,9 @@ namespace BraveTor.Connections
         // se_005: 접속 시도 진입 가드 — "StartClient 진행 중" 플래그
         private int _isConnecting = 0;
 
+        // 평문 수신 루프가 돌고 있는 소켓 (소켓당 수신 루프 1개)
+        private Socket _receivingSocket;
+
         // se_005 Phase 2: TLS 핸들 (useSsl=true 시 채움,평문이면 미사용)
         private SslStream _ssl;
         private NetworkStream _netStream;
@@ -297,6 +300,11 @@ namespace BraveTor.Connections
                     ReceiveDataEvent += AsynchronousClient_ReceiveDataEvent;
                 }
             }
+            catch
+            {
+                CleanupSocket();
+                throw;
+            }
             finally
             {
                 // se_005: 접속 시도가 끝났으니 가드 해제
@@ -395,9 +403,11 @@ namespace BraveTor.Connections
                 return;
             }
             // 평문: 기존 Send + ManualResetEvent 대기 + Receive 경로 유지
+            sendDone.Reset();
             Send(client, sendData, length);
             sendDone.WaitOne();
-            Receive(client);
+            if (Interlocked.Exchange(ref _receivingSocket, client) != client)
+                Receive(client);
             receiveDone.WaitOne(new TimeSpan(1000));
         }
 
@@ -438,6 +448,7 @@ namespace BraveTor.Connections
             catch (Exception e)
             {
                 AuthLogger.ConnError("SC Server receive setup error: " + e.Message);
+                Interlocked.CompareExchange(ref _receivingSocket, null, client);
             }
         }
 
@@ -457,6 +468,7 @@ namespace BraveTor.Connections
                 }
                 else
                 {
+                    Interlocked.CompareExchange(ref _receivingSocket, null, client);
                     receiveDone.Set();
                 }
 
@@ -464,6 +476,7 @@ namespace BraveTor.Connections
             catch (Exception ex)
             {
                 AuthLogger.ConnError("SC Server receive error: " + ex.Message);
+                Interlocked.CompareExchange(ref _receivingSocket, null, ((StateObject)ar.AsyncState).workSocket);
                 receiveDone.Set();
             }
         }
@@ -483,6 +496,7 @@ namespace BraveTor.Connections
             catch (Exception e)
             {
                 AuthLogger.ConnError("SC Server send error: " + e.Message);
+                sendDone.Set();
             }
         }
 
@@ -497,6 +511,7 @@ namespace BraveTor.Connections
             catch (Exception e)
             {
                 AuthLogger.ConnError("SC Server send callback error: " + e.Message);
+                sendDone.Set();
             }
         }
 
