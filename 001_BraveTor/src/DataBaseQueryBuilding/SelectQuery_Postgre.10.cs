@@ -916,7 +916,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 .Append("SELECT ")
                 .Append("count(*) as total, ")
                 .Append("count(1) filter (where t.recv_date > (NOW() - INTERVAL '10 minutes')) as normal, ")
-                .Append("(select count(*) from ds_tag_alarm a where a.mac = mac and confirm_date is null) as alarm, ")
+                .Append("count(1) filter (where t.mac in (select a.mac from ds_tag_alarm a where a.confirm_date is null)) as alarm, ")
                 .Append("count(1) filter (where g.gate_yn = 'N' and t.recv_date <= (NOW() - INTERVAL '10 minutes')) as drop, ")
                 .Append("count(1) filter (where t.bat <= 20) as lowbat ")
                 .Append("from ds_tag t ")
