@@ -775,11 +775,19 @@ namespace BraveTor.DataBaseQueryBuilding
                     }
 
                     // 전압부족 센서만 리스트에 추가하기
-                    sensor_data.low_battery_filter = Convert.ToInt32(data[38]);
-                    // Unlike the fields above, these indexes are converted without a blank check.
+                    string? low_battery_filter = Convert.ToString(data[38]);
+                    if (low_battery_filter != null && !low_battery_filter.Trim().Equals(""))
+                    {
+                        sensor_data.low_battery_filter = Convert.ToInt32(low_battery_filter);
+                    }
+                    string? low_battery_range = Convert.ToString(data[39]);
+                    if (low_battery_range != null && !low_battery_range.Trim().Equals(""))
+                    {
+                        sensor_data.low_battery_range = Convert.ToInt32(low_battery_range);
+                    }
+                    // Unlike the fields above, the alarm index is converted without a blank check.
                     // A null value becomes 0, and an empty or non-numeric string throws
                     // FormatException.
-                    sensor_data.low_battery_range = Convert.ToInt32(data[39]);
                     sensor_data.low_battery_alarm = Convert.ToInt32(data[40]);
 
                     // Convert.ToByte also throws when the value is above 255, not only on text
