@@ -112,6 +112,7 @@ public class ScProtocolTests
         Assert.Equal((40100002L, "ASN-400M", 1), Head(asnMSensor));
         Assert.True(asnMSensor.CodeFlameBitFlag);
         Assert.Equal((77, 24), ((int)asnMSensor.flame, (int)asnMSensor.temper));
+        Assert.Equal(((byte)0x87, (byte)5, (byte)30, (byte)70, (byte)10), (asnMSensor.sensor_use, asnMSensor.flame_thresh, asnMSensor.smoke_thresh, asnMSensor.temper_thresh, asnMSensor.difftemper_thresh));
 
         // Two unread bytes, GMAC, VER, ID, PLUG, RSV, GroupID, CH.
         SOLDERAServer2ClientGW gw = new SOLDERAServer2ClientGW(Frame(0x82, [0, 0, .. Be(10000003), 4, 9, 1, 0, 2, 11]));

@@ -455,6 +455,13 @@ namespace BraveTor.Protocol
             sensorDataObject.ver = VER.ToString();
             sensorDataObject.mode = MODE;
             sensorDataObject.gwmac = GMAC;
+            // Byte 22 (FS_TH in the layout above) is the flame threshold. Byte 21 (FSENSOR) is no
+            // keep time, so the node keeps its own flame_keep_thresh.
+            sensorDataObject.sensor_use = SEN_USE;
+            sensorDataObject.flame_thresh = FLAME_T;
+            sensorDataObject.smoke_thresh = SMOKE_T;
+            sensorDataObject.temper_thresh = TEMPER_T;
+            sensorDataObject.difftemper_thresh = TEMPER_DT;
 
             return sensorDataObject;
         }
@@ -498,7 +505,6 @@ namespace BraveTor.Protocol
                                     asnNodeUserControlViewModel.sensorData.gwmac = sensorDataObject.gwmac;
                                     asnNodeUserControlViewModel.sensorData.sensor_use = sensorDataObject.sensor_use;
                                     asnNodeUserControlViewModel.sensorData.flame_thresh = sensorDataObject.flame_thresh;
-                                    asnNodeUserControlViewModel.sensorData.flame_keep_thresh = sensorDataObject.flame_keep_thresh;
                                     asnNodeUserControlViewModel.sensorData.smoke_thresh = sensorDataObject.smoke_thresh;
                                     asnNodeUserControlViewModel.sensorData.temper_thresh = sensorDataObject.temper_thresh;
                                     asnNodeUserControlViewModel.sensorData.difftemper_thresh = sensorDataObject.difftemper_thresh;
