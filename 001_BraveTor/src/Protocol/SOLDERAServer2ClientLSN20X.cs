@@ -375,7 +375,7 @@ namespace BraveTor.Protocol
                         // they are when the dispatcher runs, not when the work was queued.
                         var sensor = GetSensor();
                         MonitoringPageViewModel_Total? mv = mainWindowViewModel.homePageViewModel_Total.monitoringPageViewModel_Total;
-                        if (mv != null)
+                        if (mv != null && sensor != null)
                         {
                             // Nodes that are not on the monitoring page are skipped. The event
                             // list below is still reloaded.
