@@ -289,7 +289,7 @@ namespace BraveTor.Protocol
                         {
                             // SMAC is the lookup key for the node. If no node is found, only the
                             // event list below is reloaded.
-                            if (mv.buf_Nodes.ContainsKey(SMAC))
+                            if (sensor != null && mv.buf_Nodes.ContainsKey(SMAC))
                             {
                                 if (mv.buf_Nodes[SMAC].DataContext is LSNNodeUserControlViewModel nodevm)
                                 {
