@@ -660,8 +660,12 @@ namespace BraveTor.ViewModels.Pages
                     {
                         CurrentPage = 1;
                     }
-                    DateTime recvStartDate = Convert.ToDateTime(StartDate);
-                    DateTime recvEndDate = Convert.ToDateTime(EndDate);
+                    if (!DateTime.TryParse(StartDate, out DateTime recvStartDate) || !DateTime.TryParse(EndDate, out DateTime recvEndDate))
+                    {
+                        MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "시작날짜 또는 종료날짜를 확인해주세요.", "");
+                        messageBoxWindow.ShowDialog();
+                        return;
+                    }
                     // Rows are only re-fetched when a result is already showing, so a jump before
                     // any search returns nothing.
                     if (NormalLogs.Count > 0)
@@ -741,8 +745,12 @@ namespace BraveTor.ViewModels.Pages
             int OrderIndex = Convert.ToInt32(param);
             OrderByflagIndex = OrderIndex;
 
-            DateTime recvStartDate = Convert.ToDateTime(StartDate);
-            DateTime recvEndDate = Convert.ToDateTime(EndDate);
+            if (!DateTime.TryParse(StartDate, out DateTime recvStartDate) || !DateTime.TryParse(EndDate, out DateTime recvEndDate))
+            {
+                MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "시작날짜 또는 종료날짜를 확인해주세요.", "");
+                messageBoxWindow.ShowDialog();
+                return;
+            }
             // Header index 1 to 11 maps to the column names passed into the query. Each sortQuery
             // value ends in ", " and is passed through as given.
             switch (OrderIndex)
@@ -1097,11 +1105,10 @@ namespace BraveTor.ViewModels.Pages
         #region Third Party
         private async Task LoadNormalLogDataAsync()
         {
-            // Non-blocking attempt: if another load holds the semaphore, this request is dropped
-            // rather than queued. The semaphore is static, so one in-flight load on any instance
-            // of this page blocks loads on every other instance.
-            if (!_semaphore.Wait(0))
-                return;
+            // If another load holds the semaphore, this request waits and then runs with the
+            // current page. The semaphore is static, so one in-flight load on any instance
+            // of this page delays loads on every other instance.
+            await _semaphore.WaitAsync();
             try
             {
                 // The previous token is cancelled before a new source replaces it. Only the token
@@ -1661,7 +1668,7 @@ namespace BraveTor.ViewModels.Pages
                     {
                         record.device_name = "삭제된 감지기";
                     }
-                    csv.AppendLine($"{i + 1},{record.mac},{record.device_name},{record.recv_date.Substring(0, 19)},{record.flame},{record.smoke},{record.temper},{record.bat},{record.rssi},{record.str_code},{record.str_status},{record.gwmac}");
+                    csv.AppendLine($"{i + 1},{record.mac},{CsvText.Field(record.device_name)},{record.recv_date.Substring(0, 19)},{record.flame},{record.smoke},{record.temper},{record.bat},{record.rssi},{CsvText.Field(record.str_code)},{CsvText.Field(record.str_status)},{record.gwmac}");
 
                     int percent = (int)(((i + 1) * 100.0) / logData.Count);
                     Application.Current.Dispatcher.Invoke(() =>
