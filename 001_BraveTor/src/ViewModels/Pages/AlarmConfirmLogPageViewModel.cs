@@ -784,11 +784,14 @@ namespace BraveTor.ViewModels.Pages
                     {
                         CurrentPage = 1;
                     }
-                    DateTime startDate = Convert.ToDateTime(StartDate);
-                    DateTime endDate = Convert.ToDateTime(EndDate);
+                    DateTime startDate;
+                    DateTime endDate;
+                    if (!DateTime.TryParse(StartDate, out startDate) || !DateTime.TryParse(EndDate, out endDate))
+                    {
+                        return;
+                    }
                     // Re-queries only when the grid already has rows. With an empty grid the jump
-                    // changes the page numbers but loads nothing. Convert.ToDateTime above throws
-                    // if the date text was emptied by an invalid entry.
+                    // changes the page numbers but loads nothing.
                     if (AlarmsConfirmLogs.Count > 0)
                     {
                         AlarmsConfirmLogs = await selectLogQuery_Postgre.GetAlarmConfirmLogListAsync(CurrentPage, mListPageRow, recvSearchMacAndName, startDate, endDate, dateNow, 1, type, sortQuery, SelectedSiteSearch, SelectedBuildingSearch, SelectedFloorSearch);
@@ -894,8 +897,12 @@ namespace BraveTor.ViewModels.Pages
         private async void ColumnHeader_Click(string parameter)
         {
             int intParam = Convert.ToInt32(parameter);
-            DateTime startDate = Convert.ToDateTime(StartDate);
-            DateTime endDate = Convert.ToDateTime(EndDate);
+            DateTime startDate;
+            DateTime endDate;
+            if (!DateTime.TryParse(StartDate, out startDate) || !DateTime.TryParse(EndDate, out endDate))
+            {
+                return;
+            }
             switch (intParam)
             {
                 case 1:
@@ -1246,18 +1253,14 @@ namespace BraveTor.ViewModels.Pages
         }
 
         /// <summary>
-        /// Guards the page-list load so only one runs at a time. Wait(0) never blocks: if a load is
-        /// already in flight, this call returns at once and the request is dropped, not queued. A
-        /// rapid second click on a page button is therefore lost, and the grid shows the page of
-        /// the first load. The semaphore is static, so the gate is shared by every instance of this
-        /// view model.
+        /// Guards the page-list load so only one runs at a time. A call made while a load is in
+        /// flight waits for it and then runs, so a rapid second click on a page button loads the
+        /// page it selected. The semaphore is static, so the gate is shared by every instance of
+        /// this view model.
         /// </summary>
         private async Task LoadAlarmConfirmLogDataAsync()
         {
-            if (!_semaphore.Wait(0))
-            {
-                return;
-            }
+            await _semaphore.WaitAsync();
 
             try
             {
@@ -1808,8 +1811,8 @@ namespace BraveTor.ViewModels.Pages
         }
 
         /// <summary>
-        /// Fields are joined with commas and are not quoted. A value that contains a comma, a quote
-        /// or a line break changes the column layout of that row.
+        /// Fields are joined with commas. A value that contains a comma, a quote or a line break is
+        /// wrapped in quotes, with inner quotes doubled.
         /// </summary>
         private async Task<bool> SaveToCsvAsync(ObservableCollection<AlarmJoinDataObject> logData, string filePath, LogSaveLoadingWindowViewModel logSaveLoadingWindowViewModel)
         {
@@ -1853,7 +1856,7 @@ namespace BraveTor.ViewModels.Pages
                         _CodeType += "차동 ";
                     }
 
-                    csvBuilder.AppendLine($"{i + 1},{data.mac.ToString()},{data.device_name},{data.site_name},{data.building_name},{data.floor_name},{data.start_date},{data.confirm_date},{_CodeType},{data.user_name},{data.Confirm_name},{data.message}");
+                    csvBuilder.AppendLine($"{i + 1},{CsvText.Field(data.mac.ToString())},{CsvText.Field(data.device_name)},{CsvText.Field(data.site_name)},{CsvText.Field(data.building_name)},{CsvText.Field(data.floor_name)},{CsvText.Field(data.start_date)},{CsvText.Field(data.confirm_date)},{CsvText.Field(_CodeType)},{CsvText.Field(data.user_name)},{CsvText.Field(data.Confirm_name)},{CsvText.Field(data.message)}");
                     int percent = (int)(((i + 1) * 100.0) / logData.Count);
                     System.Windows.Application.Current.Dispatcher.Invoke(() => logSaveLoadingWindowViewModel.ProgressValue = percent);
                 }
