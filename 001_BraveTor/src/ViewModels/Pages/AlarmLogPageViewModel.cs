@@ -22,7 +22,7 @@ public class AlarmLogPageViewModel : NotifyPropertyChanged
 {
     /// <summary>
     /// Static, so every instance of this page shares one gate: while any instance is loading, a
-    /// load request from another instance is skipped.
+    /// load request from another instance waits for it.
     /// </summary>
     private static readonly SemaphoreSlim _semaphore = new SemaphoreSlim(1, 1);
     private long _Total = 0;
@@ -391,12 +391,11 @@ public class AlarmLogPageViewModel : NotifyPropertyChanged
                     CurrentPage = 1;
                 }
 
-                DateTime start = Convert.ToDateTime(StartDate);
-                DateTime end = Convert.ToDateTime(EndDate);
+                bool datesValid = DateTime.TryParse(StartDate, out DateTime start) & DateTime.TryParse(EndDate, out DateTime end);
 
                 // Only queries again when there are rows on screen, so a direct page jump does
                 // nothing to the list before the first search has filled it.
-                if (AlarmLogs.Count > 0)
+                if (AlarmLogs.Count > 0 && datesValid)
                 {
                     AlarmLogs = await selectLogQuery_Postgre.GetAlarmLogDataAsync(CurrentPage, mListPageRow, recvSearchMacAndName, start, end, dateNow, 1, type, sortQuery, SelectedSiteSearch, SelectedBuildingSearch, SelectedFloorSearch);
                 }
@@ -485,8 +484,7 @@ public class AlarmLogPageViewModel : NotifyPropertyChanged
         int tag = Convert.ToInt32(param);
 
         OrderByflagIndex = tag;
-        DateTime start = Convert.ToDateTime(StartDate);
-        DateTime end = Convert.ToDateTime(EndDate);
+        bool datesValid = DateTime.TryParse(StartDate, out DateTime start) & DateTime.TryParse(EndDate, out DateTime end);
 
         switch (tag) {
             case 1:
@@ -572,7 +570,7 @@ public class AlarmLogPageViewModel : NotifyPropertyChanged
 
         // The new order is applied at once only when rows are shown; otherwise it waits for the
         // next load. The current page number is kept.
-        if (AlarmLogs.Count > 0) {
+        if (AlarmLogs.Count > 0 && datesValid) {
             AlarmLogs = await selectLogQuery_Postgre.GetAlarmLogDataAsync(CurrentPage, mListPageRow, recvSearchMacAndName, start, end, dateNow, 1, type, sortQuery, SelectedSiteSearch, SelectedBuildingSearch, SelectedFloorSearch);
         }
     }
@@ -732,12 +730,8 @@ public class AlarmLogPageViewModel : NotifyPropertyChanged
 
     private async Task LoadAlarmLogDataAsync()
     {
-        // Wait(0) does not queue: if a load is already running, this call returns at once and its
-        // request is dropped rather than run after the current one.
-        if (!_semaphore.Wait(0))
-        {
-            return;
-        }
+        // If a load is already running, this call waits and then runs after the current one.
+        await _semaphore.WaitAsync();
 
         try
         {
@@ -791,8 +785,6 @@ public class AlarmLogPageViewModel : NotifyPropertyChanged
         }
         finally
         {
-            // Release only runs for calls that got past Wait(0); an early return before the try
-            // leaves the count untouched, so the semaphore stays at one holder at most.
             _semaphore.Release();
         }
     }
@@ -1173,9 +1165,7 @@ public class AlarmLogPageViewModel : NotifyPropertyChanged
                 if (string.IsNullOrWhiteSpace(log.device_name)) {
                     log.device_name = "삭제된 감지기";
                 }
-                // Fields are joined with no quoting, so a comma or a line break inside a device
-                // name or code moves the columns in that row.
-                csvContent.AppendLine($"{i + 1},{log.mac},{log.device_name},{log.insert_date.Substring(0, 19)},{log.flame},{log.smoke},{log.temper},{log.str_code}");
+                csvContent.AppendLine($"{i + 1},{log.mac},{CsvText.Field(log.device_name)},{log.insert_date.Substring(0, 19)},{log.flame},{log.smoke},{log.temper},{CsvText.Field(log.str_code)}");
                 int percent = (int)((i + 1) * 100.0 / logData.Count);
                 Application.Current.Dispatcher.Invoke(() => {
                     logSaveLoadingWindowViewModel.ProgressValue = percent;
