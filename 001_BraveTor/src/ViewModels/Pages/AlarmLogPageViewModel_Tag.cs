@@ -415,14 +415,14 @@ namespace BraveTor.ViewModels.Pages
                         CurrentPage = 1;
                     }
 
-                    DateTime searchStartDate = Convert.ToDateTime(StartDate);
-                    DateTime searchEndDate = Convert.ToDateTime(EndDate);
+                    DateTime.TryParse(recvStartTime, out DateTime searchStartDate);
+                    DateTime.TryParse(recvEndTime, out DateTime searchEndDate);
 
                     // The page is fetched only when the list already holds rows, so a jump before
                     // any search result only moves the buttons.
                     if (Alarms.Count > 0 )
                     {
-                        Alarms = await selectLogQuery_Postgre.GetTagAlarmLogDataListAsync(CurrentPage, mListPageRow, AlarmSearch, searchStartDate, searchEndDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
+                        Alarms = await selectLogQuery_Postgre.GetTagAlarmLogDataListAsync(CurrentPage, mListPageRow, recvSearchMac, searchStartDate, searchEndDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
                     }
 
                     // Group number, 1-based, with five pages per group. Page 10 gives 10 / 5 = 2,
@@ -474,8 +474,8 @@ namespace BraveTor.ViewModels.Pages
                 return;
             }
 
-            // Remembers the criteria of the last successful search. The exports use these copies,
-            // not the fields currently bound to the UI.
+            // Remembers the criteria of the last successful search. Paging, sorting and the exports
+            // use these copies, not the fields currently bound to the UI.
             recvStartTime = StartDate;
             recvEndTime = EndDate;
             recvSearchMac = AlarmSearch;
@@ -505,8 +505,8 @@ namespace BraveTor.ViewModels.Pages
         private async void ColumnHeader_Click(string param)
         {
             int paramValue = Convert.ToInt32(param);
-            DateTime startDate_temp = Convert.ToDateTime(StartDate);
-            DateTime endDate_temp = Convert.ToDateTime(EndDate);
+            DateTime.TryParse(recvStartTime, out DateTime startDate_temp);
+            DateTime.TryParse(recvEndTime, out DateTime endDate_temp);
 
             switch (paramValue)
             {
@@ -610,12 +610,11 @@ namespace BraveTor.ViewModels.Pages
                     break;
             }
 
-            // Re-sorting refetches the current page only when rows are shown. StartDate and
-            // EndDate are parsed at the top of this method, so an invalid date throws there,
-            // before any sort flag changes.
+            // Re-sorting refetches the current page only when rows are shown, using the criteria
+            // of the last successful search parsed at the top of this method.
             if (Alarms.Count > 0)
             {
-                Alarms = await selectLogQuery_Postgre.GetTagAlarmLogDataListAsync(CurrentPage, mListPageRow, AlarmSearch, startDate_temp, endDate_temp, dateNow, 1, sortQuery, _mainWindowViewModel.user);
+                Alarms = await selectLogQuery_Postgre.GetTagAlarmLogDataListAsync(CurrentPage, mListPageRow, recvSearchMac, startDate_temp, endDate_temp, dateNow, 1, sortQuery, _mainWindowViewModel.user);
             }
         }
         #endregion
@@ -780,15 +779,12 @@ namespace BraveTor.ViewModels.Pages
         #region ALARM LOG QUERY FUNCTION
         /// <summary>
         /// Runs one load at a time: a call that arrives while another load holds the shared
-        /// semaphore returns at once, without waiting and without queuing. The semaphore is static,
-        /// so every instance of this view model shares this gate.
+        /// semaphore waits its turn, so the last requested page is the one shown. The semaphore is
+        /// static, so every instance of this view model shares this gate.
         /// </summary>
         private async Task LoadAlarmLogDataAsync()
         {
-            if (!_semaphore.Wait(0))
-            {
-                return;
-            }
+            await _semaphore.WaitAsync();
 
             try
             {
@@ -799,8 +795,8 @@ namespace BraveTor.ViewModels.Pages
                 _cancellationTokenSource = new CancellationTokenSource();
                 var token = _cancellationTokenSource.Token;
 
-                DateTime searchStartDate = Convert.ToDateTime(StartDate);
-                DateTime searchEndDate = Convert.ToDateTime(EndDate);
+                DateTime searchStartDate = Convert.ToDateTime(recvStartTime);
+                DateTime searchEndDate = Convert.ToDateTime(recvEndTime);
 
                 // Count, last page and button visibility are recomputed only when mTotalRefresh is
                 // true. It is set true only by ListPaginationReset, and PageMove_Click and
@@ -808,7 +804,7 @@ namespace BraveTor.ViewModels.Pages
                 if (mTotalRefresh)
                 {
                     // 로그 lastpage 연산을 위한 쿼리
-                    Total = await selectLogQuery_Postgre.GetTagAlarmLogCountDataListAsync(CurrentPage, mListPageRow, AlarmSearch, searchStartDate, searchEndDate, dateNow, _mainWindowViewModel.user);
+                    Total = await selectLogQuery_Postgre.GetTagAlarmLogCountDataListAsync(CurrentPage, mListPageRow, recvSearchMac, searchStartDate, searchEndDate, dateNow, _mainWindowViewModel.user);
 
                     if (Total < 1)
                     {
@@ -836,7 +832,7 @@ namespace BraveTor.ViewModels.Pages
 
                 // The argument 1 here matches paged calls elsewhere, while the exports pass 0 to
                 // fetch the whole result.
-                Alarms = await selectLogQuery_Postgre.GetTagAlarmLogDataListAsync(CurrentPage, mListPageRow, AlarmSearch, searchStartDate, searchEndDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
+                Alarms = await selectLogQuery_Postgre.GetTagAlarmLogDataListAsync(CurrentPage, mListPageRow, recvSearchMac, searchStartDate, searchEndDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
                 if (token.IsCancellationRequested) return;
             }
             catch (TaskCanceledException)
@@ -1266,7 +1262,8 @@ namespace BraveTor.ViewModels.Pages
 
         /// <summary>
         /// Builds the whole file in memory, then writes it in one call, so a cancel leaves no
-        /// partial file. Values are joined with plain commas and are not quoted or escaped.
+        /// partial file. Values are joined with commas, and a value holding a comma, quote or line
+        /// break is quoted.
         /// </summary>
         private async Task<bool> SaveToCsvAsync(ObservableCollection<TagAlarmLogDataObject> logData, string filePath, LogSaveLoadingWindowViewModel logSaveLoadingWindowViewModel)
         {
@@ -1283,7 +1280,7 @@ namespace BraveTor.ViewModels.Pages
                     }
 
                     var log = logData[i];
-                    stringBuilder.AppendLine($"{i + 1},{log.worker_name},{log.worker_type},{log.mac},{log.start_date},{log.confirm_date},{log.confirm_user},{log.confirm_cause}");
+                    stringBuilder.AppendLine($"{i + 1},{CsvText.Field(log.worker_name)},{CsvText.Field(log.worker_type)},{log.mac},{CsvText.Field(log.start_date)},{CsvText.Field(log.confirm_date)},{CsvText.Field(log.confirm_user)},{CsvText.Field(log.confirm_cause)}");
 
                     var percent = (int)((i + 1) * 100d / logData.Count);
 
