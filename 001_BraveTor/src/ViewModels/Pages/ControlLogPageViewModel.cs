@@ -416,10 +416,9 @@ namespace BraveTor.ViewModels.Pages
                     else if (CurrentPage <= 0)
                         CurrentPage = 1;
 
-                    DateTime start = Convert.ToDateTime(StartDate);
-                    DateTime end = Convert.ToDateTime(EndDate);
+                    bool validDates = DateTime.TryParse(StartDate, out DateTime start) & DateTime.TryParse(EndDate, out DateTime end);
 
-                    if (ControlLogs.Count > 0)
+                    if (ControlLogs.Count > 0 && validDates)
                         ControlLogs = await selectLogQuery_Postgre.GetControlLogDataAsync(CurrentPage, mListPageRow, recvSearchMacAndName, start, end, dateNow, 1, sortQuery, SelectedSiteSearch, SelectedBuildingSearch, SelectedFloorSearch);
                     // This is the 1-based block of five pages. Page 10 gives block 2, and page 11
                     // gives 11 / 5 + 1 = 3.
@@ -512,8 +511,7 @@ namespace BraveTor.ViewModels.Pages
         private async void ColumnHeader_Click(string param)
         {
             int nParam = Convert.ToInt32(param);
-            DateTime start = Convert.ToDateTime(StartDate);
-            DateTime end = Convert.ToDateTime(EndDate);
+            bool validDates = DateTime.TryParse(StartDate, out DateTime start) & DateTime.TryParse(EndDate, out DateTime end);
             switch (nParam)
             {
                 case 1: //Mac
@@ -611,8 +609,8 @@ namespace BraveTor.ViewModels.Pages
                     break;
             }
             // The current page is re-read with the new order, and Total is not recounted. Nothing
-            // is fetched while the list is empty.
-            if (ControlLogs.Count > 0)
+            // is fetched while the list is empty or a date does not parse.
+            if (ControlLogs.Count > 0 && validDates)
                 ControlLogs = await selectLogQuery_Postgre.GetControlLogDataAsync(CurrentPage, mListPageRow, recvSearchMacAndName, start, end, dateNow, 1, sortQuery, SelectedSiteSearch, SelectedBuildingSearch, SelectedFloorSearch);
         }
 
@@ -818,12 +816,9 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async Task LoadScheduleLogDataAsync()
         {
-            // Wait(0) returns false at once if a load is already running. A rapid second click is
-            // then ignored, not deferred.
-            if (!_semaphore.Wait(0)) // 세마포어가 이미 잠겨있는 경우
-            {
-                return; // 작업을 취소하고 리턴
-            }
+            // If a load is already running, this call waits for it, so a rapid second click is
+            // deferred, not ignored.
+            await _semaphore.WaitAsync();
 
             try
             {
@@ -876,7 +871,7 @@ namespace BraveTor.ViewModels.Pages
             finally
             {
                 // Released on every path, including the early returns and the caught exceptions.
-                // Without this, every later load would be refused by Wait(0).
+                // Without this, every later load would wait forever.
                 _semaphore.Release(); // 항상 세마포어 해제
             }
         }
@@ -1372,9 +1367,9 @@ namespace BraveTor.ViewModels.Pages
                     if (string.IsNullOrWhiteSpace(log.device_name))
                         log.device_name = "삭제된 감지기";
 
-                    // Fields are joined with commas as they are. The column order must match the
-                    // header line above.
-                    csvContent.AppendLine($"{i + 1},{log.mac},{log.device_name},{log.control_status},{log.request_date.Substring(0, 19)},{log.req_sensor_use},{log.req_SenUseSmokeBitFlag},{log.req_SenUseTemperatureBitFlag},{log.req_SenUseFlameBitFlag},{log.req_SenUseTemperatureOutOfRangeBitFlag},{log.req_SenUseBuzzerBitFlag},{log.req_flame_value},{log.req_flame_keep_time_value},{log.req_smoke_value},{log.req_temper_value},{log.req_diff_temper_value},{(log.response_date == "" ? "" : log.response_date.Substring(0, 19))},{(log.response_date == "" ? "" : log.res_sensor_use.ToString())},{(log.response_date == "" ? "" : log.res_SenUseSmokeBitFlag.ToString())},{(log.response_date == "" ? "" : log.res_SenUseTemperatureBitFlag.ToString())},{(log.response_date == "" ? "" : log.res_SenUseFlameBitFlag.ToString())},{(log.response_date == "" ? "" : log.res_SenUseTemperatureOutOfRangeBitFlag.ToString())},{(log.response_date == "" ? "" : log.res_SenUseBuzzerBitFlag.ToString())},{(log.response_date == "" ? "" : (object)log.res_flame_value)},{(log.response_date == "" ? "" : (object)log.res_flame_keep_time_value)},{(log.response_date == "" ? "" : (object)log.res_smoke_value)},{(log.response_date == "" ? "" : (object)log.res_temper_value)},{(log.response_date == "" ? "" : (object)log.res_diff_temper_value)},{log.login_id},{log.cause}");
+                    // Fields are joined with commas, text fields quoted where needed. The column
+                    // order must match the header line above.
+                    csvContent.AppendLine($"{i + 1},{log.mac},{CsvText.Field(log.device_name)},{log.control_status},{log.request_date.Substring(0, 19)},{log.req_sensor_use},{log.req_SenUseSmokeBitFlag},{log.req_SenUseTemperatureBitFlag},{log.req_SenUseFlameBitFlag},{log.req_SenUseTemperatureOutOfRangeBitFlag},{log.req_SenUseBuzzerBitFlag},{log.req_flame_value},{log.req_flame_keep_time_value},{log.req_smoke_value},{log.req_temper_value},{log.req_diff_temper_value},{(log.response_date == "" ? "" : log.response_date.Substring(0, 19))},{(log.response_date == "" ? "" : log.res_sensor_use.ToString())},{(log.response_date == "" ? "" : log.res_SenUseSmokeBitFlag.ToString())},{(log.response_date == "" ? "" : log.res_SenUseTemperatureBitFlag.ToString())},{(log.response_date == "" ? "" : log.res_SenUseFlameBitFlag.ToString())},{(log.response_date == "" ? "" : log.res_SenUseTemperatureOutOfRangeBitFlag.ToString())},{(log.response_date == "" ? "" : log.res_SenUseBuzzerBitFlag.ToString())},{(log.response_date == "" ? "" : (object)log.res_flame_value)},{(log.response_date == "" ? "" : (object)log.res_flame_keep_time_value)},{(log.response_date == "" ? "" : (object)log.res_smoke_value)},{(log.response_date == "" ? "" : (object)log.res_temper_value)},{(log.response_date == "" ? "" : (object)log.res_diff_temper_value)},{CsvText.Field(log.login_id)},{CsvText.Field(log.cause)}");
 
                     //  진행률 업데이트
                     int percent = (int)((i + 1) * 100.0 / logData.Count);
