@@ -592,6 +592,9 @@ namespace BraveTor.ViewModels.Pages
         private List<TagGatewayDataObject> _tagGateway = new List<TagGatewayDataObject>();
         private List<SOLDERAAdditionDeviceDataObject> _addition = new List<SOLDERAAdditionDeviceDataObject>();
         private List<SOLDERAGatewayDataObject> _additionGateway = new List<SOLDERAGatewayDataObject>();
+        // Raised at the start of every fetch. A fetch that resumes after a newer one has started
+        // leaves the counts to the newer fetch.
+        private int _fetchVersion;
 
         private ObservableCollection<SiteDataObject> _siteCategories;
         public ObservableCollection<SiteDataObject> SiteCategories
@@ -952,6 +955,7 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async System.Threading.Tasks.Task GetData_SolutionALL()
         {
+            int version = ++_fetchVersion;
             // fire list clear
             _fireSensor.Clear();
             _fireGateway.Clear();
@@ -993,6 +997,7 @@ namespace BraveTor.ViewModels.Pages
             }
 
 
+            if (version != _fetchVersion) return;
             CodeSetData_SOLUTIONALL();
         }
         /// <summary>
@@ -1060,6 +1065,7 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async System.Threading.Tasks.Task GetData_MultiFire()
         {
+            int version = ++_fetchVersion;
             // fire list clear
             _multiFireSensor.Clear();
             _multiFireGateway.Clear();
@@ -1084,6 +1090,7 @@ namespace BraveTor.ViewModels.Pages
             }
 
 
+            if (version != _fetchVersion) return;
             CodeSetData_MultiFire();
         }
         private void CodeSetData_MultiFire()
@@ -1134,6 +1141,7 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async System.Threading.Tasks.Task GetData_HybridFire()
         {
+            int version = ++_fetchVersion;
             // fire list clear
             _hybridFireSensor.Clear();
             _hybridFireGateway.Clear();
@@ -1158,6 +1166,7 @@ namespace BraveTor.ViewModels.Pages
             }
 
 
+            if (version != _fetchVersion) return;
             CodeSetData_HybridFire();
         }
         private void CodeSetData_HybridFire()
@@ -1209,6 +1218,7 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async System.Threading.Tasks.Task GetData_Tag()
         {
+            int version = ++_fetchVersion;
             // fire list clear
             _tag.Clear();
             _tagGateway.Clear();
@@ -1217,6 +1227,7 @@ namespace BraveTor.ViewModels.Pages
             _tagGateway = await selectQuery_Postgre.GetTagGateway();
 
 
+            if (version != _fetchVersion) return;
             CodeSetData_Tag();
         }
         /// <summary>
@@ -1272,6 +1283,7 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async System.Threading.Tasks.Task GetData_Addition()
         {
+            int version = ++_fetchVersion;
             // fire list clear
             _addition.Clear();
             _additionGateway.Clear();
@@ -1297,6 +1309,7 @@ namespace BraveTor.ViewModels.Pages
 
 
 
+            if (version != _fetchVersion) return;
             CodeSetData_Addition();
         }
         private void CodeSetData_Addition()
