@@ -1087,8 +1087,8 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
         /// </summary>
         private async void CmdChartChanged()
         {
-            // Blank dates are rejected before DateTime.Parse, which would throw on them. Text that
-            // is not blank but also not a date still reaches Parse and throws.
+            // Blank dates are rejected first. Text that is not blank but also not a date is
+            // rejected by TryParse with the same message.
             if (string.IsNullOrWhiteSpace(StartDate) || string.IsNullOrWhiteSpace(EndDate))
             {
                 MessageBoxWindow msgbox1 = new MessageBoxWindow("에러", "올바르지 않은 형식의 날짜입니다.", "");
@@ -1096,8 +1096,12 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
                 return;
             }
 
-            DateTime sdate = DateTime.Parse(StartDate);
-            DateTime edate = DateTime.Parse(EndDate);
+            if (!DateTime.TryParse(StartDate, out DateTime sdate) || !DateTime.TryParse(EndDate, out DateTime edate))
+            {
+                MessageBoxWindow msgbox2 = new MessageBoxWindow("에러", "올바르지 않은 형식의 날짜입니다.", "");
+                msgbox2.ShowDialog();
+                return;
+            }
 
             // When the start is after the end, the range is reset to today and loading carries on.
             if (sdate > edate)
@@ -1178,7 +1182,7 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
             // >
             if (num == 3)
             {
-                if (CurrentPage == LastPage) { return; }
+                if (CurrentPage >= LastPage) { return; }
                 else
                 {
                     if (IsCheckPageBtn1) { IsCheckPageBtn2 = true; CurrentPage += 1; }
@@ -1204,7 +1208,7 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
             // >>>
             if (num == 4)
             {
-                if (CurrentPage == LastPage) { return; }
+                if (CurrentPage >= LastPage) { return; }
                 else
                 {
                     CurrentPage = LastPage;
