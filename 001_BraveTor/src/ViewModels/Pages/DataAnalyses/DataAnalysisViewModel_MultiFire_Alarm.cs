@@ -485,6 +485,7 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
         private int currentSortedIndex_Chart = 5; // Orders by alarm count initially
         private bool isAscending_Table;
         private bool isAscending_Chart;
+        private int _alarmQueryVersion;
 
         private DataAnalysis_MultiFire_Alarm _dataAnalysis_MultiFire_Alarm;
         private MainWindowViewModel _mainWindowViewModel;
@@ -1078,12 +1079,16 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
         private async Task GetAlarmCountInfo()
         {
             List<AlarmJoinDataObject> alarmJoinDataList = new List<AlarmJoinDataObject>();
+            int queryVersion = ++_alarmQueryVersion;
             // The selections are passed with null-forgiving operators even when no site, building
             // or floor is chosen. What a null selection means is left to the query.
             alarmJoinDataList = await selectQuery_Postgre.GetAlarmCountInfo(1, SelectedSiteSearch!, SelectedBuildingSearch!, SelectedFloorSearch!, _mainWindowViewModel.user!, StartDate!, EndDate!);
-            // Setting the results immediately after the await means the last query to finish
-            // decides what is shown. Selection changes can start several queries one after
-            // another.
+            // Only the most recently started query sets the results; older ones are dropped.
+            // Selection changes can start several queries one after another.
+            if (queryVersion != _alarmQueryVersion)
+            {
+                return;
+            }
             SetAlarmCountInfo(alarmJoinDataList);
         }
         #endregion
