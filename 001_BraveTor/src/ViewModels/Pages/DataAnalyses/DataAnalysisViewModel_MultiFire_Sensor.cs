@@ -1032,10 +1032,12 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
                 return;
             }
 
-            // DateTime.Parse throws on text that is not blank but cannot be parsed. Only blank
-            // values are caught above.
-            DateTime _startDate = DateTime.Parse(StartDate);
-            DateTime _endDate = DateTime.Parse(EndDate);
+            // Text that is not blank but cannot be parsed shows the same error and stops here.
+            if (!DateTime.TryParse(StartDate, out DateTime _startDate) || !DateTime.TryParse(EndDate, out DateTime _endDate))
+            {
+                new MessageBoxWindow("에러", "올바르지 않은 형식의 날짜입니다.").ShowDialog();
+                return;
+            }
 
             // A reversed range is reset to today. The query below still runs with today's range.
             if (_startDate > _endDate)
@@ -1112,7 +1114,7 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
             }
             else if (_command == 3) // next button clicked
             {
-                if (CurrentPage == LastPage) { return; }
+                if (CurrentPage >= LastPage) { return; }
                 if (IsCheckPageBtn1 == true)
                 {
                     IsCheckPageBtn2 = true;
@@ -1150,7 +1152,7 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
             }
             else if (_command == 4) //last button clicked
             {
-                if (CurrentPage == LastPage) { return; }
+                if (CurrentPage >= LastPage) { return; }
                 CurrentPage = LastPage;
                 // Group index of the last page, rounding up. Example: LastPage 12 gives group 3,
                 // and LastPage 10 gives group 2.
