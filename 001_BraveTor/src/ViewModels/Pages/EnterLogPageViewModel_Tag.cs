@@ -417,14 +417,16 @@ namespace BraveTor.ViewModels.Pages
                         CurrentPage = 1;
                     }
 
-                    DateTime startDate = Convert.ToDateTime(StartDate);
-                    DateTime endDate = Convert.ToDateTime(EndDate);
+                    if (!DateTime.TryParse(recvStartTime, out DateTime startDate) || !DateTime.TryParse(recvEndTime, out DateTime endDate))
+                    {
+                        return;
+                    }
 
                     // The list is queried only when rows are already shown. With an empty result,
                     // the page number and buttons still change but no rows are loaded.
                     if (Enters.Count > 0)
                     {
-                        Enters = await selectLogQuery_Postgre.GetTagEnterLogDataListAsync(CurrentPage, mListPageRow, MacSearch, startDate, endDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
+                        Enters = await selectLogQuery_Postgre.GetTagEnterLogDataListAsync(CurrentPage, mListPageRow, recvSearchMac, startDate, endDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
                     }
 
                     // This is the 1-based group of five that holds CurrentPage. Pages 1 to 5 give
@@ -481,8 +483,8 @@ namespace BraveTor.ViewModels.Pages
                 return;
             }
 
-            // These snapshot the filters of the last accepted search. The exports use these
-            // values, not whatever is typed in the fields later.
+            // These snapshot the filters of the last accepted search. Paging, sorting and the
+            // exports use these values, not whatever is typed in the fields later.
             recvStartTime = StartDate;
             recvEndTime = EndDate;
             recvSearchMac = MacSearch;
@@ -506,10 +508,11 @@ namespace BraveTor.ViewModels.Pages
         private async void ColumnHeader_Click(string param)
         {
             int paramNum = Convert.ToInt32(param);
-            // This parses the date text as it is now in the fields, which can differ from the last
-            // search if the fields were edited since.
-            DateTime startDate = Convert.ToDateTime(StartDate);
-            DateTime endDate = Convert.ToDateTime(EndDate);
+            // This uses the dates of the last accepted search, not the text now in the fields.
+            if (!DateTime.TryParse(recvStartTime, out DateTime startDate) || !DateTime.TryParse(recvEndTime, out DateTime endDate))
+            {
+                return;
+            }
             
 
             switch (paramNum)
@@ -599,7 +602,7 @@ namespace BraveTor.ViewModels.Pages
             // fetched again.
             if (Enters.Count > 0)
             {
-                Enters = await selectLogQuery_Postgre.GetTagEnterLogDataListAsync(CurrentPage, mListPageRow, MacSearch, startDate, endDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
+                Enters = await selectLogQuery_Postgre.GetTagEnterLogDataListAsync(CurrentPage, mListPageRow, recvSearchMac, startDate, endDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
             }
         }
 
@@ -810,12 +813,8 @@ namespace BraveTor.ViewModels.Pages
         private async Task LoadEnterLogDataAsync()
         {
             // The semaphore is static, so every instance of this page shares it. A load requested
-            // while another is still running is dropped, not queued: Wait(0) returns false at once
-            // and this call does nothing.
-            if (!_semaphore.Wait(0))  // 0ms 대기 (이미 실행 중이면 즉시 실패)
-            {
-                return; // 이미 실행 중이면 수행 종료
-            }
+            // while another is still running waits for it, so the last requested page is shown.
+            await _semaphore.WaitAsync();
 
             try
             {
@@ -826,13 +825,13 @@ namespace BraveTor.ViewModels.Pages
                 _cancellationTokenSource = new CancellationTokenSource();
                 CancellationToken token = _cancellationTokenSource.Token;
 
-                DateTime startDate = Convert.ToDateTime(StartDate);
-                DateTime endDate = Convert.ToDateTime(EndDate);
+                DateTime startDate = Convert.ToDateTime(recvStartTime);
+                DateTime endDate = Convert.ToDateTime(recvEndTime);
 
                 //토탈 갯수 업데이트(페이지번호 변환 시에는 하지 않음)
                 if (mTotalRefresh)
                 {
-                    Total = await selectLogQuery_Postgre.GetTagEnterLogCountDataListAsync(CurrentPage, mListPageRow, MacSearch, startDate, endDate, dateNow, _mainWindowViewModel.user);
+                    Total = await selectLogQuery_Postgre.GetTagEnterLogCountDataListAsync(CurrentPage, mListPageRow, recvSearchMac, startDate, endDate, dateNow, _mainWindowViewModel.user);
 
                     if (Total < 1)
                     {
@@ -857,7 +856,7 @@ namespace BraveTor.ViewModels.Pages
                 }
 
                 // 데이터 로딩
-                Enters = await selectLogQuery_Postgre.GetTagEnterLogDataListAsync(CurrentPage, mListPageRow, MacSearch, startDate, endDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
+                Enters = await selectLogQuery_Postgre.GetTagEnterLogDataListAsync(CurrentPage, mListPageRow, recvSearchMac, startDate, endDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
 
                 // 취소 체크
                 if (token.IsCancellationRequested)
@@ -1327,9 +1326,8 @@ namespace BraveTor.ViewModels.Pages
                     }
 
                     var log = logData[i];
-                    // Values are joined with commas as they are, without quoting, so each value
-                    // must not itself contain a comma or a line break.
-                    csvBuilder.AppendLine($"{i + 1},{log.id},{log.mapping_user_name},{log.mapping_user_dept},{log.mac},{log.location_area_name},{log.insert_date.ToString("yyyy-MM-dd HH:mm:ss")},{log.gwmac},{log.lf_id},{log.location_mac}");
+                    // Text values are quoted when they hold a comma, a quote or a line break.
+                    csvBuilder.AppendLine($"{i + 1},{log.id},{CsvText.Field(log.mapping_user_name)},{CsvText.Field(log.mapping_user_dept)},{log.mac},{CsvText.Field(log.location_area_name)},{log.insert_date.ToString("yyyy-MM-dd HH:mm:ss")},{log.gwmac},{log.lf_id},{CsvText.Field(log.location_mac)}");
 
                     // 진행률 업데이트
                     int percent = (int)((i + 1) * 100.0 / logData.Count);
