@@ -491,6 +491,12 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async void ColumnHeader_Click(string param)
         {
+            if (!DateTime.TryParse(searchStartTime, out _) || !DateTime.TryParse(searchEndTime, out _))
+            {
+                var dialog = new MessageBoxWindow("에러", "시작날짜 또는 종료날짜를 확인해주세요.");
+                dialog.ShowDialog();
+                return;
+            }
             int i = Convert.ToInt32(param);
             OrderByflagIndex = i;
             switch (i)
@@ -855,15 +861,12 @@ namespace BraveTor.ViewModels.Pages
         /// <summary>
         /// Loads one page of drill records and, when mTotalRefresh is set, recounts the total first
         /// and rebuilds the page count and button visibility. A call made while another load is
-        /// still running is dropped rather than queued, so the list shows whatever the running load
-        /// brings back.
+        /// still running waits for it and then runs, so the list ends on the last request.
         /// </summary>
         private async Task LoadMessageLogDataAsync()
         {
-            // Wait(0) never blocks; it either takes the single slot or returns false at once. The
-            // semaphore is static, so it is shared by every instance of this view model.
-            if (!_semaphore.Wait(0))
-                return;  // 이미 실행 중이면 바로 종료
+            // The semaphore is static, so it is shared by every instance of this view model.
+            await _semaphore.WaitAsync();
 
             try
             {
@@ -1291,9 +1294,9 @@ namespace BraveTor.ViewModels.Pages
                         return false;
 
                     var log = logData[i];
-                    // Values are written without quoting, in the same column order as the header
-                    // line.
-                    csvContent.AppendLine($"{i + 1},{log.TrainingName},{log.StartDate},{log.StartTime},{log.EndTime},{log.Duration},{log.InsertUser},{log.Safety},{log.NotSafety},{log.SafetyPercent.ToString() + "%"},{log.Note}");
+                    // Values containing a comma, quote or line break are quoted, in the same
+                    // column order as the header line.
+                    csvContent.AppendLine($"{i + 1},{CsvText.Field(log.TrainingName)},{CsvText.Field(log.StartDate)},{CsvText.Field(log.StartTime)},{CsvText.Field(log.EndTime)},{CsvText.Field(log.Duration)},{CsvText.Field(log.InsertUser)},{log.Safety},{log.NotSafety},{log.SafetyPercent.ToString() + "%"},{CsvText.Field(log.Note)}");
 
                     // Update progress
                     int percent = (int)((i + 1) * 100.0 / logData.Count);
