@@ -303,6 +303,7 @@ namespace BraveTor.ViewModels.Pages
 
                 if (tempIndex > -1)
                 {
+                    Events_ALL[tempIndex].code = updateTag[i].code;
                     Events_ALL[tempIndex].site_id = updateTag[i].site_id;
                     Events_ALL[tempIndex].site_name = updateTag[i].site_name;
                     Events_ALL[tempIndex].building_id = updateTag[i].building_id;
@@ -329,6 +330,7 @@ namespace BraveTor.ViewModels.Pages
 
                 if (tempIndex > -1)
                 {
+                    Events_Tag[tempIndex].code = updateTag[i].code;
                     Events_Tag[tempIndex].site_id = updateTag[i].site_id;
                     Events_Tag[tempIndex].site_name = updateTag[i].site_name;
                     Events_Tag[tempIndex].building_id = updateTag[i].building_id;
