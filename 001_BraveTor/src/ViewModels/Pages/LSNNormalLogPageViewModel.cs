@@ -479,8 +479,7 @@ namespace BraveTor.ViewModels.Pages
                     // and the button layout.
                     if (CurrentPage > LastPage) CurrentPage = LastPage;
                     else if (CurrentPage <= 0) CurrentPage = 1;
-                    DateTime convertStartDate = Convert.ToDateTime(StartDate);
-                    DateTime convertEndDate = Convert.ToDateTime(EndDate);
+                    if (!DateTime.TryParse(StartDate, out DateTime convertStartDate) || !DateTime.TryParse(EndDate, out DateTime convertEndDate)) return;
                     // Only re-queries when a list is already showing, so an empty page stays
                     // empty.
                     if (NormalLogs.Count() > 0)
@@ -562,8 +561,7 @@ namespace BraveTor.ViewModels.Pages
         private async void ColumnHeader_Click(string param)
         {
             int order = Convert.ToInt32(param);
-            DateTime convertStartDate = Convert.ToDateTime(StartDate);
-            DateTime convertEndDate = Convert.ToDateTime(EndDate);
+            if (!DateTime.TryParse(StartDate, out DateTime convertStartDate) || !DateTime.TryParse(EndDate, out DateTime convertEndDate)) return;
             switch (order)
             {
                 case 1: // 목록 헤더 MAC 클릭
@@ -870,10 +868,10 @@ namespace BraveTor.ViewModels.Pages
 
         private async Task LoadNormalLogDataAsync()
         {
-            // Wait(0) does not queue. If a load is already running, this call returns at once and
-            // the request is dropped rather than run afterwards. The semaphore is static, so one
+            // WaitAsync queues. If a load is already running, this call waits and runs afterwards,
+            // so the latest request is applied last. The semaphore is static, so one
             // load at a time is allowed across every instance of this view model.
-            if (!_semaphore.Wait(0)) return;
+            await _semaphore.WaitAsync();
             try
             {
                 // Any earlier token is cancelled before a new one is made. A load that still holds
@@ -1328,9 +1326,9 @@ namespace BraveTor.ViewModels.Pages
                     }
                     LSNLogDataObject item = logData[i];
                     if (string.IsNullOrWhiteSpace(item.device_name)) item.device_name = "삭제된 감지기";
-                    // Values are written as they are, separated by commas, with the same
-                    // 19-character time cut and blank-name replacement as the Excel export.
-                    csvContent.AppendLine($"{i + 1},{item.mac},{item.device_name},{item.type},{item.recv_date.Substring(0, 19)},{item.smoke},{item.temper},{item.bat},{item.rssi},{item.str_status},{item.gwmac},{item.lsnl_model},{item.lsnl_24v_status},{item.lsnl_24v_value},{item.lsnl_sen_adc},{item.lsnl_sen_ran_h}/{item.lsnl_sen_ran_l},{item.lsnl_24v_adc},{item.lsnl_24v_ran_h}/{item.lsnl_24v_ran_l},{item.lsnl_range_over}");
+                    // Values are separated by commas, text values quoted where needed, with the
+                    // same 19-character time cut and blank-name replacement as the Excel export.
+                    csvContent.AppendLine($"{i + 1},{item.mac},{CsvText.Field(item.device_name)},{CsvText.Field(item.type)},{item.recv_date.Substring(0, 19)},{item.smoke},{item.temper},{item.bat},{item.rssi},{CsvText.Field(item.str_status)},{item.gwmac},{item.lsnl_model},{CsvText.Field(item.lsnl_24v_status)},{item.lsnl_24v_value},{item.lsnl_sen_adc},{item.lsnl_sen_ran_h}/{item.lsnl_sen_ran_l},{item.lsnl_24v_adc},{item.lsnl_24v_ran_h}/{item.lsnl_24v_ran_l},{item.lsnl_range_over}");
                     int percentage = (int)((i + 1) * 100d / logData.Count);
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
