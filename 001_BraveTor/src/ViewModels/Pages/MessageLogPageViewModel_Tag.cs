@@ -406,12 +406,13 @@ namespace BraveTor.ViewModels.Pages
                 }
 
                 // 시작-종료 날짜
-                DateTime start = Convert.ToDateTime(StartDate);
-                DateTime end = Convert.ToDateTime(EndDate);
+                DateTime start;
+                DateTime end;
+                if (!DateTime.TryParse(recvStartTime, out start) || !DateTime.TryParse(recvEndTime, out end)) return;
 
                 if (Messages.Count > 0)
                 {
-                    Messages = await selectLogQuery_Postgre.GetTagMessageLogDataListAsync(CurrentPage, mListPageRow, MessageSearch, start, end, dateNow, 1, sortQuery, _mainWindowViewModel.user);
+                    Messages = await selectLogQuery_Postgre.GetTagMessageLogDataListAsync(CurrentPage, mListPageRow, recvSearchMsg, start, end, dateNow, 1, sortQuery, _mainWindowViewModel.user);
                 }
 
                 // 버튼그룹 수 초기화
@@ -469,8 +470,9 @@ namespace BraveTor.ViewModels.Pages
             int recvNum = Convert.ToInt32(param);
 
             // 날짜
-            DateTime start = Convert.ToDateTime(StartDate);
-            DateTime end = Convert.ToDateTime(EndDate);
+            DateTime start;
+            DateTime end;
+            if (!DateTime.TryParse(recvStartTime, out start) || !DateTime.TryParse(recvEndTime, out end)) return;
 
             switch (recvNum)
             {
@@ -570,7 +572,7 @@ namespace BraveTor.ViewModels.Pages
 
             if (Messages.Count > 0)
             {
-                Messages = await selectLogQuery_Postgre.GetTagMessageLogDataListAsync(CurrentPage, mListPageRow, MessageSearch, start, end, dateNow, 1, sortQuery, _mainWindowViewModel.user);
+                Messages = await selectLogQuery_Postgre.GetTagMessageLogDataListAsync(CurrentPage, mListPageRow, recvSearchMsg, start, end, dateNow, 1, sortQuery, _mainWindowViewModel.user);
             }
         } // ColumnHeader_Click Func
 
@@ -731,11 +733,8 @@ namespace BraveTor.ViewModels.Pages
         // 데이터세트 읽기
         private async Task LoadMessageLogDataAsync()
         {
-            if (!_semaphore.Wait(0))
-            {
-                // 이미 메서드가 진행 중이므로 취소
-                return;
-            }
+            // 진행 중인 작업이 있으면 끝날 때까지 대기
+            await _semaphore.WaitAsync();
 
             try
             {
@@ -745,14 +744,14 @@ namespace BraveTor.ViewModels.Pages
                 var token = _cancellationTokenSource.Token;
 
                 // 날짜
-                DateTime start = Convert.ToDateTime(StartDate);
-                DateTime end = Convert.ToDateTime(EndDate);
+                DateTime start = Convert.ToDateTime(recvStartTime);
+                DateTime end = Convert.ToDateTime(recvEndTime);
 
 
                 // SelectLogQuery_Postgre 클래스에서 데이터베이스 작업을 처리
                 if (mTotalRefresh)
                 {
-                    Total = await selectLogQuery_Postgre.GetTagMessageLogCountDataListAsync(CurrentPage, mListPageRow, MessageSearch, start, end, dateNow, _mainWindowViewModel.user);
+                    Total = await selectLogQuery_Postgre.GetTagMessageLogCountDataListAsync(CurrentPage, mListPageRow, recvSearchMsg, start, end, dateNow, _mainWindowViewModel.user);
           
                     // Total 행이 데이터가 없으면 테이블 영역이 사라지게 함.
                     if (Total < 1) VISI_ListUI = Visibility.Collapsed;
@@ -768,7 +767,7 @@ namespace BraveTor.ViewModels.Pages
                     getPageVisibility();
                 }
 
-                Messages = await selectLogQuery_Postgre.GetTagMessageLogDataListAsync(CurrentPage, mListPageRow, MessageSearch, start, end, dateNow, 1, sortQuery, _mainWindowViewModel.user);
+                Messages = await selectLogQuery_Postgre.GetTagMessageLogDataListAsync(CurrentPage, mListPageRow, recvSearchMsg, start, end, dateNow, 1, sortQuery, _mainWindowViewModel.user);
 
                 if (token.IsCancellationRequested)
                 {
@@ -1168,7 +1167,7 @@ namespace BraveTor.ViewModels.Pages
                     }
 
                     var log = logData[i];
-                    sb.AppendLine($"{i + 1},{log.msg_type},{log.mac},{log.gwmac},{log.insert_date.ToString("yyyy-MM-dd HH:mm:ss")},{log.time},{log.msg_id},{log.message}");
+                    sb.AppendLine($"{i + 1},{CsvText.Field(log.msg_type)},{log.mac},{log.gwmac},{log.insert_date.ToString("yyyy-MM-dd HH:mm:ss")},{log.time},{log.msg_id},{CsvText.Field(log.message)}");
                     
                     int percent = (int)((i + 1) * 100d / logData.Count);
                     Application.Current.Dispatcher.Invoke(() =>
