@@ -1761,7 +1761,7 @@ namespace BraveTor.ViewModels.Pages {
                 if (buf_frameworkElement_dic.Count == 0) { new MessageBoxWindow("실패", "스케줄을 설정할 디바이스를 선택해주세요.", "").ShowDialog(); }
                 else if (buf_frameworkElement_dic.Count == 1) {
                     if (buf_frameworkElement_dic[buf_mac_list[0]].DataContext is AdditionNodeUserControlViewModel || buf_frameworkElement_dic[buf_mac_list[0]].DataContext is GWNodeUserControlViewModel || buf_frameworkElement_dic[buf_mac_list[0]].DataContext is TagGatewayUserControlViewModel
-                        || buf_frameworkElement_dic[buf_mac_list[0]].DataContext is MemoUserControlViewModel)
+                        || buf_frameworkElement_dic[buf_mac_list[0]].DataContext is MemoUserControlViewModel || buf_frameworkElement_dic[buf_mac_list[0]].DataContext is CCTVUserControlViewModel)
                     { new MessageBoxWindow("에러", "해당 디바이스는 스케줄 설정을 지원하지 않습니다.", "").ShowDialog(); } // .Parent : TDOA & Node not gateway
                     else {
                         if (buf_frameworkElement_dic[buf_mac_list[0]].DataContext is ASNNodeUserControlViewModel) { deviceType = 1; }
