@@ -296,11 +296,6 @@ namespace BraveTor.ViewModels.Pages
                         if (CurrentPage == searchCurrentPage)
                             return;
 
-                        // Ceiling division by five gives the group that holds the typed page: page
-                        // 12 gives 12 % 5 = 2 > 0, so group 3; page 10 gives group 2. It uses the
-                        // typed number before the clamp below.
-                        _pageBtnGroupCount = (searchCurrentPage % 5 > 0) ? (searchCurrentPage / 5 + 1) : (searchCurrentPage / 5);
-
                         CurrentPage = searchCurrentPage;
                         // Out-of-range input is clamped: anything at or above LastPage becomes
                         // LastPage, and zero or less becomes 1. CurrentPage is first set to the
@@ -309,6 +304,9 @@ namespace BraveTor.ViewModels.Pages
                             CurrentPage = LastPage;
                         else if (searchCurrentPage <= 0)
                             CurrentPage = 1;
+                        // Ceiling division by five gives the group that holds the clamped page: page
+                        // 12 gives 12 % 5 = 2 > 0, so group 3; page 10 gives group 2.
+                        _pageBtnGroupCount = (CurrentPage % 5 > 0) ? (CurrentPage / 5 + 1) : (CurrentPage / 5);
 
                         getPageVisibility();
                         // getPageVisibility runs first so the visible button count matches the
@@ -1177,7 +1175,7 @@ namespace BraveTor.ViewModels.Pages
                         addtionDeviceLog.device_name = "삭제된 감지기";
                     }
 
-                    string row = $"{i + 1},{addtionDeviceLog.mac},{addtionDeviceLog.device_name},{addtionDeviceLog.recv_date},{addtionDeviceLog.code},{addtionDeviceLog.status},{addtionDeviceLog.bat},{addtionDeviceLog.rssi},{addtionDeviceLog.ver},{addtionDeviceLog.mode},{addtionDeviceLog.gwmac},{addtionDeviceLog.seq_current},{addtionDeviceLog.temper_threshold},{addtionDeviceLog.temper_set},{addtionDeviceLog.temper_value},{addtionDeviceLog.tic_alarm},{addtionDeviceLog.tic_temper_value},{addtionDeviceLog.tic_target_temper},{addtionDeviceLog.tic_heating},{addtionDeviceLog.pm_status},{addtionDeviceLog.pm_value}";
+                    string row = $"{i + 1},{addtionDeviceLog.mac},{CsvText.Field(addtionDeviceLog.device_name)},{CsvText.Field(addtionDeviceLog.recv_date)},{addtionDeviceLog.code},{addtionDeviceLog.status},{addtionDeviceLog.bat},{addtionDeviceLog.rssi},{addtionDeviceLog.ver},{addtionDeviceLog.mode},{addtionDeviceLog.gwmac},{addtionDeviceLog.seq_current},{addtionDeviceLog.temper_threshold},{addtionDeviceLog.temper_set},{addtionDeviceLog.temper_value},{addtionDeviceLog.tic_alarm},{addtionDeviceLog.tic_temper_value},{addtionDeviceLog.tic_target_temper},{addtionDeviceLog.tic_heating},{addtionDeviceLog.pm_status},{addtionDeviceLog.pm_value}";
                     sb.AppendLine(row);
 
                     // This gives the same whole-number percent as the Excel export: row 1 of 300
