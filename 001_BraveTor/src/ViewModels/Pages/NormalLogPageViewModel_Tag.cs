@@ -723,13 +723,13 @@ namespace BraveTor.ViewModels.Pages
                     {
                         CurrentPage = 1;
                     }
-                    DateTime startDate = Convert.ToDateTime(StartDate);
-                    DateTime endDate = Convert.ToDateTime(EndDate);
                     // The list is reloaded only when a search has already returned rows; with an
                     // empty list only the buttons are updated.
                     if (NormalLogs.Count > 0)
                     {
-                        NormalLogs = await selectLogQuery_Postgre.GetTagNormalLogDataListAsync(CurrentPage, mListPageRow, MacSearch, startDate, endDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
+                        DateTime startDate = Convert.ToDateTime(recvStartTime);
+                        DateTime endDate = Convert.ToDateTime(recvEndTime);
+                        NormalLogs = await selectLogQuery_Postgre.GetTagNormalLogDataListAsync(CurrentPage, mListPageRow, recvSearchMac, startDate, endDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
                     }
 
                     // Group number is the ceiling of CurrentPage / 5. Example: page 10 is group 2
@@ -780,8 +780,8 @@ namespace BraveTor.ViewModels.Pages
                 return;
             }
 
-            // The accepted filter is copied here so that exports use the last searched values, not
-            // whatever has since been typed into the filter boxes.
+            // The accepted filter is copied here so that paging, sorting and exports use the last
+            // searched values, not whatever has since been typed into the filter boxes.
             recvStartTime = StartDate;
             recvEndTime = EndDate;
             recvSearchMac = MacSearch;
@@ -975,12 +975,12 @@ namespace BraveTor.ViewModels.Pages
                     break;
             }
 
-            DateTime startDate = Convert.ToDateTime(StartDate);
-            DateTime endDate = Convert.ToDateTime(EndDate);
             // A sort with no rows shown only records the order; it is used by the next load.
             if (NormalLogs.Count > 0)
             {
-                NormalLogs = await selectLogQuery_Postgre.GetTagNormalLogDataListAsync(CurrentPage, mListPageRow, MacSearch, startDate, endDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
+                DateTime startDate = Convert.ToDateTime(recvStartTime);
+                DateTime endDate = Convert.ToDateTime(recvEndTime);
+                NormalLogs = await selectLogQuery_Postgre.GetTagNormalLogDataListAsync(CurrentPage, mListPageRow, recvSearchMac, startDate, endDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
             }
         }
         #endregion
@@ -1175,12 +1175,9 @@ namespace BraveTor.ViewModels.Pages
         #region 쿼리로 로그데이터 가져오기
         private async Task LoadNormalLogDataAsync()
         {
-            // Non-blocking try: if a load is already running this call returns at once and the
-            // request is dropped, so a click during a slow query does not queue a second load.
-            if (!_semaphore.Wait(0))
-            {
-                return;
-            }
+            // A load requested while another is running waits for it, so the last requested page
+            // is the one shown.
+            await _semaphore.WaitAsync();
 
             try
             {
@@ -1191,14 +1188,14 @@ namespace BraveTor.ViewModels.Pages
                 _cancellationTokenSource = new System.Threading.CancellationTokenSource();
                 var token = _cancellationTokenSource.Token;
 
-                DateTime startDate = Convert.ToDateTime(StartDate);
-                DateTime endDate = Convert.ToDateTime(EndDate);
+                DateTime startDate = Convert.ToDateTime(recvStartTime);
+                DateTime endDate = Convert.ToDateTime(recvEndTime);
 
                 // The count query runs only when mTotalRefresh is true; page moves set it false so
                 // paging reuses Total and LastPage, while a new search resets it to true.
                 if (mTotalRefresh)
                 {
-                    long count = await selectLogQuery_Postgre.GetTagNormalLogCountDataListAsync(CurrentPage, mListPageRow, MacSearch, startDate, endDate, dateNow, _mainWindowViewModel.user);
+                    long count = await selectLogQuery_Postgre.GetTagNormalLogCountDataListAsync(CurrentPage, mListPageRow, recvSearchMac, startDate, endDate, dateNow, _mainWindowViewModel.user);
                     Total = count;
                     // With no rows the list area is hidden; LastPage then becomes 0, which the
                     // page buttons below must tolerate.
@@ -1227,7 +1224,7 @@ namespace BraveTor.ViewModels.Pages
                     getPageVisibility();
                 }
 
-                NormalLogs = await selectLogQuery_Postgre.GetTagNormalLogDataListAsync(CurrentPage, mListPageRow, MacSearch, startDate, endDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
+                NormalLogs = await selectLogQuery_Postgre.GetTagNormalLogDataListAsync(CurrentPage, mListPageRow, recvSearchMac, startDate, endDate, dateNow, 1, sortQuery, _mainWindowViewModel.user);
 
                 if (token.IsCancellationRequested)
                 {
