@@ -732,8 +732,12 @@ namespace BraveTor.ViewModels.Pages
                 else if (CurrentPage <= 0)
                     CurrentPage = 1;
 
-                DateTime startDate = Convert.ToDateTime(StartDate);
-                DateTime endDate = Convert.ToDateTime(EndDate);
+                if (!DateTime.TryParse(StartDate, out DateTime startDate) || !DateTime.TryParse(EndDate, out DateTime endDate))
+                {
+                    MessageBoxWindow messageBox = new MessageBoxWindow("에러", "시작날짜 또는 종료날짜를 확인해주세요.", "");
+                    messageBox.ShowDialog();
+                    return;
+                }
 
                 // Refetches only when rows are already shown, so an empty result is not turned
                 // into a query.
@@ -835,8 +839,12 @@ namespace BraveTor.ViewModels.Pages
         {
             int recvParam = Convert.ToInt32(param);
 
-            DateTime startDate = Convert.ToDateTime(StartDate);
-            DateTime endDate = Convert.ToDateTime(EndDate);
+            if (!DateTime.TryParse(StartDate, out DateTime startDate) || !DateTime.TryParse(EndDate, out DateTime endDate))
+            {
+                MessageBoxWindow messageBox = new MessageBoxWindow("에러", "시작날짜 또는 종료날짜를 확인해주세요.", "");
+                messageBox.ShowDialog();
+                return;
+            }
 
             switch (recvParam)
             {
@@ -1102,13 +1110,9 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async Task LoadPendingLogDataAsync()
         {
-            // Non-blocking try. A call made while a load is running returns at once and is
-            // dropped, not queued.
-            if (!_semaphore.Wait(0))
-            {
-                // 이미 다른 호출에서 실행 중이면 무시
-                return;
-            }
+            // Waits its turn. A call made while a load is running is queued and runs after it,
+            // so the latest request decides the rows shown.
+            await _semaphore.WaitAsync();
             try
             {
                 // The old source is cancelled before it is replaced, so a load still holding the
@@ -1591,7 +1595,7 @@ namespace BraveTor.ViewModels.Pages
         }
         /// <summary>
         /// Builds the whole CSV in memory and writes it in one call after the loop, so a cancel
-        /// leaves no file behind. Values are joined with commas as they stand.
+        /// leaves no file behind. Values are joined with commas, the name quoted where needed.
         /// </summary>
         private async Task<bool> SaveToCsvAsync(ObservableCollection<PendingLogDataObject> logData, string filePath, LogSaveLoadingWindowViewModel logSaveLoadingWindowViewModel)
         {
@@ -1628,7 +1632,7 @@ namespace BraveTor.ViewModels.Pages
                         sTime = log.e_time.Substring(0, 19);
                     }
 
-                    csvContent.AppendLine($"{i+1},{log.mac},{log.device_name},{eTime},{sTime},{log.r_time}");
+                    csvContent.AppendLine($"{i+1},{log.mac},{CsvText.Field(log.device_name)},{eTime},{sTime},{log.r_time}");
                     int percent = (int)((i + 1) * 100d / logData.Count);
 
                     Application.Current.Dispatcher.Invoke(() =>
