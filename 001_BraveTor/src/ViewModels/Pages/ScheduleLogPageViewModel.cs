@@ -671,10 +671,14 @@ namespace BraveTor.ViewModels.Pages
                             CurrentPage = 1;
                         }
 
-                        // Convert.ToDateTime throws on text it cannot parse. This path does not
-                        // normalise the dates first, as searchScheduleLog does.
-                        DateTime mStartDate = Convert.ToDateTime(StartDate);
-                        DateTime dmEndDate = Convert.ToDateTime(EndDate);
+                        // Text that cannot be parsed stops the jump with a message. This path does
+                        // not normalise the dates first, as searchScheduleLog does.
+                        if (!DateTime.TryParse(StartDate, out DateTime mStartDate) || !DateTime.TryParse(EndDate, out DateTime dmEndDate))
+                        {
+                            MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "시작날짜 또는 종료날짜를 확인해주세요.");
+                            messageBoxWindow.ShowDialog();
+                            return;
+                        }
                         // Re-queries only when rows are already shown, so jumping to a page before
                         // any search has returned rows leaves the list empty.
                         if (ScheduleLogs.Count > 0)
@@ -785,10 +789,14 @@ namespace BraveTor.ViewModels.Pages
         {
             int page = Convert.ToInt32(param);
 
-            // These parse without validating, so a date edited into a bad format since the last
-            // search throws here.
-            DateTime mStartDate = Convert.ToDateTime(StartDate);
-            DateTime mEndDate = Convert.ToDateTime(EndDate);
+            // A date edited into a bad format since the last search stops the sort with a
+            // message.
+            if (!DateTime.TryParse(StartDate, out DateTime mStartDate) || !DateTime.TryParse(EndDate, out DateTime mEndDate))
+            {
+                MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "시작날짜 또는 종료날짜를 확인해주세요.");
+                messageBoxWindow.ShowDialog();
+                return;
+            }
 
             switch (page)
             {
@@ -1195,16 +1203,13 @@ namespace BraveTor.ViewModels.Pages
 
         /// <summary>
         /// Loads the current page of logs, and recounts the total and page count first when
-        /// mTotalRefresh is set. The static semaphore is tried with a zero wait, so a call made
-        /// while another load is running returns at once and is dropped, not queued. Because the
-        /// semaphore is static, this applies across every instance of this view model.
+        /// mTotalRefresh is set. A call made while another load is running waits for it and then
+        /// runs. Because the semaphore is static, this applies across every instance of this view
+        /// model.
         /// </summary>
         private async Task LoadScheduleLogDataAsync()
         {
-            // Wait(0) never blocks. The finally below releases only a slot this call actually
-            // took, because the early return sits before the try.
-            if (!_semaphore.Wait(0))
-                return;
+            await _semaphore.WaitAsync();
             try
             {
                 // 기존 작업 취소
@@ -1754,9 +1759,9 @@ namespace BraveTor.ViewModels.Pages
                         item.device_name = "삭제된 감지기";
                     }
 
-                    // Fields are joined with commas and no quoting. Any value holding a comma,
-                    // quote or newline shifts or splits the columns of that row.
-                    sb.AppendLine($"{i + 1},{item.mac},{item.device_name},{item.insert_date.Substring(0, 19)},{item.str_flame_week},{item.flame_time},{item.str_smoke_week},{item.smoke_time},{item.str_temper_week},{item.temper_time},{item.str_code},{item.login_id},{item.note}");
+                    // Fields are joined with commas. Any value holding a comma, quote or newline
+                    // is wrapped in quotes, with inner quotes doubled.
+                    sb.AppendLine($"{i + 1},{CsvText.Field(item.mac)},{CsvText.Field(item.device_name)},{CsvText.Field(item.insert_date.Substring(0, 19))},{CsvText.Field(item.str_flame_week)},{CsvText.Field(item.flame_time)},{CsvText.Field(item.str_smoke_week)},{CsvText.Field(item.smoke_time)},{CsvText.Field(item.str_temper_week)},{CsvText.Field(item.temper_time)},{CsvText.Field(item.str_code)},{CsvText.Field(item.login_id)},{CsvText.Field(item.note)}");
 
                     // 진행률 업데이트
                     int progress = (int)((i + 1) * 100d / logData.Count);
