@@ -637,6 +637,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             {
                 await GetSiteInfo();
 
+                ListPaginationReset();
                 await GetDevices();
             }
             else
@@ -1175,7 +1176,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (_parameter == 3) //다음페이지 이동
             {
-                if (CurrentPage == LastPage)
+                if (CurrentPage >= LastPage)
                 {
                     return;
                 }
@@ -1224,7 +1225,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (_parameter == 4) //막페이지 이동
             {
-                if (CurrentPage == LastPage)
+                if (CurrentPage >= LastPage)
                 {
                     return;
                 }
@@ -1542,10 +1543,10 @@ namespace BraveTor.ViewModels.Pages.Settings
             // Applies only when the current group of five buttons runs past the last page, for
             // example LastPage = 7 in group 2 (7 < 10). It then shows only LastPage % 5 buttons (7
             // % 5 = 2), numbered from CurrentPage. A remainder of 0 falls to the else branch and
-            // shows all five.
+            // shows all five, except LastPage 0, which shows a single button.
             if (LastPage < _pageBtnGroupCount*5)
             {
-                if (LastPage % 5 == 1)
+                if (LastPage % 5 == 1 || LastPage == 0)
                 {
                     NumPageBtn1 = CurrentPage;
                     VISI_PageBtn1 = Visibility.Visible;
