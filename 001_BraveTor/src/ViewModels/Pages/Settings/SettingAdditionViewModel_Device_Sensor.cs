@@ -358,6 +358,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             if (_mainWindowViewModel.user.level == 1)
             {
                 await GetSiteInfo();
+                ListPaginationReset();
                 await GetDevices();
             }
             else
@@ -884,9 +885,8 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (command == 3)
             {//다음
-                // Guards against going past the last page; when Total is 0 LastPage is 0, so this
-                // check does not stop a move forward from page 1.
-                if (CurrentPage == LastPage) return;
+                // Guards against going past the last page, also when Total is 0 and LastPage is 0.
+                if (CurrentPage >= LastPage) return;
                 if (IsCheckPageBtn1 == true)
                 {
                     IsCheckPageBtn2 = true;
@@ -922,7 +922,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (command == 4)
             {//마지막
-                if (CurrentPage == LastPage) return;
+                if (CurrentPage >= LastPage) return;
                 CurrentPage = LastPage;
                 // Group of the last page, rounded up: LastPage 12 gives group 3, LastPage 10 gives
                 // group 2.
@@ -1223,11 +1223,11 @@ namespace BraveTor.ViewModels.Pages.Settings
         public void getPageVisibility()
         {
             // When the last page falls inside the current group of five, only LastPage % 5 buttons
-            // are shown (all five when the remainder is 0); for example LastPage 7 in group 2
-            // shows two buttons.
+            // are shown (all five when the remainder is 0, one when LastPage is 0); for example
+            // LastPage 7 in group 2 shows two buttons.
             if (LastPage < _pageBtnGroupCount * 5)
             {
-                if (LastPage % 5 == 1)
+                if (LastPage % 5 == 1 || LastPage == 0)
                 {
                     // The numbers start at CurrentPage, which is right only when CurrentPage is
                     // the first page of the group, as it is when the callers move to a new group.
