@@ -689,6 +689,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             if(_mainWindowViewModel.user.level == 1)
             {
                 await GetSiteInfo();
+                ListPaginationReset();
                 await GetDevices();
             }
             else
@@ -1361,7 +1362,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (i == 3) //다음 버튼(>)
             {
-                if (CurrentPage == LastPage)
+                if (CurrentPage >= LastPage)
                 {
                     return;
                 }
@@ -1407,7 +1408,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (i == 4) //양끝 페이지 버튼(마지막)
             {
-                if (CurrentPage == LastPage)
+                if (CurrentPage >= LastPage)
                 {
                     return;
                 }
@@ -1798,7 +1799,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                 // Only reached when the current group runs past LastPage. LastPage % 5 is how many
                 // buttons the final group needs, so 12 pages shows two buttons and 15 pages falls
                 // to the else branch with all five.
-                if (LastPage % 5 == 1)
+                if (LastPage % 5 == 1 || LastPage == 0)
                 {
                     // The button numbers start from CurrentPage, so this method assumes
                     // CurrentPage is the first page of its group when it is called for a partial
