@@ -566,6 +566,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             if (_mainWindowViewModel.user.level == 1)
             {
                 await GetSiteInfo();
+                ListPaginationReset();
                 await GetDevices();
             }
             else
@@ -1029,7 +1030,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (args == 3)
             {
-                if (CurrentPage == LastPage)
+                if (CurrentPage >= LastPage)
                 {
                     return;
                 }
@@ -1071,7 +1072,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (args == 4)
             {
-                if (CurrentPage == LastPage)
+                if (CurrentPage >= LastPage)
                 {
                     return;
                 }
@@ -1376,8 +1377,8 @@ namespace BraveTor.ViewModels.Pages.Settings
             {
                 // LastPage % 5 gives the number of pages in the final group: 1 to 4 buttons are
                 // shown; a remainder of 0 means a full group and falls to the else branch with all
-                // five visible.
-                if (LastPage % 5 == 1)
+                // five visible, except LastPage 0, which shows a single button.
+                if (LastPage % 5 == 1 || LastPage == 0)
                 {
                     NumPageBtn1 = CurrentPage;
                     VISI_PageBtn1 = Visibility.Visible;
