@@ -664,6 +664,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             if (_mainWindowViewModel.user.level == 1)
             {
                 await GetSiteInfo();
+                ListPaginationReset();
                 await GetDevices();
             }
             else
@@ -1225,8 +1226,8 @@ namespace BraveTor.ViewModels.Pages.Settings
             else if (controlNo == 3)
             {
                 // This guard stops Next at LastPage. When the list is empty, LastPage is 0 and
-                // CurrentPage is 1, so the guard does not trigger.
-                if (CurrentPage == LastPage)
+                // CurrentPage is 1, so the guard also triggers.
+                if (CurrentPage >= LastPage)
                 {
                     return;
                 }
@@ -1270,7 +1271,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (controlNo == 4)
             {
-                if (CurrentPage == LastPage)
+                if (CurrentPage >= LastPage)
                 {
                     return;
                 }
@@ -1589,11 +1590,11 @@ namespace BraveTor.ViewModels.Pages.Settings
         {
             // Runs only when the current group of five reaches past LastPage, i.e. this is the
             // last, possibly partial group. LastPage % 5 gives the number of buttons to show. A
-            // remainder of 0 falls to the else branch and shows all five. Example: LastPage 12,
-            // group 3 (pages 11 to 15) gives 12 % 5 = 2 buttons.
+            // remainder of 0 falls to the else branch and shows all five, except LastPage 0, which
+            // shows one. Example: LastPage 12, group 3 (pages 11 to 15) gives 12 % 5 = 2 buttons.
             if (LastPage < (_pageBtnGroupCount * 5))
             {
-                if (LastPage % 5 == 1)
+                if (LastPage % 5 == 1 || LastPage == 0)
                 {
                     // Buttons are numbered up from CurrentPage, so the numbers are right only when
                     // CurrentPage is the first page of the group. Callers that land on another
