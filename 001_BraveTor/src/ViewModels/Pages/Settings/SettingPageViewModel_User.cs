@@ -684,6 +684,14 @@ namespace BraveTor.ViewModels.Pages.Settings
                 msgBox.ShowDialog();
                 return;
             }
+            // Site and facility managers may assign only their own level or a lower one.
+            int callerLevel = _mainWindowViewModel.user.level;
+            if ((callerLevel == 2 || callerLevel == 3) && GetUserLevelNum(SelectedUserLevel) < callerLevel)
+            {
+                MessageBoxWindow msgBox = new MessageBoxWindow("에러", "선택할 수 없는 권한입니다.");
+                msgBox.ShowDialog();
+                return;
+            }
             // A full administrator needs no site. Site and facility managers need a site, and
             // facility managers also need a building.
             if (SelectedUserLevel != "전체관리자")
