@@ -134,6 +134,8 @@ namespace BraveTor.ViewModels.Pages.Settings
 
         private int zoomcnt = 1;
 
+        private int zoneLoadVersion = 0;
+
         private double zoomX, zoomY;
         public SettingPageViewModel_Zone(MainWindowViewModel? mainWindowViewModel, SettingPage_Zone settingPage_Zone)
         {
@@ -2190,7 +2192,9 @@ namespace BraveTor.ViewModels.Pages.Settings
                         else
                         {
                             // Area and root nodes have no floor plan, so the canvas and the text
-                            // boxes are cleared, and refreshContentChildren will draw nothing.
+                            // boxes are cleared, a zone load still running is made stale, and
+                            // refreshContentChildren will draw nothing.
+                            zoneLoadVersion++;
                             selectedTreeData = null;
                             content.Background = null;
                             content.Children.Clear();
@@ -2259,6 +2263,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         /// </summary>
         internal async void getZoneInformation(ImageBrush img, int id, int areaLevel)
         {
+            int loadVersion = ++zoneLoadVersion;
             zoomcnt = 1;
 
             #region content image Load
@@ -2329,6 +2334,10 @@ namespace BraveTor.ViewModels.Pages.Settings
             clearAreaNameUserControl();
 
             var tagAreaDataObjectList = await selectQuery_Postgre.GetTagAreaInfoDataListAsync(id, areaLevel);
+
+            // A newer load started while this query was running, so its overlays take precedence.
+            if (loadVersion != zoneLoadVersion)
+                return;
 
             for (int i = 0; i < tagAreaDataObjectList.Count; i++)
             {
@@ -2686,12 +2695,16 @@ namespace BraveTor.ViewModels.Pages.Settings
         }
 
         /// <summary>
-        /// This releases capture on the page, not on the canvas that Content captured. The canvas
-        /// capture is released only in Content_PreviewMouseLeftButtonUp.
+        /// This releases capture on the page, and also on the canvas when a drag still holds it.
         /// </summary>
         private void FrameworkElement_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             _settingPage_Zone.ReleaseMouseCapture();
+            if (content != null && content.IsMouseCaptured)
+            {
+                content.ReleaseMouseCapture();
+                _settingPage_Zone.Cursor = Cursors.Arrow;
+            }
         }
         #endregion
     }
