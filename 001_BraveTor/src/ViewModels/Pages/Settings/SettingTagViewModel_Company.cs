@@ -1706,7 +1706,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                     if (logSaveLoadingWindowViewModel.isCancel) { return false; }
 
                     var entry = logData[rowIndex];
-                    var line = $"{rowIndex + 1},{entry.CompanyName},{entry.CeoName},{entry.BusinessNumber},{entry.Phone},{entry.Bigo}";
+                    var line = $"{rowIndex + 1},{CsvText.Field(entry.CompanyName)},{CsvText.Field(entry.CeoName)},{CsvText.Field(entry.BusinessNumber)},{CsvText.Field(entry.Phone)},{CsvText.Field(entry.Bigo)}";
                     csvBuilder.AppendLine(line);
 
                     // 퍼센트 계산 후 UI 스레드에서 업데이트
