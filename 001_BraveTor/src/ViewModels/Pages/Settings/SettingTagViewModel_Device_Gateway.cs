@@ -717,7 +717,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             //구역 리스트 전체 정보 읽어오기
             if (SelectedFloorSearch != null)
             {
-                AreaCategories = new ObservableCollection<AreaDataObject>();
+                AreaSearchCategories = new ObservableCollection<AreaDataObject>();
                 // The search area list is the one filled here, and selecting from it triggers
                 // CmdAreaSearchChanged.
                 AreaSearchCategories = await selectQuery_Postgre.GetAreaDataListAsync(SelectedFloorSearch.id, SelectedFloorSearch.site_id, SelectedFloorSearch.building_id);
