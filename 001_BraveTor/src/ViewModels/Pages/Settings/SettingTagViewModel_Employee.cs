@@ -545,6 +545,13 @@ namespace BraveTor.ViewModels.Pages.Settings
                 msg.ShowDialog();
                 return;
             }
+            DateTime tempBirth;
+            if (!DateTime.TryParse(TxtEmployeeBirth, out tempBirth))
+            {
+                MessageBoxWindow msg = new MessageBoxWindow("에러", "생년월일 형식이 올바르지 않습니다.");
+                msg.ShowDialog();
+                return;
+            }
             if (string.IsNullOrEmpty(TxtEmployeePhone))
             {
                 MessageBoxWindow msg = new MessageBoxWindow("에러", "전화번호을 입력해주세요.");
