@@ -763,6 +763,12 @@ namespace BraveTor.ViewModels.Pages.Settings
                 messageBoxWindow.ShowDialog();
                 return;
             }
+            if (!DateTime.TryParse(TxtVisitorBirth, out _))
+            {
+                MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "방문자 생년월일 형식이 올바르지 않습니다.", "");
+                messageBoxWindow.ShowDialog();
+                return;
+            }
             if (string.IsNullOrEmpty(TxtVisitorPhone))
             {
                 MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "연락처를 입력해주세요.", "");
