@@ -748,6 +748,8 @@ namespace BraveTor.ViewModels.Pages
             List<ObservableDictionary> tagDataObjectList = null;
             int tagDataObjectCount = 0;
             int curpage;
+            try
+            {
             switch (switch_index)
             {
                 case 1:
@@ -911,9 +913,13 @@ namespace BraveTor.ViewModels.Pages
                     }
                     break;
             }
+            }
+            catch
+            {
+                return;
+            }
             // Same pattern as LoadDataAsync: clear first, then refill on the dispatcher. If a
-            // query above throws, the exception escapes this async void handler before the list is
-            // cleared.
+            // query above throws, the handler returns before the list is cleared.
             Devices.Clear();
             await Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -1283,14 +1289,10 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async Task LoadDataAsync()
         {
-            // Wait(0) does not block. If a load is already running, this call returns at once and
-            // does nothing, so a second click while a query is in flight is dropped rather than
-            // queued. A caller that changed _currentPage meanwhile keeps that value, and the next
-            // successful load uses it.
-            if (!_semaphore.Wait(0))
-            {
-                return;
-            }
+            // If a load is already running, this call waits for it to finish and then loads, so a
+            // second click while a query is in flight is queued and the page last asked for is
+            // shown.
+            await _semaphore.WaitAsync();
 
             try
             {
@@ -1400,8 +1402,7 @@ namespace BraveTor.ViewModels.Pages
             }
             finally
             {
-                // Must stay in finally. Without the release, every later load would see Wait(0)
-                // fail and return without doing anything.
+                // Must stay in finally. Without the release, every later load would wait forever.
                 _semaphore.Release();
             }
         }
