@@ -326,7 +326,7 @@ namespace BraveTor.ViewModels.Pages
 
         /// <summary>
         /// The semaphore is static, so every instance of this view model shares one load slot; a
-        /// load in one instance makes a load in another return at once.
+        /// load in one instance makes a load in another wait for it.
         /// </summary>
         private static readonly SemaphoreSlim _semaphore = new SemaphoreSlim(1, 1);
         private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
@@ -415,8 +415,12 @@ namespace BraveTor.ViewModels.Pages
                         CurrentPage = 1;
                     }
 
-                    var sDate = Convert.ToDateTime(StartDate);
-                    var eDate = Convert.ToDateTime(EndDate);
+                    if (!DateTime.TryParse(StartDate, out var sDate) || !DateTime.TryParse(EndDate, out var eDate))
+                    {
+                        var mesageBoxWindow = new MessageBoxWindow("에러", "시작날짜 또는 종료날짜를 확인해주세요.");
+                        mesageBoxWindow.ShowDialog();
+                        return;
+                    }
 
                     // Rows are re-fetched only when a list is already shown; with an empty list
                     // only the pager buttons are recalculated.
@@ -509,10 +513,13 @@ namespace BraveTor.ViewModels.Pages
         {
             int num = Convert.ToInt32(param);
 
-            // Convert.ToDateTime throws on text it cannot parse. The search path checks the dates
-            // first, but this one and the paging fetch do not.
-            var start_date = Convert.ToDateTime(StartDate);
-            var end_date = Convert.ToDateTime(EndDate);
+            // Dates that cannot be parsed stop here with a message, before the sort changes.
+            if (!DateTime.TryParse(StartDate, out var start_date) || !DateTime.TryParse(EndDate, out var end_date))
+            {
+                var mesageBoxWindow = new MessageBoxWindow("에러", "시작날짜 또는 종료날짜를 확인해주세요.");
+                mesageBoxWindow.ShowDialog();
+                return;
+            }
             switch (num)
             {
                 case 1:       //ID 정렬
@@ -810,14 +817,9 @@ namespace BraveTor.ViewModels.Pages
         #region LoadAsync
         private async Task LoadUserLogDataAsync()
         {
-            // WaitAsync(0) never blocks: if a load already holds the semaphore, this request is
-            // dropped rather than queued, so a page click made while a load runs is not fetched
-            // even though CurrentPage has already changed.
-            if (!await _semaphore.WaitAsync(0))
-            {
-                // Another task is already running, so we return quickly
-                return;
-            }
+            // If a load already holds the semaphore, this request waits and then runs, so a page
+            // click made while a load runs is fetched after it.
+            await _semaphore.WaitAsync();
 
             try
             {
@@ -1339,9 +1341,8 @@ namespace BraveTor.ViewModels.Pages
                     }
                     var data = logData[i];
 
-                    // Fields are joined with commas and no quoting, so a comma or line break
-                    // inside a value such as note shifts or splits the columns.
-                    csvContent.AppendLine($"{i + 1},{data.id},{data.login_id},{data.insert_date.Substring(0, 19)},{data.str_user_level},{data.ipv4},{data.ipv6},{data.note}");
+                    // Fields are joined with commas; text fields are quoted where needed.
+                    csvContent.AppendLine($"{i + 1},{data.id},{CsvText.Field(data.login_id)},{data.insert_date.Substring(0, 19)},{CsvText.Field(data.str_user_level)},{CsvText.Field(data.ipv4)},{CsvText.Field(data.ipv6)},{CsvText.Field(data.note)}");
 
                     int percent = (int)(((i + 1) * 100.0) / logData.Count);
                     Application.Current.Dispatcher.Invoke(() =>
