@@ -426,13 +426,13 @@ namespace BraveTor.ViewModels.Pages
                     // because it is an else-if.
                     if (CurrentPage > LastPage) { CurrentPage = LastPage; }
                     else if (CurrentPage <= 0) { CurrentPage = 1; }
-                    DateTime datedt = Convert.ToDateTime(this.StartDate);
-                    DateTime enddt = Convert.ToDateTime(this.EndDate);
+                    DateTime.TryParse(recvStartTime, out DateTime datedt);
+                    DateTime.TryParse(recvEndTime, out DateTime enddt);
                     // The page is re-fetched only when rows are already shown. An empty result
                     // stays empty and never reloads.
                     if (this.Visitors.Count > 0)
                     {
-                        this.Visitors = await selectLogQuery_Postgre.GetTagVisitorLogDataListAsync(CurrentPage, mListPageRow, this.VisitorSearch, datedt, enddt, dateNow, 1, sortQuery
+                        this.Visitors = await selectLogQuery_Postgre.GetTagVisitorLogDataListAsync(CurrentPage, mListPageRow, recvSearchMsg, datedt, enddt, dateNow, 1, sortQuery
                             , this._mainWindowViewModel.user);
                     }
 
@@ -508,8 +508,8 @@ namespace BraveTor.ViewModels.Pages
         {
             int flag = Convert.ToInt32(param);
 
-            DateTime dt = Convert.ToDateTime(this.StartDate);
-            DateTime et = Convert.ToDateTime(this.EndDate);
+            DateTime.TryParse(recvStartTime, out DateTime dt);
+            DateTime.TryParse(recvEndTime, out DateTime et);
             switch (flag)
             {
                 case 1: //visit_date
@@ -765,7 +765,7 @@ namespace BraveTor.ViewModels.Pages
             // CurrentPage and does not re-count.
             if(this.Visitors.Count > 0)
             {
-                this.Visitors = await selectLogQuery_Postgre.GetTagVisitorLogDataListAsync(CurrentPage, mListPageRow, this.VisitorSearch, dt, et, dateNow, 1, sortQuery
+                this.Visitors = await selectLogQuery_Postgre.GetTagVisitorLogDataListAsync(CurrentPage, mListPageRow, recvSearchMsg, dt, et, dateNow, 1, sortQuery
                             , this._mainWindowViewModel.user);
             }
         }
@@ -955,10 +955,7 @@ namespace BraveTor.ViewModels.Pages
         private async Task LoadMessageLogDataAsync()
         {
             // 세마포어를 사용하여 동시 호출을 제한
-            if (!await _semaphore.WaitAsync(0))
-            {
-                return; // 이미 다른 호출이 진행 중이라면 반환
-            }
+            await _semaphore.WaitAsync(); // 다른 호출이 진행 중이라면 끝날 때까지 대기
             
             try
             {
@@ -968,15 +965,15 @@ namespace BraveTor.ViewModels.Pages
                 _cancellationTokenSource.Cancel(); // 이전 작업 취소
                 _cancellationTokenSource = new CancellationTokenSource();
                 var token = _cancellationTokenSource.Token;
-                DateTime dt = Convert.ToDateTime(this.StartDate);
-                DateTime et = Convert.ToDateTime(this.EndDate);
+                DateTime dt = Convert.ToDateTime(recvStartTime);
+                DateTime et = Convert.ToDateTime(recvEndTime);
                 
                     // The count query and the last-page math run only after ListPaginationReset
                     // sets mTotalRefresh to true. Page moves set it to false, so they reuse the
                     // old Total and LastPage.
                     if (mTotalRefresh == true) //전체 리스트 갯수 행 갯수에 관한 종속성 가짐. 다른 요인으로 호출될 필요 없음.
                     {
-                        this.Total = await selectLogQuery_Postgre.GetTagVisitorLogCountDataListAsync(this.CurrentPage, mListPageRow, this.VisitorSearch, dt, et, dateNow
+                        this.Total = await selectLogQuery_Postgre.GetTagVisitorLogCountDataListAsync(this.CurrentPage, mListPageRow, recvSearchMsg, dt, et, dateNow
                             , this._mainWindowViewModel.user);
                         if (this.Total < 1)
                         {
@@ -994,7 +991,7 @@ namespace BraveTor.ViewModels.Pages
 
                         getPageVisibility();
                     }
-                    this.Visitors = await selectLogQuery_Postgre.GetTagVisitorLogDataListAsync(this.CurrentPage, mListPageRow, this.VisitorSearch, dt, et, dateNow, 1, sortQuery
+                    this.Visitors = await selectLogQuery_Postgre.GetTagVisitorLogDataListAsync(this.CurrentPage, mListPageRow, recvSearchMsg, dt, et, dateNow, 1, sortQuery
                             , this._mainWindowViewModel.user);
                 
                 
@@ -1018,7 +1015,7 @@ namespace BraveTor.ViewModels.Pages
             finally
             {
                 // Release sits in finally, so the semaphore is always freed, even when a query
-                // throws. If it were missed, every later load would return at once.
+                // throws. If it were missed, every later load would wait forever.
                 _semaphore.Release(); // 세마포어 해제
             }
         }
@@ -1475,9 +1472,9 @@ namespace BraveTor.ViewModels.Pages
                         return false;
                     }
                     var log = logData[i];
-                    // Fields are joined with bare commas and are not quoted. A value that holds a
-                    // comma or a line break will shift the columns of that row.
-                    csvBuilder.AppendLine($"{i + 1},{log.VisitDate},{log.VisitorName},{log.Company},{log.Phone},{log.VisitGate},{log.Guard},{log.VisitPurpose},{log.VehicleKind},{log.VehicleNumber},{log.InTime},{log.OutTime},{log.Phone_sticker_y},{log.Visit_ppe_pay_y},{log.Visit_ppe_rtr_y}");
+                    // Fields are joined with commas. A value that holds a comma, a quote or a
+                    // line break is quoted so the columns of that row stay in place.
+                    csvBuilder.AppendLine($"{i + 1},{CsvText.Field(log.VisitDate)},{CsvText.Field(log.VisitorName)},{CsvText.Field(log.Company)},{CsvText.Field(log.Phone)},{CsvText.Field(log.VisitGate)},{CsvText.Field(log.Guard)},{CsvText.Field(log.VisitPurpose)},{CsvText.Field(log.VehicleKind)},{CsvText.Field(log.VehicleNumber)},{CsvText.Field(log.InTime)},{CsvText.Field(log.OutTime)},{log.Phone_sticker_y},{log.Visit_ppe_pay_y},{log.Visit_ppe_rtr_y}");
                     int percent = (int)((i + 1) * 100.0 / logData.Count);
 
                     Application.Current.Dispatcher.Invoke(() =>
