@@ -82,7 +82,7 @@ namespace BraveTor.ViewModels.UserControls
             setSize();
             // The point is handed over as an "x,y" string, the same format setPosition parses from
             // the zone text field.
-            setPosition(tagAreaData.tag_bubble_xpos.ToString() + "," + tagAreaData.tag_bubble_ypos.ToString());
+            setPosition(tagAreaData.tag_bubble_xpos.ToString(CultureInfo.InvariantCulture) + "," + tagAreaData.tag_bubble_ypos.ToString(CultureInfo.InvariantCulture));
 
 
             tagAreaNameUserControl.MouseLeftButtonDown += new MouseButtonEventHandler(this.TagAreaNameUserControl_MouseLeftButtonDown);
@@ -102,7 +102,7 @@ namespace BraveTor.ViewModels.UserControls
             NAME = name;
 
             setSize();
-            setPosition(xpos.ToString() + "," + ypos.ToString());
+            setPosition(xpos.ToString(CultureInfo.InvariantCulture) + "," + ypos.ToString(CultureInfo.InvariantCulture));
         }
 
         private async void TagAreaNameUserControl_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -114,7 +114,7 @@ namespace BraveTor.ViewModels.UserControls
             _settingPageViewModel_Zone.TxtAreaName = tagAreaData.name;
 
             _settingPageViewModel_Zone.TxtAreaPoints = tagAreaData.tag_strct_layout;
-            _settingPageViewModel_Zone.TxtAreaCenter = tagAreaData.tag_bubble_xpos.ToString() + "," + tagAreaData.tag_bubble_ypos.ToString();
+            _settingPageViewModel_Zone.TxtAreaCenter = tagAreaData.tag_bubble_xpos.ToString(CultureInfo.InvariantCulture) + "," + tagAreaData.tag_bubble_ypos.ToString(CultureInfo.InvariantCulture);
 
             // Labels from any earlier selection are cleared before this area's are selected.
             _settingPageViewModel_Zone.clearAreaPointUserControl();
@@ -189,8 +189,8 @@ namespace BraveTor.ViewModels.UserControls
                         // Map coordinates are scaled to canvas coordinates and the label is
                         // centred. For example, x 100, areaScaleX 2 and WIDTH 70 give a left of
                         // 165.
-                        Canvas.SetLeft(tagAreaNameUserControl, Convert.ToDouble(center.Split('|')[0].Split(',')[0]) * _areaScaleX - WIDTH / 2);
-                        Canvas.SetTop(tagAreaNameUserControl, Convert.ToDouble(center.Split('|')[0].Split(',')[1]) * _areaScaleY - HEIGHT / 2);
+                        Canvas.SetLeft(tagAreaNameUserControl, Convert.ToDouble(center.Split('|')[0].Split(',')[0], CultureInfo.InvariantCulture) * _areaScaleX - WIDTH / 2);
+                        Canvas.SetTop(tagAreaNameUserControl, Convert.ToDouble(center.Split('|')[0].Split(',')[1], CultureInfo.InvariantCulture) * _areaScaleY - HEIGHT / 2);
                     }
                 }
                 else
