@@ -32,7 +32,8 @@ namespace BraveTor.ViewModels.Windows
 
         /// <summary>
         /// These two hold the zone view's selection and image from before a local image was
-        /// confirmed. When both are set, the Closed handler hands them back to the zone view.
+        /// confirmed. When the selection is set, the Closed handler hands them back to the zone
+        /// view.
         /// </summary>
         private object pre_selectedTreeData = null;
         private ImageBrush pre_img = null;
@@ -271,7 +272,7 @@ namespace BraveTor.ViewModels.Windows
         /// </summary>
         private void _buildingSettingWindow_Closed(object? sender, EventArgs e)
         {
-            if (this.pre_selectedTreeData != null && this.pre_img != null)
+            if (this.pre_selectedTreeData != null)
             {
                 _settingPageViewModel_Zone.refreshContentChildren(this.pre_img, this.pre_selectedTreeData);
 
@@ -318,19 +319,29 @@ namespace BraveTor.ViewModels.Windows
                             HttpClient httpClient = new HttpClient();
 
                             // 发送GET请求并获取响应
-                            string html = await httpClient.GetStringAsync(MainWindowViewModel._baseImageUrl);
+                            string html = "";
+                            try
+                            {
+                                html = await httpClient.GetStringAsync(MainWindowViewModel._baseImageUrl);
+                            }
+                            catch
+                            {
+                            }
 
                             // 使用Html Agility Pack解析HTML
                             HtmlDocument doc = new HtmlDocument();
                             doc.LoadHtml(html);
 
-                            // The handler is added on each Edit call.
+                            // The handler is removed and added again on each Edit call, and the
+                            // list is refilled from scratch.
+                            this._buildingSettingWindow.ImageList.SelectionChanged -= ImageList_SelectionChanged;
                             this._buildingSettingWindow.ImageList.SelectionChanged += ImageList_SelectionChanged;
+                            this._buildingSettingWindow.ImageList.Items.Clear();
 
                             // The image folder is read as an HTML directory listing, and each
                             // anchor's file name goes into the list. SelectNodes returns null when
                             // the page has no anchors with href.
-                            foreach (HtmlNode link in doc.DocumentNode.SelectNodes("//a[@href]"))
+                            foreach (HtmlNode link in doc.DocumentNode.SelectNodes("//a[@href]") ?? Enumerable.Empty<HtmlNode>())
                             {
                                 // This skips anchors whose first quoted attribute value is "/",
                                 // the link back to the folder root.
@@ -403,15 +414,24 @@ namespace BraveTor.ViewModels.Windows
                         HttpClient httpClient = new HttpClient();
 
                         // 发送GET请求并获取响应
-                        string html = await httpClient.GetStringAsync(MainWindowViewModel._baseImageUrl);
+                        string html = "";
+                        try
+                        {
+                            html = await httpClient.GetStringAsync(MainWindowViewModel._baseImageUrl);
+                        }
+                        catch
+                        {
+                        }
 
                         // 使用Html Agility Pack解析HTML
                         HtmlDocument doc = new HtmlDocument();
                         doc.LoadHtml(html);
 
+                        this._buildingSettingWindow.ImageList.SelectionChanged -= ImageList_SelectionChanged;
                         this._buildingSettingWindow.ImageList.SelectionChanged += ImageList_SelectionChanged;
+                        this._buildingSettingWindow.ImageList.Items.Clear();
 
-                        foreach (HtmlNode link in doc.DocumentNode.SelectNodes("//a[@href]"))
+                        foreach (HtmlNode link in doc.DocumentNode.SelectNodes("//a[@href]") ?? Enumerable.Empty<HtmlNode>())
                         {
                             if (!link.OuterHtml.Split("\"")[1].Trim().Equals("/"))
                             {
@@ -437,16 +457,22 @@ namespace BraveTor.ViewModels.Windows
                         if (!this.BuildingImgName.Trim().Equals(""))
                         {
                             string burl = MainWindowViewModel._baseImageUrl + this.BuildingImgName;
-                            byte[]? imgData = await httpClient.GetByteArrayAsync(burl);
+                            try
+                            {
+                                byte[]? imgData = await httpClient.GetByteArrayAsync(burl);
 
-                            BitmapImage bitmapImage = new BitmapImage();
-                            bitmapImage.BeginInit();
-                            bitmapImage.StreamSource = new MemoryStream(imgData);
-                            bitmapImage.EndInit();
-                            ImageBrush imageBrush = new ImageBrush(bitmapImage);
-                            imageBrush.Stretch = Stretch.Uniform;
+                                BitmapImage bitmapImage = new BitmapImage();
+                                bitmapImage.BeginInit();
+                                bitmapImage.StreamSource = new MemoryStream(imgData);
+                                bitmapImage.EndInit();
+                                ImageBrush imageBrush = new ImageBrush(bitmapImage);
+                                imageBrush.Stretch = Stretch.Uniform;
 
-                            this._buildingSettingWindow.PreviewImage.Background = imageBrush;
+                                this._buildingSettingWindow.PreviewImage.Background = imageBrush;
+                            }
+                            catch
+                            {
+                            }
                         }
 
 
@@ -809,15 +835,21 @@ namespace BraveTor.ViewModels.Windows
                             {
 
                                 // If the new image fails, this falls back to the node's local file
-                                // or the old URI. These calls are outside any try, so their
-                                // failure ends Confirm.
-                                if (building.uri == null)
+                                // or the old URI. If that also fails, imgData stays null.
+                                try
                                 {
-                                    imgData = File.ReadAllBytes(node.LocalImgPath + node.LocalImgFile);
+                                    if (building.uri == null)
+                                    {
+                                        imgData = File.ReadAllBytes(node.LocalImgPath + node.LocalImgFile);
+                                    }
+                                    else
+                                    {
+                                        imgData = await httpClient.GetByteArrayAsync(building.uri);
+                                    }
                                 }
-                                else
+                                catch
                                 {
-                                    imgData = await httpClient.GetByteArrayAsync(building.uri);
+                                    imgData = null;
                                 }
 
                             }
@@ -1022,7 +1054,9 @@ namespace BraveTor.ViewModels.Windows
                                 imageBrush.Stretch = Stretch.Uniform;
                                 // The earlier zone image and selection are saved first so the
                                 // Closed handler can restore them after this building is shown.
-                                pre_img = imageBrush;
+                                // When the zone view already shows this building, the new image
+                                // is the one to restore.
+                                pre_img = _settingPageViewModel_Zone.selectedTreeData == building ? imageBrush : _settingPageViewModel_Zone.image;
                                 pre_selectedTreeData = _settingPageViewModel_Zone.selectedTreeData;
 
                                 // The selection must be set before getZoneInformation so the zone
