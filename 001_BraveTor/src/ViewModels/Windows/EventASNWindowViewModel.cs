@@ -674,6 +674,11 @@ namespace BraveTor.ViewModels.Windows
         }
         private DispatcherTimer _asn400m_timer = new DispatcherTimer();
         private bool _asn400m_IsTimerTick = false;
+        /// <summary>
+        /// Raised by OpenForSensor, so a load that started for the previous sensor drops its
+        /// result.
+        /// </summary>
+        private int _sensorRequestVersion;
 
         private SolidColorPaint flamePaint = new SolidColorPaint(GetBrushColor("AlarmTextBrush"), 2f);
         private SolidColorPaint smokePaint = new SolidColorPaint(GetBrushColor("GatewayBorderBrush"), 2f);
@@ -782,7 +787,14 @@ namespace BraveTor.ViewModels.Windows
         /// </summary>
         private async void EventASN_WindowLoaded(object sender, RoutedEventArgs e)
         {
-            await GetEventASNData();
+            try
+            {
+                await GetEventASNData();
+            }
+            catch (Exception ex)
+            {
+                UpdateLogger.AppError("EventASN EventASN_WindowLoaded 실패: " + ex.Message);
+            }
             // ResetLiveChart_ASN is async void and is not awaited, so the timer can start before
             // the history has loaded.
             ResetLiveChart_ASN();
@@ -818,6 +830,7 @@ namespace BraveTor.ViewModels.Windows
                 _building_name = building_name;
                 _floor_name = floor_name;
                 _floor_id = floor_id;
+                _sensorRequestVersion++;
 
                 await GetEventASNData();
                 ResetLiveChart_ASN();
@@ -1013,38 +1026,47 @@ namespace BraveTor.ViewModels.Windows
         /// </summary>
         private async void OnAsn400mTimerTick(object? sender, EventArgs e)
         {
-            // GetEventASNData refreshes SensorFlame, SensorSmoke and SensorTemp; the parse below
-            // reads those refreshed strings.
-            await GetEventASNData();
+            try
+            {
+                // GetEventASNData refreshes SensorFlame, SensorSmoke and SensorTemp; the parse below
+                // reads those refreshed strings.
+                await GetEventASNData();
 
-            // The readings are parsed back from the display strings. If the sensor row was null,
-            // the constructor's empty strings are still in place and double.Parse throws inside
-            // this async void handler.
-            double flame = double.Parse(SensorFlame);
-            double smoke = double.Parse(SensorSmoke);
-            double temper = double.Parse(SensorTemp);
+                // The readings are parsed back from the display strings. If the sensor row was null,
+                // the constructor's empty strings are still in place and this tick adds no point.
+                if (!double.TryParse(SensorFlame, out double flame) ||
+                    !double.TryParse(SensorSmoke, out double smoke) ||
+                    !double.TryParse(SensorTemp, out double temper))
+                {
+                    return;
+                }
 
-            // Uses the same caps as ResetLiveChart_ASN (flame 50, smoke and temperature 100), so
-            // live points and historic points share one scale.
-            flame = Math.Min(flame, 50);
-            smoke = Math.Min(smoke, 100);
-            temper = Math.Min(temper, 100);
+                // Uses the same caps as ResetLiveChart_ASN (flame 50, smoke and temperature 100), so
+                // live points and historic points share one scale.
+                flame = Math.Min(flame, 50);
+                smoke = Math.Min(smoke, 100);
+                temper = Math.Min(temper, 100);
 
-            _flameValues.Add(flame);
-            _smokeValues.Add(smoke);
-            _temperValues.Add(temper);
+                _flameValues.Add(flame);
+                _smokeValues.Add(smoke);
+                _temperValues.Add(temper);
 
-            ASN_Series_XAxes[0].Labels.Add(DateTime.Now.ToString("HH:mm:ss"));
+                ASN_Series_XAxes[0].Labels.Add(DateTime.Now.ToString("HH:mm:ss"));
 
-            // RemoveAt(0) runs after Add, so even when the lists start empty the new point is
-            // added first and then removed; the chart stays empty until a reset fills it.
-            _flameValues.RemoveAt(0);
-            _smokeValues.RemoveAt(0);
-            _temperValues.RemoveAt(0);
+                // RemoveAt(0) runs after Add, so even when the lists start empty the new point is
+                // added first and then removed; the chart stays empty until a reset fills it.
+                _flameValues.RemoveAt(0);
+                _smokeValues.RemoveAt(0);
+                _temperValues.RemoveAt(0);
 
-            ASN_Series_XAxes[0].Labels.RemoveAt(0);
-            // Keeps the x range equal to the label count; with 60 labels the range is 0 to 60.
-            ASN_Series_XAxes[0].MaxLimit = ASN_Series_XAxes[0].Labels.Count;
+                ASN_Series_XAxes[0].Labels.RemoveAt(0);
+                // Keeps the x range equal to the label count; with 60 labels the range is 0 to 60.
+                ASN_Series_XAxes[0].MaxLimit = ASN_Series_XAxes[0].Labels.Count;
+            }
+            catch (Exception ex)
+            {
+                UpdateLogger.AppError("EventASN OnAsn400mTimerTick 실패: " + ex.Message);
+            }
         }
 
         /// <summary>
@@ -1086,22 +1108,34 @@ namespace BraveTor.ViewModels.Windows
         /// </summary>
         private async Task GetEventASNData()
         {
-            sensorData = await selectQuery_Postgre.GetSensorDataAsync(_floor_id, _mac);
+            int version = _sensorRequestVersion;
+            var data = await selectQuery_Postgre.GetSensorDataAsync(_floor_id, _mac);
 
             //필터
-            filterDataObject = await selectQuery_Postgre.GetFilterDataListAsync(_mac);
+            var filter = await selectQuery_Postgre.GetFilterDataListAsync(_mac);
+            if (version != _sensorRequestVersion)
+            {
+                return;
+            }
+            sensorData = data;
+            filterDataObject = filter;
 
-            // This call is not awaited, so the alarm and maintenance lists can finish after this
-            // method has returned.
-            EventASN_WindowUpdate();
+            // This call is awaited, so the alarm and maintenance lists and the readings are set
+            // before this method returns.
+            await EventASN_WindowUpdate();
         }
 
         internal async Task EventASN_WindowUpdate()
         {
             if (sensorData != null)
             {
+                int version = _sensorRequestVersion;
                 await GetRecentAlarmData(sensorData.mac);
                 await GetRecentMaintenanceData(sensorData.mac, sensorData.type);
+                if (version != _sensorRequestVersion || sensorData == null)
+                {
+                    return;
+                }
                 // _mac follows the loaded row, so later chart queries use the mac the database
                 // returned.
                 _mac = sensorData.mac;
