@@ -209,6 +209,11 @@ namespace BraveTor.ViewModels.Windows
         /// adds a second handler.
         /// </summary>
         private bool _addition_IsTimerTick;
+        /// <summary>
+        /// Raised by OpenForAddition, so a load that started for the previous device drops its
+        /// result.
+        /// </summary>
+        private int _additionRequestVersion;
         private MaintenanceEditWindow maintenanceEditWindow;
         private MaintenanceEditWindowViewModel maintenanceEditWindowViewModel;
         #endregion
@@ -243,7 +248,14 @@ namespace BraveTor.ViewModels.Windows
         /// </summary>
         private async void EventAddition_WindowLoaded(object sender, RoutedEventArgs e)
         {
-            await GetEventAdditionData();
+            try
+            {
+                await GetEventAdditionData();
+            }
+            catch (Exception ex)
+            {
+                UpdateLogger.AppError("EventAddition EventAddition_WindowLoaded 실패: " + ex.Message);
+            }
             Addition_StartTimer();
         }
 
@@ -268,6 +280,7 @@ namespace BraveTor.ViewModels.Windows
                 _building_name = building_name;
                 _floor_name = floor_name;
                 _floor_id = floor_id;
+                _additionRequestVersion++;
 
                 await GetEventAdditionData();
                 Addition_StartTimer();
@@ -318,13 +331,26 @@ namespace BraveTor.ViewModels.Windows
         /// </summary>
         private async void OnAdditionTimerTick(object sender, EventArgs e)
         {
-            await GetEventAdditionData();
+            try
+            {
+                await GetEventAdditionData();
+            }
+            catch (Exception ex)
+            {
+                UpdateLogger.AppError("EventAddition OnAdditionTimerTick 실패: " + ex.Message);
+            }
         }
 
         private async Task GetEventAdditionData()
         {
-            additionData = await selectQuery_Postgre.GetAdditionNodeDataAsync(_floor_id, _mac);
-            EventAddition_WindowUpdate();
+            int version = _additionRequestVersion;
+            var data = await selectQuery_Postgre.GetAdditionNodeDataAsync(_floor_id, _mac);
+            if (version != _additionRequestVersion)
+            {
+                return;
+            }
+            additionData = data;
+            await EventAddition_WindowUpdate();
         }
 
         internal async Task GetRecentMaintenanceData(uint mac, string device_type)
@@ -333,16 +359,20 @@ namespace BraveTor.ViewModels.Windows
         }
 
         /// <summary>
-        /// The method is async void, so callers cannot wait for it. Null data leaves all the
-        /// displayed values unchanged.
+        /// Null data leaves all the displayed values unchanged.
         /// </summary>
-        internal async void EventAddition_WindowUpdate()
+        internal async Task EventAddition_WindowUpdate()
         {
             if (additionData != null)
             {
                 // The history is fetched before the fields are updated, so the MAC and dates
                 // change only after the maintenance query returns.
+                int version = _additionRequestVersion;
                 await GetRecentMaintenanceData(additionData.mac, additionData.type);
+                if (version != _additionRequestVersion || additionData == null)
+                {
+                    return;
+                }
 
                 _mac = additionData.mac;
                 AdditionMAC = additionData.mac.ToString();
