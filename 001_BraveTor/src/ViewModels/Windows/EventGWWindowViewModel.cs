@@ -356,7 +356,14 @@ namespace BraveTor.ViewModels.Windows
 
         private async void EventGW_WindowLoaded(object sender, RoutedEventArgs e)
         {
-            await GetEventGWData();
+            try
+            {
+                await GetEventGWData();
+            }
+            catch (Exception ex)
+            {
+                Commons.UpdateLogger.AppError($"EventGW EventGW_WindowLoaded 실패: {ex.Message}");
+            }
             Gateway_StartTimer();
         }
 
@@ -382,6 +389,7 @@ namespace BraveTor.ViewModels.Windows
                 _building_name = building_name;
                 _floor_name = floor_name;
                 _floor_id = floor_id;
+                _gatewayRequestVersion++;
 
                 // 표시할 데이터를 먼저 채운 뒤 창을 띄운다.
                 // (열린 뒤에 데이터를 채우면 재오픈 시 이전 Gateway 정보가 잠깐 보일 수 있음)
@@ -427,6 +435,7 @@ namespace BraveTor.ViewModels.Windows
 
         private System.Windows.Threading.DispatcherTimer _gateway_timer = new System.Windows.Threading.DispatcherTimer();
         private bool _gateway_IsTimerTick;
+        private int _gatewayRequestVersion;
         private void Gateway_Work()
         {
             // 정확한 간격으로 작업 실행 설정
@@ -438,7 +447,14 @@ namespace BraveTor.ViewModels.Windows
         {
             // Ticks do not wait for each other. If a query takes longer than two seconds, the next
             // tick starts another query while the first is still running.
-            await GetEventGWData();
+            try
+            {
+                await GetEventGWData();
+            }
+            catch (Exception ex)
+            {
+                Commons.UpdateLogger.AppError($"EventGW OnGatewayTimerTick 실패: {ex.Message}");
+            }
         }
 
 
@@ -449,8 +465,14 @@ namespace BraveTor.ViewModels.Windows
         {
             // A null result leaves every displayed field unchanged, so the last values stay on
             // screen.
-            gatewayData = await selectQuery_Postgre.GetGatewayDataAsync(_floor_id, _mac);
-            EventGW_WindowUpdate();
+            int version = _gatewayRequestVersion;
+            var data = await selectQuery_Postgre.GetGatewayDataAsync(_floor_id, _mac);
+            if (version != _gatewayRequestVersion)
+            {
+                return;
+            }
+            gatewayData = data;
+            await EventGW_WindowUpdate();
         }
 
         internal async Task GetRecentMaintenanceData(uint mac, string device_type)
@@ -464,7 +486,12 @@ namespace BraveTor.ViewModels.Windows
             {
                 // The recent maintenance list is reloaded on every tick, so records added through
                 // the maintenance window appear within one refresh.
+                int version = _gatewayRequestVersion;
                 await GetRecentMaintenanceData(gatewayData.mac, gatewayData.type);
+                if (version != _gatewayRequestVersion || gatewayData == null)
+                {
+                    return;
+                }
 
                 // _mac is replaced with the mac from the record, so later refreshes use the value
                 // the database returned.
