@@ -935,6 +935,11 @@ namespace BraveTor.ViewModels.Windows
         private bool _lsn404L_IsTimerTick = false;
         private bool _lsn405L_IsTimerTick = false;
         private bool _lsn406L_IsTimerTick = false;
+        /// <summary>
+        /// Raised by OpenForSensor, so a load that started for the previous sensor drops its
+        /// result.
+        /// </summary>
+        private int _sensorRequestVersion;
 
         // 연기
         private SolidColorPaint smokePaint = new SolidColorPaint(
@@ -996,7 +1001,14 @@ namespace BraveTor.ViewModels.Windows
         }
         private async void EventLSN_WindowLoaded(object sender, RoutedEventArgs e)
         {
-            await LoadAndConfigureLSN();
+            try
+            {
+                await LoadAndConfigureLSN();
+            }
+            catch (Exception ex)
+            {
+                UpdateLogger.AppError("EventLSN EventLSN_WindowLoaded 실패: " + ex.Message);
+            }
         }
 
         /// <summary>
@@ -1052,6 +1064,7 @@ namespace BraveTor.ViewModels.Windows
                 _building_name = building_name;
                 _floor_name = floor_name;
                 _floor_id = floor_id;
+                _sensorRequestVersion++;
 
                 await LoadAndConfigureLSN();
                 VISI_EventLSNWindow = Visibility.Visible;
@@ -1211,7 +1224,7 @@ namespace BraveTor.ViewModels.Windows
         {
             string device_type = "lsn";
             // sensorData must already be loaded. This is only called after GetEventLSNData.
-            if (sensorData.lsnl_model == 0)
+            if (sensorData != null && sensorData.lsnl_model == 0)
             {
                 device_type = "asn";
             }
@@ -1286,52 +1299,82 @@ namespace BraveTor.ViewModels.Windows
         /// </summary>
         private async void OnLsn404TimerTick(object sender, EventArgs e)
         {
-            await GetEventLSNData();
+            try
+            {
+                await GetEventLSNData();
 
-            // SensorTemp is the string written by EventLSN_WindowUpdate from sensorData.temper. If
-            // sensorData was null on this fetch, the previous value is parsed again. An empty
-            // string, which is the initial value, makes double.Parse throw.
-            double temper_tmpValue = double.Parse(SensorTemp);
-            if (temper_tmpValue > 100)
-                temper_tmpValue = 100;
-            _temperValues.Add(temper_tmpValue);
-            LSN_Series_XAxes[0].Labels.Add(DateTime.Now.ToString("HH:mm:ss"));
-            // The add comes before the remove, so the collection never drops below its starting
-            // count. Values and labels move together, which keeps each point aligned with its time
-            // label.
-            _temperValues.RemoveAt(0);
-            LSN_Series_XAxes[0].Labels.RemoveAt(0);
-            // MaxLimit follows the label count, so the whole sliding window stays in view. For
-            // example, 60 labels give an X range of 0 to 60.
-            LSN_Series_XAxes[0].MaxLimit = LSN_Series_XAxes[0].Labels.Count;
+                // SensorTemp is the string written by EventLSN_WindowUpdate from sensorData.temper. If
+                // sensorData was null on this fetch, the previous value is parsed again. An empty
+                // string, which is the initial value, adds no point.
+                if (!double.TryParse(SensorTemp, out double temper_tmpValue))
+                {
+                    return;
+                }
+                if (temper_tmpValue > 100)
+                    temper_tmpValue = 100;
+                _temperValues.Add(temper_tmpValue);
+                LSN_Series_XAxes[0].Labels.Add(DateTime.Now.ToString("HH:mm:ss"));
+                // The add comes before the remove, so the collection never drops below its starting
+                // count. Values and labels move together, which keeps each point aligned with its time
+                // label.
+                _temperValues.RemoveAt(0);
+                LSN_Series_XAxes[0].Labels.RemoveAt(0);
+                // MaxLimit follows the label count, so the whole sliding window stays in view. For
+                // example, 60 labels give an X range of 0 to 60.
+                LSN_Series_XAxes[0].MaxLimit = LSN_Series_XAxes[0].Labels.Count;
+            }
+            catch (Exception ex)
+            {
+                UpdateLogger.AppError("EventLSN OnLsn404TimerTick 실패: " + ex.Message);
+            }
         }
         private async void OnLsn405TimerTick(object sender, EventArgs e)
         {
-            await GetEventLSNData();
+            try
+            {
+                await GetEventLSNData();
 
-            double temper_tmpValue = double.Parse(SensorTemp);
-            if (temper_tmpValue > 100)
-                temper_tmpValue = 100;
-            _temperValues.Add(temper_tmpValue);
-            LSN_Series_XAxes[0].Labels.Add(DateTime.Now.ToString("HH:mm:ss"));
-            _temperValues.RemoveAt(0);
-            LSN_Series_XAxes[0].Labels.RemoveAt(0);
-            LSN_Series_XAxes[0].MaxLimit = LSN_Series_XAxes[0].Labels.Count;
+                if (!double.TryParse(SensorTemp, out double temper_tmpValue))
+                {
+                    return;
+                }
+                if (temper_tmpValue > 100)
+                    temper_tmpValue = 100;
+                _temperValues.Add(temper_tmpValue);
+                LSN_Series_XAxes[0].Labels.Add(DateTime.Now.ToString("HH:mm:ss"));
+                _temperValues.RemoveAt(0);
+                LSN_Series_XAxes[0].Labels.RemoveAt(0);
+                LSN_Series_XAxes[0].MaxLimit = LSN_Series_XAxes[0].Labels.Count;
+            }
+            catch (Exception ex)
+            {
+                UpdateLogger.AppError("EventLSN OnLsn405TimerTick 실패: " + ex.Message);
+            }
         }
         private async void OnLsn406TimerTick(object sender, EventArgs e)
         {
-            await GetEventLSNData();
+            try
+            {
+                await GetEventLSNData();
 
-            // This plots smoke, not temperature, because LSN-406L binds LSN406_Series to
-            // _smokeValues. An empty SensorSmoke makes the parse throw.
-            double smoke_tmpValue = double.Parse(SensorSmoke);
-            if (smoke_tmpValue > 100)
-                smoke_tmpValue = 100;
-            _smokeValues.Add(smoke_tmpValue);
-            LSN_Series_XAxes[0].Labels.Add(DateTime.Now.ToString("HH:mm:ss"));
-            _smokeValues.RemoveAt(0);
-            LSN_Series_XAxes[0].Labels.RemoveAt(0);
-            LSN_Series_XAxes[0].MaxLimit = LSN_Series_XAxes[0].Labels.Count;
+                // This plots smoke, not temperature, because LSN-406L binds LSN406_Series to
+                // _smokeValues. An empty SensorSmoke adds no point.
+                if (!double.TryParse(SensorSmoke, out double smoke_tmpValue))
+                {
+                    return;
+                }
+                if (smoke_tmpValue > 100)
+                    smoke_tmpValue = 100;
+                _smokeValues.Add(smoke_tmpValue);
+                LSN_Series_XAxes[0].Labels.Add(DateTime.Now.ToString("HH:mm:ss"));
+                _smokeValues.RemoveAt(0);
+                LSN_Series_XAxes[0].Labels.RemoveAt(0);
+                LSN_Series_XAxes[0].MaxLimit = LSN_Series_XAxes[0].Labels.Count;
+            }
+            catch (Exception ex)
+            {
+                UpdateLogger.AppError("EventLSN OnLsn406TimerTick 실패: " + ex.Message);
+            }
         }
 
         private async Task GetRecentAlarmData(uint recentMac)
@@ -1365,8 +1408,15 @@ namespace BraveTor.ViewModels.Windows
 
         private async Task GetEventLSNData()
         {
-            sensorData = await selectQuery_Postgre.GetSensorDataAsync(_floor_id, _mac);
-            filterDataObject = await selectQuery_Postgre.GetFilterDataListAsync(_mac);
+            int version = _sensorRequestVersion;
+            var data = await selectQuery_Postgre.GetSensorDataAsync(_floor_id, _mac);
+            var filter = await selectQuery_Postgre.GetFilterDataListAsync(_mac);
+            if (version != _sensorRequestVersion)
+            {
+                return;
+            }
+            sensorData = data;
+            filterDataObject = filter;
 
             await EventLSN_WindowUpdate();
         }
@@ -1378,8 +1428,13 @@ namespace BraveTor.ViewModels.Windows
             string BeforeType = SensorType;
             if (sensorData != null)
             {
+                int version = _sensorRequestVersion;
                 await GetRecentAlarmData(sensorData.mac);
                 await GetRecentMaintenanceData(sensorData.mac, sensorData.type);
+                if (version != _sensorRequestVersion || sensorData == null)
+                {
+                    return;
+                }
 
                 // _mac is taken from the database row, so later chart and alarm queries use the
                 // MAC the database returned.
@@ -1695,7 +1750,7 @@ namespace BraveTor.ViewModels.Windows
         public void Dispose()
         {
             // 1) 시리즈 클리어
-            LSN_Series.Clear();
+            LSN_Series?.Clear();
 
             // 2) ObservableCollection 클리어
             _smokeValues.Clear();
