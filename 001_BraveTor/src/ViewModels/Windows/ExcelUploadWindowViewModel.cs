@@ -82,8 +82,14 @@ namespace BraveTor.ViewModels.Windows
                             _findMacDuplication = false;
                             _findTypeError = false;
 
+                            HashSet<string> seenMacKeys = new HashSet<string>();
                             foreach (var rowData in _excelRowDataList)
                             {
+                                string macKey = GetMacClassKey(rowData);
+                                if (macKey != null && !seenMacKeys.Add(macKey))
+                                {
+                                    _findMacDuplication = true;
+                                }
                                 // CheckZoneError writes site_id, building_id and floor_id onto the
                                 // row object. The insert later reads those ids, so every row must
                                 // pass through this check before any insert runs.
@@ -257,6 +263,24 @@ namespace BraveTor.ViewModels.Windows
             }
         }
 
+
+        private static string GetMacClassKey(ExcelRowDataObject rowData)
+        {
+            switch (rowData.device_type)
+            {
+                case "ASN-400M":
+                case "LSN-404L":
+                case "LSN-405L":
+                case "LSN-406L":
+                    return "S:" + uint.Parse(rowData.device_mac);
+                case "AGW-400M":
+                case "MGW-100":
+                case "AGW-447":
+                    return "G:" + uint.Parse(rowData.device_mac);
+                default:
+                    return null;
+            }
+        }
 
         /// <summary>
         /// Any returned row means the MAC is already registered for that device class. Sensors and
@@ -696,16 +720,16 @@ namespace BraveTor.ViewModels.Windows
                                         floor_name = row.GetCell(5)?.ToString() ?? "",
                                     };
 
-                                    // Rows with any blank field or a MAC that is not all digits
-                                    // are dropped without a message. Rows 5–7 of the 4-in-1
-                                    // template fall out here.
+                                    // Rows with any blank field or a MAC that is not a 32-bit
+                                    // unsigned number are dropped without a message. Rows 5–7 of
+                                    // the 4-in-1 template fall out here.
                                     if (string.IsNullOrWhiteSpace(excelRowData.device_mac) == false
                                         && string.IsNullOrWhiteSpace(excelRowData.device_name) == false
                                         && string.IsNullOrWhiteSpace(excelRowData.device_type) == false
                                         && string.IsNullOrWhiteSpace(excelRowData.site_name) == false
                                         && string.IsNullOrWhiteSpace(excelRowData.building_name) == false
                                         && string.IsNullOrWhiteSpace(excelRowData.floor_name) == false
-                                        && ulong.TryParse(excelRowData.device_mac, out ulong tryResult))
+                                        && uint.TryParse(excelRowData.device_mac, out uint tryResult))
                                     {
                                         _excelRowDataList.Add(excelRowData);
                                     }
