@@ -234,9 +234,9 @@ namespace BraveTor.ViewModels.Windows
             var temp = await selectQuery_Postgre.GetControlSensorDataListAsync("mac", "asc", null, null, null, _mac);
 
             // This placeholder is replaced straight away by the query result. If no row matches,
-            // ControlSensor becomes null and the next line throws.
+            // the placeholder is kept.
             ControlSensor = new SOLDERASensorDataObject();
-            ControlSensor = temp.FirstOrDefault();
+            ControlSensor = temp.FirstOrDefault() ?? ControlSensor;
 
             use_Smoke = ControlSensor.SenUseSmokeBitFlag;
             use_Temperature = ControlSensor.SenUseTemperatureBitFlag;
