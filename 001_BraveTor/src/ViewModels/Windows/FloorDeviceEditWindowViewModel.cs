@@ -560,6 +560,7 @@ internal class FloorDeviceEditWindowViewModel : NotifyPropertyChanged
         
         SOLDERAGatewayDataObject gatewayData = new SOLDERAGatewayDataObject(deviceMac, SelectedDeviceType, "");
         gatewayData.name = DeviceName;
+        gatewayData.site_id = _monitoringPageViewModel_Total.site_id;
         gatewayData.floor_id = _monitoringPageViewModel_Total.floor_id;
         gatewayData.x_pos = 100;
         gatewayData.y_pos = 100;
