@@ -1834,8 +1834,17 @@ namespace BraveTor.ViewModels.Windows
                 CreatePrintPage(document);
 
                 // Saved inside the using so the file is complete before the viewer opens it;
-                // failures here are not caught, only the viewer launch is.
-                document.Save(tempPath);
+                // an IO failure here shows the error message and skips the viewer launch.
+                try
+                {
+                    document.Save(tempPath);
+                }
+                catch (IOException)
+                {
+                    MessageBoxWindow showMessageBox = new MessageBoxWindow("에러", "PDF 파일 생성을 실패하였습니다.", "");
+                    showMessageBox.ShowDialog();
+                    return;
+                }
             }
 
             try
