@@ -273,12 +273,13 @@ namespace BraveTor.ViewModels.Windows
         }
 
         /// <summary>
-        /// Passes the saved image and selection back only when both were captured by a local
-        /// confirm. Otherwise the zone page does a plain refresh.
+        /// Passes the saved image and selection back when a local confirm captured them; the saved
+        /// image may be null when the earlier view had none. Otherwise the zone page does a plain
+        /// refresh.
         /// </summary>
         private void _siteSettingWindow_Closed(object? sender, EventArgs e)
         {
-            if (pre_selectedTreeData != null && pre_img != null)
+            if (pre_selectedTreeData != null)
             {
                 _settingPageViewModel_Zone.refreshContentChildren(pre_img, pre_selectedTreeData);
             }
@@ -321,15 +322,26 @@ namespace BraveTor.ViewModels.Windows
                             }
 
                             var client = new HttpClient();
-                            var html = await client.GetStringAsync(MainWindowViewModel._baseImageUrl);
+                            // An unreachable server leaves the list empty; the current image is
+                            // still previewed below.
+                            string html = "";
+                            try
+                            {
+                                html = await client.GetStringAsync(MainWindowViewModel._baseImageUrl);
+                            }
+                            catch (Exception)
+                            {
+                            }
                             var doc = new HtmlAgilityPack.HtmlDocument();
                             doc.LoadHtml(html);
 
+                            _siteSettingWindow.ImageList.SelectionChanged -= ImageList_SelectionChanged;
                             _siteSettingWindow.ImageList.SelectionChanged += ImageList_SelectionChanged;
+                            _siteSettingWindow.ImageList.Items.Clear();
 
                             // Every anchor with an href in the directory listing page is a
-                            // candidate image.
-                            var links = doc.DocumentNode.SelectNodes("//a[@href]");
+                            // candidate image. SelectNodes returns null when there is none.
+                            var links = doc.DocumentNode.SelectNodes("//a[@href]") ?? Enumerable.Empty<HtmlAgilityPack.HtmlNode>();
 
                             foreach (var link in links)
                             {
@@ -382,13 +394,22 @@ namespace BraveTor.ViewModels.Windows
                         // Same listing as above, for a node that will receive a new site. The
                         // preview uses the shared base URL because no site URL exists yet.
                         var client = new HttpClient();
-                        var html = await client.GetStringAsync(MainWindowViewModel._baseImageUrl);
+                        string html = "";
+                        try
+                        {
+                            html = await client.GetStringAsync(MainWindowViewModel._baseImageUrl);
+                        }
+                        catch (Exception)
+                        {
+                        }
                         var doc = new HtmlAgilityPack.HtmlDocument();
                         doc.LoadHtml(html);
 
+                        _siteSettingWindow.ImageList.SelectionChanged -= ImageList_SelectionChanged;
                         _siteSettingWindow.ImageList.SelectionChanged += ImageList_SelectionChanged;
+                        _siteSettingWindow.ImageList.Items.Clear();
 
-                        var links = doc.DocumentNode.SelectNodes("//a[@href]");
+                        var links = doc.DocumentNode.SelectNodes("//a[@href]") ?? Enumerable.Empty<HtmlAgilityPack.HtmlNode>();
 
                         foreach (var link in links)
                         {
@@ -402,23 +423,27 @@ namespace BraveTor.ViewModels.Windows
                             }
                         }
 
-                        // Previews only when a name was already picked. This download is not
-                        // wrapped, so a failure propagates out of the async void method.
+                        // Previews only when a name was already picked. A failed download
+                        // leaves the preview as it was.
                         if (!SiteImgName.Trim().Equals(""))
                         {
                             var imageUrl = MainWindowViewModel._baseImageUrl + SiteImgName;
 
-                            var imgData = await client.GetByteArrayAsync(imageUrl);
+                            try
+                            {
+                                var imgData = await client.GetByteArrayAsync(imageUrl);
 
-                            var bitmapImage = new BitmapImage();
-                            bitmapImage.BeginInit();
-                            bitmapImage.StreamSource = new MemoryStream(imgData);
-                            bitmapImage.EndInit();
+                                var bitmapImage = new BitmapImage();
+                                bitmapImage.BeginInit();
+                                bitmapImage.StreamSource = new MemoryStream(imgData);
+                                bitmapImage.EndInit();
 
-                            var imageBrush = new ImageBrush(bitmapImage);
-                            imageBrush.Stretch = Stretch.UniformToFill;
+                                var imageBrush = new ImageBrush(bitmapImage);
+                                imageBrush.Stretch = Stretch.UniformToFill;
 
-                            _siteSettingWindow.PreviewImage.Background = imageBrush;
+                                _siteSettingWindow.PreviewImage.Background = imageBrush;
+                            }
+                            catch { }
                         }
                     }
                 }
@@ -682,14 +707,21 @@ namespace BraveTor.ViewModels.Windows
                             catch 
                             {
                                 // Falls back to the site's current URI, then to the node's local
-                                // file. Errors thrown here are not caught.
-                                if (site.uri != null)
+                                // file. Errors thrown here leave imgData null.
+                                try
                                 {
-                                    imgData = await client.GetByteArrayAsync(site.uri);
+                                    if (site.uri != null)
+                                    {
+                                        imgData = await client.GetByteArrayAsync(site.uri);
+                                    }
+                                    else
+                                    {
+                                        imgData = File.ReadAllBytes(node.LocalImgPath + node.LocalImgFile);
+                                    }
                                 }
-                                else
+                                catch (Exception)
                                 {
-                                    imgData = File.ReadAllBytes(node.LocalImgPath + node.LocalImgFile);
+                                    imgData = null;
                                 }
                             }
 
@@ -855,8 +887,9 @@ namespace BraveTor.ViewModels.Windows
 
                                 // Keeps the page's current image and selection before switching it
                                 // to this site, so that closing the dialog can hand them back to
-                                // the zone page.
-                                pre_img = imageBrush;
+                                // the zone page. When the page already shows this site, the new
+                                // image is the one to hand back.
+                                pre_img = _settingPageViewModel_Zone.selectedTreeData == site ? imageBrush : _settingPageViewModel_Zone.image;
                                 pre_selectedTreeData = _settingPageViewModel_Zone.selectedTreeData;
 
                                 _settingPageViewModel_Zone.selectedTreeData = site;
