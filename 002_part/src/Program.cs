@@ -159,9 +159,8 @@ class Program
         {
             string fileName = Path.GetFileName(src);
 
-            if (!fileName.StartsWith(
-                "BraveTorUpdater",
-                StringComparison.OrdinalIgnoreCase))
+            if (!fileName.Equals(UpdaterName, StringComparison.OrdinalIgnoreCase) &&
+                !fileName.Equals(UpdaterDllName, StringComparison.OrdinalIgnoreCase))
             {
                 continue;
             }
