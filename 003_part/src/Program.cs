@@ -136,12 +136,12 @@ class Program
         }
         catch (Exception ex)
         {
-            Log("ERROR OCCURED");
-            Log(ex.ToString());
+            TryLog("ERROR OCCURED");
+            TryLog(ex.ToString());
 
             try
             {
-                Log("ROLLBACK START");
+                TryLog("ROLLBACK START");
 
                 if (Directory.Exists(backup))
                 {
@@ -152,17 +152,17 @@ class Program
                         target
                     );
 
-                    Log("ROLLBACK COMPLETE");
+                    TryLog("ROLLBACK COMPLETE");
                 }
                 else
                 {
-                    Log("BACKUP NOT FOUND");
+                    TryLog("BACKUP NOT FOUND");
                 }
             }
             catch (Exception rollbackEx)
             {
-                Log("ROLLBACK FAILED");
-                Log(rollbackEx.ToString());
+                TryLog("ROLLBACK FAILED");
+                TryLog(rollbackEx.ToString());
             }
 
             // The error is also written to the temp folder, so it survives even if the log folder
@@ -387,8 +387,8 @@ class Program
 
     static void Log(string message)
     {
-        // Each run appends to a log file named by the current day. A failure to log throws, which
-        // also holds inside the rollback path.
+        // Each run appends to a log file named by the current day. A failure to log throws; the
+        // error handler in Main logs through TryLog, which ignores such failures.
         Directory.CreateDirectory(LogDir);
 
         string file = Path.Combine(
@@ -400,5 +400,16 @@ class Program
             file,
             $"[{DateTime.Now:HH:mm:ss}] {message}{Environment.NewLine}"
         );
+    }
+
+    private static void TryLog(string message)
+    {
+        try
+        {
+            Log(message);
+        }
+        catch
+        {
+        }
     }
 }
