@@ -161,6 +161,7 @@ public class ScProtocolTests
         Assert.Equal((40100003L, "ASN-400", 1), Head(asnA));
         Assert.True(asnA.CodeSmokeBitFlag);
         Assert.Equal((61, 26), ((int)asnA.smoke, (int)asnA.temper));
+        Assert.Equal(((byte)0x87, (byte)5, (byte)30), (asnA.sensor_use, asnA.flame_thresh, asnA.smoke_thresh));
 
         // 0xA1: SMAC, flame keep time, sensor use, smoke, temperature, differential and flame thresholds.
         SOLDERAServer2ClientSensorACK ack = new SOLDERAServer2ClientSensorACK(Frame(0xA1, [.. Be(40100001), 5, 0x87, 30, 70, 10, 20]));

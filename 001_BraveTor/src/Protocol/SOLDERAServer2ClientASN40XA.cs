@@ -565,9 +565,9 @@ namespace BraveTor.Protocol
             }
         }
         /// <summary>
-        /// Builds a display object from the decoded fields, stamped with the local time. Threshold
-        /// and lsnl fields are not set here, so they keep whatever values the constructor gives
-        /// them.
+        /// Builds a display object from the decoded fields, stamped with the local time. The flame
+        /// keep time and lsnl fields are not set here, so they keep whatever values the
+        /// constructor gives them.
         /// </summary>
         private SOLDERASensorDataObject GetSensor()
         {
@@ -606,6 +606,11 @@ namespace BraveTor.Protocol
             solderaObj.ver = VER.ToString();
             solderaObj.mode = MODE;
             solderaObj.gwmac = GMAC;
+            solderaObj.sensor_use = SEN_USE;
+            solderaObj.flame_thresh = FLAME_T;
+            solderaObj.smoke_thresh = SMOKE_T;
+            solderaObj.temper_thresh = TEMPER_T;
+            solderaObj.difftemper_thresh = TEMPER_DT;
             return solderaObj;
         }
 
@@ -646,11 +651,10 @@ namespace BraveTor.Protocol
                                 userControlViewModel.sensorData.ver = solderaObj.ver;
                                 userControlViewModel.sensorData.mode = solderaObj.mode;
                                 userControlViewModel.sensorData.gwmac = solderaObj.gwmac;
-                                // These fields carry defaults from GetSensor, so each report
-                                // overwrites whatever the tile held before.
+                                // The lsnl fields below carry defaults from GetSensor, so each
+                                // report overwrites whatever the tile held before.
                                 userControlViewModel.sensorData.sensor_use = solderaObj.sensor_use;
                                 userControlViewModel.sensorData.flame_thresh = solderaObj.flame_thresh;
-                                userControlViewModel.sensorData.flame_keep_thresh = solderaObj.flame_keep_thresh;
                                 userControlViewModel.sensorData.smoke_thresh = solderaObj.smoke_thresh;
                                 userControlViewModel.sensorData.temper_thresh = solderaObj.temper_thresh;
                                 userControlViewModel.sensorData.difftemper_thresh = solderaObj.difftemper_thresh;
