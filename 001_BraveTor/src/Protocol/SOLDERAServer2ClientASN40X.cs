@@ -233,15 +233,9 @@ namespace BraveTor.Protocol
                                 asnNodeUserControlViewModel.sensorData.ver = solderaSensorData.ver;
                                 asnNodeUserControlViewModel.sensorData.mode = solderaSensorData.mode;
                                 asnNodeUserControlViewModel.sensorData.gwmac = solderaSensorData.gwmac;
-                                // GetSensor never sets sensor_use or the threshold and lsnl
-                                // fields, so these copy whatever the SOLDERASensorDataObject
-                                // constructor leaves.
-                                asnNodeUserControlViewModel.sensorData.sensor_use = solderaSensorData.sensor_use;
-                                asnNodeUserControlViewModel.sensorData.flame_thresh = solderaSensorData.flame_thresh;
-                                asnNodeUserControlViewModel.sensorData.flame_keep_thresh = solderaSensorData.flame_keep_thresh;
-                                asnNodeUserControlViewModel.sensorData.smoke_thresh = solderaSensorData.smoke_thresh;
-                                asnNodeUserControlViewModel.sensorData.temper_thresh = solderaSensorData.temper_thresh;
-                                asnNodeUserControlViewModel.sensorData.difftemper_thresh = solderaSensorData.difftemper_thresh;
+                                // This frame carries no use flags or thresholds, so the node keeps
+                                // its own. GetSensor never sets the lsnl fields, so these copy
+                                // whatever the SOLDERASensorDataObject constructor leaves.
                                 asnNodeUserControlViewModel.sensorData.lsnl_model = solderaSensorData.lsnl_model;
                                 asnNodeUserControlViewModel.sensorData.lsnl_24v_status = solderaSensorData.lsnl_24v_status;
                                 asnNodeUserControlViewModel.sensorData.lsnl_24v_value = solderaSensorData.lsnl_24v_value;
