@@ -238,11 +238,18 @@ namespace BraveTor.DataBaseQueryBuilding
                     {
                         ldtobject.lsnl_range_over = byte.Parse(lsnl_range_over);
                     }
-                    // Indices 38 to 40 skip the blank guard used above. They map to
-                    // low_battery_filter, low_battery_range and the battery_check alias, in that
-                    // order.
-                    ldtobject.low_battery_filter = Convert.ToInt32(row[38]);
-                    ldtobject.low_battery_range = Convert.ToInt32(row[39]);
+                    // Indices 38 to 40 map to low_battery_filter, low_battery_range and the
+                    // battery_check alias, in that order. Only index 40 skips the blank guard.
+                    string low_battery_filter = Convert.ToString(row[38]);
+                    if (low_battery_filter != null && !low_battery_filter.Trim().Equals(""))
+                    {
+                        ldtobject.low_battery_filter = Convert.ToInt32(low_battery_filter);
+                    }
+                    string low_battery_range = Convert.ToString(row[39]);
+                    if (low_battery_range != null && !low_battery_range.Trim().Equals(""))
+                    {
+                        ldtobject.low_battery_range = Convert.ToInt32(low_battery_range);
+                    }
                     // low_battery_alarm takes the SQL battery_check result, 1 or 0, rather than
                     // computing it here.
                     ldtobject.low_battery_alarm = Convert.ToInt32(row[40]);
@@ -462,8 +469,16 @@ namespace BraveTor.DataBaseQueryBuilding
                     }
                     // The mapping stops at index 40. Reading row[41] here would be out of range
                     // for this query.
-                    ldtobject.low_battery_filter = Convert.ToInt32(row[38]);
-                    ldtobject.low_battery_range = Convert.ToInt32(row[39]);
+                    string low_battery_filter = Convert.ToString(row[38]);
+                    if (low_battery_filter != null && !low_battery_filter.Trim().Equals(""))
+                    {
+                        ldtobject.low_battery_filter = Convert.ToInt32(low_battery_filter);
+                    }
+                    string low_battery_range = Convert.ToString(row[39]);
+                    if (low_battery_range != null && !low_battery_range.Trim().Equals(""))
+                    {
+                        ldtobject.low_battery_range = Convert.ToInt32(low_battery_range);
+                    }
                     ldtobject.low_battery_alarm = Convert.ToInt32(row[40]);
                     objList.Add(ldtobject);
                 }
