@@ -763,8 +763,7 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
         /// <summary>
-        /// Single slot, taken with a zero timeout, so at most one LoadDataAsync runs and extra
-        /// calls are dropped.
+        /// Single slot, so at most one LoadDataAsync runs and extra calls wait their turn.
         /// </summary>
         private readonly SemaphoreSlim _semaphore = new SemaphoreSlim(1, 1);
         private bool _isAscending_flag = true;
@@ -1512,14 +1511,9 @@ namespace BraveTor.ViewModels.Pages
 
         private async Task LoadDataAsync()
         {
-            // Wait(0) does not block: if a load is already running, this call returns at once and
-            // the request is dropped, not queued. Callers have already changed _currentPage or the
-            // sort fields by then, so those values are used only by the next load that gets
-            // through.
-            if (!_semaphore.Wait(0))
-            {
-                return;
-            }
+            // If a load is already running, this call waits for it and then loads with the
+            // _currentPage and sort fields its caller has set.
+            await _semaphore.WaitAsync();
             // The semaphore is released in the finally block, so an early return, a cancelled
             // token or a swallowed exception still frees it for the next load.
             try
