@@ -927,13 +927,9 @@ namespace BraveTor.ViewModels.Pages
 
         private async Task LoadDataAsync()
         {
-            // Non-blocking try: if a load is already running, this request is dropped rather than
-            // queued, so a page change made mid-load does not refresh the list until the next
-            // action.
-            if (!_semaphore.Wait(0))
-            {
-                return;
-            }
+            // If a load is already running, this request waits for it and then runs, so a page
+            // change made mid-load refreshes the list after it.
+            await _semaphore.WaitAsync();
 
             try
             {
