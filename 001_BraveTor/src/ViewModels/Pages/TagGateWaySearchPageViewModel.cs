@@ -589,6 +589,8 @@ namespace BraveTor.ViewModels.Pages
             // header click can therefore overlap a running page load and fill Devices alongside
             // it.
             StatusRefresh();
+            try
+            {
             switch (flag)
             {
                 case 1://맥어드레스(mac) 정렬
@@ -703,8 +705,13 @@ namespace BraveTor.ViewModels.Pages
                     }
                     break;
             }
+            }
+            catch
+            {
+                return;
+            }
             // UpdatePageButtons is not called here, so the button state stays as it was before the
-            // sort.
+            // sort. If a query above throws, the handler returns and the list keeps its rows.
             Devices.Clear();
             await Application.Current.Dispatcher.BeginInvoke(() =>
             {
