@@ -436,7 +436,7 @@ namespace BraveTor.ViewModels.Pages
         // CancellationTokenSource 선언
         CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
         /// <summary>
-        /// The count of 1 allows only one LoadDataAsync at a time. See the Wait(0) in
+        /// The count of 1 allows only one LoadDataAsync at a time. See the WaitAsync in
         /// LoadDataAsync.
         /// </summary>
         private readonly SemaphoreSlim _semaphore = new SemaphoreSlim(1, 1);
@@ -1053,12 +1053,9 @@ namespace BraveTor.ViewModels.Pages
         //db 데이터들 불러오기
         private async Task LoadDataAsync()
         {
-            // Wait(0) does not block. A second load requested while one is running is dropped, not
-            // queued, so a quick second click can leave the list showing the earlier page.
-            if (!_semaphore.Wait(0))
-            {
-                return; // 이미 데이터 로딩 중이면 리턴
-            }
+            // A second load requested while one is running waits for it, so a quick second click
+            // still ends with the list showing the page last asked for.
+            await _semaphore.WaitAsync(); // 이미 데이터 로딩 중이면 끝날 때까지 대기
 
             try
             {
@@ -1164,7 +1161,7 @@ namespace BraveTor.ViewModels.Pages
             finally
             {
                 // Release must run on every path, including the early cancellation return.
-                // Otherwise every later load would be refused by Wait(0).
+                // Otherwise every later load would wait forever.
                 _semaphore.Release();
             }
         }
