@@ -423,6 +423,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             {
                 await GetSiteInfo();
                 //Page
+                ListPaginationReset();
                 await GetDevices();
             }
             else
@@ -960,7 +961,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             //다음
             else if (value == 3)
             {
-                if (CurrentPage == LastPage)
+                if (CurrentPage >= LastPage)
                     return;
                 if (IsCheckPageBtn1)
                 {
@@ -998,7 +999,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             //마지막으로
             else if (value == 4)
             {
-                if (CurrentPage == LastPage)
+                if (CurrentPage >= LastPage)
                     return;
                 CurrentPage = LastPage;
                 // The group index of the last page is the ceiling of LastPage / 5. For example,
@@ -1313,7 +1314,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             // 마지막페이지가 최대그룹인 경우
             if (LastPage < _pageBtnGroupCount * 5)
             {
-                if (LastPage % 5 == 1)
+                if (LastPage % 5 == 1 || LastPage == 0)
                 {
                     NumPageBtn1 = CurrentPage;
                     VISI_PageBtn1 = Visibility.Visible;
