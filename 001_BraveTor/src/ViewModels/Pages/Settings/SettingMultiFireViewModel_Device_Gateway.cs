@@ -592,6 +592,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             if (_mainWindowViewModel.user.level == 1)
             {
                 await GetSiteInfo();
+                ListPaginationReset();
                 await GetDevices();
             }
             else
@@ -1120,9 +1121,9 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (num == 3) // 다음 페이지
             {
-                // Paging forward relies on CurrentPage equalling LastPage at the end. When
-                // LastPage is 0 after an empty result, this check does not stop it.
-                if (CurrentPage == LastPage) // 마지막 페이지에서 동작 안함
+                // Paging forward stops at LastPage, and also when LastPage is 0 after an empty
+                // result.
+                if (CurrentPage >= LastPage) // 마지막 페이지에서 동작 안함
                     return;
 
                 if (IsCheckPageBtn1)                // 1이 선택되어 있을 때 2로 이동
@@ -1161,7 +1162,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (num == 4) // 마지막 페이지
             {
-                if (CurrentPage == LastPage) // 마지막 페이지에서 동작 안함
+                if (CurrentPage >= LastPage) // 마지막 페이지에서 동작 안함
                     return;
 
                 CurrentPage = LastPage;  // 마지막 페이지로 설정
@@ -1472,7 +1473,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                 // is on button 1 when this runs from first, next or SetDevices, but on the "last
                 // page" path CurrentPage is LastPage, and the numbers set here are then
                 // overwritten by the caller.
-                if ((LastPage % 5) == 1)
+                if ((LastPage % 5) == 1 || LastPage == 0)
                 {
                     NumPageBtn1 = CurrentPage;
                     VISI_PageBtn1 = Visibility.Visible;
