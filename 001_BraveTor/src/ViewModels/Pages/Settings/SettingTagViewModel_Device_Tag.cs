@@ -677,7 +677,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             else if (clickedRadioButtonIndex == 3)
             {
                 // 이미 페이지 마지막이면 변화 없음
-                if (CurrentPage == LastPage) return;
+                if (CurrentPage >= LastPage) return;
 
                 // 다음
                 if (IsCheckPageBtn1)
@@ -720,7 +720,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             else if (clickedRadioButtonIndex == 4)
             {
                 // 이미 페이지 마지막이면 변화 없음
-                if (CurrentPage == LastPage) return;
+                if (CurrentPage >= LastPage) return;
 
                 CurrentPage = LastPage;
 
@@ -895,7 +895,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         {
             if (LastPage < mPageBtnGroupCount * 5)
             {
-                if (LastPage % 5 == 1)
+                if (LastPage % 5 == 1 || LastPage == 0)
                 {
                     NumPageBtn1 = CurrentPage;
                     VISI_PageBtn1 = Visibility.Visible;
