@@ -1612,9 +1612,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                         return false; // 작업 취소 감지
                     }
                     var record = logData[i];
-                    // Fields are joined with commas and not quoted, so a comma or line break
-                    // inside a value shifts the columns.
-                    csv.AppendLine($"{i + 1},{record.EmployeeName},{record.Section},{record.Phone},{record.Department},{record.EmployeeBirth}");
+                    csv.AppendLine($"{i + 1},{CsvText.Field(record.EmployeeName)},{CsvText.Field(record.Section)},{CsvText.Field(record.Phone)},{CsvText.Field(record.Department)},{CsvText.Field(record.EmployeeBirth)}");
                     // UI 스레드에서 진행 상황 업데이트
                     int percent = (int)((i + 1) * 100.0 / logData.Count);
                     Application.Current.Dispatcher.Invoke(() =>
