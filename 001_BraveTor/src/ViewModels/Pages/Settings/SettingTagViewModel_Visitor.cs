@@ -1846,7 +1846,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                     }
 
                     var log = logData[i];
-                    csv.AppendLine($"{i + 1},{log.VisitorName},{log.Section},{log.Phone},{log.Company},{log.VisitorBirth}");
+                    csv.AppendLine($"{i + 1},{CsvText.Field(log.VisitorName)},{CsvText.Field(log.Section)},{CsvText.Field(log.Phone)},{CsvText.Field(log.Company)},{CsvText.Field(log.VisitorBirth)}");
 
                     //proccessbar
                     int percent = (int)((i + 1) * 100.0 / logData.Count);
