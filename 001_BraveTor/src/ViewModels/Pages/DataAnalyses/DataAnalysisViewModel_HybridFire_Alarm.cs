@@ -505,6 +505,7 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
 
         bool isAscending_Table = false;
         bool isAscending_Chart = false;
+        int alarmQueryVersion = 0;
 
 
         private SelectQuery_Postgre selectQuery_Postgre = new SelectQuery_Postgre();
@@ -1100,9 +1101,15 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
         private async Task GetAlarmCountInfo()
         {
             List<AlarmJoinDataObject> alarmJoinDataList = new List<AlarmJoinDataObject>();
+            int queryVersion = ++alarmQueryVersion;
 
             alarmJoinDataList = await selectQuery_Postgre.GetAlarmCountInfo(2, SelectedSiteSearch, SelectedBuildingSearch, SelectedFloorSearch, _mainWindowViewModel.user, StartDate, EndDate);
 
+            // Only the most recently started query sets the results; older ones are dropped.
+            if (queryVersion != alarmQueryVersion)
+            {
+                return;
+            }
             SetAlarmCountInfo(alarmJoinDataList);
         }
 
