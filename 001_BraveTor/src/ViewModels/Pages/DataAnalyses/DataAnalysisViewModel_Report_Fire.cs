@@ -170,6 +170,7 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
         private ObservableCollection<FloorDataObject> _floorCategories = new ObservableCollection<FloorDataObject>();
         private FloorDataObject? _selectedFloorSearch;
         private bool _enableFloorSearch;
+        private int _alarmQueryVersion;
 
         private static readonly SKTypeface _pretendard = SKTypeface.FromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Fonts", "Pretendard-SemiBold.ttf"));
         // DayOfWeek order: Sunday is 0.
@@ -323,7 +324,13 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
         /// </summary>
         private async Task GetAlarmReport()
         {
+            int queryVersion = ++_alarmQueryVersion;
             List<AlarmJoinDataObject> alarmJoinDataList = await selectQuery_Postgre.GetAlarmCountInfo(0, SelectedSiteSearch!, SelectedBuildingSearch!, SelectedFloorSearch!, _mainWindowViewModel.user!, StartDate!, EndDate!);
+            // Only the most recently started query sets the results; older ones are dropped.
+            if (queryVersion != _alarmQueryVersion)
+            {
+                return;
+            }
             SetAlarmReport(alarmJoinDataList);
         }
         #endregion
