@@ -321,7 +321,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             if (tagAreaNameUserControlViewModel != null && tagAreaUserControlViewModel != null)
             {
                 // The center text uses the same "x,y" format that setPosition reads.
-                TxtAreaCenter = tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_xpos.ToString() + "," + tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_ypos.ToString();
+                TxtAreaCenter = tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_xpos.ToString(CultureInfo.InvariantCulture) + "," + tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_ypos.ToString(CultureInfo.InvariantCulture);
                 TxtAreaPoints = tagAreaUserControlViewModel.tagAreaData.tag_strct_layout;
             }
         }
@@ -2474,7 +2474,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             if (tagAreaNameUserControlViewModel != null)
             {
                 tagAreaNameUserControlViewModel.SELECTED = false;
-                tagAreaNameUserControlViewModel.setPosition(tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_xpos.ToString() + "," + tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_ypos.ToString());
+                tagAreaNameUserControlViewModel.setPosition(tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_xpos.ToString(CultureInfo.InvariantCulture) + "," + tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_ypos.ToString(CultureInfo.InvariantCulture));
                 tagAreaNameUserControlViewModel = null;
             }
         }
