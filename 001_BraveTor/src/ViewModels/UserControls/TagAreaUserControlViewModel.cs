@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -214,7 +215,7 @@ namespace BraveTor.ViewModels.UserControls
             _settingPageViewModel_Zone.TxtAreaName = tagAreaData.name;
             _settingPageViewModel_Zone.TxtAreaPoints = tagAreaData.tag_strct_layout;
             // The center is stored as "x,y", built from the bubble position.
-            _settingPageViewModel_Zone.TxtAreaCenter = tagAreaData.tag_bubble_xpos.ToString() + "," + tagAreaData.tag_bubble_ypos.ToString();
+            _settingPageViewModel_Zone.TxtAreaCenter = tagAreaData.tag_bubble_xpos.ToString(CultureInfo.InvariantCulture) + "," + tagAreaData.tag_bubble_ypos.ToString(CultureInfo.InvariantCulture);
             // The old point and name controls are cleared before the new selection is flagged.
             _settingPageViewModel_Zone.clearAreaPointUserControl();
             _settingPageViewModel_Zone.clearAreaNameUserControl();
@@ -508,7 +509,7 @@ namespace BraveTor.ViewModels.UserControls
                     // only (5,40).
                     if (!strAreaPos[i].Contains(",") || strAreaPos[i].Split(',')[0] == "" || strAreaPos[i].Split(',')[1] == "")
                         break;
-                    tmp.Add(new System.Windows.Point(Convert.ToDouble(strAreaPos[i].Split(',')[0]) * _areaScaleX, Convert.ToDouble(strAreaPos[i].Split(',')[1]) * _areaScaleY));
+                    tmp.Add(new System.Windows.Point(Convert.ToDouble(strAreaPos[i].Split(',')[0], CultureInfo.InvariantCulture) * _areaScaleX, Convert.ToDouble(strAreaPos[i].Split(',')[1], CultureInfo.InvariantCulture) * _areaScaleY));
                 }
             }
             return tmp;
