@@ -209,7 +209,7 @@ internal class FloorSettingWindowViewModel : NotifyPropertyChanged
     private void _floorSettingWindow_Closed(object? sender, EventArgs e)
     {
 
-        if (pre_selectedTreeData != null && pre_img != null) {
+        if (pre_selectedTreeData != null) {
             _settingPageViewModel_Zone!.refreshContentChildren(pre_img!, pre_selectedTreeData);
         }
         else
@@ -241,12 +241,22 @@ internal class FloorSettingWindowViewModel : NotifyPropertyChanged
                             FloorImgName = floor.uri.ToString().Replace(floor.str_uri!, "");
                         }
                         HttpClient client = new HttpClient();
-                        string html = await client.GetStringAsync(MainWindowViewModel._baseImageUrl);
+                        // An unreachable server leaves the list empty; the current image is still
+                        // previewed below.
+                        string html = "";
+                        try {
+                            html = await client.GetStringAsync(MainWindowViewModel._baseImageUrl);
+                        }
+                        catch
+                        {
+                        }
                         HtmlAgilityPack.HtmlDocument htmlDoc = new HtmlAgilityPack.HtmlDocument();
                         htmlDoc.LoadHtml(html);
-                        // Each run of Edit adds this handler again.
+                        // Each run of Edit subscribes the handler once and refills the list.
+                        _floorSettingWindow!.ImageList!.SelectionChanged -= ImageList_SelectionChanged;
                         _floorSettingWindow!.ImageList!.SelectionChanged += ImageList_SelectionChanged;
-                        foreach (var linkNode in htmlDoc.DocumentNode.SelectNodes("//a[@href]")) {
+                        _floorSettingWindow.ImageList.Items.Clear();
+                        foreach (var linkNode in htmlDoc.DocumentNode.SelectNodes("//a[@href]") ?? Enumerable.Empty<HtmlAgilityPack.HtmlNode>()) {
 
                             // The text between the first pair of quotes is taken as the href
                             // value. The "/" link is left out. This assumes href is the first
@@ -286,11 +296,19 @@ internal class FloorSettingWindowViewModel : NotifyPropertyChanged
                 }
                 else if (node.Data is BuildingDataObject building) {
                     HttpClient client = new HttpClient();
-                    string html = await client.GetStringAsync(MainWindowViewModel._baseImageUrl);
+                    string html = "";
+                    try {
+                        html = await client.GetStringAsync(MainWindowViewModel._baseImageUrl);
+                    }
+                    catch
+                    {
+                    }
                     HtmlAgilityPack.HtmlDocument htmlDoc = new HtmlAgilityPack.HtmlDocument();
                     htmlDoc.LoadHtml(html);
+                    _floorSettingWindow!.ImageList!.SelectionChanged -= ImageList_SelectionChanged;
                     _floorSettingWindow!.ImageList!.SelectionChanged += ImageList_SelectionChanged;
-                    foreach (var linkNode in htmlDoc.DocumentNode.SelectNodes("//a[@href]")) {
+                    _floorSettingWindow.ImageList.Items.Clear();
+                    foreach (var linkNode in htmlDoc.DocumentNode.SelectNodes("//a[@href]") ?? Enumerable.Empty<HtmlAgilityPack.HtmlNode>()) {
 
                         if (!linkNode.OuterHtml.Split("\"")[1].Trim().Equals("/")) {
                             string[] uri = new Uri(new StringBuilder().Append(MainWindowViewModel._baseImageUrl).Append(linkNode.InnerHtml).ToString()).ToString().Split('/');
@@ -302,15 +320,20 @@ internal class FloorSettingWindowViewModel : NotifyPropertyChanged
                     }
                     if (!FloorImgName.Trim().Equals("")) {
                         string imageUrl = new StringBuilder().Append(MainWindowViewModel._baseImageUrl).Append(FloorImgName).ToString();
-                        // Unlike the floor branch, a failed download here is not caught.
-                        byte[] imgData = await client.GetByteArrayAsync(imageUrl);
-                        BitmapImage bitmap = new BitmapImage();
-                        bitmap.BeginInit();
-                        bitmap.StreamSource = new MemoryStream(imgData);
-                        bitmap.EndInit();
-                        ImageBrush imageBrush = new ImageBrush(bitmap);
-                        imageBrush.Stretch = Stretch.Uniform;
-                        _floorSettingWindow.PreviewImage!.Background = imageBrush;
+                        // A failed download leaves the preview as it was.
+                        try {
+                            byte[] imgData = await client.GetByteArrayAsync(imageUrl);
+                            BitmapImage bitmap = new BitmapImage();
+                            bitmap.BeginInit();
+                            bitmap.StreamSource = new MemoryStream(imgData);
+                            bitmap.EndInit();
+                            ImageBrush imageBrush = new ImageBrush(bitmap);
+                            imageBrush.Stretch = Stretch.Uniform;
+                            _floorSettingWindow.PreviewImage!.Background = imageBrush;
+                        }
+                        catch
+                        {
+                        }
                     }
                 }
             }
@@ -521,11 +544,17 @@ internal class FloorSettingWindowViewModel : NotifyPropertyChanged
                         catch
                         {
                             //로컬 파일에서
-                            if (floor.uri != null) {
-                                imgData = await client.GetByteArrayAsync(floor.uri);
+                            try {
+                                if (floor.uri != null) {
+                                    imgData = await client.GetByteArrayAsync(floor.uri);
+                                }
+                                else {
+                                    imgData = File.ReadAllBytes(node.LocalImgPath + node.LocalImgFile);
+                                }
                             }
-                            else {
-                                imgData = File.ReadAllBytes(node.LocalImgPath + node.LocalImgFile);
+                            catch
+                            {
+                                imgData = null;
                             }
                             
                         }
@@ -647,8 +676,9 @@ internal class FloorSettingWindowViewModel : NotifyPropertyChanged
                             imageBrush = new ImageBrush(bitmap);
                             imageBrush.Stretch = Stretch.Uniform;
                             // The brush and the previous selection are kept for the Closed
-                            // handler, which restores them through refreshContentChildren.
-                            pre_img = imageBrush;
+                            // handler, which restores them through refreshContentChildren. The new
+                            // brush is kept only when the zone page already shows this floor.
+                            pre_img = _settingPageViewModel_Zone!.selectedTreeData == floor ? imageBrush : _settingPageViewModel_Zone.image;
                             //선택된 텍스트 정보 저장
 
                             pre_selectedTreeData = _settingPageViewModel_Zone!.selectedTreeData;
