@@ -207,7 +207,7 @@ namespace BraveTor.ViewModels.Windows
         private async Task GetEventCCTVData()
         {
             cctvData = await selectQuery_Postgre.GetCCTVDataAsync(_floor_id, _id);
-            EventCCTV_WindowUpdate();
+            await EventCCTV_WindowUpdate();
         }
 
         internal async Task EventCCTV_WindowUpdate()
