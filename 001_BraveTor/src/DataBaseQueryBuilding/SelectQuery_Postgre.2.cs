@@ -2,6 +2,7 @@ using BraveTor.Commons;
 using BraveTor.Connections;
 using BraveTor.Models;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Text;
 
 namespace BraveTor.DataBaseQueryBuilding
@@ -246,8 +247,8 @@ namespace BraveTor.DataBaseQueryBuilding
                     string? tag_bubble_coord = Convert.ToString(row[8]);
                     if (tag_bubble_coord != null && !tag_bubble_coord.Trim().Equals(""))
                     {
-                        area.tag_bubble_xpos = Convert.ToDouble(tag_bubble_coord.Split('|')[0].Split(',')[0]);
-                        area.tag_bubble_ypos = Convert.ToDouble(tag_bubble_coord.Split('|')[0].Split(',')[1]);
+                        area.tag_bubble_xpos = Convert.ToDouble(tag_bubble_coord.Split('|')[0].Split(',')[0], CultureInfo.InvariantCulture);
+                        area.tag_bubble_ypos = Convert.ToDouble(tag_bubble_coord.Split('|')[0].Split(',')[1], CultureInfo.InvariantCulture);
                     }
 
                     area.root_str_uri = Convert.ToString(row[5]);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -297,8 +298,8 @@ namespace BraveTor.DataBaseQueryBuilding
                     string tempBubble = Convert.ToString(ob[4]);
                     if (tempBubble != null && !tempBubble.Trim().Equals(""))
                     {
-                        data.tag_bubble_xpos = Convert.ToDouble(tempBubble.Split("|")[0].Split(",")[0]);
-                        data.tag_bubble_ypos = Convert.ToDouble(tempBubble.Split("|")[0].Split(",")[1]);
+                        data.tag_bubble_xpos = Convert.ToDouble(tempBubble.Split("|")[0].Split(",")[0], CultureInfo.InvariantCulture);
+                        data.tag_bubble_ypos = Convert.ToDouble(tempBubble.Split("|")[0].Split(",")[1], CultureInfo.InvariantCulture);
                     }
 
                     list.Add(data);
