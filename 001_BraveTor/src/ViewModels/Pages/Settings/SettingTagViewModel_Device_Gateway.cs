@@ -431,6 +431,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             DeviceTypes = new ObservableCollection<string> { "AP", "LF" };
 
             await GetSiteInfo();
+            ListPaginationReset();
             await GetDevices();
         }
 
@@ -1144,7 +1145,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (i == 3)
             {
-                if (CurrentPage == LastPage) { return; }
+                if (CurrentPage >= LastPage) { return; }
                 else
                 {
                     if (IsCheckPageBtn1)
@@ -1185,7 +1186,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
             else if (i == 4)
             {
-                if (CurrentPage == LastPage) { return; }
+                if (CurrentPage >= LastPage) { return; }
                 else
                 {
                     CurrentPage = LastPage;
@@ -1720,7 +1721,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             // stay visible.
             if (LastPage < mPageBtnGroupCount * 5)
             {
-                if (LastPage % 5 == 1)
+                if (LastPage % 5 == 1 || LastPage == 0)
                 {
                     // Button 1 is renumbered from CurrentPage, so callers must set CurrentPage to
                     // the first page of the group before calling here.
@@ -1766,8 +1767,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                 }
                 else
                 {
-                    // This branch covers LastPage % 5 == 0 (and 0 % 5 when LastPage is 0), so all
-                    // five buttons stay visible.
+                    // This branch covers LastPage % 5 == 0, so all five buttons stay visible.
                     NumPageBtn1 = CurrentPage;
                     NumPageBtn2 = CurrentPage + 1;
                     NumPageBtn3 = CurrentPage + 2;
