@@ -79,6 +79,11 @@ public class ScProtocolTests
         Assert.Equal(notice[^1], client.CalcFCS(notice, notice.Length - 1));
         notice[5] ^= 0x01;
         Assert.NotEqual(notice[^1], client.CalcFCS(notice, notice.Length - 1));
+
+        // A plain send while not connected fails and returns instead of waiting for ever.
+        Thread send = new Thread(() => client.SendFromClient(next, next.Length)) { IsBackground = true };
+        send.Start();
+        Assert.True(send.Join(5000));
     }
 
     // Types 1 (ASN40X), 2 in a mode other than 06 (ASN40XM), 0x82 (GW) and 0x86 (GWA) decode the FE CA frames that
@@ -107,6 +112,7 @@ public class ScProtocolTests
         Assert.Equal((40100002L, "ASN-400M", 1), Head(asnMSensor));
         Assert.True(asnMSensor.CodeFlameBitFlag);
         Assert.Equal((77, 24), ((int)asnMSensor.flame, (int)asnMSensor.temper));
+        Assert.Equal(((byte)0x87, (byte)5, (byte)30, (byte)70, (byte)10), (asnMSensor.sensor_use, asnMSensor.flame_thresh, asnMSensor.smoke_thresh, asnMSensor.temper_thresh, asnMSensor.difftemper_thresh));
 
         // Two unread bytes, GMAC, VER, ID, PLUG, RSV, GroupID, CH.
         SOLDERAServer2ClientGW gw = new SOLDERAServer2ClientGW(Frame(0x82, [0, 0, .. Be(10000003), 4, 9, 1, 0, 2, 11]));
@@ -155,6 +161,7 @@ public class ScProtocolTests
         Assert.Equal((40100003L, "ASN-400", 1), Head(asnA));
         Assert.True(asnA.CodeSmokeBitFlag);
         Assert.Equal((61, 26), ((int)asnA.smoke, (int)asnA.temper));
+        Assert.Equal(((byte)0x87, (byte)5, (byte)30), (asnA.sensor_use, asnA.flame_thresh, asnA.smoke_thresh));
 
         // 0xA1: SMAC, flame keep time, sensor use, smoke, temperature, differential and flame thresholds.
         SOLDERAServer2ClientSensorACK ack = new SOLDERAServer2ClientSensorACK(Frame(0xA1, [.. Be(40100001), 5, 0x87, 30, 70, 10, 20]));

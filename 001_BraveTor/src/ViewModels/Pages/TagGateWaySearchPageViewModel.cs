@@ -436,7 +436,7 @@ namespace BraveTor.ViewModels.Pages
         // CancellationTokenSource 선언
         CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
         /// <summary>
-        /// The count of 1 allows only one LoadDataAsync at a time. See the Wait(0) in
+        /// The count of 1 allows only one LoadDataAsync at a time. See the WaitAsync in
         /// LoadDataAsync.
         /// </summary>
         private readonly SemaphoreSlim _semaphore = new SemaphoreSlim(1, 1);
@@ -589,6 +589,8 @@ namespace BraveTor.ViewModels.Pages
             // header click can therefore overlap a running page load and fill Devices alongside
             // it.
             StatusRefresh();
+            try
+            {
             switch (flag)
             {
                 case 1://맥어드레스(mac) 정렬
@@ -703,8 +705,13 @@ namespace BraveTor.ViewModels.Pages
                     }
                     break;
             }
+            }
+            catch
+            {
+                return;
+            }
             // UpdatePageButtons is not called here, so the button state stays as it was before the
-            // sort.
+            // sort. If a query above throws, the handler returns and the list keeps its rows.
             Devices.Clear();
             await Application.Current.Dispatcher.BeginInvoke(() =>
             {
@@ -1046,12 +1053,9 @@ namespace BraveTor.ViewModels.Pages
         //db 데이터들 불러오기
         private async Task LoadDataAsync()
         {
-            // Wait(0) does not block. A second load requested while one is running is dropped, not
-            // queued, so a quick second click can leave the list showing the earlier page.
-            if (!_semaphore.Wait(0))
-            {
-                return; // 이미 데이터 로딩 중이면 리턴
-            }
+            // A second load requested while one is running waits for it, so a quick second click
+            // still ends with the list showing the page last asked for.
+            await _semaphore.WaitAsync(); // 이미 데이터 로딩 중이면 끝날 때까지 대기
 
             try
             {
@@ -1157,7 +1161,7 @@ namespace BraveTor.ViewModels.Pages
             finally
             {
                 // Release must run on every path, including the early cancellation return.
-                // Otherwise every later load would be refused by Wait(0).
+                // Otherwise every later load would wait forever.
                 _semaphore.Release();
             }
         }

@@ -134,6 +134,8 @@ namespace BraveTor.ViewModels.Pages.Settings
 
         private int zoomcnt = 1;
 
+        private int zoneLoadVersion = 0;
+
         private double zoomX, zoomY;
         public SettingPageViewModel_Zone(MainWindowViewModel? mainWindowViewModel, SettingPage_Zone settingPage_Zone)
         {
@@ -319,7 +321,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             if (tagAreaNameUserControlViewModel != null && tagAreaUserControlViewModel != null)
             {
                 // The center text uses the same "x,y" format that setPosition reads.
-                TxtAreaCenter = tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_xpos.ToString() + "," + tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_ypos.ToString();
+                TxtAreaCenter = tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_xpos.ToString(CultureInfo.InvariantCulture) + "," + tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_ypos.ToString(CultureInfo.InvariantCulture);
                 TxtAreaPoints = tagAreaUserControlViewModel.tagAreaData.tag_strct_layout;
             }
         }
@@ -2190,7 +2192,9 @@ namespace BraveTor.ViewModels.Pages.Settings
                         else
                         {
                             // Area and root nodes have no floor plan, so the canvas and the text
-                            // boxes are cleared, and refreshContentChildren will draw nothing.
+                            // boxes are cleared, a zone load still running is made stale, and
+                            // refreshContentChildren will draw nothing.
+                            zoneLoadVersion++;
                             selectedTreeData = null;
                             content.Background = null;
                             content.Children.Clear();
@@ -2259,6 +2263,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         /// </summary>
         internal async void getZoneInformation(ImageBrush img, int id, int areaLevel)
         {
+            int loadVersion = ++zoneLoadVersion;
             zoomcnt = 1;
 
             #region content image Load
@@ -2329,6 +2334,10 @@ namespace BraveTor.ViewModels.Pages.Settings
             clearAreaNameUserControl();
 
             var tagAreaDataObjectList = await selectQuery_Postgre.GetTagAreaInfoDataListAsync(id, areaLevel);
+
+            // A newer load started while this query was running, so its overlays take precedence.
+            if (loadVersion != zoneLoadVersion)
+                return;
 
             for (int i = 0; i < tagAreaDataObjectList.Count; i++)
             {
@@ -2465,7 +2474,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             if (tagAreaNameUserControlViewModel != null)
             {
                 tagAreaNameUserControlViewModel.SELECTED = false;
-                tagAreaNameUserControlViewModel.setPosition(tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_xpos.ToString() + "," + tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_ypos.ToString());
+                tagAreaNameUserControlViewModel.setPosition(tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_xpos.ToString(CultureInfo.InvariantCulture) + "," + tagAreaNameUserControlViewModel.tagAreaData.tag_bubble_ypos.ToString(CultureInfo.InvariantCulture));
                 tagAreaNameUserControlViewModel = null;
             }
         }
@@ -2686,12 +2695,16 @@ namespace BraveTor.ViewModels.Pages.Settings
         }
 
         /// <summary>
-        /// This releases capture on the page, not on the canvas that Content captured. The canvas
-        /// capture is released only in Content_PreviewMouseLeftButtonUp.
+        /// This releases capture on the page, and also on the canvas when a drag still holds it.
         /// </summary>
         private void FrameworkElement_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             _settingPage_Zone.ReleaseMouseCapture();
+            if (content != null && content.IsMouseCaptured)
+            {
+                content.ReleaseMouseCapture();
+                _settingPage_Zone.Cursor = Cursors.Arrow;
+            }
         }
         #endregion
     }

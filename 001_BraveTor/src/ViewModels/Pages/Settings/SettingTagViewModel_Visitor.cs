@@ -763,6 +763,12 @@ namespace BraveTor.ViewModels.Pages.Settings
                 messageBoxWindow.ShowDialog();
                 return;
             }
+            if (!DateTime.TryParse(TxtVisitorBirth, out _))
+            {
+                MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "방문자 생년월일 형식이 올바르지 않습니다.", "");
+                messageBoxWindow.ShowDialog();
+                return;
+            }
             if (string.IsNullOrEmpty(TxtVisitorPhone))
             {
                 MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "연락처를 입력해주세요.", "");
@@ -1840,7 +1846,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                     }
 
                     var log = logData[i];
-                    csv.AppendLine($"{i + 1},{log.VisitorName},{log.Section},{log.Phone},{log.Company},{log.VisitorBirth}");
+                    csv.AppendLine($"{i + 1},{CsvText.Field(log.VisitorName)},{CsvText.Field(log.Section)},{CsvText.Field(log.Phone)},{CsvText.Field(log.Company)},{CsvText.Field(log.VisitorBirth)}");
 
                     //proccessbar
                     int percent = (int)((i + 1) * 100.0 / logData.Count);
