@@ -1,7 +1,7 @@
 // Stand-in for the REST account API that BraveTor's RestApi/ApiService.cs calls.
 // Usage: AccountApi <port> <npgsql-connection-string>
 // Serves POST http://127.0.0.1:<port>/api/v0/{login/pc, tokenLogin/pc, register, updatePassword, verifyEmail,
-// checkVerifyCode, resetPassword} over the ds_user table of 001_BraveTor/src/schema.sql. Passwords arrive in plain
+// checkVerifyCode, resetPassword} over the ds_user table of BraveTor/src/schema.sql. Passwords arrive in plain
 // text and are compared in the form the client itself stores in ds_user.login_pw (Crypto.Algorithm_SHA256_Encypt).
 // A login issues a token, kept in ds_user.current_jwt_pc and checked on the Bearer calls. The verify code is written
 // to this program's log instead of an e-mail.

@@ -1,7 +1,7 @@
 namespace BraveTor.Tests;
 
 /// <summary>
-/// The built launcher (002_part), run from an install folder with HOME in a sandbox. A shell script named
+/// The built launcher (BraveTorLauncher), run from an install folder with HOME in a sandbox. A shell script named
 /// BraveTor.exe plays the client, which cannot run here.
 /// </summary>
 [Collection(nameof(Sandbox))]
@@ -12,7 +12,7 @@ public class LauncherTests
     public void StartsClientFromOwnFolderAndWaits_LogsAppNotFoundWithoutIt()
     {
         using Sandbox box = new Sandbox();
-        box.Install("002_part");
+        box.Install("BraveTorLauncher");
         string launcher = Path.Combine(box.InstallDir, "BraveTorLauncher");
 
         box.Run(launcher);
@@ -93,7 +93,7 @@ public class LauncherTests
     private static Sandbox StageUpdate(string[] staged, string[] served)
     {
         Sandbox box = new Sandbox();
-        box.Install("002_part");
+        box.Install("BraveTorLauncher");
         string staging = Path.Combine(box.Root, "staging");
         string server = Path.Combine(box.Root, "server");
         Directory.CreateDirectory(staging);
@@ -102,7 +102,7 @@ public class LauncherTests
         foreach (string name in staged)
         {
             // The updater's apphost has no .exe ending on Linux.
-            File.Copy(Sandbox.BuiltFile("003_part", name == "BraveTorUpdater.exe" ? "BraveTorUpdater" : name), Path.Combine(staging, name));
+            File.Copy(Sandbox.BuiltFile("BraveTorUpdater", name == "BraveTorUpdater.exe" ? "BraveTorUpdater" : name), Path.Combine(staging, name));
         }
         foreach (string name in served)
         {

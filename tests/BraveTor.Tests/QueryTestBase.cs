@@ -16,7 +16,7 @@ namespace BraveTor.Tests;
 /// <summary>
 /// Base of the tests that call the client's query classes, as its view models call them, over SOLDERAQueryClient
 /// against the DSDB proxy stand-in (stubs/DsdbProxy) on 127.0.0.1:15001, in front of a database made from
-/// 001_BraveTor/src/schema.sql (.ci/run starts both). Each test adds the rows it reads under a site of its own;
+/// BraveTor/src/schema.sql (.ci/run starts both). Each test adds the rows it reads under a site of its own;
 /// the classes share the collection "DSDB", so that no two add sites at once and take each other's newest id.
 /// </summary>
 public abstract class QueryTestBase : IAsyncLifetime

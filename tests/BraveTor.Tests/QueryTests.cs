@@ -11,7 +11,7 @@ namespace BraveTor.Tests;
 
 /// <summary>
 /// The client's query classes, called as its view models call them, over SOLDERAQueryClient against the DSDB proxy
-/// stand-in (stubs/DsdbProxy) on 127.0.0.1:15001, in front of a database made from 001_BraveTor/src/schema.sql
+/// stand-in (stubs/DsdbProxy) on 127.0.0.1:15001, in front of a database made from BraveTor/src/schema.sql
 /// (.ci/run starts both). Each test adds the rows it reads under a site of its own.
 /// </summary>
 [Collection("DSDB")]

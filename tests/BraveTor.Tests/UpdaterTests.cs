@@ -3,7 +3,7 @@ using System.Diagnostics;
 namespace BraveTor.Tests;
 
 /// <summary>
-/// The built updater (003_part), lying in the install folder it updates and started with its two arguments
+/// The built updater (BraveTorUpdater), lying in the install folder it updates and started with its two arguments
 /// (staging folder, install folder) as the launcher starts it, with HOME and TMPDIR in a sandbox.
 /// </summary>
 [Collection(nameof(Sandbox))]
@@ -15,7 +15,7 @@ public class UpdaterTests
     public void StopsClient_CopiesUpdateOverInstall_CleansUpAndRestartsClient()
     {
         using Sandbox box = new Sandbox();
-        box.Install("003_part");
+        box.Install("BraveTorUpdater");
         string staging = Path.Combine(box.AppData, "staging");
         string backup = Path.Combine(box.AppData, "backup");
         byte[] updaterDll = File.ReadAllBytes(Path.Combine(box.InstallDir, "BraveTorUpdater.dll"));
@@ -57,7 +57,7 @@ public class UpdaterTests
     public void CopyErrorRollsBackFromBackup()
     {
         using Sandbox box = new Sandbox();
-        box.Install("003_part");
+        box.Install("BraveTorUpdater");
         string staging = Path.Combine(box.AppData, "staging");
         File.WriteAllText(Path.Combine(box.InstallDir, "BraveTor.dll"), "old client");
         Directory.CreateDirectory(Path.Combine(box.InstallDir, "data", "cache"));
