@@ -162,7 +162,7 @@ namespace BraveTor.ViewModels.Pages
         /// <summary>
         /// Rows per page; it is used in every offset, row-number and page-count calculation.
         /// </summary>
-        byte _recorBraveTorerPage = 15;
+        byte _recordsPerPage = 15;
         private MainWindowViewModel _mainWindowViewModel;
         private FireGateWaySearchPage _fireGateWaySearchPage;
 
@@ -423,8 +423,8 @@ namespace BraveTor.ViewModels.Pages
                     {
                         // Whole pages plus one when there is a remainder; 31 records at 15 per
                         // page allows moving up to page 3, and 30 records stops at page 2.
-                        int totalPages = Convert.ToInt32(Total) / _recorBraveTorerPage;
-                        int totalRemainder = Convert.ToInt32(Total) % _recorBraveTorerPage;
+                        int totalPages = Convert.ToInt32(Total) / _recordsPerPage;
+                        int totalRemainder = Convert.ToInt32(Total) % _recordsPerPage;
 
                         tempCurrentPage = (int)_currentPage + 1;
                         if (totalRemainder > 0)
@@ -451,8 +451,8 @@ namespace BraveTor.ViewModels.Pages
                     {
                         // Last page is the ceiling of Total / page size, computed the same way as
                         // in the "next" case.
-                        tempCurrentPage = Convert.ToInt32(Total) / _recorBraveTorerPage;
-                        int totalRemainder = Convert.ToInt32(Total) % _recorBraveTorerPage;
+                        tempCurrentPage = Convert.ToInt32(Total) / _recordsPerPage;
+                        int totalRemainder = Convert.ToInt32(Total) % _recordsPerPage;
                         if (totalRemainder > 0)
                         {
                             tempCurrentPage++;
@@ -517,43 +517,43 @@ namespace BraveTor.ViewModels.Pages
             switch (_orderByflagIndex)
             {
                 case 1:
-                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.mac), _isAscending_flag);
+                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.mac), _isAscending_flag);
 
                     Total = (await selectQuery_Postgre.GetFireGatewayDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr)).ToString();
                     count_list1 = gatewayDataObjectList.Count;
                     begin_page_num = (int)(_currentPage - 1);
                     for (int i = 0; i < count_list1; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = begin_page_num * _recorBraveTorerPage + (i + 1);
+                        gatewayDataObjectList[i]["no"] = begin_page_num * _recordsPerPage + (i + 1);
                     }
                     break;
 
                 case 2:
-                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.name), _isAscending_flag);
+                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.name), _isAscending_flag);
 
                     Total = (await selectQuery_Postgre.GetFireGatewayDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr)).ToString();
                     count_list1 = gatewayDataObjectList.Count;
                     begin_page_num = (int)(_currentPage - 1);
                     for (int i = 0; i < count_list1; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = begin_page_num * _recorBraveTorerPage + (i + 1);
+                        gatewayDataObjectList[i]["no"] = begin_page_num * _recordsPerPage + (i + 1);
                     }
                     break;
 
                 case 3:
-                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.type), _isAscending_flag);
+                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.type), _isAscending_flag);
 
                     Total = (await selectQuery_Postgre.GetFireGatewayDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr)).ToString();
                     count_list1 = gatewayDataObjectList.Count;
                     begin_page_num = (int)(_currentPage - 1);
                     for (int i = 0; i < count_list1; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = begin_page_num * _recorBraveTorerPage + (i + 1);
+                        gatewayDataObjectList[i]["no"] = begin_page_num * _recordsPerPage + (i + 1);
                     }
                     break;
 
                 case 4:
-                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.site_name), _isAscending_flag);
+                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.site_name), _isAscending_flag);
 
                     Total = (await selectQuery_Postgre.GetFireGatewayDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr)).ToString();
 
@@ -561,67 +561,67 @@ namespace BraveTor.ViewModels.Pages
                     begin_page_num = (int)(_currentPage - 1);
                     for (int i = 0; i < count_list1; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = begin_page_num * _recorBraveTorerPage + (i + 1);
+                        gatewayDataObjectList[i]["no"] = begin_page_num * _recordsPerPage + (i + 1);
                     }
                     break;
 
                 case 5:
-                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.building_name), _isAscending_flag);
+                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.building_name), _isAscending_flag);
 
                     Total = (await selectQuery_Postgre.GetFireGatewayDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr)).ToString();
                     count_list1 = gatewayDataObjectList.Count;
                     begin_page_num = (int)(_currentPage - 1);
                     for (int i = 0; i < count_list1; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = begin_page_num * _recorBraveTorerPage + (i + 1);
+                        gatewayDataObjectList[i]["no"] = begin_page_num * _recordsPerPage + (i + 1);
                     }
                     break;
 
                 case 6:
-                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.floor_name), _isAscending_flag);
+                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.floor_name), _isAscending_flag);
 
                     Total = (await selectQuery_Postgre.GetFireGatewayDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr)).ToString();
                     count_list1 = gatewayDataObjectList.Count;
                     begin_page_num = (int)(_currentPage - 1);
                     for (int i = 0; i < count_list1; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = begin_page_num * _recorBraveTorerPage + (i + 1);
+                        gatewayDataObjectList[i]["no"] = begin_page_num * _recordsPerPage + (i + 1);
                     }
                     break;
 
                 case 7:
-                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.status), _isAscending_flag);
+                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.status), _isAscending_flag);
 
                     Total = (await selectQuery_Postgre.GetFireGatewayDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr)).ToString();
                     count_list1 = gatewayDataObjectList.Count;
                     begin_page_num = (int)(_currentPage - 1);
                     for (int i = 0; i < count_list1; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = begin_page_num * _recorBraveTorerPage + (i + 1);
+                        gatewayDataObjectList[i]["no"] = begin_page_num * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 8:
-                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.ip_addr), _isAscending_flag);
+                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.ip_addr), _isAscending_flag);
 
                     Total = (await selectQuery_Postgre.GetFireGatewayDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr)).ToString();
                     count_list1 = gatewayDataObjectList.Count;
                     begin_page_num = (int)(_currentPage - 1);
                     for (int i = 0; i < count_list1; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = begin_page_num * _recorBraveTorerPage + (i + 1);
+                        gatewayDataObjectList[i]["no"] = begin_page_num * _recordsPerPage + (i + 1);
                     }
                     break;
                 default:
                     // With no sort column chosen, rows are ordered by create_date ascending and
                     // the direction flag is ignored.
-                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.create_date), true);
+                    gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.create_date), true);
 
                     Total = (await selectQuery_Postgre.GetFireGatewayDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr)).ToString();
                     count_list1 = gatewayDataObjectList.Count;
                     begin_page_num = (int)(_currentPage - 1);
                     for (int i = 0; i < count_list1; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = begin_page_num * _recorBraveTorerPage + (i + 1);
+                        gatewayDataObjectList[i]["no"] = begin_page_num * _recordsPerPage + (i + 1);
                     }
                     break;
             }
@@ -944,31 +944,31 @@ namespace BraveTor.ViewModels.Pages
                 switch (_orderByflagIndex)
                 {
                     case 1:
-                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.mac), _isAscending_flag);
+                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.mac), _isAscending_flag);
                         break;
                     case 2:
-                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.name), _isAscending_flag);
+                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.name), _isAscending_flag);
                         break;
                     case 3:
-                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.type), _isAscending_flag);
+                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.type), _isAscending_flag);
                         break;
                     case 4:
-                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.site_name), _isAscending_flag);
+                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.site_name), _isAscending_flag);
                         break;
                     case 5:
-                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.building_name), _isAscending_flag);
+                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.building_name), _isAscending_flag);
                         break;
                     case 6:
-                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.floor_name), _isAscending_flag);
+                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.floor_name), _isAscending_flag);
                         break;
                     case 7:
-                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.status), _isAscending_flag);
+                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.status), _isAscending_flag);
                         break;
                     case 8:
-                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.ip_addr), _isAscending_flag);
+                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.ip_addr), _isAscending_flag);
                         break;
                     default:
-                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recorBraveTorerPage, nameof(GatewayDataModel.create_date), true);
+                        gatewayDataObjectList = await selectQuery_Postgre.GetFireGatewayDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtStatus, TxtIpAddr, _currentPage, _recordsPerPage, nameof(GatewayDataModel.create_date), true);
                         break;
                 }
 
@@ -980,7 +980,7 @@ namespace BraveTor.ViewModels.Pages
                 {
                     // Row number is global across pages: with 15 per page, page 3 row 1 gets
                     // (3-1)*15+1 = 31.
-                    gatewayDataObjectList[i]["no"] = begin_page_num * _recorBraveTorerPage + (i + 1);
+                    gatewayDataObjectList[i]["no"] = begin_page_num * _recordsPerPage + (i + 1);
                 }
 
                 // Only checked after both queries finish, so a superseded load still costs its
@@ -1021,7 +1021,7 @@ namespace BraveTor.ViewModels.Pages
 
             // Ceiling division of the record count by the page size: 31 records at 15 per page
             // gives (31+14)/15 = 3 pages.
-            int maxPages = (maxPage + Convert.ToInt32(_recorBraveTorerPage.ToString()) - 1) / Convert.ToInt32(_recorBraveTorerPage.ToString());
+            int maxPages = (maxPage + Convert.ToInt32(_recordsPerPage.ToString()) - 1) / Convert.ToInt32(_recordsPerPage.ToString());
 
             if (currentPage < 1) currentPage = 1;
             if (currentPage > maxPages) currentPage = maxPages;

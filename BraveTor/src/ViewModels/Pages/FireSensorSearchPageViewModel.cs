@@ -752,7 +752,7 @@ namespace BraveTor.ViewModels.Pages
         /// <summary>
         /// Page size, used for the query limit, the row numbering and every page-count calculation.
         /// </summary>
-        byte _recorBraveTorerPage = 15;
+        byte _recordsPerPage = 15;
 
         long _currentPage = 1;
         int _orderByflagIndex = 0;
@@ -819,8 +819,8 @@ namespace BraveTor.ViewModels.Pages
                     {
                         // Integer division and modulo by the byte page size. This branch works out
                         // the same page count as the ceiling formula in UpdatePageButtons.
-                        int sumPageInt = Convert.ToInt32(Total) / _recorBraveTorerPage;
-                        int remainingInt = Convert.ToInt32(Total) % _recorBraveTorerPage;
+                        int sumPageInt = Convert.ToInt32(Total) / _recordsPerPage;
+                        int remainingInt = Convert.ToInt32(Total) % _recordsPerPage;
                         sumPage = (int)_currentPage + 1;
 
                         if (remainingInt > 0)
@@ -848,8 +848,8 @@ namespace BraveTor.ViewModels.Pages
                     {
                         // Last page = ceil(Total / 15). For example, Total 76 gives 5 remainder 1,
                         // so 6. A Total of 0 gives page 0 here.
-                        sumPage = Convert.ToInt32(Total) / _recorBraveTorerPage;
-                        if (Convert.ToInt32(Total) % _recorBraveTorerPage > 0)
+                        sumPage = Convert.ToInt32(Total) / _recordsPerPage;
+                        if (Convert.ToInt32(Total) % _recordsPerPage > 0)
                         {
                             sumPage++;
                         }
@@ -913,205 +913,205 @@ namespace BraveTor.ViewModels.Pages
             switch (changedOrderByflagIndex)
             {
                 case 1:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "mac", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "mac", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 2:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "name", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 3:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "type", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "type", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 4:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "site_name", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "site_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 5:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "building_name", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "building_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 6:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "floor_name", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "floor_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 7:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "bat", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "bat", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 8:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "rssi", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "rssi", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 9:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "gwmac", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "gwmac", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 10:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "code", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "code", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 11:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "status", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "status", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 12:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "flame", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "flame", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 13:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "smoke", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "smoke", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 14:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "temper", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "temper", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 15:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "flame_thresh", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "flame_thresh", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 16:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "flame_keep_thresh", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "flame_keep_thresh", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 17:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "smoke_thresh", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "smoke_thresh", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 18:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "temper_thresh", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "temper_thresh", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 19:
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "difftemper_thresh", _isAscending_flag);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "difftemper_thresh", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
                 default:
                     // Indexes outside 1..19 fall back to create_date ascending, whatever the
                     // toggled flag says.
-                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "create_date", true);
+                    sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "create_date", true);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
                     concatenateNum = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                     }
                     break;
             }
@@ -1533,64 +1533,64 @@ namespace BraveTor.ViewModels.Pages
                 switch (_orderByflagIndex)
                 {
                     case 1:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "mac", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "mac", _isAscending_flag);
                         break;
                     case 2:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "name", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "name", _isAscending_flag);
                         break;
                     case 3:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "type", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "type", _isAscending_flag);
                         break;
                     case 4:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "site_name", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "site_name", _isAscending_flag);
                         break;
                     case 5:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "building_name", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "building_name", _isAscending_flag);
                         break;
                     case 6:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "floor_name", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "floor_name", _isAscending_flag);
                         break;
                     case 7:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "bat", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "bat", _isAscending_flag);
                         break;
                     case 8:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "rssi", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "rssi", _isAscending_flag);
                         break;
                     case 9:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "gwmac", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "gwmac", _isAscending_flag);
                         break;
                     case 10:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "code", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "code", _isAscending_flag);
                         break;
                     case 11:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "status", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "status", _isAscending_flag);
                         break;
                     case 12:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "flame", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "flame", _isAscending_flag);
                         break;
                     case 13:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "smoke", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "smoke", _isAscending_flag);
                         break;
                     case 14:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "temper", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "temper", _isAscending_flag);
                         break;
                     case 15:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "flame_thresh", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "flame_thresh", _isAscending_flag);
                         break;
                     case 16:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "flame_keep_thresh", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "flame_keep_thresh", _isAscending_flag);
                         break;
                     case 17:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "smoke_thresh", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "smoke_thresh", _isAscending_flag);
                         break;
                     case 18:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "temper_thresh", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "temper_thresh", _isAscending_flag);
                         break;
                     case 19:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "difftemper_thresh", _isAscending_flag);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "difftemper_thresh", _isAscending_flag);
                         break;
                     default:
-                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recorBraveTorerPage, "create_date", true);
+                        sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "create_date", true);
                         break;
                 }
                 // The count is queried with the same filters as the list but without page, size or
@@ -1603,7 +1603,7 @@ namespace BraveTor.ViewModels.Pages
                 int concatenateNum = (int)(_currentPage - 1);
                 for (int i = 0; i < sensorDataObjectListCount; i++)
                 {
-                    sensorDataObjectList[i]["no"] = (concatenateNum * _recorBraveTorerPage) + (i + 1);
+                    sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
                 }
 
                 // This check comes after both queries and the row numbering, so a load whose token
@@ -1655,7 +1655,7 @@ namespace BraveTor.ViewModels.Pages
 
             // Ceiling division by the page size. For example, 47 records at 15 per page gives (47
             // + 14) / 15 = 4 pages, and 45 records gives exactly 3.
-            int totalPages = (totalRecords + Convert.ToInt32(_recorBraveTorerPage.ToString()) - 1) / Convert.ToInt32(_recorBraveTorerPage.ToString()); // 전체 페이지 수 계산
+            int totalPages = (totalRecords + Convert.ToInt32(_recordsPerPage.ToString()) - 1) / Convert.ToInt32(_recordsPerPage.ToString()); // 전체 페이지 수 계산
             if (currentPage < 1)
             {
                 currentPage = 1;

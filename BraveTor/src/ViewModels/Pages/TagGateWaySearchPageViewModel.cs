@@ -430,7 +430,7 @@ namespace BraveTor.ViewModels.Pages
         SelectQuery_Postgre selectQuery_Postgre = new SelectQuery_Postgre();
 
         //한 화면당 보여지는 데이터 개수
-        byte RecorBraveTorerPage = 15;
+        byte RecordsPerPage = 15;
 
 
         // CancellationTokenSource 선언
@@ -504,8 +504,8 @@ namespace BraveTor.ViewModels.Pages
                     // With Total 30 the limit is 2.
                     if (_currentPage > -1 && this.IsValidInteger(Total))
                     {
-                        int page_count = Convert.ToInt32(Total) / RecorBraveTorerPage;
-                        int remain = Convert.ToInt32(Total) % RecorBraveTorerPage;
+                        int page_count = Convert.ToInt32(Total) / RecordsPerPage;
+                        int remain = Convert.ToInt32(Total) % RecordsPerPage;
                         move_flag = (int)(_currentPage + 1);
                         if (remain > 0)
                         {
@@ -531,8 +531,8 @@ namespace BraveTor.ViewModels.Pages
                         // The last page is the ceiling of Total over the page size. It is only
                         // pre-shifted when it is 5 or more. LoadDataAsync then realigns the
                         // buttons through UpdatePageButtons.
-                        move_flag = (Convert.ToInt32(Total) / RecorBraveTorerPage);
-                        int remain = Convert.ToInt32(Total) % RecorBraveTorerPage;
+                        move_flag = (Convert.ToInt32(Total) / RecordsPerPage);
+                        int remain = Convert.ToInt32(Total) % RecordsPerPage;
                         if (remain > 0)
                         {
                             move_flag += 1;
@@ -595,7 +595,7 @@ namespace BraveTor.ViewModels.Pages
             {
                 case 1://맥어드레스(mac) 정렬
                     gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "mac", _isAscending_flag);
+                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "mac", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagGatewayDataCountAsync(this._mainWindowViewModel.user,
                         TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId)).ToString();
                     page_count = gatewayDataObjectList.Count;
@@ -605,103 +605,103 @@ namespace BraveTor.ViewModels.Pages
                     startIndex = (int)(_currentPage - 1);
                     for (int i = 0; i < page_count; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = (startIndex * RecorBraveTorerPage) + (i + 1);
+                        gatewayDataObjectList[i]["no"] = (startIndex * RecordsPerPage) + (i + 1);
                     }
                     break;
                 case 2: // 이름 정렬
                     gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "name", _isAscending_flag);
+                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagGatewayDataCountAsync(this._mainWindowViewModel.user,
                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId)).ToString();
                     page_count = gatewayDataObjectList.Count;
                     startIndex = (int)(_currentPage - 1);
                     for (int i = 0; i < page_count; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = (startIndex * RecorBraveTorerPage) + (i + 1);
+                        gatewayDataObjectList[i]["no"] = (startIndex * RecordsPerPage) + (i + 1);
                     }
                     break;
                 case 3:// 타입 정렬
                     gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "type", _isAscending_flag);
+                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "type", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagGatewayDataCountAsync(this._mainWindowViewModel.user,
                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId)).ToString();
                     page_count = gatewayDataObjectList.Count;
                     startIndex = (int)(_currentPage - 1);
                     for (int i = 0; i < page_count; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = (startIndex * RecorBraveTorerPage) + (i + 1);
+                        gatewayDataObjectList[i]["no"] = (startIndex * RecordsPerPage) + (i + 1);
                     }
                     break;
                 case 4: // 설치사 이름 정렬
                     gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "site_name", _isAscending_flag);
+                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "site_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagGatewayDataCountAsync(this._mainWindowViewModel.user,
                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId)).ToString();
                     page_count = gatewayDataObjectList.Count;
                     startIndex = (int)(_currentPage - 1);
                     for (int i = 0; i < page_count; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = (startIndex * RecorBraveTorerPage) + (i + 1);
+                        gatewayDataObjectList[i]["no"] = (startIndex * RecordsPerPage) + (i + 1);
                     }
                     break;
                 case 5:// 건물 이름 정렬
                     gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "building_name", _isAscending_flag);
+                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "building_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagGatewayDataCountAsync(this._mainWindowViewModel.user,
                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId)).ToString();
                     page_count = gatewayDataObjectList.Count;
                     startIndex = (int)(_currentPage - 1);
                     for (int i = 0; i < page_count; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = (startIndex * RecorBraveTorerPage) + (i + 1);
+                        gatewayDataObjectList[i]["no"] = (startIndex * RecordsPerPage) + (i + 1);
                     }
                     break;
                 case 6:// 층 이름 정렬
                     gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "floor_name", _isAscending_flag);
+                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "floor_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagGatewayDataCountAsync(this._mainWindowViewModel.user,
                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId)).ToString();
                     page_count = gatewayDataObjectList.Count;
                     startIndex = (int)(_currentPage - 1);
                     for (int i = 0; i < page_count; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = (startIndex * RecorBraveTorerPage) + (i + 1);
+                        gatewayDataObjectList[i]["no"] = (startIndex * RecordsPerPage) + (i + 1);
                     }
                     break;
                 case 7: // 단말 상태 정렬 정렬
                     gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "status", _isAscending_flag);
+                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "status", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagGatewayDataCountAsync(this._mainWindowViewModel.user,
                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId)).ToString();
                     page_count = gatewayDataObjectList.Count;
                     startIndex = (int)(_currentPage - 1);
                     for (int i = 0; i < page_count; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = (startIndex * RecorBraveTorerPage) + (i + 1);
+                        gatewayDataObjectList[i]["no"] = (startIndex * RecordsPerPage) + (i + 1);
                     }
                     break;
                 case 8: //맵핑 Area id 정렬
                     gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "mapping_area_id", _isAscending_flag);
+                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "mapping_area_id", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagGatewayDataCountAsync(this._mainWindowViewModel.user,
                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId)).ToString();
                     page_count = gatewayDataObjectList.Count;
                     startIndex = (int)(_currentPage - 1);
                     for (int i = 0; i < page_count; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = (startIndex * RecorBraveTorerPage) + (i + 1);
+                        gatewayDataObjectList[i]["no"] = (startIndex * RecordsPerPage) + (i + 1);
                     }
                     break;
                 default: // 그외 조건의 정갈
                     gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "create_date", true);
+                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "create_date", true);
                     Total = (await selectQuery_Postgre.GetTagGatewayDataCountAsync(this._mainWindowViewModel.user,
                        TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId)).ToString();
                     page_count = gatewayDataObjectList.Count;
                     startIndex = (int)(_currentPage - 1);
                     for (int i = 0; i < page_count; i++)
                     {
-                        gatewayDataObjectList[i]["no"] = (startIndex * RecorBraveTorerPage) + (i + 1);
+                        gatewayDataObjectList[i]["no"] = (startIndex * RecordsPerPage) + (i + 1);
                     }
                     break;
             }
@@ -1075,41 +1075,41 @@ namespace BraveTor.ViewModels.Pages
                 {
                     case 1: // Mac Address 정렬
                         gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                             TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "mac", _isAscending_flag);
+                             TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "mac", _isAscending_flag);
                         break;
                     case 2: // Name 정렬
                         gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "name", _isAscending_flag);
+                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "name", _isAscending_flag);
                         break;
                     case 3: // Type 정렬
                         gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "type", _isAscending_flag);
+                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "type", _isAscending_flag);
                         break;
                     case 4: // 설치사 이름 정렬
                         gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "site_name", _isAscending_flag);
+                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "site_name", _isAscending_flag);
                         break;
                     case 5:// 건물 이름 정렬
                         gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "building_name", _isAscending_flag);
+                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "building_name", _isAscending_flag);
                         break;
                     case 6:// 층 이름 정렬
                         gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "floor_name", _isAscending_flag);
+                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "floor_name", _isAscending_flag);
                         break;
                     case 7: // 단말 상태 정렬 정렬
                         gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "status", _isAscending_flag);
+                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "status", _isAscending_flag);
                         break;
                     case 8: //맵핑 Area id 정렬
                         gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "mapping_area_id", _isAscending_flag);
+                            TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "mapping_area_id", _isAscending_flag);
                         break;
                     // Unknown or zero sort indexes always sort by create_date with the ascending
                     // flag forced true, ignoring _isAscending_flag.
                     default: // 그외는 Create Date 기준으로 최신순 정렬
                         gatewayDataObjectList = await selectQuery_Postgre.GetTagGatewayDataListAsync(this._mainWindowViewModel.user,
-                             TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecorBraveTorerPage, "create_date", true);
+                             TxtMac, TxtName, TxtType, TxtStatus, TxtMappingAreaId, _currentPage, RecordsPerPage, "create_date", true);
                         break;
                 }
 
@@ -1125,7 +1125,7 @@ namespace BraveTor.ViewModels.Pages
                 {
                     // The row number runs across pages, not within the page. On page 3 with 15
                     // rows per page, the first row gets (2 * 15) + 1 = 31.
-                    gatewayDataObjectList[i]["no"] = (startIndex * RecorBraveTorerPage) + (i + 1);
+                    gatewayDataObjectList[i]["no"] = (startIndex * RecordsPerPage) + (i + 1);
                 }
 
                 // This check sits after the data is fetched and numbered but before Devices is
@@ -1181,7 +1181,7 @@ namespace BraveTor.ViewModels.Pages
 
             // This is ceiling division of the record count by the page size. For 31 records and 15
             // per page, (31 + 14) / 15 = 3 pages. For exactly 30 records it gives 2.
-            int total = (num + Convert.ToInt32(RecorBraveTorerPage.ToString()) - 1) / Convert.ToInt32(RecorBraveTorerPage.ToString());
+            int total = (num + Convert.ToInt32(RecordsPerPage.ToString()) - 1) / Convert.ToInt32(RecordsPerPage.ToString());
             if (currentPage < 1)
             {
                 currentPage = 1;

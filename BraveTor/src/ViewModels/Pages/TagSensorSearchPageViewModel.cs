@@ -609,7 +609,7 @@ namespace BraveTor.ViewModels.Pages
         /// Rows per page, 15, used by both the queries and every page calculation. Being a byte, it
         /// can never exceed 255.
         /// </summary>
-        private byte _recorBraveTorerPage = 15;
+        private byte _recordsPerPage = 15;
         /// <summary>
         /// Replaced on every LoadDataAsync call. Only the token taken at the start of a load is
         /// checked against it.
@@ -663,8 +663,8 @@ namespace BraveTor.ViewModels.Pages
                     {
                         // Despite its name, recordPerPage holds the number of full pages, not a
                         // row count.
-                        var recordPerPage = Convert.ToInt32(Total) / _recorBraveTorerPage;
-                        var detailPage = Convert.ToInt32(Total) % _recorBraveTorerPage;
+                        var recordPerPage = Convert.ToInt32(Total) / _recordsPerPage;
+                        var detailPage = Convert.ToInt32(Total) % _recordsPerPage;
                         NewPageIndex = (int)(_currentPage + 1);
                         if (detailPage > 0)
                         {
@@ -690,8 +690,8 @@ namespace BraveTor.ViewModels.Pages
                         // Last page is the ceiling of Total / 15. For example, 47 rows give 3 + 1
                         // = 4 and 45 rows give 3. A Total of 0 makes this page 0, and
                         // UpdatePageButtons skips a zero Total.
-                        NewPageIndex = (int)(Convert.ToInt32(Total) / _recorBraveTorerPage);
-                        if (Convert.ToInt32(Total) % _recorBraveTorerPage > 0)
+                        NewPageIndex = (int)(Convert.ToInt32(Total) / _recordsPerPage);
+                        if (Convert.ToInt32(Total) % _recordsPerPage > 0)
                         {
                             NewPageIndex++;
                         }
@@ -753,163 +753,163 @@ namespace BraveTor.ViewModels.Pages
             switch (switch_index)
             {
                 case 1:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "mac", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "mac", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 2:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "name", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 3:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "type", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "type", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 4:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "site_name", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "site_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 5:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "building_name", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "building_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 6:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "floor_name", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "floor_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 7:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "bat", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "bat", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 8:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "rssi", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "rssi", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 9:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "lf_id", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "lf_id", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 10:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "ch", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "ch", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 11:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "temper", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "temper", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 12:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "gwmac", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "gwmac", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 13:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "grp", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "grp", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 14:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "location_mac", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "location_mac", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 15:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "accel", _isAscending_flag);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "accel", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
                 default:
-                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "create_date", true);
+                    tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "create_date", true);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
                     curpage = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                     }
                     break;
             }
@@ -1309,55 +1309,55 @@ namespace BraveTor.ViewModels.Pages
                 switch (_orderByflagIndex)
                 {
                     case 1:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "mac", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "mac", _isAscending_flag);
                         break;
                     case 2:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "name", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "name", _isAscending_flag);
                         break;
                     case 3:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "type", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "type", _isAscending_flag);
                         break;
                     case 4:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "site_name", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "site_name", _isAscending_flag);
                         break;
                     case 5:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "building_name", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "building_name", _isAscending_flag);
                         break;
                     case 6:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "floor_name", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "floor_name", _isAscending_flag);
                         break;
                     case 7:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "bat", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "bat", _isAscending_flag);
                         break;
                     case 8:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "rssi", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "rssi", _isAscending_flag);
                         break;
                     case 9:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "lf_id", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "lf_id", _isAscending_flag);
                         break;
                     case 10:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "ch", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "ch", _isAscending_flag);
                         break;
                     case 11:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "temper", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "temper", _isAscending_flag);
                         break;
                     case 12:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "gwmac", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "gwmac", _isAscending_flag);
                         break;
                     case 13:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "grp", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "grp", _isAscending_flag);
                         break;
                     case 14:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "location_mac", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "location_mac", _isAscending_flag);
                         break;
                     case 15:
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "accel", _isAscending_flag);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "accel", _isAscending_flag);
                         break;
 
                     default:
                         // The default order always passes true, so the direction toggled by header
                         // clicks has no effect until a real column index is chosen.
-                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recorBraveTorerPage, "create_date", true);
+                        tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "create_date", true);
                         break;
                 }
                 // The count runs with the same filters as the list but without paging, so Total is
@@ -1371,7 +1371,7 @@ namespace BraveTor.ViewModels.Pages
                 int curpage = (int)(_currentPage - 1);
                 for (int i = 0; i < tagDataObjectCount; i++)
                 {
-                    tagDataObjectList[i]["no"] = curpage * _recorBraveTorerPage + (i + 1);
+                    tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
                 }
                 
                 // Only a load whose token has been replaced stops here. Because of the semaphore
@@ -1417,7 +1417,7 @@ namespace BraveTor.ViewModels.Pages
         {
             if (int.TryParse(Total, out int total) && total >= 1)
             {
-                int edit_total = (total / Convert.ToInt32(_recorBraveTorerPage.ToString())) + (total % Convert.ToInt32(_recorBraveTorerPage.ToString()) == 0 ? 0 : 1);
+                int edit_total = (total / Convert.ToInt32(_recordsPerPage.ToString())) + (total % Convert.ToInt32(_recordsPerPage.ToString()) == 0 ? 0 : 1);
                 // The page is clamped to 1 .. edit_total for the layout only. _currentPage itself
                 // is not changed here.
                 if (currentPage < 1)
