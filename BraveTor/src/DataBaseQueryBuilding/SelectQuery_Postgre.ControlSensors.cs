@@ -72,10 +72,10 @@ namespace BraveTor.DataBaseQueryBuilding
             {
                 string mac = Convert.ToString(o1[0]);
                 string type = Convert.ToString(o1[2]);
-                string sensorType = Convert.ToString(o1[3]);
+                string requestDate = Convert.ToString(o1[3]);
                 if (mac != null)
                 {
-                    SOLDERASensorDataObject o2 = new SOLDERASensorDataObject(uint.Parse(mac), type, sensorType);
+                    SOLDERASensorDataObject o2 = new SOLDERASensorDataObject(uint.Parse(mac), type, requestDate);
                     o2.SequenceNum = sensorList.Count + 1;
                     o2.name = o1[1];
 
