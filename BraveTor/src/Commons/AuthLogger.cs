@@ -4,7 +4,7 @@ using System.IO;
 namespace BraveTor.Commons
 {
     /// <summary>
-    /// se_005: 인증/연결 문제 진단용 단순 파일 로거 (%LOCALAPPDATA%\BraveTor\logs\auth_YYYY-MM-dd.log).
+    /// 인증/연결 문제 진단용 단순 파일 로거 (%LOCALAPPDATA%\BraveTor\logs\auth_YYYY-MM-dd.log).
     /// 토큰은 절대 전체를 쓰지 않고 선두 6글자 + 길이(MaskToken)로만 기록.
     /// </summary>
     public static class AuthLogger

@@ -30,13 +30,13 @@ namespace BraveTor.Connections
         private static ManualResetEvent sendDone = new ManualResetEvent(false);
         private static ManualResetEvent receiveDone = new ManualResetEvent(false);
 
-        // se_005: 접속 시도 진입 가드 — "StartClient 진행 중" 플래그
+        // 접속 시도 진입 가드 — "StartClient 진행 중" 플래그
         private int _isConnecting = 0;
 
         // 평문 수신 루프가 돌고 있는 소켓 (소켓당 수신 루프 1개)
         private Socket _receivingSocket;
 
-        // se_005 Phase 2: TLS 핸들 (useSsl=true 시 채움,평문이면 미사용)
+        // TLS 핸들 (useSsl=true 시 채움,평문이면 미사용)
         private SslStream _ssl;
         private NetworkStream _netStream;
         internal bool _useSsl = false;
@@ -235,14 +235,14 @@ namespace BraveTor.Connections
         
         public void StartClient()
         {
-            // se_005: 이미 연결돼 있으면 재호출 무시 (좀비 누적 방지)
+            // 이미 연결돼 있으면 재호출 무시 (좀비 누적 방지)
             // client.Connected 는 RST/FIN 받으면 즉시 false 로 갱신됨
             if (client != null && client.Connected)
             {
                 return;
             }
 
-            // se_005: CAS 진입 가드 — 동시 진입(메인 버튼 + 자동 재시도 등) 시 2개의 소켓 생성 방지
+            // CAS 진입 가드 — 동시 진입(메인 버튼 + 자동 재시도 등) 시 2개의 소켓 생성 방지
             if (Interlocked.Exchange(ref _isConnecting, 1) == 1)
             {
                 return;
@@ -260,11 +260,11 @@ namespace BraveTor.Connections
 
                 remoteEP = new IPEndPoint(ipAddress, port);
 
-                CleanupSocket(); // se_005: 이전 소켓이 있으면 정리
+                CleanupSocket(); // 이전 소켓이 있으면 정리
 
                 client = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 
-                if (_useSsl) // se_005 Phase 2: TLS — 동기 connect + AuthenticateAsClient(TLS1.2/1.3)
+                if (_useSsl) // TLS — 동기 connect + AuthenticateAsClient(TLS1.2/1.3)
                 {
                     client.Connect(remoteEP);
                     _netStream = new NetworkStream(client, ownsSocket: false);
@@ -307,7 +307,7 @@ namespace BraveTor.Connections
             }
             finally
             {
-                // se_005: 접속 시도가 끝났으니 가드 해제
+                // 접속 시도가 끝났으니 가드 해제
                 Interlocked.Exchange(ref _isConnecting, 0);
             }
         }
@@ -335,7 +335,7 @@ namespace BraveTor.Connections
             }
             catch (Exception ex)
             {
-                // se_005: BeginConnect 실패 시 connectDone 미해제로 상위 StartClient 의 WaitOne 무한 대기 방지
+                // BeginConnect 실패 시 connectDone 미해제로 상위 StartClient 의 WaitOne 무한 대기 방지
                 connectDone.Set();
                 AuthLogger.ConnError($"SC Server connect error ({ip}:{port}): {ex.Message}");
                 StopClient();
@@ -353,13 +353,13 @@ namespace BraveTor.Connections
 
             ReceiveDataEvent -= AsynchronousClient_ReceiveDataEvent;
 
-            // se_005: 평문/TLS 양쪽 모두 정리하는 완전 soft disconnect
+            // 평문/TLS 양쪽 모두 정리하는 완전 soft disconnect
             CleanupSocket();
         }
 
         private void CleanupSocket()
         {
-            // se_005: TLS 핸들 정리 (대칭)
+            // TLS 핸들 정리 (대칭)
             try { _readCts?.Cancel(); } catch { }
             try { _readCts = null; } catch { }
             try { _ssl?.Dispose(); } catch { }
@@ -383,7 +383,7 @@ namespace BraveTor.Connections
 
         public void SendFromClient(byte[] sendData, int length)
         {
-            if (_useSsl) // se_005: TLS — Socket.Send 대신 SslStream (동기 Write 후 Flush, 응답은 수신 루프에서 처리)
+            if (_useSsl) // TLS — Socket.Send 대신 SslStream (동기 Write 후 Flush, 응답은 수신 루프에서 처리)
             {
                 // TLS 레코드 인터리빙 방지 — 다중 스레드(WPF 인증 vs 자동갱신 타이머) 직렬화
                 _writeLock.Wait();
@@ -411,7 +411,7 @@ namespace BraveTor.Connections
             receiveDone.WaitOne(new TimeSpan(1000));
         }
 
-        // se_005 Phase 2: TLS 수신 루프 — client.Receive 대체
+        // TLS 수신 루프 — client.Receive 대체
         private void StartReadLoop()
         {
             _readCts = new CancellationTokenSource();
@@ -528,17 +528,17 @@ namespace BraveTor.Connections
         public static SOLDERAQueryClient Instance => instance.Value;
 
         internal static TcpClient _client;
-        private System.IO.Stream _stream; // se_005: 평문/TLS 통합 스트림 (NetworkStream or SslStream)
-        // se_005 Phase 2: 스트림 Write/Read 직렬화 lock (인터리빙 방지)
+        private System.IO.Stream _stream; // 평문/TLS 통합 스트림 (NetworkStream or SslStream)
+        // 스트림 Write/Read 직렬화 lock (인터리빙 방지)
         private readonly System.Threading.SemaphoreSlim _streamLock = new System.Threading.SemaphoreSlim(1, 1);
 
         internal static string _ip = "";
         internal static int _port = 0;
-        internal static bool _useSsl = false; // se_005 Phase 2: 기본 false=평문
+        internal static bool _useSsl = false; // 기본 false=평문
 
         public SOLDERAQueryClient() { }
 
-        internal bool setQueryClient(string strIP, string strPort, bool useSsl = false) // se_005 기본 인자 — 기존 호출부 영향 없음
+        internal bool setQueryClient(string strIP, string strPort, bool useSsl = false)
         {
             //IP address
             if (string.IsNullOrWhiteSpace(strIP) || string.IsNullOrWhiteSpace(strPort))
@@ -613,7 +613,7 @@ namespace BraveTor.Connections
             if (_stream != null)
                 _stream.Close();
         }
-        // se_005: SELECT 쿼리 실행 + 결과를 2차원 리스트로 반환
+        // SELECT 쿼리 실행 + 결과를 2차원 리스트로 반환
         internal async Task<List<List<string>>> TrySelectQuery(string selectQuery)
         {
             var result = new List<List<string>>();
@@ -683,7 +683,7 @@ namespace BraveTor.Connections
             }
             finally
             {
-                _streamLock.Release(); // se_005 Phase 2
+                _streamLock.Release();
             }
 
             return result; // 실패 시 빈 결과 리턴, 설계 기준 오류 없이 리턴
@@ -699,7 +699,7 @@ namespace BraveTor.Connections
             if (string.IsNullOrEmpty(executeQuery))
                 return execute_error;
 
-            // se_005 Phase 2: 스트림 Write/Read 인터리빙 방지 (TrySelectQuery 와 동일 _streamLock)
+            // 스트림 Write/Read 인터리빙 방지 (TrySelectQuery 와 동일 _streamLock)
             await _streamLock.WaitAsync();
             try
             {
@@ -743,7 +743,7 @@ namespace BraveTor.Connections
             }
             finally
             {
-                _streamLock.Release(); // se_005 Phase 2
+                _streamLock.Release();
             }
         }
 
