@@ -279,19 +279,19 @@ namespace BraveTor.Protocol
             SEQ += (UInt16)(data[14] << 8);
             SEQ += (UInt16)(data[15] & 0xff);
             VER = data[16];
-            RSSI = (byte)data[17];
-            MODE = (byte)data[18];
-            BAT = (byte)data[19];
-            SEN_USE = (byte)data[20];
-            FLAME_S = (byte)data[21];
-            FLAME_T = (byte)data[22];
-            SMOKE_T = (byte)data[23];
+            RSSI = data[17];
+            MODE = data[18];
+            BAT = data[19];
+            SEN_USE = data[20];
+            FLAME_S = data[21];
+            FLAME_T = data[22];
+            SMOKE_T = data[23];
             TEMPER_T = data[24];
-            TEMPER_DT = (byte)data[25];
-            TEMPER_F = (byte)data[26];
-            TEMPER_V = (byte)data[27];
-            SMOKE_F = (byte)data[28];
-            SMOKE_V = (byte)data[29];
+            TEMPER_DT = data[25];
+            TEMPER_F = data[26];
+            TEMPER_V = data[27];
+            SMOKE_F = data[28];
+            SMOKE_V = data[29];
         }
 
         // GetSensor : Single -> object

@@ -202,9 +202,9 @@ namespace BraveTor.Protocol
             SEQ += (UInt16)(data[14] << 8);
             SEQ += (UInt16)(data[15] & 0xff);
             VER = data[16];
-            RSSI = (byte)data[17];
-            MODE = (byte)data[18];
-            BAT = (byte)data[19];
+            RSSI = data[17];
+            MODE = data[18];
+            BAT = data[19];
             LSN_MODEL = data[20];
         }
 
