@@ -175,8 +175,7 @@ namespace BraveTor.Protocol
             {
                 // Mask 0x60 keeps bits 6 and 5 in place, so the type comes back as 0x00, 0x20,
                 // 0x40 or 0x60, not as 0 to 3.
-                byte b = (byte)(_temper_Factor & 0x60);
-                return b;
+                return (byte)(_temper_Factor & 0x60);
             }
             set
             {
@@ -196,8 +195,7 @@ namespace BraveTor.Protocol
             get
             {
                 // Low five bits. Example: 0x9F gives 0x1F, i.e. 31.
-                byte b = (byte)(_temper_Factor & 0x1F);
-                return b;
+                return (byte)(_temper_Factor & 0x1F);
             }
             set
             {
@@ -265,8 +263,7 @@ namespace BraveTor.Protocol
         {
             get
             {
-                byte b = (byte)(_smoke_Factor & 0x60);
-                return b;
+                return (byte)(_smoke_Factor & 0x60);
             }
             set
             {
@@ -282,8 +279,7 @@ namespace BraveTor.Protocol
         {
             get
             {
-                byte b = (byte)(_smoke_Factor & 0x1F);
-                return b;
+                return (byte)(_smoke_Factor & 0x1F);
             }
             set
             {
@@ -322,8 +318,7 @@ namespace BraveTor.Protocol
         {
             get
             {
-                byte b = (byte)(_flame_Factor & 0x60);
-                return b;
+                return (byte)(_flame_Factor & 0x60);
             }
             set
             {
@@ -338,8 +333,7 @@ namespace BraveTor.Protocol
         {
             get
             {
-                byte b = (byte)(_flame_Factor & 0x1F);
-                return b;
+                return (byte)(_flame_Factor & 0x1F);
             }
             set
             {
