@@ -110,18 +110,18 @@ namespace BraveTor.Connections
                 {
                     if (buffer[18] == 0x06) // sensor type FIXALIGN
                     {
-                        UInt32 dust_maker_d_value2 = 0;
-                        dust_maker_d_value2 += (UInt32)buffer[10] << 24;
-                        dust_maker_d_value2 += (UInt32)buffer[11] << 16;
-                        dust_maker_d_value2 += (UInt32)buffer[12] << 8;
-                        dust_maker_d_value2 += (UInt16)buffer[13];
+                        UInt32 sensorMac = 0;
+                        sensorMac += (UInt32)buffer[10] << 24;
+                        sensorMac += (UInt32)buffer[11] << 16;
+                        sensorMac += (UInt32)buffer[12] << 8;
+                        sensorMac += (UInt16)buffer[13];
                         //LSN200 Fix Align sensor
-                        if (dust_maker_d_value2 >= 20400000 && dust_maker_d_value2 < 20700000)
+                        if (sensorMac >= 20400000 && sensorMac < 20700000)
                         {
                             SOLDERAServer2ClientLSN20X lsn20xServerPacket = new SOLDERAServer2ClientLSN20X(buffer);
                             lsn20xServerPacket.UpdateSensorUI();
                         }
-                        else if (dust_maker_d_value2 >= 40400000 && dust_maker_d_value2 < 40700000)
+                        else if (sensorMac >= 40400000 && sensorMac < 40700000)
                         {
                             //LSN400 Low power Fix Align sensor
                             if (buffer[3] == 0x24) //Low Power sensor
