@@ -157,8 +157,8 @@ namespace BraveTor.Connections
                 //param resquest response
                 if (buffer[nLen - 1] == CalcFCS(buffer, nLen - 1))
                 {
-                    SOLDERAServer2ClientSensorACK lgtServerPacket = new SOLDERAServer2ClientSensorACK(buffer);
-                    lgtServerPacket.UpdateSensor();
+                    SOLDERAServer2ClientSensorACK sensorAckServerPacket = new SOLDERAServer2ClientSensorACK(buffer);
+                    sensorAckServerPacket.UpdateSensor();
                 }
 
                 return 1;
@@ -181,8 +181,8 @@ namespace BraveTor.Connections
                 //global wind response
                 if (buffer[nLen - 1] == CalcFCS(buffer, nLen - 1))
                 {
-                    SOLDERAServer2ClientGW lgtServerPacket = new SOLDERAServer2ClientGW(buffer);
-                    lgtServerPacket.UpdateGateWayUI();
+                    SOLDERAServer2ClientGW gwServerPacket = new SOLDERAServer2ClientGW(buffer);
+                    gwServerPacket.UpdateGateWayUI();
                 }
 
                 
@@ -191,8 +191,8 @@ namespace BraveTor.Connections
             else if (buffer[2] == 134)
             {
                 //response of set wind on
-                SOLDERAServer2ClientGWA lgtServerPacket = new SOLDERAServer2ClientGWA(buffer);
-                lgtServerPacket.UpdateGateWayUI();
+                SOLDERAServer2ClientGWA gwaServerPacket = new SOLDERAServer2ClientGWA(buffer);
+                gwaServerPacket.UpdateGateWayUI();
             }
 
             return 1;
