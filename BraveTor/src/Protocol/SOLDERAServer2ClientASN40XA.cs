@@ -504,21 +504,21 @@ namespace BraveTor.Protocol
             // here.
             if (LENGTH >= 0x50 && data.Length >= 52)
             {
-                byte[] firstHalf = new byte[32];
-                byte[] secondHalf = new byte[16];
+                byte[] cipherText = new byte[32];
+                byte[] iv = new byte[16];
                 for (int i = 0; i < 32; i++)
                 {
                     // Ciphertext starts right after SOF, TYPE and LENGTH.
-                    firstHalf[i] = data[4 + i];
+                    cipherText[i] = data[4 + i];
                 }
                 for (int i = 0; i < 16; i++)
                 {
                     // Bytes 36..51 are passed as the third argument of the decrypt call.
-                    secondHalf[i] = data[36 + i];
+                    iv[i] = data[36 + i];
                 }
                 byte[] key = Encoding.ASCII.GetBytes("KEY_PLACEHOLDER_");
                 Crypto stl3000_crypto = new Crypto();
-                byte[] dec_aes = stl3000_crypto.Algorithm_AES_CBC_Decrypt(firstHalf, key, secondHalf);
+                byte[] dec_aes = stl3000_crypto.Algorithm_AES_CBC_Decrypt(cipherText, key, iv);
                 // At least 28 plaintext bytes are needed, because the last field read is index 27.
                 if (dec_aes == null || dec_aes.Length < 28)
                 {

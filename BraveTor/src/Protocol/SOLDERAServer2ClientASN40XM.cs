@@ -810,44 +810,44 @@ namespace BraveTor.Protocol
             // for i up to 15.
             if(LENGTH >= 0x50 && data.Length >= 52)
             {
-                byte[] newMsg = new byte[32];
+                byte[] cipherText = new byte[32];
                 for(int i = 0; i < 32; i++)
                 {
-                    newMsg[i] = data[i + 4];
+                    cipherText[i] = data[i + 4];
                 }
 
                 // SecretKey
                 string key = "AES_KEY_16_BYTES";
 
                 // IV
-                var bytes = new byte[16];
+                var iv = new byte[16];
                 // The IV is taken from the packet itself, so each message carries its own IV.
                 for (int i = 0; i < 16; i++)
                 {
-                    bytes[i] = data[i + 36];
+                    iv[i] = data[i + 36];
                 }
 
                 // Decrypt Message
                 Crypto aesCbc = new Crypto();
                 // The key bytes are the UTF-8 encoding of the string, and their count must match
                 // an AES key size.
-                byte[] aWay = aesCbc.Algorithm_AES_CBC_Decrypt(newMsg, Encoding.UTF8.GetBytes(key), bytes);
+                byte[] decrypted = aesCbc.Algorithm_AES_CBC_Decrypt(cipherText, Encoding.UTF8.GetBytes(key), iv);
                 // At least 12 plaintext bytes are needed because CH is read at index 11. A failed
                 // or short decryption leaves all fields zero.
-                if (aWay == null || aWay.Length < 12) return;
+                if (decrypted == null || decrypted.Length < 12) return;
 
                 // Same big-endian assembly as the plain gateway, but from the decrypted buffer
                 // starting at offset 2.
-                GMAC += (UInt32)((aWay[2] << 24) & 0xFF000000);
-                GMAC += (UInt32)((aWay[3] << 16) & 0x00FF0000);
-                GMAC += (UInt32)((aWay[4] << 8) & 0x0000FF00);
-                GMAC += (UInt32)((aWay[5] << 0) & 0x000000FF);
-                VER = aWay[6];
-                ID = aWay[7];
-                Plug = aWay[8];
-                Reserve = aWay[9];
-                GID = aWay[10];
-                CH = aWay[11];
+                GMAC += (UInt32)((decrypted[2] << 24) & 0xFF000000);
+                GMAC += (UInt32)((decrypted[3] << 16) & 0x00FF0000);
+                GMAC += (UInt32)((decrypted[4] << 8) & 0x0000FF00);
+                GMAC += (UInt32)((decrypted[5] << 0) & 0x000000FF);
+                VER = decrypted[6];
+                ID = decrypted[7];
+                Plug = decrypted[8];
+                Reserve = decrypted[9];
+                GID = decrypted[10];
+                CH = decrypted[11];
             }
         }
 
