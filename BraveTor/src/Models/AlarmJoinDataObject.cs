@@ -222,8 +222,7 @@ namespace BraveTor.Models {
         /// </summary>
         private async void All_Border_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
             var mainWindow = Application.Current.MainWindow;
-            var oo = mainWindow.DataContext;
-            var vm = oo as MainWindowViewModel;
+            var vm = mainWindow.DataContext as MainWindowViewModel;
 
             if (vm != null) {
                 byte[] data = null;
@@ -345,8 +344,7 @@ namespace BraveTor.Models {
         /// </summary>
         private async void Fire_Border_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
             var mainWindow = Application.Current.MainWindow;
-            var oo = mainWindow.DataContext;
-            var vm = oo as MainWindowViewModel;
+            var vm = mainWindow.DataContext as MainWindowViewModel;
 
             if (vm != null) {
                 byte[] data = null;
@@ -446,8 +444,7 @@ namespace BraveTor.Models {
         /// </summary>
         private async void Tag_Border_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
             var mainWindow = Application.Current.MainWindow;
-            var oo = mainWindow.DataContext;
-            var vm = oo as MainWindowViewModel;
+            var vm = mainWindow.DataContext as MainWindowViewModel;
 
             if (vm != null) {
                 byte[] data = null;
