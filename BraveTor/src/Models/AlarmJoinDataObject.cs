@@ -251,10 +251,10 @@ namespace BraveTor.Models {
                                         // blank the drive part is skipped and the later folders
                                         // start the path.
                                         if (i == 0) {
-                                            string? resultDeptStr = Convert.ToString(temp[i]);
-                                            resultDeptStr = resultDeptStr?.Trim();
-                                            if (resultDeptStr != null && !resultDeptStr.Equals("")) {
-                                                fileDirPathBuilder.Append(resultDeptStr).Append(":\\");
+                                            string? driveLetter = Convert.ToString(temp[i]);
+                                            driveLetter = driveLetter?.Trim();
+                                            if (driveLetter != null && !driveLetter.Equals("")) {
+                                                fileDirPathBuilder.Append(driveLetter).Append(":\\");
                                             }
                                         }
                                         else {
@@ -364,10 +364,10 @@ namespace BraveTor.Models {
                                     int tempCount = temp.Count;
                                     for (int i = 0; i < tempCount; i++) {
                                         if (i == 0) {
-                                            string? resultDeptStr = Convert.ToString(temp[i]);
-                                            resultDeptStr = resultDeptStr?.Trim();
-                                            if (resultDeptStr != null && !resultDeptStr.Equals("")) {
-                                                fileDirPathBuilder.Append(resultDeptStr).Append(":\\");
+                                            string? driveLetter = Convert.ToString(temp[i]);
+                                            driveLetter = driveLetter?.Trim();
+                                            if (driveLetter != null && !driveLetter.Equals("")) {
+                                                fileDirPathBuilder.Append(driveLetter).Append(":\\");
                                             }
                                         }
                                         else {
@@ -464,10 +464,10 @@ namespace BraveTor.Models {
                                     int tempCount = temp.Count;
                                     for (int i = 0; i < tempCount; i++) {
                                         if (i == 0) {
-                                            string? resultDeptStr = Convert.ToString(temp[i]);
-                                            resultDeptStr = resultDeptStr?.Trim();
-                                            if (resultDeptStr != null && !resultDeptStr.Equals("")) {
-                                                fileDirPathBuilder.Append(resultDeptStr).Append(":\\");
+                                            string? driveLetter = Convert.ToString(temp[i]);
+                                            driveLetter = driveLetter?.Trim();
+                                            if (driveLetter != null && !driveLetter.Equals("")) {
+                                                fileDirPathBuilder.Append(driveLetter).Append(":\\");
                                             }
                                         }
                                         else {
