@@ -68,55 +68,55 @@ namespace BraveTor.DataBaseQueryBuilding
             var objects = await SOLDERAQueryClient.Instance.TrySelectQuery(selectQuery);
 
             ObservableCollection<SOLDERASensorDataObject> sensorList = new ObservableCollection<SOLDERASensorDataObject>();
-            foreach (var o1 in objects)
+            foreach (var row in objects)
             {
-                string mac = Convert.ToString(o1[0]);
-                string type = Convert.ToString(o1[2]);
-                string requestDate = Convert.ToString(o1[3]);
+                string mac = Convert.ToString(row[0]);
+                string type = Convert.ToString(row[2]);
+                string requestDate = Convert.ToString(row[3]);
                 if (mac != null)
                 {
-                    SOLDERASensorDataObject o2 = new SOLDERASensorDataObject(uint.Parse(mac), type, requestDate);
-                    o2.SequenceNum = sensorList.Count + 1;
-                    o2.name = o1[1];
+                    SOLDERASensorDataObject sensor = new SOLDERASensorDataObject(uint.Parse(mac), type, requestDate);
+                    sensor.SequenceNum = sensorList.Count + 1;
+                    sensor.name = row[1];
 
 
-                    o2.control_request_date = Convert.ToDateTime(o1[3]).ToString("yyyy-MM-dd HH:mm:ss"); ;
-                    o2.control_status = Convert.ToByte(o1[5]);
+                    sensor.control_request_date = Convert.ToDateTime(row[3]).ToString("yyyy-MM-dd HH:mm:ss"); ;
+                    sensor.control_status = Convert.ToByte(row[5]);
 
-                    o2.sensor_use= Convert.ToByte(o1[6]);
-                    o2.flame_thresh = Convert.ToByte(o1[7]);
-                    o2.flame_keep_thresh = Convert.ToByte(o1[8]);
-                    o2.smoke_thresh = Convert.ToByte(o1[9]);
-                    o2.temper_thresh = Convert.ToByte(o1[10]);
-                    o2.difftemper_thresh = Convert.ToByte(o1[11]);
+                    sensor.sensor_use= Convert.ToByte(row[6]);
+                    sensor.flame_thresh = Convert.ToByte(row[7]);
+                    sensor.flame_keep_thresh = Convert.ToByte(row[8]);
+                    sensor.smoke_thresh = Convert.ToByte(row[9]);
+                    sensor.temper_thresh = Convert.ToByte(row[10]);
+                    sensor.difftemper_thresh = Convert.ToByte(row[11]);
 
-                    string site_id = Convert.ToString(o1[14]);
+                    string site_id = Convert.ToString(row[14]);
                     if (site_id != null && !site_id.Trim().Equals(""))
                     {
-                        o2.site_id = int.Parse(site_id);
+                        sensor.site_id = int.Parse(site_id);
                     }
-                    o2.site_name = Convert.ToString(o1[15]);
+                    sensor.site_name = Convert.ToString(row[15]);
 
-                    string building_id = Convert.ToString(o1[16]);
+                    string building_id = Convert.ToString(row[16]);
                     if (building_id != null && !building_id.Trim().Equals(""))
                     {
-                        o2.building_id = int.Parse(building_id);
+                        sensor.building_id = int.Parse(building_id);
                     }
-                    o2.building_name = Convert.ToString(o1[17]);
+                    sensor.building_name = Convert.ToString(row[17]);
 
-                    string floor_id = Convert.ToString(o1[18]);
+                    string floor_id = Convert.ToString(row[18]);
                     if (floor_id != null && !floor_id.Trim().Equals(""))
                     {
-                        o2.floor_id = int.Parse(floor_id);
+                        sensor.floor_id = int.Parse(floor_id);
                     }
-                    string floor_no = Convert.ToString(o1[19]);
+                    string floor_no = Convert.ToString(row[19]);
                     if (floor_no != null && !floor_no.Trim().Equals(""))
                     {
-                        o2.floor_no = int.Parse(floor_no);
+                        sensor.floor_no = int.Parse(floor_no);
                     }
-                    o2.floor_name = Convert.ToString(o1[20]);
+                    sensor.floor_name = Convert.ToString(row[20]);
 
-                    sensorList.Add(o2);
+                    sensorList.Add(sensor);
 
                 }
             }
