@@ -514,95 +514,95 @@ namespace BraveTor.DataBaseQueryBuilding
             FilterDataObject obj = new FilterDataObject(mac);
             foreach (var ob in rec)
             {
-                string tempID = Convert.ToString(ob[0]);
-                if (tempID != null && !tempID.Trim().Equals(""))
+                string filter_flame = Convert.ToString(ob[0]);
+                if (filter_flame != null && !filter_flame.Trim().Equals(""))
                 {
-                    obj.filter_flame = Convert.ToBoolean(tempID);
+                    obj.filter_flame = Convert.ToBoolean(filter_flame);
                 }
-                string tempIDOne = Convert.ToString(ob[1]);
-                if (tempIDOne != null && !tempIDOne.Trim().Equals(""))
+                string filter_flame_set_time = Convert.ToString(ob[1]);
+                if (filter_flame_set_time != null && !filter_flame_set_time.Trim().Equals(""))
                 {
-                    obj.filter_flame_set_time = Convert.ToByte(tempIDOne);
+                    obj.filter_flame_set_time = Convert.ToByte(filter_flame_set_time);
                 }
-                string tempIDTwo = Convert.ToString(ob[2]);
-                if (tempIDTwo != null && !tempIDTwo.Trim().Equals(""))
+                string filter_flame_set_min = Convert.ToString(ob[2]);
+                if (filter_flame_set_min != null && !filter_flame_set_min.Trim().Equals(""))
                 {
-                    obj.filter_flame_set_min = Convert.ToByte(tempIDTwo);
+                    obj.filter_flame_set_min = Convert.ToByte(filter_flame_set_min);
                 }
-                string tempIDThree = Convert.ToString(ob[3]);
-                if (tempIDThree != null && !tempIDThree.Trim().Equals(""))
+                string filter_flame_rel_time = Convert.ToString(ob[3]);
+                if (filter_flame_rel_time != null && !filter_flame_rel_time.Trim().Equals(""))
                 {
-                    obj.filter_flame_rel_time = Convert.ToByte(tempIDThree);
+                    obj.filter_flame_rel_time = Convert.ToByte(filter_flame_rel_time);
                 }
-                string tempIDFour = Convert.ToString(ob[4]);
-                if (tempIDFour != null && !tempIDFour.Trim().Equals(""))
+                string filter_flame_rel_min = Convert.ToString(ob[4]);
+                if (filter_flame_rel_min != null && !filter_flame_rel_min.Trim().Equals(""))
                 {
-                    obj.filter_flame_rel_min = Convert.ToByte(tempIDFour);
+                    obj.filter_flame_rel_min = Convert.ToByte(filter_flame_rel_min);
                 }
-                string tempIDFive = Convert.ToString(ob[5]);
-                if (tempIDFive != null && !tempIDFive.Trim().Equals(""))
+                string filter_flame_week = Convert.ToString(ob[5]);
+                if (filter_flame_week != null && !filter_flame_week.Trim().Equals(""))
                 {
-                    obj.filter_flame_week = Convert.ToByte(tempIDFive);
+                    obj.filter_flame_week = Convert.ToByte(filter_flame_week);
                 }
-                string tempIDSix = Convert.ToString(ob[6]);
-                if (tempIDSix != null && !tempIDSix.Trim().Equals(""))
+                string filter_smoke = Convert.ToString(ob[6]);
+                if (filter_smoke != null && !filter_smoke.Trim().Equals(""))
                 {
-                    obj.filter_smoke = Convert.ToBoolean(tempIDSix);
+                    obj.filter_smoke = Convert.ToBoolean(filter_smoke);
                 }
-                string tempIDSeven = Convert.ToString(ob[7]);
-                if (tempIDSeven != null && !tempIDSeven.Trim().Equals(""))
+                string filter_smoke_set_time = Convert.ToString(ob[7]);
+                if (filter_smoke_set_time != null && !filter_smoke_set_time.Trim().Equals(""))
                 {
-                    obj.filter_smoke_set_time = Convert.ToByte(tempIDSeven);
+                    obj.filter_smoke_set_time = Convert.ToByte(filter_smoke_set_time);
                 }
-                string tempIDEight = Convert.ToString(ob[8]);
-                if (tempIDEight != null && !tempIDEight.Trim().Equals(""))
+                string filter_smoke_set_min = Convert.ToString(ob[8]);
+                if (filter_smoke_set_min != null && !filter_smoke_set_min.Trim().Equals(""))
                 {
-                    obj.filter_smoke_set_min = Convert.ToByte(tempIDEight);
+                    obj.filter_smoke_set_min = Convert.ToByte(filter_smoke_set_min);
                 }
-                string tempIDNine = Convert.ToString(ob[9]);
-                if (tempIDNine != null && !tempIDNine.Trim().Equals(""))
+                string filter_smoke_rel_time = Convert.ToString(ob[9]);
+                if (filter_smoke_rel_time != null && !filter_smoke_rel_time.Trim().Equals(""))
                 {
-                    obj.filter_smoke_rel_time = Convert.ToByte(tempIDNine);
+                    obj.filter_smoke_rel_time = Convert.ToByte(filter_smoke_rel_time);
                 }
-                string tempIDTen = Convert.ToString(ob[10]);
-                if (tempIDTen != null && !tempIDTen.Trim().Equals(""))
+                string filter_smoke_rel_min = Convert.ToString(ob[10]);
+                if (filter_smoke_rel_min != null && !filter_smoke_rel_min.Trim().Equals(""))
                 {
-                    obj.filter_smoke_rel_min = Convert.ToByte(tempIDTen);
+                    obj.filter_smoke_rel_min = Convert.ToByte(filter_smoke_rel_min);
                 }
-                string tempIDEleven = Convert.ToString(ob[11]);
-                if (tempIDEleven != null && !tempIDEleven.Trim().Equals(""))
+                string filter_smoke_week = Convert.ToString(ob[11]);
+                if (filter_smoke_week != null && !filter_smoke_week.Trim().Equals(""))
                 {
-                    obj.filter_smoke_week = Convert.ToByte(tempIDEleven);
+                    obj.filter_smoke_week = Convert.ToByte(filter_smoke_week);
                 }
-                string tempIDTwelve = Convert.ToString(ob[12]);
-                if (tempIDTwelve != null && !tempIDTwelve.Trim().Equals(""))
+                string filter_temper = Convert.ToString(ob[12]);
+                if (filter_temper != null && !filter_temper.Trim().Equals(""))
                 {
-                    obj.filter_temper = Convert.ToBoolean(tempIDTwelve);
+                    obj.filter_temper = Convert.ToBoolean(filter_temper);
                 }
-                string tempIDThirteen = Convert.ToString(ob[13]);
-                if (tempIDThirteen != null && !tempIDThirteen.Trim().Equals(""))
+                string filter_temper_set_time = Convert.ToString(ob[13]);
+                if (filter_temper_set_time != null && !filter_temper_set_time.Trim().Equals(""))
                 {
-                    obj.filter_temper_set_time = Convert.ToByte(tempIDThirteen);
+                    obj.filter_temper_set_time = Convert.ToByte(filter_temper_set_time);
                 }
-                string tempIDFourteen = Convert.ToString(ob[14]);
-                if (tempIDFourteen != null && !tempIDFourteen.Trim().Equals(""))
+                string filter_temper_set_min = Convert.ToString(ob[14]);
+                if (filter_temper_set_min != null && !filter_temper_set_min.Trim().Equals(""))
                 {
-                    obj.filter_temper_set_min = Convert.ToByte(tempIDFourteen);
+                    obj.filter_temper_set_min = Convert.ToByte(filter_temper_set_min);
                 }
-                string tempIDFifteen = Convert.ToString(ob[15]);
-                if (tempIDFifteen != null && !tempIDFifteen.Trim().Equals(""))
+                string filter_temper_rel_time = Convert.ToString(ob[15]);
+                if (filter_temper_rel_time != null && !filter_temper_rel_time.Trim().Equals(""))
                 {
-                    obj.filter_temper_rel_time = Convert.ToByte(tempIDFifteen);
+                    obj.filter_temper_rel_time = Convert.ToByte(filter_temper_rel_time);
                 }
-                string tempIDSixteen = Convert.ToString(ob[16]);
-                if (tempIDSixteen != null && !tempIDSixteen.Trim().Equals(""))
+                string filter_temper_rel_min = Convert.ToString(ob[16]);
+                if (filter_temper_rel_min != null && !filter_temper_rel_min.Trim().Equals(""))
                 {
-                    obj.filter_temper_rel_min = Convert.ToByte(tempIDSixteen);
+                    obj.filter_temper_rel_min = Convert.ToByte(filter_temper_rel_min);
                 }
-                string tempIDSeventeen = Convert.ToString(ob[17]);
-                if (tempIDSeventeen != null && !tempIDSeventeen.Trim().Equals(""))
+                string filter_temper_week = Convert.ToString(ob[17]);
+                if (filter_temper_week != null && !filter_temper_week.Trim().Equals(""))
                 {
-                    obj.filter_temper_week = Convert.ToByte(tempIDSeventeen);
+                    obj.filter_temper_week = Convert.ToByte(filter_temper_week);
                 }
             }
 
