@@ -153,10 +153,10 @@ namespace BraveTor.DataBaseQueryBuilding
                 string recv_2 = "";
 
                 var value_recv_date = item[3];
-                DateTime tmpoutvalue2;
-                if (value_recv_date != null && DateTime.TryParse(value_recv_date, out tmpoutvalue2))
+                DateTime parsedRecvDate;
+                if (value_recv_date != null && DateTime.TryParse(value_recv_date, out parsedRecvDate))
                 {
-                    recv_2 = tmpoutvalue2.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    recv_2 = parsedRecvDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 }
 
 
@@ -407,10 +407,10 @@ namespace BraveTor.DataBaseQueryBuilding
                 string recv_2 = "";
 
                 var value_recv_date = item[4];
-                DateTime tmpoutvalue2;
-                if (value_recv_date != null && DateTime.TryParse(value_recv_date, out tmpoutvalue2))
+                DateTime parsedRecvDate;
+                if (value_recv_date != null && DateTime.TryParse(value_recv_date, out parsedRecvDate))
                 {
-                    recv_2 = tmpoutvalue2.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    recv_2 = parsedRecvDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 }
 
                 if (log_id != null && recv_2 != null && gwmac != null && !recv_2.Trim().Equals(""))
@@ -672,10 +672,10 @@ namespace BraveTor.DataBaseQueryBuilding
                 string recv_2 = "";
 
                 var value_recv_date = item[4];
-                DateTime tmpoutvalue2;
-                if (value_recv_date != null && DateTime.TryParse(value_recv_date, out tmpoutvalue2))
+                DateTime parsedRecvDate;
+                if (value_recv_date != null && DateTime.TryParse(value_recv_date, out parsedRecvDate))
                 {
-                    recv_2 = tmpoutvalue2.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    recv_2 = parsedRecvDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 }
 
                 if (log_id != null && alarm_id != null && recv_2 != null && !recv_2.Trim().Equals(""))
@@ -870,10 +870,10 @@ namespace BraveTor.DataBaseQueryBuilding
                 string recv_2 = "";
 
                 var value_recv_date = item[3];
-                DateTime tmpoutvalue2;
-                if (value_recv_date != null && DateTime.TryParse(value_recv_date, out tmpoutvalue2))
+                DateTime parsedRecvDate;
+                if (value_recv_date != null && DateTime.TryParse(value_recv_date, out parsedRecvDate))
                 {
-                    recv_2 = tmpoutvalue2.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    recv_2 = parsedRecvDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 }
 
                 if (sch_id != null && recv_2 != null && !recv_2.Trim().Equals(""))
@@ -1077,18 +1077,18 @@ namespace BraveTor.DataBaseQueryBuilding
                 string request_date_2 = "";
 
                 var value_request_date = item[3];
-                DateTime dtmpoutvalue2;
-                if (value_request_date != null && DateTime.TryParse(value_request_date, out dtmpoutvalue2))
+                DateTime parsedRequestDate;
+                if (value_request_date != null && DateTime.TryParse(value_request_date, out parsedRequestDate))
                 {
-                    request_date_2 = dtmpoutvalue2.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    request_date_2 = parsedRequestDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 }
 
                 string response_date_2 = "";
                 var value_response_date = item[10];
-                DateTime tmpoutvalue2;
-                if (value_response_date != null && DateTime.TryParse(value_response_date, out tmpoutvalue2))
+                DateTime parsedResponseDate;
+                if (value_response_date != null && DateTime.TryParse(value_response_date, out parsedResponseDate))
                 {
-                    response_date_2 = tmpoutvalue2.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    response_date_2 = parsedResponseDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 }
 
 
@@ -1225,10 +1225,10 @@ namespace BraveTor.DataBaseQueryBuilding
 
                 string action_time = "";
                 var value_insert_date = item[2];
-                DateTime tmpoutvalue2;
-                if (value_insert_date != null && DateTime.TryParse(value_insert_date, out tmpoutvalue2))
+                DateTime parsedInsertDate;
+                if (value_insert_date != null && DateTime.TryParse(value_insert_date, out parsedInsertDate))
                 {
-                    action_time = tmpoutvalue2.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    action_time = parsedInsertDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 }
 
                 string site_id = Convert.ToString(item[3]);
@@ -1422,10 +1422,10 @@ namespace BraveTor.DataBaseQueryBuilding
                 string recv_2 = "";
 
                 var value_recv_date = item[2];
-                DateTime tmpoutvalue2;
-                if (value_recv_date != null && DateTime.TryParse(value_recv_date, out tmpoutvalue2))
+                DateTime parsedRecvDate;
+                if (value_recv_date != null && DateTime.TryParse(value_recv_date, out parsedRecvDate))
                 {
-                    recv_2 = tmpoutvalue2.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    recv_2 = parsedRecvDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 }
 
                 if (log_id != null && mac != null && recv_2 != null && !recv_2.Trim().Equals(""))
@@ -1439,10 +1439,10 @@ namespace BraveTor.DataBaseQueryBuilding
                     string fnished_date = "";
 
                     var value_e_date = item[3];
-                    DateTime tmpoutvalue22;
-                    if (value_e_date != null && DateTime.TryParse(value_e_date, out tmpoutvalue22))
+                    DateTime parsedEndDate;
+                    if (value_e_date != null && DateTime.TryParse(value_e_date, out parsedEndDate))
                     {
-                        fnished_date = tmpoutvalue22.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                        fnished_date = parsedEndDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
                     }
                     filedata.e_time = fnished_date;
                     filedata.device_name = Convert.ToString(item[4]);
@@ -1562,19 +1562,19 @@ namespace BraveTor.DataBaseQueryBuilding
 
                     string start_date = "";
                     var value_start_date = item[2];
-                    DateTime tmpoutvalue2;
-                    if (value_start_date != null && DateTime.TryParse(value_start_date, out tmpoutvalue2))
+                    DateTime parsedStartDate;
+                    if (value_start_date != null && DateTime.TryParse(value_start_date, out parsedStartDate))
                     {
-                        start_date = tmpoutvalue2.ToString("yyyy-MM-dd HH:mm:ss");
+                        start_date = parsedStartDate.ToString("yyyy-MM-dd HH:mm:ss");
                     }
                     filedata.start_date = start_date;
 
                     string confirm_date = "";
                     var value_confirm_date = item[3];
-                    DateTime tmpoutvalue3;
-                    if (value_confirm_date != null && DateTime.TryParse(value_confirm_date, out tmpoutvalue3))
+                    DateTime parsedConfirmDate;
+                    if (value_confirm_date != null && DateTime.TryParse(value_confirm_date, out parsedConfirmDate))
                     {
-                        confirm_date = tmpoutvalue3.ToString("yyyy-MM-dd HH:mm:ss");
+                        confirm_date = parsedConfirmDate.ToString("yyyy-MM-dd HH:mm:ss");
                     }
                     filedata.confirm_date = confirm_date;
 
@@ -1771,10 +1771,10 @@ namespace BraveTor.DataBaseQueryBuilding
 
                     string value_recv_date = "";
 
-                    DateTime tmpoutvalue2;
-                    if (row[2] != null && DateTime.TryParse(row[2].ToString(), out tmpoutvalue2))
+                    DateTime parsedRecvDate;
+                    if (row[2] != null && DateTime.TryParse(row[2].ToString(), out parsedRecvDate))
                     {
-                        value_recv_date = tmpoutvalue2.ToString("yyyy-MM-dd HH:mm:ss");
+                        value_recv_date = parsedRecvDate.ToString("yyyy-MM-dd HH:mm:ss");
                     }
                     filedata.recv_date = value_recv_date;
 
@@ -2038,10 +2038,10 @@ namespace BraveTor.DataBaseQueryBuilding
 
                     string value_recv_date = "";
 
-                    DateTime tmpoutvalue2;
-                    if (row[2] != null && DateTime.TryParse(row[2].ToString(), out tmpoutvalue2))
+                    DateTime parsedRecvDate;
+                    if (row[2] != null && DateTime.TryParse(row[2].ToString(), out parsedRecvDate))
                     {
-                        value_recv_date = tmpoutvalue2.ToString("yyyy-MM-dd HH:mm:ss");
+                        value_recv_date = parsedRecvDate.ToString("yyyy-MM-dd HH:mm:ss");
                     }
                     filedata.recv_date = value_recv_date;
 
