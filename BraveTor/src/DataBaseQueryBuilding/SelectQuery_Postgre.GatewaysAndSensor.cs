@@ -557,7 +557,7 @@ namespace BraveTor.DataBaseQueryBuilding
             // The columns from status onward have no table prefix and are resolved by name across
             // ds_sensor and the joined tables. Positions 0 to 43 of each row are read by index
             // below, so the select order must not change.
-            string gw_query = new StringBuilder()
+            string sensor_query = new StringBuilder()
                 .AppendLine("SELECT ")
                 .AppendLine("    sen.mac, sen.type, sen.create_date, sen.floor_id, sen.name, ")
                 .AppendLine("    sen.x_pos, sen.y_pos, sen.recv_date, sen.update_date, sen.code, ")
@@ -583,11 +583,11 @@ namespace BraveTor.DataBaseQueryBuilding
                 .Append(" WHERE sen.floor_id = ").Append(FloorDataObjectID).Append(" AND sen.mac = ").Append(mac).Append(";")
                 .ToString();
 
-            List<List<string>> gw_query_select_results = await SOLDERAQueryClient.Instance.TrySelectQuery(gw_query);
+            List<List<string>> sensor_query_select_results = await SOLDERAQueryClient.Instance.TrySelectQuery(sensor_query);
             SOLDERASensorDataObject? sensor_data = null;
             // As with gateways, the last matching row wins, and the mac is taken from the
             // parameter.
-            foreach (List<string>? data in gw_query_select_results)
+            foreach (List<string>? data in sensor_query_select_results)
             {
                 string? type = Convert.ToString(data[1]);
                 string? create_date = Convert.ToString(data[2]);
@@ -818,7 +818,7 @@ namespace BraveTor.DataBaseQueryBuilding
         {
             // Only sensors on the floor with status = 1 are selected, and the sensor with the
             // given mac is left out.
-            string gw_query = new StringBuilder()
+            string sensor_query = new StringBuilder()
                 .AppendLine("SELECT ")
                 .AppendLine("    mac, type, create_date, floor_id, name, ")
                 .AppendLine("    x_pos, y_pos, recv_date, update_date, code, ")
@@ -832,12 +832,12 @@ namespace BraveTor.DataBaseQueryBuilding
                 .Append(" WHERE floor_id = ").Append(FloorDataObjectID).Append(" AND status = 1 ")
                 .Append(" AND mac != ").Append(mac).Append(";")
                 .ToString();
-            List<List<string>> gw_query_select_results = await SOLDERAQueryClient.Instance.TrySelectQuery(gw_query);
+            List<List<string>> sensor_query_select_results = await SOLDERAQueryClient.Instance.TrySelectQuery(sensor_query);
 
             // The list is empty when no other sensor on the floor has status 1.
             List<SOLDERASensorDataObject> sensor_data_false_me = [];
             
-            foreach (List<string>? data in gw_query_select_results)
+            foreach (List<string>? data in sensor_query_select_results)
             {
                 string? mac_ = Convert.ToString(data[0]);
                 string? type = Convert.ToString(data[1]);
