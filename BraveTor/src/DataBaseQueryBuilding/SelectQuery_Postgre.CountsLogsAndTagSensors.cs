@@ -589,19 +589,19 @@ internal partial class SelectQuery_Postgre
             string ypos = Convert.ToString(listRow[5]);
             if (!string.IsNullOrWhiteSpace(ypos)) { rowObj["ypos"] = double.Parse(ypos); }
             
-            if (listRow[6] is string createDateStr && DateTime.TryParse(createDateStr, out DateTime parsedDate))
+            if (listRow[6] is string createDateStr && DateTime.TryParse(createDateStr, out DateTime parsedCreateDate))
             {
-                rowObj["create_date"] = parsedDate;
+                rowObj["create_date"] = parsedCreateDate;
             }
             
-            if (listRow[7] is string recvDateStr && DateTime.TryParse(recvDateStr, out DateTime parsedDate2))
+            if (listRow[7] is string recvDateStr && DateTime.TryParse(recvDateStr, out DateTime parsedRecvDate))
             {
-                rowObj["recv_date"] = parsedDate2;
+                rowObj["recv_date"] = parsedRecvDate;
             }
             
-            if (listRow[8] is string updateDateStr && DateTime.TryParse(updateDateStr, out DateTime parsedDate3))
+            if (listRow[8] is string updateDateStr && DateTime.TryParse(updateDateStr, out DateTime parsedUpdateDate))
             {
-                rowObj["updt_date"] = parsedDate3;
+                rowObj["updt_date"] = parsedUpdateDate;
             }
             
             string code = Convert.ToString(listRow[9]);
