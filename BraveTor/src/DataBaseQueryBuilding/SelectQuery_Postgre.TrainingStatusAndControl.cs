@@ -138,8 +138,8 @@ namespace BraveTor.DataBaseQueryBuilding
                 safe_zone = "";
             }
 
-                StringBuilder sql2 = new StringBuilder();
-            sql2.AppendLine("select ")
+                StringBuilder sql = new StringBuilder();
+            sql.AppendLine("select ")
                 .AppendLine("   training_id, ")
                 .AppendLine("   tag_mac, ")
                 .AppendLine("   worker_name, ")
@@ -163,7 +163,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 .AppendLine(safe_zone + " ")
                 .AppendLine(" ORDER BY tag_mac; ");
 
-            string query = sql2.ToString();
+            string query = sql.ToString();
 
             List<List<String>> QueryResult = await SOLDERAQueryClient.Instance.TrySelectQuery(query);
             ObservableCollection<TagUserListDataObject> dsList = new ObservableCollection<TagUserListDataObject>();
@@ -518,8 +518,8 @@ namespace BraveTor.DataBaseQueryBuilding
         public async Task<ObservableCollection<TagUserListDataObject>> GetTagLocationSearchDataListAsync(string searchText)
         {
             string tagIdText = long.TryParse(searchText, out _) ? searchText : "NULL";
-            StringBuilder sql2 = new StringBuilder();
-            sql2.AppendLine("select ")
+            StringBuilder sql = new StringBuilder();
+            sql.AppendLine("select ")
                 .AppendLine("     tag_id, ")
                 .AppendLine("     tag_name, ")
                 .AppendLine("     floor_id, ")
@@ -531,7 +531,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 .AppendLine("where (a.tag_id = " + tagIdText + " or a.tag_name = '" + searchText?.Replace("'", "''") + "') and b.mapping_yn = 'Y' ")
                 .AppendLine("; ");
 
-            string query = sql2.ToString();
+            string query = sql.ToString();
 
             List<List<String>> QueryResult = await SOLDERAQueryClient.Instance.TrySelectQuery(query);
             ObservableCollection<TagUserListDataObject> dsList = new ObservableCollection<TagUserListDataObject>();
