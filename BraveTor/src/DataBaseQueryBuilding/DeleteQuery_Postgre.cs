@@ -20,12 +20,12 @@ namespace BraveTor.DataBaseQueryBuilding
 
         public async Task<int> DelDataAsyncRet(BuildingDataObject building)
         {
-            var delFloorDataQuery = new StringBuilder();
-            delFloorDataQuery.Append("DELETE FROM ").Append("ds_building")
+            var delBuildingDataQuery = new StringBuilder();
+            delBuildingDataQuery.Append("DELETE FROM ").Append("ds_building")
                 .Append(" WHERE ").Append("building_id")
                 .Append(" = ").Append($"{building.id};");
 
-            return await SOLDERAQueryClient.Instance.TryExecuteQuery(delFloorDataQuery.ToString());
+            return await SOLDERAQueryClient.Instance.TryExecuteQuery(delBuildingDataQuery.ToString());
         }
         public async Task<int> DelDataAsyncRet(FloorDataObject floor)
         {
@@ -48,28 +48,28 @@ namespace BraveTor.DataBaseQueryBuilding
 
         public async Task<int> DelTagZoneLevelAsync(int id)
         {
-            var delAreaDataQuery = new StringBuilder();
-            delAreaDataQuery.Append("DELETE FROM ").Append("ds_zone_level ")
+            var delZoneLevelQuery = new StringBuilder();
+            delZoneLevelQuery.Append("DELETE FROM ").Append("ds_zone_level ")
             .Append("WHERE ").Append("id").Append($" = {id};");
 
-            return await SOLDERAQueryClient.Instance.TryExecuteQuery(delAreaDataQuery.ToString());
+            return await SOLDERAQueryClient.Instance.TryExecuteQuery(delZoneLevelQuery.ToString());
         }
         public async Task<int> DelTagZoneLevelInfoAsync(int id)
         {
-            var delAreaDataQuery = new StringBuilder();
-            delAreaDataQuery.Append("DELETE FROM ").Append("ds_zone_level_info ")
+            var delZoneLevelInfoQuery = new StringBuilder();
+            delZoneLevelInfoQuery.Append("DELETE FROM ").Append("ds_zone_level_info ")
             .Append("WHERE ").Append("id").Append($" = {id};");
 
-            return await SOLDERAQueryClient.Instance.TryExecuteQuery(delAreaDataQuery.ToString());
+            return await SOLDERAQueryClient.Instance.TryExecuteQuery(delZoneLevelInfoQuery.ToString());
         }
 
         public async Task<int> DeleteUserDataAsync(UserDataObject userData)
         {
-            var delSensorData = new StringBuilder();
-            delSensorData.Append("DELETE FROM ").Append("ds_user ").Append("WHERE ")
+            var delUserDataQuery = new StringBuilder();
+            delUserDataQuery.Append("DELETE FROM ").Append("ds_user ").Append("WHERE ")
                 .Append("user_id").Append(" = " + userData.no.ToString()).Append($";");
 
-            return await SOLDERAQueryClient.Instance.TryExecuteQuery(delSensorData.ToString());
+            return await SOLDERAQueryClient.Instance.TryExecuteQuery(delUserDataQuery.ToString());
         }
 
         public async Task<int> DeleteFilterDataAsync(FilterDataObject filterData)
