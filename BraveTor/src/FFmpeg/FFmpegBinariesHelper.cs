@@ -87,49 +87,49 @@ namespace BraveTor.FFmpeg
             return errorCode;
         }
 
-        public static string getCameraUrl(string strID, string strPW, string strIP, int nPort, int nChannel, string nCompany)
+        public static string getCameraUrl(string strID, string strPW, string strIP, int nPort, int nChannel, string strCompany)
         {
-            if(nCompany == "씨큐리티에비던스")
+            if(strCompany == "씨큐리티에비던스")
             {
                 return "rtsp://" + strID + ":" + strPW + "@" + strIP + ":" + nPort + "/" + nChannel + "/stream2";
             }
-            else if(nCompany == "한화시큐리티")
+            else if(strCompany == "한화시큐리티")
             {
                 return "rtsp://" + strID + ":" + strPW + "@" + strIP + ":" + nPort + "/profile" + nChannel + "/media.smp";
             }
-            else if(nCompany == "DIVISYS")
+            else if(strCompany == "DIVISYS")
             {
                 return "rtsp://" + strID + ":" + strPW + "@" + strIP + ":" + nPort + "/video" + nChannel;
             }
-            else if(nCompany=="영국전자")
+            else if(strCompany=="영국전자")
             {
                 return "rtsp://" + strID + ":" + strPW + "@" + strIP + ":" + nPort + "/" + nChannel + "/stream2";
             }
-            else if (nCompany=="IDIS")
+            else if (strCompany=="IDIS")
             {
                 return "rtsp://" + strID + ":" + strPW + "@" + strIP + ":" + nPort + "/trackID=" + nChannel;
             }
-            else if (nCompany == "Dahua")
+            else if (strCompany == "Dahua")
             {
                 return "rtsp://" + strID + ":" + strPW + "@" + strIP + ":" + nPort + "/cam/realmonitor?channel=" + nChannel + "&subtype=1";
             }
-            else if (nCompany == "웹게이트")
+            else if (strCompany == "웹게이트")
             {
                 return "rtsp://" + strID + ":" + strPW + "@" + strIP + ":" + nPort + "/hsub";
             }
-            else if (nCompany == "에스원")
+            else if (strCompany == "에스원")
             {
                 return "rtsp://" + strID + ":" + strPW + "@" + strIP + ":" + nPort + "/profile"+ nChannel + "/media.smp";
             }
-            else if (nCompany == "엠스톤")
+            else if (strCompany == "엠스톤")
             {
                 return "rtsp://" + strID + ":" + strPW + "@" + strIP + ":" + nPort + "/video"+ nChannel+"?profile=low";
             }
-            else if (nCompany == "펜타게이트")
+            else if (strCompany == "펜타게이트")
             {
                 return "rtsp://" + strID + ":" + strPW + "@" + strIP + ":" + nPort + "/profile2/media.smp";
             }
-            else if (nCompany == "티제이원")
+            else if (strCompany == "티제이원")
             {
                 return "rtsp://" + strID + ":" + strPW + "@" + strIP + ":" + nPort + "/profile2/media.smp";
             }
