@@ -49,7 +49,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 {
                     // The mac comes from the parameter, not from the row. The WHERE clause already
                     // pins the row to that mac.
-                    gateway_data = new SOLDERAGatewayDataObject((uint)mac, type, create_date);
+                    gateway_data = new SOLDERAGatewayDataObject(mac, type, create_date);
 
                     string? floor_id = Convert.ToString(data[3]);
                     if (floor_id != null && !floor_id.Trim().Equals(""))
@@ -593,7 +593,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 string? create_date = Convert.ToString(data[2]);
                 if (type != null && create_date != null)
                 {
-                    sensor_data = new SOLDERASensorDataObject((uint)mac, type, create_date);
+                    sensor_data = new SOLDERASensorDataObject(mac, type, create_date);
 
                     string? floor_id = Convert.ToString(data[3]);
                     if (floor_id != null && !floor_id.Trim().Equals(""))
