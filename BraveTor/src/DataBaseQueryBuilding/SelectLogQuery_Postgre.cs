@@ -146,9 +146,9 @@ namespace BraveTor.DataBaseQueryBuilding
 
             foreach (var item in box)
             {
-                string log_id = Convert.ToString(item[0]);
-                string mac_2 = Convert.ToString(item[1]);
-                string gwmac = Convert.ToString(item[2]);
+                string log_id = item[0];
+                string mac_2 = item[1];
+                string gwmac = item[2];
 
                 string recv_2 = "";
 
@@ -169,91 +169,91 @@ namespace BraveTor.DataBaseQueryBuilding
 
                     filedata.Count = Convert.ToUInt32((currentPage * 30 - 30) + re.Count) + 1;
 
-                    string flame = Convert.ToString(item[4]);
+                    string flame = item[4];
                     if (flame != null && !flame.Trim().Equals(""))
                     {
                         filedata.flame = Convert.ToByte(flame);
                     }
 
-                    string smoke = Convert.ToString(item[5]);
+                    string smoke = item[5];
                     if (smoke != null && !smoke.Trim().Equals(""))
                     {
                         filedata.smoke = Convert.ToByte(smoke);
                     }
 
-                    string temper = Convert.ToString(item[6]);
+                    string temper = item[6];
                     if (temper != null && !temper.Trim().Equals(""))
                     {
                         filedata.temper = Convert.ToInt32(temper);
                     }
 
-                    string bat = Convert.ToString(item[7]);
+                    string bat = item[7];
                     if (bat != null && !bat.Trim().Equals(""))
                     {
                         filedata.bat = Convert.ToByte(bat);
                     }
 
-                    string rssi = Convert.ToString(item[8]);
+                    string rssi = item[8];
                     if (rssi != null && !rssi.Trim().Equals(""))
                     {
                         filedata.rssi = Convert.ToByte(rssi);
                     }
 
-                    string seq_current = Convert.ToString(item[9]);
+                    string seq_current = item[9];
                     if (seq_current != null && !seq_current.Trim().Equals(""))
                     {
                         filedata.seq_current = long.Parse(seq_current);
                     }
 
-                    string code = Convert.ToString(item[10]);
+                    string code = item[10];
                     if (code != null && !code.Trim().Equals(""))
                     {
                         filedata.code = byte.Parse(code);
                     }
 
-                    string status_databox = Convert.ToString(item[11]);
+                    string status_databox = item[11];
                     if (status_databox != null && !status_databox.Trim().Equals(""))
                     {
                         filedata.status = byte.Parse(status_databox);
                     }
 
-                    string sensor_use = Convert.ToString(item[12]);
+                    string sensor_use = item[12];
                     if (sensor_use != null && !sensor_use.Trim().Equals(""))
                     {
                         filedata.sensor_use = Convert.ToByte(sensor_use);
                     }
 
-                    string flame_thresh = Convert.ToString(item[13]);
+                    string flame_thresh = item[13];
                     if (flame_thresh != null && !flame_thresh.Trim().Equals(""))
                     {
                         filedata.flame_thresh = Convert.ToByte(flame_thresh);
                     }
 
-                    string flame_keep_thresh = Convert.ToString(item[14]);
+                    string flame_keep_thresh = item[14];
                     if (flame_keep_thresh != null && !flame_keep_thresh.Trim().Equals(""))
                     {
                         filedata.flame_keep_thresh = Convert.ToByte(flame_keep_thresh);
                     }
 
-                    string smoke_thresh = Convert.ToString(item[15]);
+                    string smoke_thresh = item[15];
                     if (smoke_thresh != null && !smoke_thresh.Trim().Equals(""))
                     {
                         filedata.smoke_thresh = Convert.ToByte(smoke_thresh);
                     }
 
-                    string temper_thresh = Convert.ToString(item[16]);
+                    string temper_thresh = item[16];
                     if (temper_thresh != null && !temper_thresh.Trim().Equals(""))
                     {
                         filedata.temper_thresh = Convert.ToByte(temper_thresh);
                     }
 
-                    string difftemper_thresh = Convert.ToString(item[17]);
+                    string difftemper_thresh = item[17];
                     if (difftemper_thresh != null && !difftemper_thresh.Trim().Equals(""))
                     {
                         filedata.difftemper_thresh = Convert.ToByte(difftemper_thresh);
                     }
 
-                    filedata.device_name = Convert.ToString(item[18]);
+                    filedata.device_name = item[18];
                     re.Add(filedata);
                 }
             }
@@ -400,9 +400,9 @@ namespace BraveTor.DataBaseQueryBuilding
 
             foreach (var item in box)
             {
-                string log_id = Convert.ToString(item[0]);
-                string mac_2 = Convert.ToString(item[1]);
-                string gwmac = Convert.ToString(item[3]);
+                string log_id = item[0];
+                string mac_2 = item[1];
+                string gwmac = item[3];
 
                 string recv_2 = "";
 
@@ -423,111 +423,111 @@ namespace BraveTor.DataBaseQueryBuilding
                     filedata.Count = Convert.ToUInt32((currentPage * 30 - 30) + re.Count) + 1;
                     filedata.type = item[2];
 
-                    string flame = Convert.ToString(item[5]);
+                    string flame = item[5];
                     if (flame != null && !flame.Trim().Equals(""))
                     {
                         filedata.flame = Convert.ToByte(flame);
                     }
 
-                    string smoke = Convert.ToString(item[6]);
+                    string smoke = item[6];
                     if (smoke != null && !smoke.Trim().Equals(""))
                     {
                         filedata.smoke = Convert.ToByte(smoke);
                     }
 
-                    string temper = Convert.ToString(item[7]);
+                    string temper = item[7];
                     if (temper != null && !temper.Trim().Equals(""))
                     {
                         filedata.temper = Convert.ToInt32(temper);
                     }
 
-                    string bat = Convert.ToString(item[8]);
+                    string bat = item[8];
                     if (bat != null && !bat.Trim().Equals(""))
                     {
                         filedata.bat = Convert.ToByte(bat);
                     }
 
-                    string rssi = Convert.ToString(item[9]);
+                    string rssi = item[9];
                     if (rssi != null && !rssi.Trim().Equals(""))
                     {
                         filedata.rssi = Convert.ToByte(rssi);
                     }
 
-                    string seq_current = Convert.ToString(item[10]);
+                    string seq_current = item[10];
                     if (seq_current != null && !seq_current.Trim().Equals(""))
                     {
                         filedata.seq_current = long.Parse(seq_current);
                     }
 
-                    string code = Convert.ToString(item[11]);
+                    string code = item[11];
                     if (code != null && !code.Trim().Equals(""))
                     {
                         filedata.code = byte.Parse(code);
                     }
 
-                    string status_databox = Convert.ToString(item[12]);
+                    string status_databox = item[12];
                     if (status_databox != null && !status_databox.Trim().Equals(""))
                     {
                         filedata.status = long.Parse(status_databox);
                     }
 
-                    string lsnl_model = Convert.ToString(item[13]);
+                    string lsnl_model = item[13];
                     if (lsnl_model != null && !lsnl_model.Trim().Equals(""))
                     {
                         filedata.lsnl_model = byte.Parse(lsnl_model);
                     }
 
-                    filedata.lsnl_24v_status = Convert.ToString(item[14]);
+                    filedata.lsnl_24v_status = item[14];
 
-                    string lsnl_24v_value = Convert.ToString(item[15]);
+                    string lsnl_24v_value = item[15];
                     if (lsnl_24v_value != null && !lsnl_24v_value.Trim().Equals(""))
                     {
                         filedata.lsnl_24v_value = double.Parse(lsnl_24v_value);
                     }
 
-                    string lsnl_sen_adc = Convert.ToString(item[16]);
+                    string lsnl_sen_adc = item[16];
                     if (lsnl_sen_adc != null && !lsnl_sen_adc.Trim().Equals(""))
                     {
                         filedata.lsnl_sen_adc = ushort.Parse(lsnl_sen_adc);
                     }
 
-                    string lsnl_24v_adc = Convert.ToString(item[17]);
+                    string lsnl_24v_adc = item[17];
                     if (lsnl_24v_adc != null && !lsnl_24v_adc.Trim().Equals(""))
                     {
                         filedata.lsnl_24v_adc = ushort.Parse(lsnl_24v_adc);
                     }
 
-                    string lsnl_sen_ran_h = Convert.ToString(item[18]);
+                    string lsnl_sen_ran_h = item[18];
                     if (lsnl_sen_ran_h != null && !lsnl_sen_ran_h.Trim().Equals(""))
                     {
                         filedata.lsnl_sen_ran_h = ushort.Parse(lsnl_sen_ran_h);
                     }
 
-                    string lsnl_sen_ran_l = Convert.ToString(item[19]);
+                    string lsnl_sen_ran_l = item[19];
                     if (lsnl_sen_ran_l != null && !lsnl_sen_ran_l.Trim().Equals(""))
                     {
                         filedata.lsnl_sen_ran_l = ushort.Parse(lsnl_sen_ran_l);
                     }
 
-                    string lsnl_24v_ran_h = Convert.ToString(item[20]);
+                    string lsnl_24v_ran_h = item[20];
                     if (lsnl_24v_ran_h != null && !lsnl_24v_ran_h.Trim().Equals(""))
                     {
                         filedata.lsnl_24v_ran_h = ushort.Parse(lsnl_24v_ran_h);
                     }
 
-                    string lsnl_24v_ran_l = Convert.ToString(item[21]);
+                    string lsnl_24v_ran_l = item[21];
                     if (lsnl_24v_ran_l != null && !lsnl_24v_ran_l.Trim().Equals(""))
                     {
                         filedata.lsnl_24v_ran_l = ushort.Parse(lsnl_24v_ran_l);
                     }
 
-                    string lsnl_range_over = Convert.ToString(item[22]);
+                    string lsnl_range_over = item[22];
                     if (lsnl_range_over != null && !lsnl_range_over.Trim().Equals(""))
                     {
                         filedata.lsnl_range_over = byte.Parse(lsnl_range_over);
                     }
 
-                    filedata.device_name = Convert.ToString(item[23]);
+                    filedata.device_name = item[23];
                     re.Add(filedata);
                 }
             }
@@ -665,10 +665,10 @@ namespace BraveTor.DataBaseQueryBuilding
             ObservableCollection<AlarmLogDataObject> re = new ObservableCollection<AlarmLogDataObject>();
             foreach (var item in box)
             {
-                string log_id = Convert.ToString(item[0]);
-                string alarm_id = Convert.ToString(item[1]);
-                string mac = Convert.ToString(item[2]);
-                string type_2 = Convert.ToString(item[3]);
+                string log_id = item[0];
+                string alarm_id = item[1];
+                string mac = item[2];
+                string type_2 = item[3];
                 string recv_2 = "";
 
                 var value_recv_date = item[4];
@@ -688,43 +688,43 @@ namespace BraveTor.DataBaseQueryBuilding
 
                     filedata.Count = Convert.ToUInt32((currentPage * 30 - 30) + re.Count) + 1;
 
-                    string flame = Convert.ToString(item[5]);
+                    string flame = item[5];
                     if (flame != null && !flame.Trim().Equals(""))
                     {
                         filedata.flame = Convert.ToByte(flame);
                     }
 
-                    string smoke = Convert.ToString(item[6]);
+                    string smoke = item[6];
                     if (smoke != null && !smoke.Trim().Equals(""))
                     {
                         filedata.smoke = Convert.ToByte(smoke);
                     }
 
-                    string temper = Convert.ToString(item[7]);
+                    string temper = item[7];
                     if (temper != null && !temper.Trim().Equals(""))
                     {
                         filedata.temper = Convert.ToInt32(temper);
                     }
 
-                    string bat = Convert.ToString(item[8]);
+                    string bat = item[8];
                     if (bat != null && !bat.Trim().Equals(""))
                     {
                         filedata.bat = Convert.ToByte(bat);
                     }
 
-                    string rssi = Convert.ToString(item[9]);
+                    string rssi = item[9];
                     if (rssi != null && !rssi.Trim().Equals(""))
                     {
                         filedata.rssi = Convert.ToByte(rssi);
                     }
 
-                    string code = Convert.ToString(item[10]);
+                    string code = item[10];
                     if (code != null && !code.Trim().Equals(""))
                     {
                         filedata.code = byte.Parse(code);
                     }
 
-                    filedata.device_name = Convert.ToString(item[11]);
+                    filedata.device_name = item[11];
                     re.Add(filedata);
                 }
             }
@@ -863,9 +863,9 @@ namespace BraveTor.DataBaseQueryBuilding
             ObservableCollection<ScheduleLogDataObject> re = new ObservableCollection<ScheduleLogDataObject>();
             foreach (var item in box)
             {
-                string sch_id = Convert.ToString(item[0]);
-                string mac = Convert.ToString(item[1]);
-                string type_2 = Convert.ToString(item[2]);
+                string sch_id = item[0];
+                string mac = item[1];
+                string type_2 = item[2];
 
                 string recv_2 = "";
 
@@ -884,39 +884,39 @@ namespace BraveTor.DataBaseQueryBuilding
                     ScheduleLogDataObject filedata = new ScheduleLogDataObject(data_sch_id, data_mac, data_type, recv_2);
 
                     filedata.Count = Convert.ToUInt32((currentPage * 30 - 30) + re.Count) + 1;
-                    filedata.flame_time = Convert.ToString(item[4]);
+                    filedata.flame_time = item[4];
 
-                    string flame_day_of_week = Convert.ToString(item[5]);
+                    string flame_day_of_week = item[5];
                     if (flame_day_of_week != null && !flame_day_of_week.Trim().Equals(""))
                     {
                         filedata.flame_day_of_week = Convert.ToByte(flame_day_of_week);
                     }
 
-                    filedata.smoke_time = Convert.ToString(item[6]);
+                    filedata.smoke_time = item[6];
 
-                    string smoke_day_of_week = Convert.ToString(item[7]);
+                    string smoke_day_of_week = item[7];
                     if (smoke_day_of_week != null && !smoke_day_of_week.Trim().Equals(""))
                     {
                         filedata.smoke_day_of_week = Convert.ToByte(smoke_day_of_week);
                     }
 
-                    filedata.temper_time = Convert.ToString(item[8]);
+                    filedata.temper_time = item[8];
 
-                    string temper_day_of_week = Convert.ToString(item[9]);
+                    string temper_day_of_week = item[9];
                     if (temper_day_of_week != null && !temper_day_of_week.Trim().Equals(""))
                     {
                         filedata.temper_day_of_week = Convert.ToByte(temper_day_of_week);
                     }
 
-                    string code = Convert.ToString(item[10]);
+                    string code = item[10];
                     if (code != null && !code.Trim().Equals(""))
                     {
                         filedata.code = Convert.ToByte(code);
                     }
 
-                    filedata.login_id = Convert.ToString(item[11]);
-                    filedata.note = Convert.ToString(item[12]);
-                    filedata.device_name = Convert.ToString(item[13]);
+                    filedata.login_id = item[11];
+                    filedata.note = item[12];
+                    filedata.device_name = item[13];
 
                     re.Add(filedata);
                 }
@@ -1071,8 +1071,8 @@ namespace BraveTor.DataBaseQueryBuilding
 
             foreach (var item in box)
             {
-                string log_id = Convert.ToString(item[0]);
-                string mac_2 = Convert.ToString(item[1]);
+                string log_id = item[0];
+                string mac_2 = item[1];
 
                 string request_date_2 = "";
 
@@ -1221,7 +1221,7 @@ namespace BraveTor.DataBaseQueryBuilding
             ObservableCollection<UserLogDataObject> resultBox = new ObservableCollection<UserLogDataObject>();
             foreach (var item in box)
             {
-                string log_id = Convert.ToString(item[0]);
+                string log_id = item[0];
 
                 string action_time = "";
                 var value_insert_date = item[2];
@@ -1231,7 +1231,7 @@ namespace BraveTor.DataBaseQueryBuilding
                     action_time = parsedInsertDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 }
 
-                string site_id = Convert.ToString(item[3]);
+                string site_id = item[3];
                 int data_site_id = 0;
                 if (site_id != null && !site_id.Trim().Equals(""))
                 {
@@ -1244,18 +1244,18 @@ namespace BraveTor.DataBaseQueryBuilding
                     UserLogDataObject fileData = new UserLogDataObject(data_log_id, item[1], data_site_id, action_time);
 
                     fileData.Count = Convert.ToUInt32((currentPage * pageLow - pageLow) + resultBox.Count) + 1;
-                    fileData.name = Convert.ToString(item[4]);
-                    fileData.phone = Convert.ToString(item[5]);
+                    fileData.name = item[4];
+                    fileData.phone = item[5];
 
-                    string user_level = Convert.ToString(item[6]);
+                    string user_level = item[6];
                     if (user_level != null && !user_level.Trim().Equals(""))
                     {
                         fileData.user_level = Convert.ToByte(user_level);
                     }
 
-                    fileData.ipv4 = Convert.ToString(item[7]);
-                    fileData.ipv6 = Convert.ToString(item[8]);
-                    fileData.note = Convert.ToString(item[9]);
+                    fileData.ipv4 = item[7];
+                    fileData.ipv6 = item[8];
+                    fileData.note = item[9];
 
                     resultBox.Add(fileData);
                 }
@@ -1416,8 +1416,8 @@ namespace BraveTor.DataBaseQueryBuilding
             ObservableCollection<PendingLogDataObject> re = new ObservableCollection<PendingLogDataObject>();
             foreach (var item in box)
             {
-                string log_id = Convert.ToString(item[0]);
-                string mac = Convert.ToString(item[1]);
+                string log_id = item[0];
+                string mac = item[1];
 
                 string recv_2 = "";
 
@@ -1445,7 +1445,7 @@ namespace BraveTor.DataBaseQueryBuilding
                         fnished_date = parsedEndDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
                     }
                     filedata.e_time = fnished_date;
-                    filedata.device_name = Convert.ToString(item[4]);
+                    filedata.device_name = item[4];
 
                     re.Add(filedata);
                 }
@@ -1547,14 +1547,14 @@ namespace BraveTor.DataBaseQueryBuilding
             ObservableCollection<AlarmJoinDataObject> re = new ObservableCollection<AlarmJoinDataObject>();
             foreach (var item in box)
             {
-                string alarm_id = Convert.ToString(item[0]);
+                string alarm_id = item[0];
                 if (alarm_id != null)
                 {
                     AlarmJoinDataObject filedata = new AlarmJoinDataObject(uint.Parse(alarm_id), "f");
                     filedata.itemIndex = box.Count() - 1 == re.Count() ? 1 : 0;
                     filedata.sequenceNum = (currentPage * 30 - 30) + re.Count + 1;
 
-                    string mac = Convert.ToString(item[1]);
+                    string mac = item[1];
                     if (!string.IsNullOrWhiteSpace(mac))
                     {
                         filedata.mac = Convert.ToUInt32(mac);
@@ -1578,25 +1578,25 @@ namespace BraveTor.DataBaseQueryBuilding
                     }
                     filedata.confirm_date = confirm_date;
 
-                    string code = Convert.ToString(item[4]);
+                    string code = item[4];
                     if (!string.IsNullOrWhiteSpace(code))
                     {
                         filedata.code = Convert.ToByte(code);
                     }
 
-                    string confirm_id = Convert.ToString(item[5]);
+                    string confirm_id = item[5];
                     if (!string.IsNullOrWhiteSpace(confirm_id))
                     {
                         filedata.confirm_id = Convert.ToByte(confirm_id);
                     }
 
-                    filedata.message = Convert.ToString(item[6]);
-                    filedata.site_name = Convert.ToString(item[7]);
-                    filedata.building_name = Convert.ToString(item[8]);
-                    filedata.floor_name = Convert.ToString(item[9]);
-                    filedata.device_name = Convert.ToString(item[10]);
-                    filedata.device_type = Convert.ToString(item[11]);
-                    filedata.user_name = Convert.ToString(item[12]);
+                    filedata.message = item[6];
+                    filedata.site_name = item[7];
+                    filedata.building_name = item[8];
+                    filedata.floor_name = item[9];
+                    filedata.device_name = item[10];
+                    filedata.device_type = item[11];
+                    filedata.user_name = item[12];
 
                     re.Add(filedata);
                 }
@@ -1754,7 +1754,7 @@ namespace BraveTor.DataBaseQueryBuilding
             List<AdditionDeviceLogDataObject> logs = new List<AdditionDeviceLogDataObject>();
             foreach (var row in box)
             {
-                string value_log_id = Convert.ToString(row[0]);
+                string value_log_id = row[0];
 
                 if (value_log_id != null)
                 {
@@ -1763,7 +1763,7 @@ namespace BraveTor.DataBaseQueryBuilding
                     filedata.itemIndex = box.Count() - 1 == logs.Count() ? 1 : 0;
 
 
-                    string value_mac = Convert.ToString(row[1]);
+                    string value_mac = row[1];
                     if (!string.IsNullOrWhiteSpace(value_mac))
                     {
                         filedata.mac = Convert.ToUInt32(value_mac);
@@ -1778,108 +1778,108 @@ namespace BraveTor.DataBaseQueryBuilding
                     }
                     filedata.recv_date = value_recv_date;
 
-                    string value_code = Convert.ToString(row[3]);
+                    string value_code = row[3];
                     if (!string.IsNullOrWhiteSpace(value_code))
                     {
                         filedata.code = Convert.ToByte(value_code);
                     }
 
-                    string value_status = Convert.ToString(row[4]);
+                    string value_status = row[4];
                     if (!string.IsNullOrWhiteSpace(value_status))
                     {
                         filedata.status = Convert.ToByte(value_status);
                     }
 
-                    string value_bat = Convert.ToString(row[5]);
+                    string value_bat = row[5];
                     if (!string.IsNullOrWhiteSpace(value_bat))
                     {
                         filedata.bat = Convert.ToByte(value_bat);
                     }
 
-                    string value_rssi = Convert.ToString(row[6]);
+                    string value_rssi = row[6];
                     if (!string.IsNullOrWhiteSpace(value_rssi))
                     {
 
                         filedata.rssi = Convert.ToByte(value_rssi);
                     }
 
-                    string value_ver = Convert.ToString(row[7]);
+                    string value_ver = row[7];
                     if (!string.IsNullOrWhiteSpace(value_ver))
                     {
                         filedata.ver = Convert.ToByte(value_ver);
                     }
 
-                    string value_mode = Convert.ToString(row[8]);
+                    string value_mode = row[8];
                     if (!string.IsNullOrWhiteSpace(value_mode))
                     {
                         filedata.mode = Convert.ToByte(value_mode);
                     }
 
-                    string value_gwmac = Convert.ToString(row[9]);
+                    string value_gwmac = row[9];
                     if (!string.IsNullOrWhiteSpace(value_gwmac))
                     {
                         filedata.gwmac = Convert.ToUInt32(value_gwmac);
                     }
 
-                    string value_seq_current = Convert.ToString(row[10]);
+                    string value_seq_current = row[10];
                     if (!string.IsNullOrWhiteSpace(value_seq_current))
                     {
                         filedata.seq_current = Convert.ToInt64(value_seq_current);
                     }
 
 
-                    string value_temper_threshold = Convert.ToString(row[11]);
+                    string value_temper_threshold = row[11];
                     if (!string.IsNullOrWhiteSpace(value_temper_threshold))
                     {
                         filedata.temper_threshold = Convert.ToInt32(value_temper_threshold);
                     }
 
-                    string value_temper_set = Convert.ToString(row[12]);
+                    string value_temper_set = row[12];
                     if (!string.IsNullOrWhiteSpace(value_temper_set))
                     {
                         filedata.temper_set = Convert.ToInt32(value_temper_set);
                     }
 
-                    string value_temper_value = Convert.ToString(row[13]);
+                    string value_temper_value = row[13];
                     if (!string.IsNullOrWhiteSpace(value_temper_value))
                     {
                         filedata.temper_value = Convert.ToInt32(value_temper_value);
                     }
 
-                    string value_tic_alarm = Convert.ToString(row[14]);
+                    string value_tic_alarm = row[14];
                     if (!string.IsNullOrWhiteSpace(value_tic_alarm))
                     {
                         filedata.tic_alarm = Convert.ToByte(value_tic_alarm);
                     }
 
-                    string value_tic_temper_value = Convert.ToString(row[15]);
+                    string value_tic_temper_value = row[15];
                     if (!string.IsNullOrWhiteSpace(value_tic_temper_value))
                     {
                         filedata.tic_temper_value = Convert.ToDouble(value_tic_temper_value);
                     }
-                    string value_tic_target_temper = Convert.ToString(row[16]);
+                    string value_tic_target_temper = row[16];
                     if (!string.IsNullOrWhiteSpace(value_tic_target_temper))
                     {
                         filedata.tic_target_temper = Convert.ToDouble(value_tic_target_temper);
                     }
-                    string value_tic_heating = Convert.ToString(row[17]);
+                    string value_tic_heating = row[17];
                     if (!string.IsNullOrWhiteSpace(value_tic_heating))
                     {
                         filedata.tic_heating = Convert.ToInt32(value_tic_heating);
                     }
-                    string value_pm_status = Convert.ToString(row[18]);
+                    string value_pm_status = row[18];
                     if (!string.IsNullOrWhiteSpace(value_pm_status))
                     {
                         filedata.pm_status = Convert.ToByte(value_pm_status);
                     }
 
-                    string value_pm_value = Convert.ToString(row[19]);
+                    string value_pm_value = row[19];
                     if (!string.IsNullOrWhiteSpace(value_pm_value))
                     {
                         filedata.pm_value = Convert.ToDouble(value_pm_value);
                     }
 
-                    filedata.device_name = Convert.ToString(row[20]);
+                    filedata.device_name = row[20];
 
                     logs.Add(filedata);
                 }
@@ -2024,13 +2024,13 @@ namespace BraveTor.DataBaseQueryBuilding
             List<AdditionDeviceLogDataObject> logs = new List<AdditionDeviceLogDataObject>();
             foreach (var row in box)
             {
-                string value_log_id = Convert.ToString(row[0]);
+                string value_log_id = row[0];
 
                 if (value_log_id != null)
                 {
                     AdditionDeviceLogDataObject filedata = new AdditionDeviceLogDataObject(int.Parse(value_log_id));
 
-                    string value_mac = Convert.ToString(row[1]);
+                    string value_mac = row[1];
                     if (!string.IsNullOrWhiteSpace(value_mac))
                     {
                         filedata.mac = Convert.ToUInt32(value_mac);
@@ -2045,108 +2045,108 @@ namespace BraveTor.DataBaseQueryBuilding
                     }
                     filedata.recv_date = value_recv_date;
 
-                    string value_code = Convert.ToString(row[3]);
+                    string value_code = row[3];
                     if (!string.IsNullOrWhiteSpace(value_code))
                     {
                         filedata.code = Convert.ToByte(value_code);
                     }
 
-                    string value_status = Convert.ToString(row[4]);
+                    string value_status = row[4];
                     if (!string.IsNullOrWhiteSpace(value_status))
                     {
                         filedata.status = Convert.ToByte(value_status);
                     }
 
-                    string value_bat = Convert.ToString(row[5]);
+                    string value_bat = row[5];
                     if (!string.IsNullOrWhiteSpace(value_bat))
                     {
                         filedata.bat = Convert.ToByte(value_bat);
                     }
 
-                    string value_rssi = Convert.ToString(row[6]);
+                    string value_rssi = row[6];
                     if (!string.IsNullOrWhiteSpace(value_rssi))
                     {
 
                         filedata.rssi = Convert.ToByte(value_rssi);
                     }
 
-                    string value_ver = Convert.ToString(row[7]);
+                    string value_ver = row[7];
                     if (!string.IsNullOrWhiteSpace(value_ver))
                     {
                         filedata.ver = Convert.ToByte(value_ver);
                     }
 
-                    string value_mode = Convert.ToString(row[8]);
+                    string value_mode = row[8];
                     if (!string.IsNullOrWhiteSpace(value_mode))
                     {
                         filedata.mode = Convert.ToByte(value_mode);
                     }
 
-                    string value_gwmac = Convert.ToString(row[9]);
+                    string value_gwmac = row[9];
                     if (!string.IsNullOrWhiteSpace(value_gwmac))
                     {
                         filedata.gwmac = Convert.ToUInt32(value_gwmac);
                     }
 
-                    string value_seq_current = Convert.ToString(row[10]);
+                    string value_seq_current = row[10];
                     if (!string.IsNullOrWhiteSpace(value_seq_current))
                     {
                         filedata.seq_current = Convert.ToInt64(value_seq_current);
                     }
 
 
-                    string value_temper_threshold = Convert.ToString(row[11]);
+                    string value_temper_threshold = row[11];
                     if (!string.IsNullOrWhiteSpace(value_temper_threshold))
                     {
                         filedata.temper_threshold = Convert.ToInt32(value_temper_threshold);
                     }
 
-                    string value_temper_set = Convert.ToString(row[12]);
+                    string value_temper_set = row[12];
                     if (!string.IsNullOrWhiteSpace(value_temper_set))
                     {
                         filedata.temper_set = Convert.ToInt32(value_temper_set);
                     }
 
-                    string value_temper_value = Convert.ToString(row[13]);
+                    string value_temper_value = row[13];
                     if (!string.IsNullOrWhiteSpace(value_temper_value))
                     {
                         filedata.temper_value = Convert.ToInt32(value_temper_value);
                     }
 
-                    string value_tic_alarm = Convert.ToString(row[14]);
+                    string value_tic_alarm = row[14];
                     if (!string.IsNullOrWhiteSpace(value_tic_alarm))
                     {
                         filedata.tic_alarm = Convert.ToByte(value_tic_alarm);
                     }
 
-                    string value_tic_temper_value = Convert.ToString(row[15]);
+                    string value_tic_temper_value = row[15];
                     if (!string.IsNullOrWhiteSpace(value_tic_temper_value))
                     {
                         filedata.tic_temper_value = Convert.ToDouble(value_tic_temper_value);
                     }
-                    string value_tic_target_temper = Convert.ToString(row[16]);
+                    string value_tic_target_temper = row[16];
                     if (!string.IsNullOrWhiteSpace(value_tic_target_temper))
                     {
                         filedata.tic_target_temper = Convert.ToDouble(value_tic_target_temper);
                     }
-                    string value_tic_heating = Convert.ToString(row[17]);
+                    string value_tic_heating = row[17];
                     if (!string.IsNullOrWhiteSpace(value_tic_heating))
                     {
                         filedata.tic_heating = Convert.ToInt32(value_tic_heating);
                     }
-                    string value_pm_status = Convert.ToString(row[18]);
+                    string value_pm_status = row[18];
                     if (!string.IsNullOrWhiteSpace(value_pm_status))
                     {
                         filedata.pm_status = Convert.ToByte(value_pm_status);
                     }
 
-                    string value_pm_value = Convert.ToString(row[19]);
+                    string value_pm_value = row[19];
                     if (!string.IsNullOrWhiteSpace(value_pm_value))
                     {
                         filedata.pm_value = Convert.ToDouble(value_pm_value);
                     }
 
-                    filedata.device_name = Convert.ToString(row[20]);
+                    filedata.device_name = row[20];
 
                     logs.Add(filedata);
                 }
@@ -2472,13 +2472,13 @@ namespace BraveTor.DataBaseQueryBuilding
                 fileData.id = Convert.ToInt32(item[0]);
                 fileData.mac = Convert.ToInt32(item[1]);
                 fileData.code = Convert.ToInt32(item[2]);
-                fileData.start_date = Convert.ToString(item[3]) != "" ? Convert.ToDateTime(item[3]).ToString("yyyy-MM-dd HH:mm:ss") : "";
-                fileData.confirm_date = Convert.ToString(item[4]) != "" ? Convert.ToDateTime(item[4]).ToString("yyyy-MM-dd HH:mm:ss") : "";
-                fileData.confirm_cause = Convert.ToString(item[5]);
-                fileData.confirm_user = Convert.ToString(item[6]);
+                fileData.start_date = item[3] != "" ? Convert.ToDateTime(item[3]).ToString("yyyy-MM-dd HH:mm:ss") : "";
+                fileData.confirm_date = item[4] != "" ? Convert.ToDateTime(item[4]).ToString("yyyy-MM-dd HH:mm:ss") : "";
+                fileData.confirm_cause = item[5];
+                fileData.confirm_user = item[6];
 
                 fileData.worker_name = item[7].ToString();
-                fileData.worker_type = Convert.ToString(item[8]);
+                fileData.worker_type = item[8];
 
                 re.Add(fileData);
             }
@@ -2783,11 +2783,11 @@ namespace BraveTor.DataBaseQueryBuilding
                 VisitorDataObject fileData = new VisitorDataObject();
 
                 fileData.SequenceNum = currentPage * pageLow - pageLow + resultBox.Count + 1;
-                fileData.VisitDate = Convert.ToString(item[0]);
-                fileData.VisitorName = Convert.ToString(item[1]);
-                fileData.Company = Convert.ToString(item[2]);
-                fileData.Phone = Convert.ToString(item[3]);
-                fileData.VisitGate = Convert.ToString(item[4]);
+                fileData.VisitDate = item[0];
+                fileData.VisitorName = item[1];
+                fileData.Company = item[2];
+                fileData.Phone = item[3];
+                fileData.VisitGate = item[4];
                 fileData.Guard = item[5].ToString();
                 fileData.VisitPurpose = item[6].ToString();
                 fileData.VehicleKind = item[7].ToString();
