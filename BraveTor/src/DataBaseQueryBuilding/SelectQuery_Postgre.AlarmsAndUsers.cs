@@ -36,7 +36,7 @@ internal partial class SelectQuery_Postgre
 		Dictionary<uint, AlarmJoinDataObject> newSensorDic = new Dictionary<uint, AlarmJoinDataObject>();
 		foreach (var row in resultList)
 		{
-			string alarmId = Convert.ToString(row[0]);
+			string alarmId = row[0];
 			if (alarmId == null)
 				continue;
 
@@ -44,74 +44,74 @@ internal partial class SelectQuery_Postgre
 			// dictionary below.
 			var sensorInfo = new AlarmJoinDataObject(uint.Parse(alarmId), "f");
 
-			string? mac = Convert.ToString(row[1]);
+			string? mac = row[1];
 			if (mac != null && !mac.Trim().Equals(""))
 				sensorInfo.mac = uint.Parse(mac);
 
-			string? user_id = Convert.ToString(row[2]);
+			string? user_id = row[2];
 			if (user_id != null && !user_id.Trim().Equals(""))
 				sensorInfo.user_id = int.Parse(user_id);
 
-			string? code = Convert.ToString(row[3]);
+			string? code = row[3];
 			if (code != null && !code.Trim().Equals(""))
 				sensorInfo.code = byte.Parse(code);
 
-			string? confirm_id = Convert.ToString(row[4]);
+			string? confirm_id = row[4];
 			if (confirm_id != null && !confirm_id.Trim().Equals(""))
 				sensorInfo.confirm_id = byte.Parse(confirm_id);
 
-			sensorInfo.start_date = Convert.ToString(row[5]);
-			sensorInfo.confirm_date = Convert.ToString(row[6]);
-			sensorInfo.message = Convert.ToString(row[7]);
+			sensorInfo.start_date = row[5];
+			sensorInfo.confirm_date = row[6];
+			sensorInfo.message = row[7];
 
-			string? gwmac = Convert.ToString(row[8]);
+			string? gwmac = row[8];
 			if (gwmac != null && !gwmac.Trim().Equals(""))
 				sensorInfo.gwmac = uint.Parse(gwmac);
 
-			sensorInfo.device_name = Convert.ToString(row[9]);
-			sensorInfo.device_type = Convert.ToString(row[10]);
+			sensorInfo.device_name = row[9];
+			sensorInfo.device_type = row[10];
 
 			// Column 13 is COALESCE(lsnl_model, 0), so it is never NULL and is converted without
 			// the empty check used for the other columns.
 			sensorInfo.lsn_model = Convert.ToInt32(row[13]);
 
-			string? x_pos = Convert.ToString(row[11]);
+			string? x_pos = row[11];
 			if (x_pos != null && !x_pos.Trim().Equals(""))
 				sensorInfo.x_pos = Convert.ToDouble(x_pos);
 
-			string? y_pos = Convert.ToString(row[12]);
+			string? y_pos = row[12];
 			if (y_pos != null && !y_pos.Trim().Equals(""))
 				sensorInfo.y_pos = Convert.ToDouble(y_pos);
 
-			string? floor_id = Convert.ToString(row[14]);
+			string? floor_id = row[14];
 			if (floor_id != null && !floor_id.Trim().Equals(""))
 				sensorInfo.floor_id = int.Parse(floor_id);
 
-			sensorInfo.floor_name = Convert.ToString(row[15]);
+			sensorInfo.floor_name = row[15];
 
-			string? floor_no = Convert.ToString(row[16]);
+			string? floor_no = row[16];
 			if (floor_no != null && !floor_no.Trim().Equals(""))
 				sensorInfo.floor_no = int.Parse(floor_no);
 
-			sensorInfo.floor_str_uri = Convert.ToString(row[17]);
-			sensorInfo.floor_file_name = Convert.ToString(row[18]);
+			sensorInfo.floor_str_uri = row[17];
+			sensorInfo.floor_file_name = row[18];
 
 			if (sensorInfo.floor_str_uri != null && sensorInfo.floor_file_name != null && !sensorInfo.floor_str_uri.Trim().Equals("") && !sensorInfo.floor_file_name.Trim().Equals(""))
 				sensorInfo.floor_uri = new Uri(sensorInfo.floor_str_uri + sensorInfo.floor_file_name);
 
-			string? building_id = Convert.ToString(row[19]);
+			string? building_id = row[19];
 			if (building_id != null && !building_id.Trim().Equals(""))
 				sensorInfo.building_id = int.Parse(building_id);
 
-			sensorInfo.building_name = Convert.ToString(row[20]);
+			sensorInfo.building_name = row[20];
 
-			string? site_id = Convert.ToString(row[21]);
+			string? site_id = row[21];
 			if (site_id != null && !site_id.Trim().Equals(""))
 				sensorInfo.site_id = int.Parse(site_id);
 
-			sensorInfo.site_name = Convert.ToString(row[22]);
+			sensorInfo.site_name = row[22];
 
-			string? mapping_cctv = Convert.ToString(row[23]);
+			string? mapping_cctv = row[23];
 			if (mapping_cctv != null && !mapping_cctv.Trim().Equals(""))
 				sensorInfo.mapping_cctv_id = uint.Parse(mapping_cctv);
 
@@ -119,14 +119,14 @@ internal partial class SelectQuery_Postgre
             // used above, so they may be null or empty when no camera is mapped.
             sensorInfo.mapping_cctv_ip = row[24];
 
-            string? cctv_port = Convert.ToString(row[25]);
+            string? cctv_port = row[25];
 			if (cctv_port != null && !cctv_port.Trim().Equals(""))
 				sensorInfo.mapping_cctv_port = int.Parse(cctv_port);
 
 			sensorInfo.mapping_cctv_account = row[26];
 			sensorInfo.mapping_cctv_password = row[27];
 
-			string? cctv_channel = Convert.ToString(row[28]);
+			string? cctv_channel = row[28];
 			if (cctv_channel != null && !cctv_channel.Trim().Equals(""))
 				sensorInfo.mapping_cctv_channel = int.Parse(cctv_channel);
 
@@ -188,59 +188,59 @@ internal partial class SelectQuery_Postgre
 
 		foreach (var row in resultList)
 		{
-			string alarmId = Convert.ToString(row[0]);
+			string alarmId = row[0];
 			if (alarmId == null)
 				continue;
 
 			// "t" marks this as a tag alarm, matching the "t_" key prefix below.
 			var sensorInfo = new AlarmJoinDataObject(uint.Parse(alarmId), "t");
 
-			string? mac = Convert.ToString(row[1]);
+			string? mac = row[1];
 			if (mac != null && !mac.Trim().Equals(""))
 				sensorInfo.mac = uint.Parse(mac);
 
-            string? gwmac = Convert.ToString(row[2]);
+            string? gwmac = row[2];
             if (gwmac != null && !gwmac.Trim().Equals(""))
                 sensorInfo.gwmac = uint.Parse(gwmac);
 
-            sensorInfo.start_date = Convert.ToString(row[3]);
-            sensorInfo.confirm_date = Convert.ToString(row[4]);
+            sensorInfo.start_date = row[3];
+            sensorInfo.confirm_date = row[4];
 
-            string? code = Convert.ToString(row[5]);
+            string? code = row[5];
             if (code != null && !code.Trim().Equals(""))
                 sensorInfo.code = byte.Parse(code);
 
-            string? user_id = Convert.ToString(row[6]);
+            string? user_id = row[6];
             if (user_id != null && !user_id.Trim().Equals(""))
                 sensorInfo.user_id = int.Parse(user_id);
 
-            sensorInfo.user_name = Convert.ToString(row[7]);
-            sensorInfo.contents = Convert.ToString(row[8]);
+            sensorInfo.user_name = row[7];
+            sensorInfo.contents = row[8];
 
-            sensorInfo.message = Convert.ToString(row[9]);
-            sensorInfo.confirm_user = Convert.ToString(row[10]);
+            sensorInfo.message = row[9];
+            sensorInfo.confirm_user = row[10];
 
-            sensorInfo.device_name = Convert.ToString(row[11]);
-			sensorInfo.device_type = Convert.ToString(row[12]);
-			sensorInfo.gateway_name = Convert.ToString(row[13]);
-			sensorInfo.gateway_type = Convert.ToString(row[14]);
+            sensorInfo.device_name = row[11];
+			sensorInfo.device_type = row[12];
+			sensorInfo.gateway_name = row[13];
+			sensorInfo.gateway_type = row[14];
 
-			string? gateway_xpos = Convert.ToString(row[15]);
+			string? gateway_xpos = row[15];
 			if (gateway_xpos != null && !gateway_xpos.Trim().Equals(""))
 				sensorInfo.x_pos = Convert.ToDouble(gateway_xpos);
 
-			string? gateway_ypos = Convert.ToString(row[16]);
+			string? gateway_ypos = row[16];
 			if (gateway_ypos != null && !gateway_ypos.Trim().Equals(""))
 				sensorInfo.y_pos = Convert.ToDouble(gateway_ypos);
 
-			string? area_id = Convert.ToString(row[17]);
+			string? area_id = row[17];
 			if (area_id != null && !area_id.Trim().Equals(""))
 				sensorInfo.area_id = int.Parse(area_id);
 
-			sensorInfo.area_name = Convert.ToString(row[18]);
+			sensorInfo.area_name = row[18];
 
-			sensorInfo.area_layout = Convert.ToString(row[19]);
-			string? areaCenter = Convert.ToString(row[20]);
+			sensorInfo.area_layout = row[19];
+			string? areaCenter = row[20];
 			if (areaCenter != null && !areaCenter.Trim().Equals(""))
 			{
 				// The center column is split on '|' and then on ','. Only the first pair is used,
@@ -250,33 +250,33 @@ internal partial class SelectQuery_Postgre
 				sensorInfo.area_ypos = Convert.ToDouble(areaCenter.Split('|')[0].Split(',')[1]);
 			}
 
-			string? floor_id = Convert.ToString(row[21]);
+			string? floor_id = row[21];
 			if (floor_id != null && !floor_id.Trim().Equals(""))
 				sensorInfo.floor_id = int.Parse(floor_id);
 
-			sensorInfo.floor_name = Convert.ToString(row[22]);
+			sensorInfo.floor_name = row[22];
 
-			string? floor_no = Convert.ToString(row[23]);
+			string? floor_no = row[23];
 			if (floor_no != null && !floor_no.Trim().Equals(""))
 				sensorInfo.floor_no = int.Parse(floor_no);
 
-			sensorInfo.floor_str_uri = Convert.ToString(row[24]);
-			sensorInfo.floor_file_name = Convert.ToString(row[25]);
+			sensorInfo.floor_str_uri = row[24];
+			sensorInfo.floor_file_name = row[25];
 
 			if (sensorInfo.floor_str_uri != null && sensorInfo.floor_file_name != null && !sensorInfo.floor_str_uri.Trim().Equals("") && !sensorInfo.floor_file_name.Trim().Equals(""))
 				sensorInfo.floor_uri = new Uri(sensorInfo.floor_str_uri + sensorInfo.floor_file_name);
 
-			string? building_id = Convert.ToString(row[26]);
+			string? building_id = row[26];
 			if (building_id != null && !building_id.Trim().Equals(""))
 				sensorInfo.building_id = int.Parse(building_id);
 
-			sensorInfo.building_name = Convert.ToString(row[27]);
+			sensorInfo.building_name = row[27];
 
-			string? site_id = Convert.ToString(row[28]);
+			string? site_id = row[28];
 			if (site_id != null && !site_id.Trim().Equals(""))
 				sensorInfo.site_id = int.Parse(site_id);
 
-			sensorInfo.site_name = Convert.ToString(row[29]);
+			sensorInfo.site_name = row[29];
 
             newSensorDic.Add(sensorInfo.id, sensorInfo);
 			// Tag alarms use the "t_" prefix so they can sit in the same dictionary as "f_" sensor
@@ -314,8 +314,8 @@ internal partial class SelectQuery_Postgre
 		List<AlarmDataObject> newAlarms = new List<AlarmDataObject>();
 		foreach (var row in resultList)
 		{
-			string alarmIDStr = Convert.ToString(row[0]);
-			string macStr = Convert.ToString(row[1]);
+			string alarmIDStr = row[0];
+			string macStr = row[1];
 
 			if (alarmIDStr != null && macStr != null)
 			{
@@ -323,19 +323,19 @@ internal partial class SelectQuery_Postgre
 				uint mac = uint.Parse(macStr);
 				AlarmDataObject newAlarm = new AlarmDataObject(alarmID, mac);
 
-				newAlarm.start_date = Convert.ToString(row[2]);
-				newAlarm.confirm_date = Convert.ToString(row[3]);
-				newAlarm.message = Convert.ToString(row[4]);
+				newAlarm.start_date = row[2];
+				newAlarm.confirm_date = row[3];
+				newAlarm.message = row[4];
 
-				string code = Convert.ToString(row[5]);
+				string code = row[5];
 				if (!string.IsNullOrWhiteSpace(code))
 					newAlarm.code = Convert.ToByte(code);
 
-				string user_id = Convert.ToString(row[6]);
+				string user_id = row[6];
 				if (!string.IsNullOrWhiteSpace(user_id))
 					newAlarm.user_id = Convert.ToInt32(user_id);
 
-				string confirm_id = Convert.ToString(row[7]);
+				string confirm_id = row[7];
 				if (!string.IsNullOrWhiteSpace(confirm_id))
 					newAlarm.confirm_id = Convert.ToInt32(confirm_id);
 				else
@@ -395,9 +395,9 @@ internal partial class SelectQuery_Postgre
 		List<UserDataObject> sensorDataList = new List<UserDataObject>();
 		foreach (var row in newUserList)
 		{
-			string strUserIDRow = Convert.ToString(row[0]);
-			string strLoginIDRow = Convert.ToString(row[1]);
-			string strSiteIDRow = Convert.ToString(row[6]);
+			string strUserIDRow = row[0];
+			string strLoginIDRow = row[1];
+			string strSiteIDRow = row[6];
 
 			// A row without a user id, login id or site id is skipped. Because of the LEFT JOINs,
 			// the site and building names may still be empty.
@@ -410,17 +410,17 @@ internal partial class SelectQuery_Postgre
 				int siteID = int.Parse(strSiteIDRow);
 
 				UserDataObject userDataObject = new UserDataObject(userID, logindID, siteID);
-				userDataObject.name = Convert.ToString(row[2]);
-				userDataObject.phone = Convert.ToString(row[3]);
+				userDataObject.name = row[2];
+				userDataObject.phone = row[3];
 				userDataObject.company = row[10];
                 userDataObject.account_approval = Convert.ToBoolean(row[11]);
 
-                string user_level = Convert.ToString(row[4]);
+                string user_level = row[4];
 				if (!string.IsNullOrWhiteSpace(user_level))
 					userDataObject.level = Convert.ToInt32(user_level);
 
 				userDataObject.sms = Convert.ToBoolean(row[5]);
-				userDataObject.site_name = Convert.ToString(row[7]);
+				userDataObject.site_name = row[7];
 				// Convert.ToInt32 on the text throws if building_id is blank.
 				userDataObject.building = Convert.ToInt32(row[8]);
 				userDataObject.building_name = row[9];
@@ -587,7 +587,7 @@ internal partial class SelectQuery_Postgre
 
 		foreach (var row in resultList)
 		{
-			string strmacRow = Convert.ToString(row[0]);
+			string strmacRow = row[0];
 			if (strmacRow != null)
 			{
 				uint mac = uint.Parse(strmacRow);
@@ -598,95 +598,95 @@ internal partial class SelectQuery_Postgre
 				// false for null.
 				newData.filter_flame = Convert.ToBoolean(row[1]);
 
-				string filter_flame_set_time = Convert.ToString(row[2]);
+				string filter_flame_set_time = row[2];
 				if (filter_flame_set_time != null && !filter_flame_set_time.Trim().Equals(""))
 					newData.filter_flame_set_time = Convert.ToByte(filter_flame_set_time);
 
-				string filter_flame_set_min = Convert.ToString(row[3]);
+				string filter_flame_set_min = row[3];
 				if (filter_flame_set_min != null && !filter_flame_set_min.Trim().Equals(""))
 					newData.filter_flame_set_min = Convert.ToByte(filter_flame_set_min);
 
-				string filter_flame_rel_time = Convert.ToString(row[4]);
+				string filter_flame_rel_time = row[4];
 				if (filter_flame_rel_time != null && !filter_flame_rel_time.Trim().Equals(""))
 					newData.filter_flame_rel_time = Convert.ToByte(filter_flame_rel_time);
 
-				string filter_flame_rel_min = Convert.ToString(row[5]);
+				string filter_flame_rel_min = row[5];
 				if (filter_flame_rel_min != null && !filter_flame_rel_min.Trim().Equals(""))
 					newData.filter_flame_rel_min = Convert.ToByte(filter_flame_rel_min);
 
-				string filter_flame_week = Convert.ToString(row[6]);
+				string filter_flame_week = row[6];
 				if (filter_flame_week != null && !filter_flame_week.Trim().Equals(""))
 					newData.filter_flame_week = Convert.ToByte(filter_flame_week);
 
 				newData.filter_smoke = Convert.ToBoolean(row[7]);
 
-				string filter_smoke_set_time = Convert.ToString(row[8]);
+				string filter_smoke_set_time = row[8];
 				if (filter_smoke_set_time != null && !filter_smoke_set_time.Trim().Equals(""))
 					newData.filter_smoke_set_time = Convert.ToByte(filter_smoke_set_time);
 
-				string filter_smoke_set_min = Convert.ToString(row[9]);
+				string filter_smoke_set_min = row[9];
 				if (filter_smoke_set_min != null && !filter_smoke_set_min.Trim().Equals(""))
 					newData.filter_smoke_set_min = Convert.ToByte(filter_smoke_set_min);
 
-				string filter_smoke_rel_time = Convert.ToString(row[10]);
+				string filter_smoke_rel_time = row[10];
 				if (filter_smoke_rel_time != null && !filter_smoke_rel_time.Trim().Equals(""))
 					newData.filter_smoke_rel_time = Convert.ToByte(filter_smoke_rel_time);
 
-				string filter_smoke_rel_min = Convert.ToString(row[11]);
+				string filter_smoke_rel_min = row[11];
 				if (filter_smoke_rel_min != null && !filter_smoke_rel_min.Trim().Equals(""))
 					newData.filter_smoke_rel_min = Convert.ToByte(filter_smoke_rel_min);
 
-				string filter_smoke_week = Convert.ToString(row[12]);
+				string filter_smoke_week = row[12];
 				if (filter_smoke_week != null && !filter_smoke_week.Trim().Equals(""))
 					newData.filter_smoke_week = Convert.ToByte(filter_smoke_week);
 
 				newData.filter_temper = Convert.ToBoolean(row[13]);
 
-				string filter_temper_set_time = Convert.ToString(row[14]);
+				string filter_temper_set_time = row[14];
 				if (filter_temper_set_time != null && !filter_temper_set_time.Trim().Equals(""))
 					newData.filter_temper_set_time = Convert.ToByte(filter_temper_set_time);
 
-				string filter_temper_set_min = Convert.ToString(row[15]);
+				string filter_temper_set_min = row[15];
 				if (filter_temper_set_min != null && !filter_temper_set_min.Trim().Equals(""))
 					newData.filter_temper_set_min = Convert.ToByte(filter_temper_set_min);
 
-				string filter_temper_rel_time = Convert.ToString(row[16]);
+				string filter_temper_rel_time = row[16];
 				if (filter_temper_rel_time != null && !filter_temper_rel_time.Trim().Equals(""))
 					newData.filter_temper_rel_time = Convert.ToByte(filter_temper_rel_time);
 
-				string filter_temper_rel_min = Convert.ToString(row[17]);
+				string filter_temper_rel_min = row[17];
 				if (filter_temper_rel_min != null && !filter_temper_rel_min.Trim().Equals(""))
 					newData.filter_temper_rel_min = Convert.ToByte(filter_temper_rel_min);
 
-				string filter_temper_week = Convert.ToString(row[18]);
+				string filter_temper_week = row[18];
 				if (filter_temper_week != null && !filter_temper_week.Trim().Equals(""))
 					newData.filter_temper_week = Convert.ToByte(filter_temper_week);
 
 				// Column 20 (vf.type) is selected for sorting or filtering but is not stored on
 				// the object.
-				newData.name = Convert.ToString(row[19]);
+				newData.name = row[19];
 
-				string site_id = Convert.ToString(row[21]);
+				string site_id = row[21];
 				if (site_id != null && !site_id.Trim().Equals(""))
 					newData.site_id = int.Parse(site_id);
 
-				newData.site_name = Convert.ToString(row[22]);
+				newData.site_name = row[22];
 
-				string building_id = Convert.ToString(row[23]);
+				string building_id = row[23];
 				if (building_id != null && !building_id.Trim().Equals(""))
 					newData.building_id = int.Parse(building_id);
 
-				newData.building_name = Convert.ToString(row[24]);
+				newData.building_name = row[24];
 
-				string floor_id = Convert.ToString(row[25]);
+				string floor_id = row[25];
 				if (floor_id != null && !floor_id.Trim().Equals(""))
 					newData.floor_id = int.Parse(floor_id);
 
-				string floor_no = Convert.ToString(row[26]);
+				string floor_no = row[26];
 				if (floor_no != null && !floor_no.Trim().Equals(""))
 					newData.floor_no = int.Parse(floor_no);
 
-				newData.floor_name = Convert.ToString(row[27]);
+				newData.floor_name = row[27];
 
 				newZoneList.Add(newData);
 			}	
