@@ -138,9 +138,9 @@ namespace BraveTor.DataBaseQueryBuilding
             foreach (List<string> result in selectValue)
             {
                 // 0
-                string temp_mac = Convert.ToString(result[0]);
-                string temp_type = Convert.ToString(result[1]);
-                string temp_create = Convert.ToString(result[2]);
+                string temp_mac = result[0];
+                string temp_type = result[1];
+                string temp_create = result[2];
                 // Rows missing any of the three constructor values are skipped rather than added
                 // half-filled.
                 if (temp_mac != null &&
@@ -152,7 +152,7 @@ namespace BraveTor.DataBaseQueryBuilding
                     // ends the whole read.
                     SOLDERAGatewayDataObject tempValue = new SOLDERAGatewayDataObject(uint.Parse(temp_mac), temp_type, temp_create);
                     // 3: floor_id
-                    string floor_id = Convert.ToString(result[3]);
+                    string floor_id = result[3];
                     // Empty or null numeric columns leave the object's default value in place.
                     // This avoids int.Parse throwing on an empty string.
                     if (floor_id != null && !floor_id.Trim().Equals(""))
@@ -160,87 +160,87 @@ namespace BraveTor.DataBaseQueryBuilding
                        tempValue.floor_id = int.Parse(floor_id);
                     }
                     // 4: name
-                    tempValue.name = Convert.ToString(result[4]);
+                    tempValue.name = result[4];
                     // 5: x_pos
-                    string x_pos = Convert.ToString(result[5]);
+                    string x_pos = result[5];
                     if (x_pos != null && !x_pos.Trim().Equals(""))
                     {
                         tempValue.x_pos = Convert.ToDouble(x_pos);
                     }
                     // 6: y_pos
-                    string y_pos = Convert.ToString(result[6]);
+                    string y_pos = result[6];
                     if (y_pos != null && !y_pos.Trim().Equals(""))
                     {
                         tempValue.y_pos = Convert.ToDouble(y_pos);
                     }
                     // 7: recv_date
-                    tempValue.recv_date = Convert.ToString(result[7]);
+                    tempValue.recv_date = result[7];
                     // 8: update_date
-                    tempValue.update_date = Convert.ToString(result[8]);
+                    tempValue.update_date = result[8];
                     // 9: status
-                    string status = Convert.ToString(result[9]);
+                    string status = result[9];
                     if (status != null && !status.Trim().Equals(""))
                     {
                         // Convert.ToByte throws if the status value is above 255.
                         tempValue.status = Convert.ToByte(status);
                     }
                     // 10: ip_addr
-                    tempValue.ip_addr = Convert.ToString(result[10]);
+                    tempValue.ip_addr = result[10];
                     // 11: id
-                    string id = Convert.ToString(result[11]);
+                    string id = result[11];
                     if (id != null && !id.Trim().Equals(""))
                     {
                         tempValue.id = byte.Parse(id);
                     }
                     // 12: ver
-                    string ver = Convert.ToString(result[12]);
+                    string ver = result[12];
                     if (ver != null && !ver.Trim().Equals(""))
                     {
                         tempValue.ver = byte.Parse(ver);
                     }
                     // 13: plug
-                    string plug = Convert.ToString(result[13]);
+                    string plug = result[13];
                     if (plug != null && !plug.Trim().Equals(""))
                     {
                         tempValue.plug = byte.Parse(plug);
                     }
                     // 14: gid
-                    string gid = Convert.ToString(result[14]);
+                    string gid = result[14];
                     if (gid != null && !gid.Trim().Equals(""))
                     {
                         tempValue.gid = byte.Parse(gid);
                     }
                     // 15: ch
-                    string ch = Convert.ToString(result[15]);
+                    string ch = result[15];
                     if (ch != null && !ch.Trim().Equals(""))
                     {
                         tempValue.ch = byte.Parse(ch);
                     }
                     // 16: site_id
-                    string site_id = Convert.ToString(result[16]);
+                    string site_id = result[16];
                     if (site_id != null && !site_id.Trim().Equals(""))
                     {
                         tempValue.site_id = int.Parse(site_id);
                     }
                     // 17: site_name
-                    tempValue.site_name = Convert.ToString(result[17]);
+                    tempValue.site_name = result[17];
                     // 18: building_id
-                    string building_id = Convert.ToString(result[18]);
+                    string building_id = result[18];
                     if (building_id != null && !building_id.Trim().Equals(""))
                     {
                         tempValue.building_id = int.Parse(building_id);
                     }
                     // 19: building_name
-                    tempValue.building_name = Convert.ToString(result[19]);
+                    tempValue.building_name = result[19];
                     // 20: floor_no
-                    string floor_no = Convert.ToString(result[20]);
+                    string floor_no = result[20];
                     if (floor_no != null && !floor_no.Trim().Equals(""))
                     {
                         tempValue.floor_no = int.Parse(floor_no);
                     }
 
                     // 21: floor_name
-                    tempValue.floor_name = Convert.ToString(result[21]);
+                    tempValue.floor_name = result[21];
                     // 각 세션별 object 생성
                     resultObject.Add(tempValue);
                 }
@@ -395,7 +395,7 @@ namespace BraveTor.DataBaseQueryBuilding
             foreach (List<string> result in selectValue)
             {
                 // 0
-                string temp_mac = Convert.ToString(result[0]);
+                string temp_mac = result[0];
                 // A null id skips the row.
                 if (temp_mac != null)
                 {
@@ -404,13 +404,13 @@ namespace BraveTor.DataBaseQueryBuilding
                     // 0
                     tempValue.id = tempMac;
                     // 1
-                    tempValue.name = Convert.ToString(result[1]);
+                    tempValue.name = result[1];
                     // 2
-                    tempValue.account = Convert.ToString(result[2]);
+                    tempValue.account = result[2];
                     // 3
-                    tempValue.password = Convert.ToString(result[3]);
+                    tempValue.password = result[3];
                     // 4
-                    tempValue.ip = Convert.ToString(result[4]);
+                    tempValue.ip = result[4];
                     // 5
                     tempValue.port = Convert.ToInt32(result[5]);
                     // 6
@@ -428,29 +428,29 @@ namespace BraveTor.DataBaseQueryBuilding
                     // 12
                     tempValue.update_id = result[12];
                     // 13: site_id
-                    string site_id = Convert.ToString(result[13]);
+                    string site_id = result[13];
                     if (site_id != null && !site_id.Trim().Equals(""))
                     {
                         tempValue.site_id = int.Parse(site_id);
                     }
                     // 14: site_name
-                    tempValue.site_name = Convert.ToString(result[14]);
+                    tempValue.site_name = result[14];
                     // 15: building_id
-                    string building_id = Convert.ToString(result[15]);
+                    string building_id = result[15];
                     if (building_id != null && !building_id.Trim().Equals(""))
                     {
                        tempValue.building_id = int.Parse(building_id);
                     }
                     // 16: building_name
-                    tempValue.building_name = Convert.ToString(result[16]);
+                    tempValue.building_name = result[16];
                     // 17: floor_no
-                    string floor_no = Convert.ToString(result[17]);
+                    string floor_no = result[17];
                     if (floor_no != null && !floor_no.Trim().Equals(""))
                     {
                         tempValue.floor_no = int.Parse(floor_no);
                     }
                     // 18: floor_name
-                    tempValue.floor_name = Convert.ToString(result[18]);
+                    tempValue.floor_name = result[18];
                     // 각 세션별 object 생성
                     resultObject.Add(tempValue);
                 }
@@ -586,9 +586,9 @@ namespace BraveTor.DataBaseQueryBuilding
             foreach (List<string> result in selectValue)
             {
                 // 0
-                string temp_mac = Convert.ToString(result[0]);
-                string temp_type = Convert.ToString(result[2]);
-                string temp_create = Convert.ToString(result[3]);
+                string temp_mac = result[0];
+                string temp_type = result[2];
+                string temp_create = result[3];
 
                 if (temp_mac != null)
                 {
@@ -599,7 +599,7 @@ namespace BraveTor.DataBaseQueryBuilding
                     // 1: name
                     tempValue.name = result[1];
                     // 4
-                    string temp_mapping_cctv = Convert.ToString(result[4]);
+                    string temp_mapping_cctv = result[4];
                     // A sensor without a mapped camera keeps its default mapping_cctv_id.
                     if (temp_mapping_cctv != null && !temp_mapping_cctv.Trim().Equals(""))
                     {
@@ -610,35 +610,35 @@ namespace BraveTor.DataBaseQueryBuilding
                     // 6
                     tempValue.mapping_cctv_ip = result[6];
                     // 7: site_id
-                    string site_id = Convert.ToString(result[7]);
+                    string site_id = result[7];
                     if (site_id != null && !site_id.Trim().Equals(""))
                     {
                         tempValue.site_id = int.Parse(site_id);
                     }
                     // 8: site_name
-                    tempValue.site_name = Convert.ToString(result[8]);
+                    tempValue.site_name = result[8];
                     // 9: building_id
-                    string building_id = Convert.ToString(result[9]);
+                    string building_id = result[9];
                     if (building_id != null && !building_id.Trim().Equals(""))
                     {
                        tempValue.building_id = int.Parse(building_id);
                     }
                     // 10: building_name
-                    tempValue.building_name = Convert.ToString(result[10]);
+                    tempValue.building_name = result[10];
                     // 11: floor_id
-                    string floor_id = Convert.ToString(result[11]);
+                    string floor_id = result[11];
                     if (floor_id != null && !floor_id.Trim().Equals(""))
                     {
                         tempValue.floor_id = int.Parse(floor_id);
                     }
                     // 12: floor_no
-                    string floor_no = Convert.ToString(result[12]);
+                    string floor_no = result[12];
                     if (floor_no != null && !floor_no.Trim().Equals(""))
                     {
                         tempValue.floor_no = int.Parse(floor_no);
                     }
                     // 13: floor_name
-                    tempValue.floor_name = Convert.ToString(result[13]);
+                    tempValue.floor_name = result[13];
 
                     // 각 세션별 object 생성
                     resultObject.Add(tempValue);
