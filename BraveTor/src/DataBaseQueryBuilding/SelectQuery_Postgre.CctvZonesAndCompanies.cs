@@ -43,13 +43,13 @@ namespace BraveTor.DataBaseQueryBuilding
             CCTVDataObject data = new CCTVDataObject();
             foreach (var ob in rec)
             {
-                string tempID = Convert.ToString(ob[0]);
+                string tempID = ob[0];
                 if (tempID != null)
                 {
                     uint id = Convert.ToUInt32(tempID);
 
                     data.id = id;
-                    data.name = Convert.ToString(ob[1]);
+                    data.name = ob[1];
                     data.floor_id = Convert.ToInt32(ob[2]);
                     data.xpos = Convert.ToDouble(ob[3]);
                     data.ypos = Convert.ToDouble(ob[4]);
@@ -99,14 +99,14 @@ namespace BraveTor.DataBaseQueryBuilding
             List<CCTVDataObject> list = new List<CCTVDataObject>();
             foreach (var ob in rec)
             {
-                string tempID = Convert.ToString(ob[0]);
+                string tempID = ob[0];
                 if (tempID != null)
                 {
                     uint id = Convert.ToUInt32(tempID);
 
                     CCTVDataObject data = new CCTVDataObject();
                     data.id = id;
-                    data.name = Convert.ToString(ob[1]);
+                    data.name = ob[1];
                     data.floor_id = Convert.ToInt32(ob[2]);
                     data.xpos = Convert.ToDouble(ob[3]);
                     data.ypos = Convert.ToDouble(ob[4]);
@@ -190,11 +190,11 @@ namespace BraveTor.DataBaseQueryBuilding
                 {
                     SequenceNum = (currentPage * pageLow) - pageLow + list.Count + 1,
 
-                    VisitDate = Convert.ToString(ob[0]),
-                    VisitorName = Convert.ToString(ob[1]),
-                    Company = Convert.ToString(ob[2]),
-                    Phone = Convert.ToString(ob[3]),
-                    VisitGate = Convert.ToString(ob[4]),
+                    VisitDate = ob[0],
+                    VisitorName = ob[1],
+                    Company = ob[2],
+                    Phone = ob[3],
+                    VisitGate = ob[4],
                     Guard = ob[5].ToString(),
                     VisitPurpose = ob[6].ToString(),
                     VehicleKind = ob[7].ToString(),
@@ -242,8 +242,8 @@ namespace BraveTor.DataBaseQueryBuilding
                 {
                     SequenceNum = taglist.Count + 1
                     , TagMac = Convert.ToInt32(ob[0])
-                    , TagName = Convert.ToString(ob[1])
-                    , Type = Convert.ToString(ob[2])
+                    , TagName = ob[1]
+                    , Type = ob[2]
                     , MappingWorker = ob[3].ToString()
                     , MappingYN = ob[3].ToString() != ""
                     ,
@@ -281,8 +281,8 @@ namespace BraveTor.DataBaseQueryBuilding
             ObservableCollection<AreaDataObject> list = new ObservableCollection<AreaDataObject>();
             foreach (var ob in rec)
             {
-                string tempID = Convert.ToString(ob[0]);
-                string tempFloor = Convert.ToString(ob[1]);
+                string tempID = ob[0];
+                string tempFloor = ob[1];
 
                 if (tempID != null && tempFloor != null)
                 {
@@ -291,11 +291,11 @@ namespace BraveTor.DataBaseQueryBuilding
 
                     AreaDataObject data;
                     data = new AreaDataObject(site_id, building_id, floor_id, id);
-                    data.name = Convert.ToString(ob[2]);
-                    data.tag_strct_layout = Convert.ToString(ob[3]);
+                    data.name = ob[2];
+                    data.tag_strct_layout = ob[3];
 
                     data.safe_zone = ob[5] == "Y" ? true : false;
-                    string tempBubble = Convert.ToString(ob[4]);
+                    string tempBubble = ob[4];
                     if (tempBubble != null && !tempBubble.Trim().Equals(""))
                     {
                         data.tag_bubble_xpos = Convert.ToDouble(tempBubble.Split("|")[0].Split(",")[0], CultureInfo.InvariantCulture);
@@ -472,7 +472,7 @@ namespace BraveTor.DataBaseQueryBuilding
             List<uint> list = new List<uint>();
             foreach (var ob in rec)
             {
-                string tempID = Convert.ToString(ob[0]);
+                string tempID = ob[0];
                 if (tempID != null)
                 {
                     uint macData = uint.Parse(tempID);
@@ -514,92 +514,92 @@ namespace BraveTor.DataBaseQueryBuilding
             FilterDataObject obj = new FilterDataObject(mac);
             foreach (var ob in rec)
             {
-                string filter_flame = Convert.ToString(ob[0]);
+                string filter_flame = ob[0];
                 if (filter_flame != null && !filter_flame.Trim().Equals(""))
                 {
                     obj.filter_flame = Convert.ToBoolean(filter_flame);
                 }
-                string filter_flame_set_time = Convert.ToString(ob[1]);
+                string filter_flame_set_time = ob[1];
                 if (filter_flame_set_time != null && !filter_flame_set_time.Trim().Equals(""))
                 {
                     obj.filter_flame_set_time = Convert.ToByte(filter_flame_set_time);
                 }
-                string filter_flame_set_min = Convert.ToString(ob[2]);
+                string filter_flame_set_min = ob[2];
                 if (filter_flame_set_min != null && !filter_flame_set_min.Trim().Equals(""))
                 {
                     obj.filter_flame_set_min = Convert.ToByte(filter_flame_set_min);
                 }
-                string filter_flame_rel_time = Convert.ToString(ob[3]);
+                string filter_flame_rel_time = ob[3];
                 if (filter_flame_rel_time != null && !filter_flame_rel_time.Trim().Equals(""))
                 {
                     obj.filter_flame_rel_time = Convert.ToByte(filter_flame_rel_time);
                 }
-                string filter_flame_rel_min = Convert.ToString(ob[4]);
+                string filter_flame_rel_min = ob[4];
                 if (filter_flame_rel_min != null && !filter_flame_rel_min.Trim().Equals(""))
                 {
                     obj.filter_flame_rel_min = Convert.ToByte(filter_flame_rel_min);
                 }
-                string filter_flame_week = Convert.ToString(ob[5]);
+                string filter_flame_week = ob[5];
                 if (filter_flame_week != null && !filter_flame_week.Trim().Equals(""))
                 {
                     obj.filter_flame_week = Convert.ToByte(filter_flame_week);
                 }
-                string filter_smoke = Convert.ToString(ob[6]);
+                string filter_smoke = ob[6];
                 if (filter_smoke != null && !filter_smoke.Trim().Equals(""))
                 {
                     obj.filter_smoke = Convert.ToBoolean(filter_smoke);
                 }
-                string filter_smoke_set_time = Convert.ToString(ob[7]);
+                string filter_smoke_set_time = ob[7];
                 if (filter_smoke_set_time != null && !filter_smoke_set_time.Trim().Equals(""))
                 {
                     obj.filter_smoke_set_time = Convert.ToByte(filter_smoke_set_time);
                 }
-                string filter_smoke_set_min = Convert.ToString(ob[8]);
+                string filter_smoke_set_min = ob[8];
                 if (filter_smoke_set_min != null && !filter_smoke_set_min.Trim().Equals(""))
                 {
                     obj.filter_smoke_set_min = Convert.ToByte(filter_smoke_set_min);
                 }
-                string filter_smoke_rel_time = Convert.ToString(ob[9]);
+                string filter_smoke_rel_time = ob[9];
                 if (filter_smoke_rel_time != null && !filter_smoke_rel_time.Trim().Equals(""))
                 {
                     obj.filter_smoke_rel_time = Convert.ToByte(filter_smoke_rel_time);
                 }
-                string filter_smoke_rel_min = Convert.ToString(ob[10]);
+                string filter_smoke_rel_min = ob[10];
                 if (filter_smoke_rel_min != null && !filter_smoke_rel_min.Trim().Equals(""))
                 {
                     obj.filter_smoke_rel_min = Convert.ToByte(filter_smoke_rel_min);
                 }
-                string filter_smoke_week = Convert.ToString(ob[11]);
+                string filter_smoke_week = ob[11];
                 if (filter_smoke_week != null && !filter_smoke_week.Trim().Equals(""))
                 {
                     obj.filter_smoke_week = Convert.ToByte(filter_smoke_week);
                 }
-                string filter_temper = Convert.ToString(ob[12]);
+                string filter_temper = ob[12];
                 if (filter_temper != null && !filter_temper.Trim().Equals(""))
                 {
                     obj.filter_temper = Convert.ToBoolean(filter_temper);
                 }
-                string filter_temper_set_time = Convert.ToString(ob[13]);
+                string filter_temper_set_time = ob[13];
                 if (filter_temper_set_time != null && !filter_temper_set_time.Trim().Equals(""))
                 {
                     obj.filter_temper_set_time = Convert.ToByte(filter_temper_set_time);
                 }
-                string filter_temper_set_min = Convert.ToString(ob[14]);
+                string filter_temper_set_min = ob[14];
                 if (filter_temper_set_min != null && !filter_temper_set_min.Trim().Equals(""))
                 {
                     obj.filter_temper_set_min = Convert.ToByte(filter_temper_set_min);
                 }
-                string filter_temper_rel_time = Convert.ToString(ob[15]);
+                string filter_temper_rel_time = ob[15];
                 if (filter_temper_rel_time != null && !filter_temper_rel_time.Trim().Equals(""))
                 {
                     obj.filter_temper_rel_time = Convert.ToByte(filter_temper_rel_time);
                 }
-                string filter_temper_rel_min = Convert.ToString(ob[16]);
+                string filter_temper_rel_min = ob[16];
                 if (filter_temper_rel_min != null && !filter_temper_rel_min.Trim().Equals(""))
                 {
                     obj.filter_temper_rel_min = Convert.ToByte(filter_temper_rel_min);
                 }
-                string filter_temper_week = Convert.ToString(ob[17]);
+                string filter_temper_week = ob[17];
                 if (filter_temper_week != null && !filter_temper_week.Trim().Equals(""))
                 {
                     obj.filter_temper_week = Convert.ToByte(filter_temper_week);
@@ -641,59 +641,59 @@ namespace BraveTor.DataBaseQueryBuilding
             List<SOLDERAGatewayDataObject> list = new List<SOLDERAGatewayDataObject>();
             foreach (var ob in rec)
             {
-                string tempID = Convert.ToString(ob[0]);
-                string tempType = Convert.ToString(ob[1]);
-                string tempDate = Convert.ToString(ob[2]);
+                string tempID = ob[0];
+                string tempType = ob[1];
+                string tempDate = ob[2];
                 if (tempID != null && tempType != null && tempDate != null)
                 {
                     //제목순으로 대입
                     SOLDERAGatewayDataObject data = new SOLDERAGatewayDataObject(uint.Parse(tempID), tempType, tempDate);
 
-                    string tempFloorID = Convert.ToString(ob[3]);
+                    string tempFloorID = ob[3];
                     if (tempFloorID != null && !tempFloorID.Trim().Equals(""))
                     {
                         data.floor_id = int.Parse(tempFloorID);
                     }
-                    data.name = Convert.ToString(ob[4]);
-                    string tempXPos = Convert.ToString(ob[5]);
+                    data.name = ob[4];
+                    string tempXPos = ob[5];
                     if (tempXPos != null && !tempXPos.Trim().Equals(""))
                     {
                         data.x_pos = Convert.ToDouble(tempXPos);
                     }
-                    string tempYPos = Convert.ToString(ob[6]);
+                    string tempYPos = ob[6];
                     if (tempYPos != null && !tempYPos.Trim().Equals(""))
                     {
                         data.y_pos = Convert.ToDouble(tempYPos);
                     }
-                    data.recv_date = Convert.ToString(ob[7]);
-                    data.update_date = Convert.ToString(ob[8]);
-                    string tempStatus = Convert.ToString(ob[9]);
+                    data.recv_date = ob[7];
+                    data.update_date = ob[8];
+                    string tempStatus = ob[9];
                     if (tempStatus != null && !tempStatus.Trim().Equals(""))
                     {
                         data.status = Convert.ToByte(tempStatus);
                     }
-                    data.ip_addr = Convert.ToString(ob[10]);
-                    string tempDataID = Convert.ToString(ob[11]);
+                    data.ip_addr = ob[10];
+                    string tempDataID = ob[11];
                     if (tempDataID != null && !tempDataID.Trim().Equals(""))
                     {
                         data.id = byte.Parse(tempDataID);
                     }
-                    string tempVer = Convert.ToString(ob[12]);
+                    string tempVer = ob[12];
                     if (tempVer != null && !tempVer.Trim().Equals(""))
                     {
                         data.ver = byte.Parse(tempVer);
                     }
-                    string tempPlug = Convert.ToString(ob[13]);
+                    string tempPlug = ob[13];
                     if (tempPlug != null && !tempPlug.Trim().Equals(""))
                     {
                         data.plug = byte.Parse(tempPlug);
                     }
-                    string tempGid = Convert.ToString(ob[14]);
+                    string tempGid = ob[14];
                     if (tempGid != null && !tempGid.Trim().Equals(""))
                     {
                         data.gid = byte.Parse(tempGid);
                     }
-                    string tempCh = Convert.ToString(ob[15]);
+                    string tempCh = ob[15];
                     if (tempCh != null && !tempCh.Trim().Equals(""))
                     {
                         data.ch = byte.Parse(tempCh);
@@ -735,59 +735,59 @@ namespace BraveTor.DataBaseQueryBuilding
             List<SOLDERAGatewayDataObject> list = new List<SOLDERAGatewayDataObject>();
             foreach (var ob in rec)
             {
-                string tempID = Convert.ToString(ob[0]);
-                string tempType = Convert.ToString(ob[1]);
-                string tempDate = Convert.ToString(ob[2]);
+                string tempID = ob[0];
+                string tempType = ob[1];
+                string tempDate = ob[2];
                 if (tempID != null && tempType != null && tempDate != null)
                 {
                     //제목순으로 대입
                     SOLDERAGatewayDataObject data = new SOLDERAGatewayDataObject(uint.Parse(tempID), tempType, tempDate);
 
-                    string tempFloorID = Convert.ToString(ob[3]);
+                    string tempFloorID = ob[3];
                     if (tempFloorID != null && !tempFloorID.Trim().Equals(""))
                     {
                         data.floor_id = int.Parse(tempFloorID);
                     }
-                    data.name = Convert.ToString(ob[4]);
-                    string tempXPos = Convert.ToString(ob[5]);
+                    data.name = ob[4];
+                    string tempXPos = ob[5];
                     if (tempXPos != null && !tempXPos.Trim().Equals(""))
                     {
                         data.x_pos = Convert.ToDouble(tempXPos);
                     }
-                    string tempYPos = Convert.ToString(ob[6]);
+                    string tempYPos = ob[6];
                     if (tempYPos != null && !tempYPos.Trim().Equals(""))
                     {
                         data.y_pos = Convert.ToDouble(tempYPos);
                     }
-                    data.recv_date = Convert.ToString(ob[7]);
-                    data.update_date = Convert.ToString(ob[8]);
-                    string tempStatus = Convert.ToString(ob[9]);
+                    data.recv_date = ob[7];
+                    data.update_date = ob[8];
+                    string tempStatus = ob[9];
                     if (tempStatus != null && !tempStatus.Trim().Equals(""))
                     {
                         data.status = Convert.ToByte(tempStatus);
                     }
-                    data.ip_addr = Convert.ToString(ob[10]);
-                    string tempDataID = Convert.ToString(ob[11]);
+                    data.ip_addr = ob[10];
+                    string tempDataID = ob[11];
                     if (tempDataID != null && !tempDataID.Trim().Equals(""))
                     {
                         data.id = byte.Parse(tempDataID);
                     }
-                    string tempVer = Convert.ToString(ob[12]);
+                    string tempVer = ob[12];
                     if (tempVer != null && !tempVer.Trim().Equals(""))
                     {
                         data.ver = byte.Parse(tempVer);
                     }
-                    string tempPlug = Convert.ToString(ob[13]);
+                    string tempPlug = ob[13];
                     if (tempPlug != null && !tempPlug.Trim().Equals(""))
                     {
                         data.plug = byte.Parse(tempPlug);
                     }
-                    string tempGid = Convert.ToString(ob[14]);
+                    string tempGid = ob[14];
                     if (tempGid != null && !tempGid.Trim().Equals(""))
                     {
                         data.gid = byte.Parse(tempGid);
                     }
-                    string tempCh = Convert.ToString(ob[15]);
+                    string tempCh = ob[15];
                     if (tempCh != null && !tempCh.Trim().Equals(""))
                     {
                         data.ch = byte.Parse(tempCh);
