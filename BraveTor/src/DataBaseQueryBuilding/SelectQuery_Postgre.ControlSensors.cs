@@ -70,9 +70,9 @@ namespace BraveTor.DataBaseQueryBuilding
             ObservableCollection<SOLDERASensorDataObject> sensorList = new ObservableCollection<SOLDERASensorDataObject>();
             foreach (var row in objects)
             {
-                string mac = Convert.ToString(row[0]);
-                string type = Convert.ToString(row[2]);
-                string requestDate = Convert.ToString(row[3]);
+                string mac = row[0];
+                string type = row[2];
+                string requestDate = row[3];
                 if (mac != null)
                 {
                     SOLDERASensorDataObject sensor = new SOLDERASensorDataObject(uint.Parse(mac), type, requestDate);
@@ -90,31 +90,31 @@ namespace BraveTor.DataBaseQueryBuilding
                     sensor.temper_thresh = Convert.ToByte(row[10]);
                     sensor.difftemper_thresh = Convert.ToByte(row[11]);
 
-                    string site_id = Convert.ToString(row[14]);
+                    string site_id = row[14];
                     if (site_id != null && !site_id.Trim().Equals(""))
                     {
                         sensor.site_id = int.Parse(site_id);
                     }
-                    sensor.site_name = Convert.ToString(row[15]);
+                    sensor.site_name = row[15];
 
-                    string building_id = Convert.ToString(row[16]);
+                    string building_id = row[16];
                     if (building_id != null && !building_id.Trim().Equals(""))
                     {
                         sensor.building_id = int.Parse(building_id);
                     }
-                    sensor.building_name = Convert.ToString(row[17]);
+                    sensor.building_name = row[17];
 
-                    string floor_id = Convert.ToString(row[18]);
+                    string floor_id = row[18];
                     if (floor_id != null && !floor_id.Trim().Equals(""))
                     {
                         sensor.floor_id = int.Parse(floor_id);
                     }
-                    string floor_no = Convert.ToString(row[19]);
+                    string floor_no = row[19];
                     if (floor_no != null && !floor_no.Trim().Equals(""))
                     {
                         sensor.floor_no = int.Parse(floor_no);
                     }
-                    sensor.floor_name = Convert.ToString(row[20]);
+                    sensor.floor_name = row[20];
 
                     sensorList.Add(sensor);
 
