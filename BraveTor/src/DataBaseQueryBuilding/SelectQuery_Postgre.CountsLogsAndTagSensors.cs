@@ -181,7 +181,7 @@ internal partial class SelectQuery_Postgre
 
         foreach (List<string> listRow in listResult)
         {
-            string alarmId = Convert.ToString(listRow[0]);
+            string alarmId = listRow[0];
             // Rows without an alarm id are skipped, since the id is needed to build the object.
             if (alarmId == null)
             {
@@ -190,7 +190,7 @@ internal partial class SelectQuery_Postgre
 
             // "f" is passed as it stands.
             AlarmJoinDataObject tempData = new AlarmJoinDataObject(uint.Parse(alarmId), "f");
-            string sensorMac = Convert.ToString(listRow[1]);
+            string sensorMac = listRow[1];
             if (!string.IsNullOrWhiteSpace(sensorMac))
             {
                 tempData.mac = Convert.ToUInt32(sensorMac);
@@ -203,16 +203,16 @@ internal partial class SelectQuery_Postgre
                 recvDate = parsedDate.ToString("yyyy-MM-dd HH:mm:ss");
             }
             tempData.start_date = recvDate;
-            string status = Convert.ToString(listRow[3]);
+            string status = listRow[3];
             if (!string.IsNullOrWhiteSpace(status))
             {
                 tempData.code = Convert.ToByte(status);
             }
-            tempData.site_name = Convert.ToString(listRow[4]);
-            tempData.building_name = Convert.ToString(listRow[5]);
-            tempData.floor_name = Convert.ToString(listRow[6]);
-            tempData.device_name = Convert.ToString(listRow[7]);
-            tempData.device_type = Convert.ToString(listRow[8]);
+            tempData.site_name = listRow[4];
+            tempData.building_name = listRow[5];
+            tempData.floor_name = listRow[6];
+            tempData.device_name = listRow[7];
+            tempData.device_type = listRow[8];
             dataObjects.Add(tempData);
         }
 
@@ -249,9 +249,9 @@ internal partial class SelectQuery_Postgre
 
         foreach (List<string> listRow in listResult)
         {
-            string logId = Convert.ToString(listRow[0]);
-            string deviceMac = Convert.ToString(listRow[1]);
-            string gatewayMac = Convert.ToString(listRow[2]);
+            string logId = listRow[0];
+            string deviceMac = listRow[1];
+            string gatewayMac = listRow[2];
             string recvDate = "";
             if (listRow[3] is string recvDateStr && DateTime.TryParse(recvDateStr, out DateTime parsedDate))
             {
@@ -268,7 +268,7 @@ internal partial class SelectQuery_Postgre
                 
                 ASNLogDataObject tempData = new ASNLogDataObject(parseLogId, parseDeviceMac, parseGatewayMac, recvDate);
                 
-                string valueFlame = Convert.ToString(listRow[4]);
+                string valueFlame = listRow[4];
                 // Blank or NULL readings leave the field at its default instead of throwing in
                 // Convert.
                 if (valueFlame != null && !valueFlame.Trim().Equals(""))
@@ -276,25 +276,25 @@ internal partial class SelectQuery_Postgre
                     tempData.flame = Convert.ToByte(valueFlame);
                 }
                 
-                string valueSmoke = Convert.ToString(listRow[5]);
+                string valueSmoke = listRow[5];
                 if (valueSmoke != null && !valueSmoke.Trim().Equals(""))
                 {
                     tempData.smoke = Convert.ToByte(valueSmoke);
                 }
                 
-                string valueTemper = Convert.ToString(listRow[6]);
+                string valueTemper = listRow[6];
                 if (valueTemper != null && !valueTemper.Trim().Equals(""))
                 {
                     tempData.temper = Convert.ToInt32(valueTemper);
                 }
                 
-                string valueBat = Convert.ToString(listRow[7]);
+                string valueBat = listRow[7];
                 if (valueBat != null && !valueBat.Trim().Equals(""))
                 {
                     tempData.bat = Convert.ToByte(valueBat);
                 }
                 
-                string valueRssi = Convert.ToString(listRow[8]);
+                string valueRssi = listRow[8];
                 if (valueRssi != null && !valueRssi.Trim().Equals(""))
                 {
                     tempData.rssi = Convert.ToByte(valueRssi);
@@ -336,9 +336,9 @@ internal partial class SelectQuery_Postgre
 
         foreach (List<string> listRow in listResult)
         {
-            string logId = Convert.ToString(listRow[0]);
-            string deviceMac = Convert.ToString(listRow[1]);
-            string gatewayMac = Convert.ToString(listRow[2]);
+            string logId = listRow[0];
+            string deviceMac = listRow[1];
+            string gatewayMac = listRow[2];
             string recvDate = "";
             if (listRow[3] is string recvDateStr && DateTime.TryParse(recvDateStr, out DateTime parsedDate))
             {
@@ -353,25 +353,25 @@ internal partial class SelectQuery_Postgre
                 
                 LSNLogDataObject tempData = new LSNLogDataObject(parseLogId, parseDeviceMac, parseGatewayMac, recvDate);
                 
-                string valueSmoke = Convert.ToString(listRow[4]);
+                string valueSmoke = listRow[4];
                 if (valueSmoke != null && !valueSmoke.Trim().Equals(""))
                 {
                     tempData.smoke = Convert.ToByte(valueSmoke);
                 }
                 
-                string valueTemper = Convert.ToString(listRow[5]);
+                string valueTemper = listRow[5];
                 if (valueTemper != null && !valueTemper.Trim().Equals(""))
                 {
                     tempData.temper = Convert.ToInt32(valueTemper);
                 }
                 
-                string valueBat = Convert.ToString(listRow[6]);
+                string valueBat = listRow[6];
                 if (valueBat != null && !valueBat.Trim().Equals(""))
                 {
                     tempData.bat = Convert.ToByte(valueBat);
                 }
                 
-                string valueRssi = Convert.ToString(listRow[7]);
+                string valueRssi = listRow[7];
                 if (valueRssi != null && !valueRssi.Trim().Equals(""))
                 {
                     tempData.rssi = Convert.ToByte(valueRssi);
@@ -563,8 +563,8 @@ internal partial class SelectQuery_Postgre
 
         foreach (List<string> listRow in listResult)
         {
-            string mac = Convert.ToString(listRow[0]);
-            string name = Convert.ToString(listRow[1]);
+            string mac = listRow[0];
+            string name = listRow[1];
             // Rows without a MAC or a name are skipped.
             if (mac == null || name == null)
             {
@@ -576,17 +576,17 @@ internal partial class SelectQuery_Postgre
             ObservableDictionary rowObj = new ObservableDictionary();
             rowObj["mac"] = parseMac;
             rowObj["name"] = name;
-            rowObj["type"] = Convert.ToString(listRow[2]);
+            rowObj["type"] = listRow[2];
             
-            string floorId = Convert.ToString(listRow[3]);
+            string floorId = listRow[3];
             // Nullable columns are parsed only when present, so a missing value leaves its key
             // absent from the dictionary rather than set to null.
             if (!string.IsNullOrWhiteSpace(floorId)) rowObj["floor_id"] = int.Parse(floorId);
 
-            string xpos = Convert.ToString(listRow[4]);
+            string xpos = listRow[4];
             if (!string.IsNullOrWhiteSpace(xpos)) { rowObj["xpos"] = double.Parse(xpos); }
 
-            string ypos = Convert.ToString(listRow[5]);
+            string ypos = listRow[5];
             if (!string.IsNullOrWhiteSpace(ypos)) { rowObj["ypos"] = double.Parse(ypos); }
             
             if (listRow[6] is string createDateStr && DateTime.TryParse(createDateStr, out DateTime parsedCreateDate))
@@ -604,92 +604,92 @@ internal partial class SelectQuery_Postgre
                 rowObj["updt_date"] = parsedUpdateDate;
             }
             
-            string code = Convert.ToString(listRow[9]);
+            string code = listRow[9];
             if (!string.IsNullOrWhiteSpace(code)) { rowObj["code"] = byte.Parse(code); }
 
-            string status = Convert.ToString(listRow[10]);
+            string status = listRow[10];
             // A missing status is shown as 99, the same code the gateway counts treat as dropped.
             if (!string.IsNullOrWhiteSpace(status)) { rowObj["status"] = int.Parse(status); } else { rowObj["status"] = 99; }
 
-            string gwMac = Convert.ToString(listRow[11]);
+            string gwMac = listRow[11];
             if (!string.IsNullOrWhiteSpace(gwMac)) { rowObj["gwmac"] = int.Parse(gwMac); }
 
-            string lfId = Convert.ToString(listRow[12]);
+            string lfId = listRow[12];
             if (!string.IsNullOrWhiteSpace(lfId)) { rowObj["lf_id"] = int.Parse(lfId); }
 
-            string lfRssi = Convert.ToString(listRow[13]);
+            string lfRssi = listRow[13];
             if (!string.IsNullOrWhiteSpace(lfRssi)) { rowObj["lf_rssi"] = int.Parse(lfRssi); }
 
-            string seqStart = Convert.ToString(listRow[14]);
+            string seqStart = listRow[14];
             if (!string.IsNullOrWhiteSpace(seqStart)) { rowObj["seq_start"] = long.Parse(seqStart); }
 
-            string seqCurrent = Convert.ToString(listRow[15]);
+            string seqCurrent = listRow[15];
             if (!string.IsNullOrWhiteSpace(seqCurrent)) { rowObj["seq_current"] = long.Parse(seqCurrent); }
 
-            string seqRecvNum = Convert.ToString(listRow[16]);
+            string seqRecvNum = listRow[16];
             if (!string.IsNullOrWhiteSpace(seqRecvNum)) { rowObj["seq_recv_num"] = long.Parse(seqRecvNum); }
 
-            string ch = Convert.ToString(listRow[17]);
+            string ch = listRow[17];
             if (!string.IsNullOrWhiteSpace(ch)) { rowObj["ch"] = int.Parse(ch); }
 
-            string grp = Convert.ToString(listRow[18]);
+            string grp = listRow[18];
             if (!string.IsNullOrWhiteSpace(grp)) { rowObj["grp"] = int.Parse(grp); }
 
-            string rssi = Convert.ToString(listRow[19]);
+            string rssi = listRow[19];
             if (!string.IsNullOrWhiteSpace(rssi)) { rowObj["rssi"] = int.Parse(rssi); }
 
-            string tagType = Convert.ToString(listRow[20]);
+            string tagType = listRow[20];
             if (!string.IsNullOrWhiteSpace(tagType)) { rowObj["tag_type"] = int.Parse(tagType); }
 
-            string tagHwVer = Convert.ToString(listRow[21]);
+            string tagHwVer = listRow[21];
             if (!string.IsNullOrWhiteSpace(tagHwVer)) { rowObj["tag_hw_ver"] = int.Parse(tagHwVer); }
 
-            string tagFwMajorVer = Convert.ToString(listRow[22]);
+            string tagFwMajorVer = listRow[22];
             if (!string.IsNullOrWhiteSpace(tagFwMajorVer)) { rowObj["tag_fw_major_ver"] = int.Parse(tagFwMajorVer); }
 
-            string tagFwMinorVer = Convert.ToString(listRow[23]);
+            string tagFwMinorVer = listRow[23];
             if (!string.IsNullOrWhiteSpace(tagFwMinorVer)) { rowObj["tag_fw_minor_ver"] = int.Parse(tagFwMinorVer); }
 
-            string bat = Convert.ToString(listRow[24]);
+            string bat = listRow[24];
             // A missing battery level is shown as 99.
             if (!string.IsNullOrWhiteSpace(bat)) { rowObj["bat"] = int.Parse(bat); } else { rowObj["bat"] = 99; }
 
-            string accel = Convert.ToString(listRow[25]);
+            string accel = listRow[25];
             if (!string.IsNullOrWhiteSpace(accel)) { rowObj["accel"] = int.Parse(accel); }
 
-            string temper = Convert.ToString(listRow[26]);
+            string temper = listRow[26];
             if (!string.IsNullOrWhiteSpace(temper)) { rowObj["temper"] = decimal.Parse(temper); }
 
-            string msgId = Convert.ToString(listRow[27]);
+            string msgId = listRow[27];
             if (!string.IsNullOrWhiteSpace(msgId)) { rowObj["msg_id"] = int.Parse(msgId); }
 
-            string msgValidTime = Convert.ToString(listRow[28]);
+            string msgValidTime = listRow[28];
             if (!string.IsNullOrWhiteSpace(msgValidTime)) { rowObj["msg_valid_time"] = int.Parse(msgValidTime); }
 
-            rowObj["msg_content"] = Convert.ToString(listRow[29]);
+            rowObj["msg_content"] = listRow[29];
 
-            string cmd = Convert.ToString(listRow[30]);
+            string cmd = listRow[30];
             if (!string.IsNullOrWhiteSpace(cmd)) { rowObj["cmd"] = int.Parse(cmd); }
 
-            string tagAddress = Convert.ToString(listRow[31]);
+            string tagAddress = listRow[31];
             if (!string.IsNullOrWhiteSpace(tagAddress)) { rowObj["tag_address"] = int.Parse(tagAddress); }
 
-            string userMsgId = Convert.ToString(listRow[32]);
+            string userMsgId = listRow[32];
             if (!string.IsNullOrWhiteSpace(userMsgId)) { rowObj["user_msg_id"] = int.Parse(userMsgId); }
 
-            rowObj["user_part"] = Convert.ToString(listRow[33]);
-            rowObj["user_name"] = Convert.ToString(listRow[34]);
+            rowObj["user_part"] = listRow[33];
+            rowObj["user_name"] = listRow[34];
 
-            string locationMac = Convert.ToString(listRow[35]);
+            string locationMac = listRow[35];
             if (!string.IsNullOrWhiteSpace(locationMac)) { rowObj["location_mac"] = int.Parse(locationMac); }
 
-            string siteId = Convert.ToString(listRow[36]);
-            string siteName = Convert.ToString(listRow[37]);
-            string buildingId = Convert.ToString(listRow[38]);
-            string buildingName = Convert.ToString(listRow[39]);
-            string floorName = Convert.ToString(listRow[40]);
-            string floorUrlPath = Convert.ToString(listRow[41]);
-            string floorFileName = Convert.ToString(listRow[42]);
+            string siteId = listRow[36];
+            string siteName = listRow[37];
+            string buildingId = listRow[38];
+            string buildingName = listRow[39];
+            string floorName = listRow[40];
+            string floorUrlPath = listRow[41];
+            string floorFileName = listRow[42];
 
             // Each location level is added only when its id and name are both present. A floor
             // additionally needs its image path and file name.
