@@ -95,58 +95,58 @@ namespace BraveTor.DataBaseQueryBuilding
 
             foreach (List<string> row in results)
             {
-                string? smac = Convert.ToString(row[0]);
-                string? sType = Convert.ToString(row[1]);
-                string? sCreatDate = Convert.ToString(row[2]);
+                string? smac = row[0];
+                string? sType = row[1];
+                string? sCreatDate = row[2];
                 if (smac != null && sType != null && sCreatDate != null)
                 {
                     SOLDERASensorDataObject sensorData = new SOLDERASensorDataObject(UInt32.Parse(smac), sType, sCreatDate);
 
-                    string? sFloortId = Convert.ToString(row[3]);
+                    string? sFloortId = row[3];
                     if (sFloortId != null && !sFloortId.Trim().Equals(""))
                     {
                         sensorData.floor_id = Int32.Parse(sFloortId);
                     }
 
-                    sensorData.name = Convert.ToString(row[4]);
+                    sensorData.name = row[4];
 
-                    string? sXpos = Convert.ToString(row[5]);
+                    string? sXpos = row[5];
                     if (sXpos != null && !sXpos.Trim().Equals(""))
                     {
                         sensorData.x_pos = Convert.ToDouble(sXpos);
                     }
 
-                    string? sYpos = Convert.ToString(row[6]);
+                    string? sYpos = row[6];
                     if (sYpos != null && !sYpos.Trim().Equals(""))
                     {
                         sensorData.y_pos = Convert.ToDouble(sYpos);
                     }
 
-                    sensorData.update_date = Convert.ToString(row[7]);
+                    sensorData.update_date = row[7];
 
-                    string? sSiteId = Convert.ToString(row[8]);
+                    string? sSiteId = row[8];
                     if (sSiteId != null && !sSiteId.Trim().Equals(""))
                     {
                         sensorData.site_id = Int32.Parse(sSiteId);
                     }
 
-                    sensorData.site_name = Convert.ToString(row[9]);
+                    sensorData.site_name = row[9];
 
-                    string? sBuildingId = Convert.ToString(row[10]);
+                    string? sBuildingId = row[10];
                     if (sBuildingId != null && !sBuildingId.Trim().Equals(""))
                     {
                         sensorData.building_id = Int32.Parse(sBuildingId);
                     }
 
-                    sensorData.building_name = Convert.ToString(row[11]);
+                    sensorData.building_name = row[11];
 
-                    string? sFloorNo = Convert.ToString(row[12]);
+                    string? sFloorNo = row[12];
                     if (sFloorNo != null && !sFloorNo.Trim().Equals(""))
                     {
                         sensorData.floor_no = Int32.Parse(sFloorNo);
                     }
 
-                    sensorData.floor_name = Convert.ToString(row[13]);
+                    sensorData.floor_name = row[13];
 
                     //현재 감지기의 정보를 리스트에 추가
                     sensorList.Add(sensorData);
@@ -198,38 +198,38 @@ namespace BraveTor.DataBaseQueryBuilding
 
             foreach (List<string> row in results)
             {
-                string? sMac = Convert.ToString(row[0]);
+                string? sMac = row[0];
                 if (sMac != null)
                 {
                     FilterDataObject filterData = new FilterDataObject(UInt32.Parse(sMac));
 
                     filterData.filter_flame = Convert.ToBoolean(row[1]);
 
-                    string? sFilterFlameSetTime = Convert.ToString(row[2]);
+                    string? sFilterFlameSetTime = row[2];
                     if (sFilterFlameSetTime != null && !sFilterFlameSetTime.Trim().Equals(""))
                     {
                         filterData.filter_flame_set_time = Convert.ToByte(sFilterFlameSetTime);
                     }
 
-                    string? sFilterFlameSetMin = Convert.ToString(row[3]);
+                    string? sFilterFlameSetMin = row[3];
                     if (sFilterFlameSetMin != null && !sFilterFlameSetMin.Trim().Equals(""))
                     {
                         filterData.filter_flame_set_min = Convert.ToByte(sFilterFlameSetMin);
                     }
 
-                    string? sFilterFlameRelTime = Convert.ToString(row[4]);
+                    string? sFilterFlameRelTime = row[4];
                     if (sFilterFlameRelTime != null && !sFilterFlameRelTime.Trim().Equals(""))
                     {
                         filterData.filter_flame_rel_time = Convert.ToByte(sFilterFlameRelTime);
                     }
 
-                    string? sFilterFlameRelMin = Convert.ToString(row[5]);
+                    string? sFilterFlameRelMin = row[5];
                     if (sFilterFlameRelMin != null && !sFilterFlameRelMin.Trim().Equals(""))
                     {
                         filterData.filter_flame_rel_min = Convert.ToByte(sFilterFlameRelMin);
                     }
 
-                    string? sFilterFlameWeek = Convert.ToString(row[6]);
+                    string? sFilterFlameWeek = row[6];
                     if (sFilterFlameWeek != null && !sFilterFlameWeek.Trim().Equals(""))
                     {
                         filterData.filter_flame_week = Convert.ToByte(sFilterFlameWeek);
@@ -237,31 +237,31 @@ namespace BraveTor.DataBaseQueryBuilding
 
                     filterData.filter_smoke = Convert.ToBoolean(row[7]);
 
-                    string? sFilterSmokeSetTime = Convert.ToString(row[8]);
+                    string? sFilterSmokeSetTime = row[8];
                     if (sFilterSmokeSetTime != null && !sFilterSmokeSetTime.Trim().Equals(""))
                     {
                         filterData.filter_smoke_set_time = Convert.ToByte(sFilterSmokeSetTime);
                     }
 
-                    string? sFilterSmokeSetMin = Convert.ToString(row[9]);
+                    string? sFilterSmokeSetMin = row[9];
                     if (sFilterSmokeSetMin != null && !sFilterSmokeSetMin.Trim().Equals(""))
                     {
                         filterData.filter_smoke_set_min = Convert.ToByte(sFilterSmokeSetMin);
                     }
 
-                    string? sFilterSmokeRelTime = Convert.ToString(row[10]);
+                    string? sFilterSmokeRelTime = row[10];
                     if (sFilterSmokeRelTime != null && !sFilterSmokeRelTime.Trim().Equals(""))
                     {
                         filterData.filter_smoke_rel_time = Convert.ToByte(sFilterSmokeRelTime);
                     }
 
-                    string? sFilterSmokeRelMin = Convert.ToString(row[11]);
+                    string? sFilterSmokeRelMin = row[11];
                     if (sFilterSmokeRelMin != null && !sFilterSmokeRelMin.Trim().Equals(""))
                     {
                         filterData.filter_smoke_rel_min = Convert.ToByte(sFilterSmokeRelMin);
                     }
 
-                    string? sFilterSmokeWeek = Convert.ToString(row[12]);
+                    string? sFilterSmokeWeek = row[12];
                     if (sFilterSmokeWeek != null && !sFilterSmokeWeek.Trim().Equals(""))
                     {
                         filterData.filter_smoke_week = Convert.ToByte(sFilterSmokeWeek);
@@ -269,31 +269,31 @@ namespace BraveTor.DataBaseQueryBuilding
 
                     filterData.filter_temper = Convert.ToBoolean(row[13]);
 
-                    string? sFilterTemperSetTime = Convert.ToString(row[14]);
+                    string? sFilterTemperSetTime = row[14];
                     if (sFilterTemperSetTime != null && !sFilterTemperSetTime.Trim().Equals(""))
                     {
                         filterData.filter_temper_set_time = Convert.ToByte(sFilterTemperSetTime);
                     }
 
-                    string? sFilterTemperSetMin = Convert.ToString(row[15]);
+                    string? sFilterTemperSetMin = row[15];
                     if (sFilterTemperSetMin != null && !sFilterTemperSetMin.Trim().Equals(""))
                     {
                         filterData.filter_temper_set_min = Convert.ToByte(sFilterTemperSetMin);
                     }
 
-                    string? sFilterTemperRelTime = Convert.ToString(row[16]);
+                    string? sFilterTemperRelTime = row[16];
                     if (sFilterTemperRelTime != null && !sFilterTemperRelTime.Trim().Equals(""))
                     {
                         filterData.filter_temper_rel_time = Convert.ToByte(sFilterTemperRelTime);
                     }
 
-                    string? sFilterTemperRelMin = Convert.ToString(row[17]);
+                    string? sFilterTemperRelMin = row[17];
                     if (sFilterTemperRelMin != null && !sFilterTemperRelMin.Trim().Equals(""))
                     {
                         filterData.filter_temper_rel_min = Convert.ToByte(sFilterTemperRelMin);
                     }
 
-                    string? sFilterTemperWeek = Convert.ToString(row[18]);
+                    string? sFilterTemperWeek = row[18];
                     if (sFilterTemperWeek != null && !sFilterTemperWeek.Trim().Equals(""))
                     {
                         filterData.filter_temper_week = Convert.ToByte(sFilterTemperWeek);
@@ -379,53 +379,53 @@ namespace BraveTor.DataBaseQueryBuilding
 
             foreach (var row in dbQueryList)
             {
-                string? sMac = Convert.ToString(row[5]);
+                string? sMac = row[5];
                 if (sMac != null)
                 {
                     FilterDataObject filterData = new FilterDataObject(UInt32.Parse(sMac));
 
                     filterData.SequenceNum = filterList.Count + 1;
 
-                    if (Convert.ToString(row[0]) == "" && Convert.ToString(row[1]) == "" && Convert.ToString(row[2]) == "")
+                    if (row[0] == "" && row[1] == "" && row[2] == "")
                     {
                         filterData.location = "";
                     }
                     else
                     {
-                        filterData.location = Convert.ToString(row[0]) + " > " + Convert.ToString(row[1]) + " > " + Convert.ToString(row[2]);
+                        filterData.location = row[0] + " > " + row[1] + " > " + row[2];
                     }
 
-                    filterData.name = Convert.ToString(row[3]);
+                    filterData.name = row[3];
 
-                    filterData.deviceType = Convert.ToString(row[4]);
+                    filterData.deviceType = row[4];
 
                     filterData.filter_flame = Convert.ToBoolean(row[6]);
 
-                    string? sFilterFlameSetTime = Convert.ToString(row[7]);
+                    string? sFilterFlameSetTime = row[7];
                     if (sFilterFlameSetTime != null && !sFilterFlameSetTime.Trim().Equals(""))
                     {
                         filterData.filter_flame_set_time = Convert.ToByte(sFilterFlameSetTime);
                     }
 
-                    string? sFilterFlameSetMin = Convert.ToString(row[8]);
+                    string? sFilterFlameSetMin = row[8];
                     if (sFilterFlameSetMin != null && !sFilterFlameSetMin.Trim().Equals(""))
                     {
                         filterData.filter_flame_set_min = Convert.ToByte(sFilterFlameSetMin);
                     }
 
-                    string? sFilterFlameRelTime = Convert.ToString(row[9]);
+                    string? sFilterFlameRelTime = row[9];
                     if (sFilterFlameRelTime != null && !sFilterFlameRelTime.Trim().Equals(""))
                     {
                         filterData.filter_flame_rel_time = Convert.ToByte(sFilterFlameRelTime);
                     }
 
-                    string? sFilterFlameRelMin = Convert.ToString(row[10]);
+                    string? sFilterFlameRelMin = row[10];
                     if (sFilterFlameRelMin != null && !sFilterFlameRelMin.Trim().Equals(""))
                     {
                         filterData.filter_flame_rel_min = Convert.ToByte(sFilterFlameRelMin);
                     }
 
-                    string? sFilterFlameWeek = Convert.ToString(row[11]);
+                    string? sFilterFlameWeek = row[11];
                     if (sFilterFlameWeek != null && !sFilterFlameWeek.Trim().Equals(""))
                     {
                         filterData.filter_flame_week = Convert.ToByte(sFilterFlameWeek);
@@ -433,31 +433,31 @@ namespace BraveTor.DataBaseQueryBuilding
 
                     filterData.filter_smoke = Convert.ToBoolean(row[12]);
 
-                    string? sFilterSmokeSetTime = Convert.ToString(row[13]);
+                    string? sFilterSmokeSetTime = row[13];
                     if (sFilterSmokeSetTime != null && !sFilterSmokeSetTime.Trim().Equals(""))
                     {
                         filterData.filter_smoke_set_time = Convert.ToByte(sFilterSmokeSetTime);
                     }
 
-                    string? sFilterSmokeSetMin = Convert.ToString(row[14]);
+                    string? sFilterSmokeSetMin = row[14];
                     if (sFilterSmokeSetMin != null && !sFilterSmokeSetMin.Trim().Equals(""))
                     {
                         filterData.filter_smoke_set_min = Convert.ToByte(sFilterSmokeSetMin);
                     }
 
-                    string? sFilterSmokeRelTime = Convert.ToString(row[15]);
+                    string? sFilterSmokeRelTime = row[15];
                     if (sFilterSmokeRelTime != null && !sFilterSmokeRelTime.Trim().Equals(""))
                     {
                         filterData.filter_smoke_rel_time = Convert.ToByte(sFilterSmokeRelTime);
                     }
 
-                    string? sFilterSmokeRelMin = Convert.ToString(row[16]);
+                    string? sFilterSmokeRelMin = row[16];
                     if (sFilterSmokeRelMin != null && !sFilterSmokeRelMin.Trim().Equals(""))
                     {
                         filterData.filter_smoke_rel_min = Convert.ToByte(sFilterSmokeRelMin);
                     }
 
-                    string? sFilterSmokeWeek = Convert.ToString(row[17]);
+                    string? sFilterSmokeWeek = row[17];
                     if (sFilterSmokeWeek != null && !sFilterSmokeWeek.Trim().Equals(""))
                     {
                         filterData.filter_smoke_week = Convert.ToByte(sFilterSmokeWeek);
@@ -465,31 +465,31 @@ namespace BraveTor.DataBaseQueryBuilding
 
                     filterData.filter_temper = Convert.ToBoolean(row[18]);
 
-                    string? sFilterTemperSetTime = Convert.ToString(row[19]);
+                    string? sFilterTemperSetTime = row[19];
                     if (sFilterTemperSetTime != null && !sFilterTemperSetTime.Trim().Equals(""))
                     {
                         filterData.filter_temper_set_time = Convert.ToByte(sFilterTemperSetTime);
                     }
 
-                    string? sFilterTemperSetMin = Convert.ToString(row[20]);
+                    string? sFilterTemperSetMin = row[20];
                     if (sFilterTemperSetMin != null && !sFilterTemperSetMin.Trim().Equals(""))
                     {
                         filterData.filter_temper_set_min = Convert.ToByte(sFilterTemperSetMin);
                     }
 
-                    string? sFilterTemperRelTime = Convert.ToString(row[21]);
+                    string? sFilterTemperRelTime = row[21];
                     if (sFilterTemperRelTime != null && !sFilterTemperRelTime.Trim().Equals(""))
                     {
                         filterData.filter_temper_rel_time = Convert.ToByte(sFilterTemperRelTime);
                     }
 
-                    string? sFilterTemperRelMin = Convert.ToString(row[22]);
+                    string? sFilterTemperRelMin = row[22];
                     if (sFilterTemperRelMin != null && !sFilterTemperRelMin.Trim().Equals(""))
                     {
                         filterData.filter_temper_rel_min = Convert.ToByte(sFilterTemperRelMin);
                     }
 
-                    string? sFilterTemperWeek = Convert.ToString(row[23]);
+                    string? sFilterTemperWeek = row[23];
                     if (sFilterTemperWeek != null && !sFilterTemperWeek.Trim().Equals(""))
                     {
                         filterData.filter_temper_week = Convert.ToByte(sFilterTemperWeek);
@@ -599,170 +599,170 @@ namespace BraveTor.DataBaseQueryBuilding
 
             foreach (List<string> row in results)
             {
-                string? sMac = Convert.ToString(row[0]);
-                string? sType = Convert.ToString(row[1]);
-                string? sCreatDate = Convert.ToString(row[2]);
+                string? sMac = row[0];
+                string? sType = row[1];
+                string? sCreatDate = row[2];
                 if (sMac != null && sType != null && sCreatDate != null)
                 {
                     SOLDERASensorDataObject sensorData = new SOLDERASensorDataObject(UInt32.Parse(sMac), sType, sCreatDate);
 
-                    string? sFloortId = Convert.ToString(row[3]);
+                    string? sFloortId = row[3];
                     if (sFloortId != null && !sFloortId.Trim().Equals(""))
                     {
                         sensorData.floor_id = Int32.Parse(sFloortId);
                     }
 
-                    sensorData.name = Convert.ToString(row[4]);
+                    sensorData.name = row[4];
 
-                    string? sXpos = Convert.ToString(row[5]);
+                    string? sXpos = row[5];
                     if (sXpos != null && !sXpos.Trim().Equals(""))
                     {
                         sensorData.x_pos = Convert.ToDouble(sXpos);
                     }
 
-                    string? sYpos = Convert.ToString(row[6]);
+                    string? sYpos = row[6];
                     if (sYpos != null && !sYpos.Trim().Equals(""))
                     {
                         sensorData.y_pos = Convert.ToDouble(sYpos);
                     }
 
-                    sensorData.recv_date = Convert.ToString(row[7]);
+                    sensorData.recv_date = row[7];
 
-                    sensorData.update_date = Convert.ToString(row[8]);
+                    sensorData.update_date = row[8];
 
-                    string? sCode = Convert.ToString(row[9]);
+                    string? sCode = row[9];
                     if (sCode != null && !sCode.Trim().Equals(""))
                     {
                         sensorData.code = Convert.ToByte(sCode);
                     }
 
-                    string? sStatus = Convert.ToString(row[10]);
+                    string? sStatus = row[10];
                     if (sStatus != null && !sStatus.Trim().Equals(""))
                     {
                         sensorData.status = Convert.ToByte(sStatus);
                     }
 
-                    string? sFlame = Convert.ToString(row[11]);
+                    string? sFlame = row[11];
                     if (sFlame != null && !sFlame.Trim().Equals(""))
                     {
                         sensorData.flame = Convert.ToByte(sFlame);
                     }
 
-                    string? sSmoke = Convert.ToString(row[12]);
+                    string? sSmoke = row[12];
                     if (sSmoke != null && !sSmoke.Trim().Equals(""))
                     {
                         sensorData.smoke = Convert.ToByte(sSmoke);
                     }
 
-                    string? sTemper = Convert.ToString(row[13]);
+                    string? sTemper = row[13];
                     if (sTemper != null && !sTemper.Trim().Equals(""))
                     {
                         sensorData.temper = Convert.ToInt32(sTemper);
                     }
 
-                    string? sBat = Convert.ToString(row[14]);
+                    string? sBat = row[14];
                     if (sBat != null && !sBat.Trim().Equals(""))
                     {
                         sensorData.bat = Convert.ToByte(sBat);
                     }
 
-                    string? sRssi = Convert.ToString(row[15]);
+                    string? sRssi = row[15];
                     if (sRssi != null && !sRssi.Trim().Equals(""))
                     {
                         sensorData.rssi = Convert.ToByte(sRssi);
                     }
 
-                    sensorData.ver = Convert.ToString(row[16]);
+                    sensorData.ver = row[16];
 
-                    string? sMode = Convert.ToString(row[17]);
+                    string? sMode = row[17];
                     if (sMode != null && !sMode.Trim().Equals(""))
                     {
                         sensorData.mode = byte.Parse(sMode);
                     }
 
-                    string? sGwMac = Convert.ToString(row[18]);
+                    string? sGwMac = row[18];
                     if (sGwMac != null && !sGwMac.Trim().Equals(""))
                     {
                         sensorData.gwmac = UInt32.Parse(sGwMac);
                     }
 
-                    string? sSeqStart = Convert.ToString(row[19]);
+                    string? sSeqStart = row[19];
                     if (sSeqStart != null && !sSeqStart.Trim().Equals(""))
                     {
                         sensorData.seq_start = Int64.Parse(sSeqStart);
                     }
 
-                    string? sSeqCurrent = Convert.ToString(row[20]);
+                    string? sSeqCurrent = row[20];
                     if (sSeqCurrent != null && !sSeqCurrent.Trim().Equals(""))
                     {
                         sensorData.seq_current = Int64.Parse(sSeqCurrent);
                     }
 
-                    string? sSeqRecvNum = Convert.ToString(row[21]);
+                    string? sSeqRecvNum = row[21];
                     if (sSeqRecvNum != null && !sSeqRecvNum.Trim().Equals(""))
                     {
                         sensorData.seq_recv_num = Int64.Parse(sSeqRecvNum);
                     }
 
-                    string? sSensorUse = Convert.ToString(row[22]);
+                    string? sSensorUse = row[22];
                     if (sSensorUse != null && !sSensorUse.Trim().Equals(""))
                     {
                         sensorData.sensor_use = byte.Parse(sSensorUse);
                     }
 
-                    string? sFlameThresh = Convert.ToString(row[23]);
+                    string? sFlameThresh = row[23];
                     if (sFlameThresh != null && !sFlameThresh.Trim().Equals(""))
                     {
                         sensorData.flame_thresh = byte.Parse(sFlameThresh);
                     }
 
-                    string? sFlameKeepThresh = Convert.ToString(row[24]);
+                    string? sFlameKeepThresh = row[24];
                     if (sFlameKeepThresh != null && !sFlameKeepThresh.Trim().Equals(""))
                     {
                         sensorData.flame_keep_thresh = byte.Parse(sFlameKeepThresh);
                     }
 
-                    string? sSmokeThresh = Convert.ToString(row[25]);
+                    string? sSmokeThresh = row[25];
                     if (sSmokeThresh != null && !sSmokeThresh.Trim().Equals(""))
                     {
                         sensorData.smoke_thresh = byte.Parse(sSmokeThresh);
                     }
 
-                    string? sTemperThresh = Convert.ToString(row[26]);
+                    string? sTemperThresh = row[26];
                     if (sTemperThresh != null && !sTemperThresh.Trim().Equals(""))
                     {
                         sensorData.temper_thresh = byte.Parse(sTemperThresh);
                     }
 
-                    string? sDiffTemperThresh = Convert.ToString(row[27]);
+                    string? sDiffTemperThresh = row[27];
                     if (sDiffTemperThresh != null && !sDiffTemperThresh.Trim().Equals(""))
                     {
                         sensorData.difftemper_thresh = byte.Parse(sDiffTemperThresh);
                     }
 
-                    string? sSiteId = Convert.ToString(row[28]);
+                    string? sSiteId = row[28];
                     if (sSiteId != null && !sSiteId.Trim().Equals(""))
                     {
                         sensorData.site_id = Int32.Parse(sSiteId);
                     }
 
-                    sensorData.site_name = Convert.ToString(row[29]);
+                    sensorData.site_name = row[29];
 
-                    string? sBuildingId = Convert.ToString(row[30]);
+                    string? sBuildingId = row[30];
                     if (sBuildingId != null && !sBuildingId.Trim().Equals(""))
                     {
                         sensorData.building_id = Int32.Parse(sBuildingId);
                     }
 
-                    sensorData.building_name = Convert.ToString(row[31]);
+                    sensorData.building_name = row[31];
 
-                    string? sFloorNo = Convert.ToString(row[32]);
+                    string? sFloorNo = row[32];
                     if (sFloorNo != null && !sFloorNo.Trim().Equals(""))
                     {
                         sensorData.floor_no = Int32.Parse(sFloorNo);
                     }
 
-                    sensorData.floor_name = Convert.ToString(row[33]);
+                    sensorData.floor_name = row[33];
 
                     //현재 감지기의 정보를 리스트에 추가
                     sensorList.Add(sensorData);
