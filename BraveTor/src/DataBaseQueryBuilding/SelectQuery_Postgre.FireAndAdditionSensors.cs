@@ -168,9 +168,9 @@ internal partial class SelectQuery_Postgre
             foreach (List<string> row in result)
             {
                 //STEP 1 : DB에서 돌려받은 값을 해석함
-                string mac = Convert.ToString(row[0]);
-                string type = Convert.ToString(row[1]);
-                string create_date = Convert.ToString(row[2]);
+                string mac = row[0];
+                string type = row[1];
+                string create_date = row[2];
 
                 //pk 가 같이 비허용이므로 하나라도 실패하면 스킵(ID 가 null 일 수 없음)
                 if (mac != null && type != null && create_date != null)
@@ -184,32 +184,32 @@ internal partial class SelectQuery_Postgre
                     sensor["create_date"] = create_date;
                         
                     //DB에서 돌려 받은 값이 존재함
-                    string floor_id = Convert.ToString(row[3]);
+                    string floor_id = row[3];
                     // An empty or null optional column leaves its key absent from the dictionary
                     // instead of storing a default. Readers must check that a key exists.
                     if (floor_id != null && !floor_id.Trim().Equals(""))
                     {
                         sensor["floor_id"] = int.Parse(floor_id);
                     }
-                    sensor["name"] = Convert.ToString(row[4]);
+                    sensor["name"] = row[4];
 
-                    string x_pos = Convert.ToString(row[5]);
+                    string x_pos = row[5];
                     if (x_pos != null && !x_pos.Trim().Equals(""))
                     {
                         sensor["x_pos"] = Convert.ToDouble(x_pos);
                     }
 
-                    string y_pos = Convert.ToString(row[6]);
+                    string y_pos = row[6];
                     if (y_pos != null && !y_pos.Trim().Equals(""))
                     {
                         sensor["y_pos"] = Convert.ToDouble(y_pos);
                     }
 
-                    sensor["recv_date"] = Convert.ToString(row[7]);
+                    sensor["recv_date"] = row[7];
 
-                    sensor["update_date"] = Convert.ToString(row[8]);
+                    sensor["update_date"] = row[8];
 
-                    string code = Convert.ToString(row[9]);
+                    string code = row[9];
                     if (code != null && !code.Trim().Equals(""))
                     {
                         // Convert.ToByte throws on values outside 0 to 255. No range check is made
@@ -217,118 +217,118 @@ internal partial class SelectQuery_Postgre
                         sensor["code"] = Convert.ToByte(code);
                     }
 
-                    string status = Convert.ToString(row[10]);
+                    string status = row[10];
                     if (status != null && !status.Trim().Equals(""))
                     {
                         sensor["status"] = Convert.ToByte(status);
                     }
 
-                    string flame = Convert.ToString(row[11]);
+                    string flame = row[11];
                     if (flame != null && !flame.Trim().Equals(""))
                     {
                         sensor["flame"] = Convert.ToByte(flame);
                     }
 
-                    string smoke = Convert.ToString(row[12]);
+                    string smoke = row[12];
                     if (smoke != null && !smoke.Trim().Equals(""))
                     {
                         sensor["smoke"] = Convert.ToByte(smoke);
                     }
 
-                    string temper = Convert.ToString(row[13]);
+                    string temper = row[13];
                     if (temper != null && !temper.Trim().Equals(""))
                     {
                         // Temperature is read as int so that negative readings are kept.
                         sensor["temper"] = Convert.ToInt32(temper);
                     }
 
-                    string bat = Convert.ToString(row[14]);
+                    string bat = row[14];
                     if (bat != null && !bat.Trim().Equals(""))
                     {
                         sensor["bat"] = Convert.ToByte(bat);
                     }
 
-                    string rssi = Convert.ToString(row[15]);
+                    string rssi = row[15];
                     if (rssi != null && !rssi.Trim().Equals(""))
                     {
                         sensor["rssi"] = Convert.ToByte(rssi);
                     }
 
-                    sensor["ver"] = Convert.ToString(row[16]);
+                    sensor["ver"] = row[16];
 
-                    string mode = Convert.ToString(row[17]);
+                    string mode = row[17];
                     if (mode != null && !mode.Trim().Equals(""))
                     {
                         sensor["mode"] = byte.Parse(mode);
                     }
 
-                    string gwmac = Convert.ToString(row[18]);
+                    string gwmac = row[18];
                     if (gwmac != null && !gwmac.Trim().Equals(""))
                     {
                         sensor["gwmac"] = uint.Parse(gwmac);
                     }
 
-                    string seq_start = Convert.ToString(row[19]);
+                    string seq_start = row[19];
                     if (seq_start != null && !seq_start.Trim().Equals(""))
                     {
                         sensor["seq_start"] = long.Parse(seq_start);
                     }
 
-                    string seq_current = Convert.ToString(row[20]);
+                    string seq_current = row[20];
                     if (seq_current != null && !seq_current.Trim().Equals(""))
                     {
                         sensor["seq_current"] = long.Parse(seq_current);
                     }
 
-                    string seq_recv_num = Convert.ToString(row[21]);
+                    string seq_recv_num = row[21];
                     if (seq_recv_num != null && !seq_recv_num.Trim().Equals(""))
                     {
                         sensor["seq_recv_num"] = long.Parse(seq_recv_num);
                     }
                     
-                    string sensor_use = Convert.ToString(row[22]);
+                    string sensor_use = row[22];
                     if (sensor_use != null && !sensor_use.Trim().Equals(""))
                     {
                         sensor["sensor_use"] = byte.Parse(sensor_use);
                     }
                     
-                    string flame_thresh = Convert.ToString(row[23]);
+                    string flame_thresh = row[23];
                     if (flame_thresh != null && !flame_thresh.Trim().Equals(""))
                     {
                         sensor["flame_thresh"] = byte.Parse(flame_thresh);
                     }
                     
-                    string flame_keep_thresh = Convert.ToString(row[24]);
+                    string flame_keep_thresh = row[24];
                     if (flame_keep_thresh != null && !flame_keep_thresh.Trim().Equals(""))
                     {
                         sensor["flame_keep_thresh"] = byte.Parse(flame_keep_thresh);
                     }
 
-                    string smoke_thresh = Convert.ToString(row[25]);
+                    string smoke_thresh = row[25];
                     if (smoke_thresh != null && !smoke_thresh.Trim().Equals(""))
                     {
                         sensor["smoke_thresh"] = byte.Parse(smoke_thresh);
                     }
                     
-                    string temper_thresh = Convert.ToString(row[26]);
+                    string temper_thresh = row[26];
                     if (temper_thresh != null && !temper_thresh.Trim().Equals(""))
                     {
                         sensor["temper_thresh"] = byte.Parse(temper_thresh);
                     }
 
-                    string difftemper_thresh = Convert.ToString(row[27]);
+                    string difftemper_thresh = row[27];
                     if (difftemper_thresh != null && !difftemper_thresh.Trim().Equals(""))
                     {
                         sensor["difftemper_thresh"] = byte.Parse(difftemper_thresh);
                     }
 
-                    string site_id = Convert.ToString(row[28]); //NULL 허용, DB에서 돌려받은 값이 존재함
-                    string site_name = Convert.ToString(row[29]);
-                    string building_id = Convert.ToString(row[30]); //NULL 허용, DB에서 돌려받은 값이 존재함
-                    string building_name = Convert.ToString(row[31]);
-                    string floor_name = Convert.ToString(row[32]);
-                    string url_path = Convert.ToString(row[33]);
-                    string file_name = Convert.ToString(row[34]);
+                    string site_id = row[28]; //NULL 허용, DB에서 돌려받은 값이 존재함
+                    string site_name = row[29];
+                    string building_id = row[30]; //NULL 허용, DB에서 돌려받은 값이 존재함
+                    string building_name = row[31];
+                    string floor_name = row[32];
+                    string url_path = row[33];
+                    string file_name = row[34];
                 
                     List<string> nameList = new List<string>();
                     // Site data is stored only when both the name and the id are present.
@@ -420,7 +420,7 @@ internal partial class SelectQuery_Postgre
         int totalCount = -1; //페이지 계산하는 쪽에서 -1 검증이 있었음
         if (result.Count > 0)
         {
-            int.TryParse(Convert.ToString(result[0][0]), out totalCount); //이전 코드에서도 여기서 try-catch 할 필요는 없는 수준
+            int.TryParse(result[0][0], out totalCount); //이전 코드에서도 여기서 try-catch 할 필요는 없는 수준
             return totalCount;
         }
 
@@ -584,117 +584,117 @@ internal partial class SelectQuery_Postgre
         foreach (List<string> row in result)
         {
             //STEP 1 : DB에서 돌려받은 값을 해석함
-            string deviceMac = Convert.ToString(row[0]);
-            string deviceType = Convert.ToString(row[1]);
-            string createDate = Convert.ToString(row[2]);
+            string deviceMac = row[0];
+            string deviceType = row[1];
+            string createDate = row[2];
             
             //pk 가 같이 비허용이므로 하나라도 실패하면 스킵(ID 가 null 일 수 없음)
             if (deviceMac != null && deviceType != null && createDate != null)
             {
                 SOLDERAAdditionDeviceDataObject item = new SOLDERAAdditionDeviceDataObject(uint.Parse(deviceMac), deviceType, createDate);
                 //데이터베이스 테이블 Sensor
-                item.name = Convert.ToString(row[3]);
-                item.recv_date = Convert.ToString(row[4]);
-                item.update_date = Convert.ToString(row[5]);
-                item.ver = Convert.ToString(row[6]);
+                item.name = row[3];
+                item.recv_date = row[4];
+                item.update_date = row[5];
+                item.ver = row[6];
                 
-                string floor_id = Convert.ToString(row[7]);
+                string floor_id = row[7];
                 if (!string.IsNullOrWhiteSpace(floor_id))
                 { 
                     item.floor_id = int.Parse(floor_id); 
                 }
                 
-                string x_pos = Convert.ToString(row[8]);
+                string x_pos = row[8];
                 if (!string.IsNullOrWhiteSpace(x_pos))
                 {
                      item.x_pos = Convert.ToDouble(x_pos);
                 }
                 
-                string y_pos = Convert.ToString(row[9]);
+                string y_pos = row[9];
                 if (!string.IsNullOrWhiteSpace(y_pos))
                 { 
                     item.y_pos = Convert.ToDouble(y_pos);
                 }
                 
-                string code = Convert.ToString(row[10]);
+                string code = row[10];
                 if (!string.IsNullOrWhiteSpace(code))
                 { 
                     item.code = Convert.ToByte(code);
                 }
 
-                string status = Convert.ToString(row[11]);
+                string status = row[11];
                 if (!string.IsNullOrWhiteSpace(status))
                 { 
                     item.status = Convert.ToByte(status);
                 }
 
-                string bat = Convert.ToString(row[12]);
+                string bat = row[12];
                 if (!string.IsNullOrWhiteSpace(bat))
                 { 
                     item.bat = Convert.ToByte(bat);
                 }
 
-                string rssi = Convert.ToString(row[13]);
+                string rssi = row[13];
                 if (!string.IsNullOrWhiteSpace(rssi))
                 { 
                     item.rssi = Convert.ToByte(rssi);
                 }
                 
-                string mode = Convert.ToString(row[14]);
+                string mode = row[14];
                 if (!string.IsNullOrWhiteSpace(mode))
                 { 
                     item.mode = byte.Parse(mode);
                 }
 
-                string gwmac = Convert.ToString(row[15]);
+                string gwmac = row[15];
                 if (!string.IsNullOrWhiteSpace(gwmac))
                 { 
                     item.gwmac = uint.Parse(gwmac);
                 }
                 
-                string seq_start = Convert.ToString(row[16]);
+                string seq_start = row[16];
                 if (!string.IsNullOrWhiteSpace(seq_start))
                 { 
                     item.seq_start = long.Parse(seq_start);
                 }
             
-                string seq_current = Convert.ToString(row[17]);
+                string seq_current = row[17];
                 if (!string.IsNullOrWhiteSpace(seq_current))
                 { 
                     item.seq_current = long.Parse(seq_current);
                 }
             
-                string seq_recv_num = Convert.ToString(row[18]);
+                string seq_recv_num = row[18];
                 if (!string.IsNullOrWhiteSpace(seq_recv_num))
                 { 
                     item.seq_recv_num = long.Parse(seq_recv_num);
                 }
 
-                string temper_threshold = Convert.ToString(row[19]);
+                string temper_threshold = row[19];
                 if (!string.IsNullOrWhiteSpace(temper_threshold))
                 {
                     item.temper_threshold = int.Parse(temper_threshold);
                 }
                 
-                string temper_set = Convert.ToString(row[20]);
+                string temper_set = row[20];
                 if (!string.IsNullOrWhiteSpace(temper_set))
                 {
                     item.temper_set = int.Parse(temper_set);
                 }
                 
-                string temper_value = Convert.ToString(row[21]);
+                string temper_value = row[21];
                 if (!string.IsNullOrWhiteSpace(temper_value))
                 {
                     item.temper_value = int.Parse(temper_value);
                 }
                 
-                string tic_alarm = Convert.ToString(row[22]);
+                string tic_alarm = row[22];
                 if (!string.IsNullOrWhiteSpace(tic_alarm))
                 {
                     item.tic_alarm = byte.Parse(tic_alarm);
                 }
                 
-                string tic_temper_value = Convert.ToString(row[23]);
+                string tic_temper_value = row[23];
                 if (!string.IsNullOrWhiteSpace(tic_temper_value))
                 {
                     // Parsed with the current culture. A decimal separator that differs from the
@@ -702,55 +702,55 @@ internal partial class SelectQuery_Postgre
                     item.tic_temper_value = double.Parse(tic_temper_value);
                 }
 
-                string tic_target_temper = Convert.ToString(row[24]);
+                string tic_target_temper = row[24];
                 if (!string.IsNullOrWhiteSpace(tic_target_temper))
                 {
                     item.tic_target_temper = double.Parse(tic_target_temper);
                 }
                 
-                string tic_heating = Convert.ToString(row[25]);
+                string tic_heating = row[25];
                 if (!string.IsNullOrWhiteSpace(tic_heating))
                 {
                     item.tic_heating = int.Parse(tic_heating);
                 }
 
 
-                string pm_status = Convert.ToString(row[26]);
+                string pm_status = row[26];
                 if (!string.IsNullOrWhiteSpace(pm_status))
                 {
                     item.pm_status = byte.Parse(pm_status);
                 }
                 
-                string pm_value = Convert.ToString(row[27]);
+                string pm_value = row[27];
                 if (!string.IsNullOrWhiteSpace(pm_value))
                 {
                     item.pm_value = byte.Parse(pm_value);
                 }
                 
                 //데이터베이스 view_floor
-                string site_id = Convert.ToString(row[28]); //NULL 허용, DB에서 돌려받은 값이 존재함
+                string site_id = row[28]; //NULL 허용, DB에서 돌려받은 값이 존재함
                 if (site_id != null && !site_id.Trim().Equals(""))
                 {
                     item.site_id = int.Parse(site_id);
                 }
 
-                item.site_name = Convert.ToString(row[29]);
+                item.site_name = row[29];
 
-                string building_id = Convert.ToString(row[30]); //NULL 허용, DB에서 돌려받은 값이 존재함
+                string building_id = row[30]; //NULL 허용, DB에서 돌려받은 값이 존재함
                 if (building_id != null && !building_id.Trim().Equals(""))
                 {
                     item.building_id = int.Parse(building_id);
                 }
 
-                item.building_name = Convert.ToString(row[31]);
+                item.building_name = row[31];
 
-                string floor_no = Convert.ToString(row[32]); //NULL 허용, DB에서 돌려받은 값이 존재함
+                string floor_no = row[32]; //NULL 허용, DB에서 돌려받은 값이 존재함
                 if (floor_no != null && !floor_no.Trim().Equals(""))
                 {
                     item.floor_no = int.Parse(floor_no);
                 }
 
-                item.floor_name = Convert.ToString(row[33]);
+                item.floor_name = row[33];
                 
                 //유효한 결과이며 터치이벤트에서 재호출하지 않도록 바로 넣음
                 list.Add(item);
