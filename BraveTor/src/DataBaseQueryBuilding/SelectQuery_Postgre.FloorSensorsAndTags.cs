@@ -53,9 +53,9 @@ namespace BraveTor.DataBaseQueryBuilding
             // An empty result gives an empty list, never null.
             foreach (var row in result)
             {
-                var mac = Convert.ToString(row[0]);
-                var type = Convert.ToString(row[1]);
-                var create_date = Convert.ToString(row[2]);
+                var mac = row[0];
+                var type = row[1];
+                var create_date = row[2];
                 // Rows missing any key field are skipped without notice, so the list can be
                 // shorter than the row count.
                 if (mac != null && type != null && create_date != null)
@@ -67,185 +67,185 @@ namespace BraveTor.DataBaseQueryBuilding
                         type,
                         create_date
                     );
-                    string floor_id = Convert.ToString(row[3]);
+                    string floor_id = row[3];
                     // Null or blank text leaves the property at its default instead of throwing.
                     // The same guard pattern repeats for each optional column below.
                     if (floor_id != null && !floor_id.Trim().Equals(""))
                     {
                         ldtobject.floor_id = int.Parse(floor_id);
                     }
-                    ldtobject.name = Convert.ToString(row[4]);
-                    string x_pos = Convert.ToString(row[5]);
+                    ldtobject.name = row[4];
+                    string x_pos = row[5];
                     if (x_pos != null && !x_pos.Trim().Equals(""))
                     {
                         ldtobject.x_pos = Convert.ToDouble(x_pos);
                     }
-                    string y_pos = Convert.ToString(row[6]);
+                    string y_pos = row[6];
                     if (y_pos != null && !y_pos.Trim().Equals(""))
                     {
                         ldtobject.y_pos = Convert.ToDouble(y_pos);
                     }
-                    ldtobject.recv_date = Convert.ToString(row[7]);
-                    ldtobject.update_date = Convert.ToString(row[8]);
-                    string code = Convert.ToString(row[9]);
+                    ldtobject.recv_date = row[7];
+                    ldtobject.update_date = row[8];
+                    string code = row[9];
                     if (code != null && !code.Trim().Equals(""))
                     {
                         // Byte conversions throw OverflowException for values outside 0 to 255.
                         // The same applies to every byte field below.
                         ldtobject.code = Convert.ToByte(code);
                     }
-                    string status = Convert.ToString(row[10]);
+                    string status = row[10];
                     if (status != null && !status.Trim().Equals(""))
                     {
                         ldtobject.status = Convert.ToByte(status);
                     }
-                    string flame = Convert.ToString(row[11]);
+                    string flame = row[11];
                     if (flame != null && !flame.Trim().Equals(""))
                     {
                         ldtobject.flame = Convert.ToByte(flame);
                     }
-                    string smoke = Convert.ToString(row[12]);
+                    string smoke = row[12];
                     if (smoke != null && !smoke.Trim().Equals(""))
                     {
                         ldtobject.smoke = Convert.ToByte(smoke);
                     }
-                    string temper = Convert.ToString(row[13]);
+                    string temper = row[13];
                     if (temper != null && !temper.Trim().Equals(""))
                     {
                         // temper is read as Int32, unlike the other readings, so it can hold
                         // values above 255 and below zero.
                         ldtobject.temper = Convert.ToInt32(temper);
                     }
-                    string bat = Convert.ToString(row[14]);
+                    string bat = row[14];
                     if (bat != null && !bat.Trim().Equals(""))
                     {
                         ldtobject.bat = Convert.ToByte(bat);
                     }
-                    string rssi = Convert.ToString(row[15]);
+                    string rssi = row[15];
                     if (rssi != null && !rssi.Trim().Equals(""))
                     {
                         ldtobject.rssi = Convert.ToByte(rssi);
                     }
-                    ldtobject.ver = Convert.ToString(row[16]);
-                    string mode = Convert.ToString(row[17]);
+                    ldtobject.ver = row[16];
+                    string mode = row[17];
                     if (mode != null && !mode.Trim().Equals(""))
                     {
                         ldtobject.mode = byte.Parse(mode);
                     }
-                    string gwmac = Convert.ToString(row[18]);
+                    string gwmac = row[18];
                     if (gwmac != null && !gwmac.Trim().Equals(""))
                     {
                         // gwmac is parsed as uint like mac, so both share the same 0 to 4294967295
                         // range.
                         ldtobject.gwmac = uint.Parse(gwmac);
                     }
-                    string seq_start = Convert.ToString(row[19]);
+                    string seq_start = row[19];
                     if (seq_start != null && !seq_start.Trim().Equals(""))
                     {
                         // The sequence counters are parsed as long, so values beyond the Int32
                         // range still parse.
                         ldtobject.seq_start = long.Parse(seq_start);
                     }
-                    string seq_current = Convert.ToString(row[20]);
+                    string seq_current = row[20];
                     if (seq_current != null && !seq_current.Trim().Equals(""))
                     {
                         ldtobject.seq_current = long.Parse(seq_current);
                     }
-                    string seq_recv_num = Convert.ToString(row[21]);
+                    string seq_recv_num = row[21];
                     if (seq_recv_num != null && !seq_recv_num.Trim().Equals(""))
                     {
                         ldtobject.seq_recv_num = long.Parse(seq_recv_num);
                     }
-                    string sensor_use = Convert.ToString(row[22]);
+                    string sensor_use = row[22];
                     if (sensor_use != null && !sensor_use.Trim().Equals(""))
                     {
                         ldtobject.sensor_use = byte.Parse(sensor_use);
                     }
-                    string flame_thresh = Convert.ToString(row[23]);
+                    string flame_thresh = row[23];
                     if (flame_thresh != null && !flame_thresh.Trim().Equals(""))
                     {
                         ldtobject.flame_thresh = byte.Parse(flame_thresh);
                     }
-                    string flame_keep_thresh = Convert.ToString(row[24]);
+                    string flame_keep_thresh = row[24];
                     if (flame_keep_thresh != null && !flame_keep_thresh.Trim().Equals(""))
                     {
                         ldtobject.flame_keep_thresh = byte.Parse(flame_keep_thresh);
                     }
-                    string smoke_thresh = Convert.ToString(row[25]);
+                    string smoke_thresh = row[25];
                     if (smoke_thresh != null && !smoke_thresh.Trim().Equals(""))
                     {
                         ldtobject.smoke_thresh = byte.Parse(smoke_thresh);
                     }
-                    string temper_thresh = Convert.ToString(row[26]);
+                    string temper_thresh = row[26];
                     if (temper_thresh != null && !temper_thresh.Trim().Equals(""))
                     {
                         ldtobject.temper_thresh = byte.Parse(temper_thresh);
                     }
-                    string difftemper_thresh = Convert.ToString(row[27]);
+                    string difftemper_thresh = row[27];
                     if (difftemper_thresh != null && !difftemper_thresh.Trim().Equals(""))
                     {
                         ldtobject.difftemper_thresh = byte.Parse(difftemper_thresh);
                     }
-                    string lsnl_model = Convert.ToString(row[28]);
+                    string lsnl_model = row[28];
                     if (lsnl_model != null && !lsnl_model.Trim().Equals(""))
                     {
                         ldtobject.lsnl_model = byte.Parse(lsnl_model);
                     }
-                    string lsnl_24v_status = Convert.ToString(row[29]);
+                    string lsnl_24v_status = row[29];
                     if (lsnl_24v_status != null && !lsnl_24v_status.Trim().Equals(""))
                     {
                         ldtobject.lsnl_24v_status = byte.Parse(lsnl_24v_status);
                     }
-                    string lsnl_24v_value = Convert.ToString(row[30]);
+                    string lsnl_24v_value = row[30];
                     if (lsnl_24v_value != null && !lsnl_24v_value.Trim().Equals(""))
                     {
                         // lsnl_24v_value is the only lsnl_ field parsed as a double. The ADC and
                         // range fields are ushort, so 0 to 65535.
                         ldtobject.lsnl_24v_value = double.Parse(lsnl_24v_value);
                     }
-                    string lsnl_sen_adc = Convert.ToString(row[31]);
+                    string lsnl_sen_adc = row[31];
                     if (lsnl_sen_adc != null && !lsnl_sen_adc.Trim().Equals(""))
                     {
                         ldtobject.lsnl_sen_adc = ushort.Parse(lsnl_sen_adc);
                     }
-                    string lsnl_24v_adc = Convert.ToString(row[32]);
+                    string lsnl_24v_adc = row[32];
                     if (lsnl_24v_adc != null && !lsnl_24v_adc.Trim().Equals(""))
                     {
                         ldtobject.lsnl_24v_adc = ushort.Parse(lsnl_24v_adc);
                     }
-                    string lsnl_sen_ran_h = Convert.ToString(row[33]);
+                    string lsnl_sen_ran_h = row[33];
                     if (lsnl_sen_ran_h != null && !lsnl_sen_ran_h.Trim().Equals(""))
                     {
                         ldtobject.lsnl_sen_ran_h = ushort.Parse(lsnl_sen_ran_h);
                     }
-                    string lsnl_sen_ran_l = Convert.ToString(row[34]);
+                    string lsnl_sen_ran_l = row[34];
                     if (lsnl_sen_ran_l != null && !lsnl_sen_ran_l.Trim().Equals(""))
                     {
                         ldtobject.lsnl_sen_ran_l = ushort.Parse(lsnl_sen_ran_l);
                     }
-                    string lsnl_24v_ran_h = Convert.ToString(row[35]);
+                    string lsnl_24v_ran_h = row[35];
                     if (lsnl_24v_ran_h != null && !lsnl_24v_ran_h.Trim().Equals(""))
                     {
                         ldtobject.lsnl_24v_ran_h = ushort.Parse(lsnl_24v_ran_h);
                     }
-                    string lsnl_24v_ran_l = Convert.ToString(row[36]);
+                    string lsnl_24v_ran_l = row[36];
                     if (lsnl_24v_ran_l != null && !lsnl_24v_ran_l.Trim().Equals(""))
                     {
                         ldtobject.lsnl_24v_ran_l = ushort.Parse(lsnl_24v_ran_l);
                     }
-                    string lsnl_range_over = Convert.ToString(row[37]);
+                    string lsnl_range_over = row[37];
                     if (lsnl_range_over != null && !lsnl_range_over.Trim().Equals(""))
                     {
                         ldtobject.lsnl_range_over = byte.Parse(lsnl_range_over);
                     }
                     // Indices 38 to 40 map to low_battery_filter, low_battery_range and the
                     // battery_check alias, in that order. Only index 40 skips the blank guard.
-                    string low_battery_filter = Convert.ToString(row[38]);
+                    string low_battery_filter = row[38];
                     if (low_battery_filter != null && !low_battery_filter.Trim().Equals(""))
                     {
                         ldtobject.low_battery_filter = Convert.ToInt32(low_battery_filter);
                     }
-                    string low_battery_range = Convert.ToString(row[39]);
+                    string low_battery_range = row[39];
                     if (low_battery_range != null && !low_battery_range.Trim().Equals(""))
                     {
                         ldtobject.low_battery_range = Convert.ToInt32(low_battery_range);
@@ -298,9 +298,9 @@ namespace BraveTor.DataBaseQueryBuilding
             var objList = new List<SOLDERASensorDataObject>();
             foreach (var row in result)
             {
-                var mac = Convert.ToString(row[0]);
-                var type = Convert.ToString(row[1]);
-                var create_date = Convert.ToString(row[2]);
+                var mac = row[0];
+                var type = row[1];
+                var create_date = row[2];
                 if (mac != null && type != null && create_date != null)
                 {
                     var ldtobject = new SOLDERASensorDataObject(
@@ -308,173 +308,173 @@ namespace BraveTor.DataBaseQueryBuilding
                         type,
                         create_date
                     );
-                    string floor_id = Convert.ToString(row[3]);
+                    string floor_id = row[3];
                     if (floor_id != null && !floor_id.Trim().Equals(""))
                     {
                         ldtobject.floor_id = int.Parse(floor_id);
                     }
-                    ldtobject.name = Convert.ToString(row[4]);
-                    string x_pos = Convert.ToString(row[5]);
+                    ldtobject.name = row[4];
+                    string x_pos = row[5];
                     if (x_pos != null && !x_pos.Trim().Equals(""))
                     {
                         ldtobject.x_pos = Convert.ToDouble(x_pos);
                     }
-                    string y_pos = Convert.ToString(row[6]);
+                    string y_pos = row[6];
                     if (y_pos != null && !y_pos.Trim().Equals(""))
                     {
                         ldtobject.y_pos = Convert.ToDouble(y_pos);
                     }
-                    ldtobject.recv_date = Convert.ToString(row[7]);
-                    ldtobject.update_date = Convert.ToString(row[8]);
-                    string code = Convert.ToString(row[9]);
+                    ldtobject.recv_date = row[7];
+                    ldtobject.update_date = row[8];
+                    string code = row[9];
                     if (code != null && !code.Trim().Equals(""))
                     {
                         ldtobject.code = Convert.ToByte(code);
                     }
-                    string status = Convert.ToString(row[10]);
+                    string status = row[10];
                     if (status != null && !status.Trim().Equals(""))
                     {
                         ldtobject.status = Convert.ToByte(status);
                     }
-                    string flame = Convert.ToString(row[11]);
+                    string flame = row[11];
                     if (flame != null && !flame.Trim().Equals(""))
                     {
                         ldtobject.flame = Convert.ToByte(flame);
                     }
-                    string smoke = Convert.ToString(row[12]);
+                    string smoke = row[12];
                     if (smoke != null && !smoke.Trim().Equals(""))
                     {
                         ldtobject.smoke = Convert.ToByte(smoke);
                     }
-                    string temper = Convert.ToString(row[13]);
+                    string temper = row[13];
                     if (temper != null && !temper.Trim().Equals(""))
                     {
                         ldtobject.temper = Convert.ToInt32(temper);
                     }
-                    string bat = Convert.ToString(row[14]);
+                    string bat = row[14];
                     if (bat != null && !bat.Trim().Equals(""))
                     {
                         ldtobject.bat = Convert.ToByte(bat);
                     }
-                    string rssi = Convert.ToString(row[15]);
+                    string rssi = row[15];
                     if (rssi != null && !rssi.Trim().Equals(""))
                     {
                         ldtobject.rssi = Convert.ToByte(rssi);
                     }
-                    ldtobject.ver = Convert.ToString(row[16]);
-                    string mode = Convert.ToString(row[17]);
+                    ldtobject.ver = row[16];
+                    string mode = row[17];
                     if (mode != null && !mode.Trim().Equals(""))
                     {
                         ldtobject.mode = byte.Parse(mode);
                     }
-                    string gwmac = Convert.ToString(row[18]);
+                    string gwmac = row[18];
                     if (gwmac != null && !gwmac.Trim().Equals(""))
                     {
                         ldtobject.gwmac = uint.Parse(gwmac);
                     }
-                    string seq_start = Convert.ToString(row[19]);
+                    string seq_start = row[19];
                     if (seq_start != null && !seq_start.Trim().Equals(""))
                     {
                         ldtobject.seq_start = long.Parse(seq_start);
                     }
-                    string seq_current = Convert.ToString(row[20]);
+                    string seq_current = row[20];
                     if (seq_current != null && !seq_current.Trim().Equals(""))
                     {
                         ldtobject.seq_current = long.Parse(seq_current);
                     }
-                    string seq_recv_num = Convert.ToString(row[21]);
+                    string seq_recv_num = row[21];
                     if (seq_recv_num != null && !seq_recv_num.Trim().Equals(""))
                     {
                         ldtobject.seq_recv_num = long.Parse(seq_recv_num);
                     }
-                    string sensor_use = Convert.ToString(row[22]);
+                    string sensor_use = row[22];
                     if (sensor_use != null && !sensor_use.Trim().Equals(""))
                     {
                         ldtobject.sensor_use = byte.Parse(sensor_use);
                     }
-                    string flame_thresh = Convert.ToString(row[23]);
+                    string flame_thresh = row[23];
                     if (flame_thresh != null && !flame_thresh.Trim().Equals(""))
                     {
                         ldtobject.flame_thresh = byte.Parse(flame_thresh);
                     }
-                    string flame_keep_thresh = Convert.ToString(row[24]);
+                    string flame_keep_thresh = row[24];
                     if (flame_keep_thresh != null && !flame_keep_thresh.Trim().Equals(""))
                     {
                         ldtobject.flame_keep_thresh = byte.Parse(flame_keep_thresh);
                     }
-                    string smoke_thresh = Convert.ToString(row[25]);
+                    string smoke_thresh = row[25];
                     if (smoke_thresh != null && !smoke_thresh.Trim().Equals(""))
                     {
                         ldtobject.smoke_thresh = byte.Parse(smoke_thresh);
                     }
-                    string temper_thresh = Convert.ToString(row[26]);
+                    string temper_thresh = row[26];
                     if (temper_thresh != null && !temper_thresh.Trim().Equals(""))
                     {
                         ldtobject.temper_thresh = byte.Parse(temper_thresh);
                     }
-                    string difftemper_thresh = Convert.ToString(row[27]);
+                    string difftemper_thresh = row[27];
                     if (difftemper_thresh != null && !difftemper_thresh.Trim().Equals(""))
                     {
                         ldtobject.difftemper_thresh = byte.Parse(difftemper_thresh);
                     }
-                    string lsnl_model = Convert.ToString(row[28]);
+                    string lsnl_model = row[28];
                     if (lsnl_model != null && !lsnl_model.Trim().Equals(""))
                     {
                         ldtobject.lsnl_model = byte.Parse(lsnl_model);
                     }
-                    string lsnl_24v_status = Convert.ToString(row[29]);
+                    string lsnl_24v_status = row[29];
                     if (lsnl_24v_status != null && !lsnl_24v_status.Trim().Equals(""))
                     {
                         ldtobject.lsnl_24v_status = byte.Parse(lsnl_24v_status);
                     }
-                    string lsnl_24v_value = Convert.ToString(row[30]);
+                    string lsnl_24v_value = row[30];
                     if (lsnl_24v_value != null && !lsnl_24v_value.Trim().Equals(""))
                     {
                         ldtobject.lsnl_24v_value = double.Parse(lsnl_24v_value);
                     }
-                    string lsnl_sen_adc = Convert.ToString(row[31]);
+                    string lsnl_sen_adc = row[31];
                     if (lsnl_sen_adc != null && !lsnl_sen_adc.Trim().Equals(""))
                     {
                         ldtobject.lsnl_sen_adc = ushort.Parse(lsnl_sen_adc);
                     }
-                    string lsnl_24v_adc = Convert.ToString(row[32]);
+                    string lsnl_24v_adc = row[32];
                     if (lsnl_24v_adc != null && !lsnl_24v_adc.Trim().Equals(""))
                     {
                         ldtobject.lsnl_24v_adc = ushort.Parse(lsnl_24v_adc);
                     }
-                    string lsnl_sen_ran_h = Convert.ToString(row[33]);
+                    string lsnl_sen_ran_h = row[33];
                     if (lsnl_sen_ran_h != null && !lsnl_sen_ran_h.Trim().Equals(""))
                     {
                         ldtobject.lsnl_sen_ran_h = ushort.Parse(lsnl_sen_ran_h);
                     }
-                    string lsnl_sen_ran_l = Convert.ToString(row[34]);
+                    string lsnl_sen_ran_l = row[34];
                     if (lsnl_sen_ran_l != null && !lsnl_sen_ran_l.Trim().Equals(""))
                     {
                         ldtobject.lsnl_sen_ran_l = ushort.Parse(lsnl_sen_ran_l);
                     }
-                    string lsnl_24v_ran_h = Convert.ToString(row[35]);
+                    string lsnl_24v_ran_h = row[35];
                     if (lsnl_24v_ran_h != null && !lsnl_24v_ran_h.Trim().Equals(""))
                     {
                         ldtobject.lsnl_24v_ran_h = ushort.Parse(lsnl_24v_ran_h);
                     }
-                    string lsnl_24v_ran_l = Convert.ToString(row[36]);
+                    string lsnl_24v_ran_l = row[36];
                     if (lsnl_24v_ran_l != null && !lsnl_24v_ran_l.Trim().Equals(""))
                     {
                         ldtobject.lsnl_24v_ran_l = ushort.Parse(lsnl_24v_ran_l);
                     }
-                    string lsnl_range_over = Convert.ToString(row[37]);
+                    string lsnl_range_over = row[37];
                     if (lsnl_range_over != null && !lsnl_range_over.Trim().Equals(""))
                     {
                         ldtobject.lsnl_range_over = byte.Parse(lsnl_range_over);
                     }
                     // The mapping stops at index 40. Reading row[41] here would be out of range
                     // for this query.
-                    string low_battery_filter = Convert.ToString(row[38]);
+                    string low_battery_filter = row[38];
                     if (low_battery_filter != null && !low_battery_filter.Trim().Equals(""))
                     {
                         ldtobject.low_battery_filter = Convert.ToInt32(low_battery_filter);
                     }
-                    string low_battery_range = Convert.ToString(row[39]);
+                    string low_battery_range = row[39];
                     if (low_battery_range != null && !low_battery_range.Trim().Equals(""))
                     {
                         ldtobject.low_battery_range = Convert.ToInt32(low_battery_range);
@@ -552,9 +552,9 @@ namespace BraveTor.DataBaseQueryBuilding
             var objList = new List<SOLDERAAdditionDeviceDataObject?>();
             foreach (var row in result)
             {
-                var mac = Convert.ToString(row[0]);
-                var type = Convert.ToString(row[1]);
-                var create_date = Convert.ToString(row[2]);
+                var mac = row[0];
+                var type = row[1];
+                var create_date = row[2];
                 // Rows missing mac, type or create_date are dropped, so no null entries are added
                 // despite the nullable element type.
                 if (mac != null && type != null && create_date != null)
@@ -565,71 +565,71 @@ namespace BraveTor.DataBaseQueryBuilding
                         type,
                         create_date
                     );
-                    ldtobject.name = Convert.ToString(row[3]);
-                    ldtobject.recv_date = Convert.ToString(row[4]);
-                    ldtobject.update_date = Convert.ToString(row[5]);
-                    ldtobject.ver = Convert.ToString(row[6]);
-                    string floor_id = Convert.ToString(row[7]);
+                    ldtobject.name = row[3];
+                    ldtobject.recv_date = row[4];
+                    ldtobject.update_date = row[5];
+                    ldtobject.ver = row[6];
+                    string floor_id = row[7];
                     if (!string.IsNullOrWhiteSpace(floor_id)) 
                     {
                         ldtobject.floor_id = Int32.Parse(floor_id);
                     }
-                    string x_pos = Convert.ToString(row[8]);
+                    string x_pos = row[8];
                     if (!string.IsNullOrWhiteSpace(x_pos))
                     {
                         ldtobject.x_pos = Convert.ToDouble(x_pos);
                     }
-                    string y_pos = Convert.ToString(row[9]);
+                    string y_pos = row[9];
                     if (!string.IsNullOrWhiteSpace(y_pos))
                     {
                         ldtobject.y_pos = Convert.ToDouble(y_pos);
                     }
-                    string code = Convert.ToString(row[10]);
+                    string code = row[10];
                     if (!string.IsNullOrWhiteSpace(code))
                     {
                         ldtobject.code = Convert.ToByte(code);
                     }
-                    string status = Convert.ToString(row[11]);
+                    string status = row[11];
                     if (!string.IsNullOrWhiteSpace(status))
                     {
                         ldtobject.status = Convert.ToByte(status);
                     }
-                    string bat = Convert.ToString(row[12]);
+                    string bat = row[12];
                     if (!string.IsNullOrWhiteSpace(bat))
                     {
                         ldtobject.bat = Convert.ToByte(bat);
                     }
-                    string rssi = Convert.ToString(row[13]);
+                    string rssi = row[13];
                     if (!string.IsNullOrWhiteSpace(rssi))
                     {
                         ldtobject.rssi = Convert.ToByte(rssi);
                     }
-                    string mode = Convert.ToString(row[14]);
+                    string mode = row[14];
                     if (!string.IsNullOrWhiteSpace(mode))
                     {
                         ldtobject.mode = byte.Parse(mode);
                     }
-                    string gwmac = Convert.ToString(row[15]);
+                    string gwmac = row[15];
                     if (!string.IsNullOrWhiteSpace(gwmac))
                     {
                         ldtobject.gwmac = uint.Parse(gwmac);
                     }
-                    string seq_start = Convert.ToString(row[16]);
+                    string seq_start = row[16];
                     if (!string.IsNullOrWhiteSpace(seq_start))
                     {
                         ldtobject.seq_start = long.Parse(seq_start);
                     }
-                    string seq_current = Convert.ToString(row[17]);
+                    string seq_current = row[17];
                     if (!string.IsNullOrWhiteSpace(seq_current))
                     {
                         ldtobject.seq_current = long.Parse(seq_current);
                     }
-                    string seq_recv_num = Convert.ToString(row[18]);
+                    string seq_recv_num = row[18];
                     if (!string.IsNullOrWhiteSpace(seq_recv_num))
                     {
                         ldtobject.seq_recv_num = long.Parse(seq_recv_num);
                     }
-                    string temper_threshold = Convert.ToString(row[19]);
+                    string temper_threshold = row[19];
                     if (!string.IsNullOrWhiteSpace(temper_threshold))
                     {
                         // The three temper_ fields are Int32, while the tic_ readings are double
@@ -637,42 +637,42 @@ namespace BraveTor.DataBaseQueryBuilding
                         // its type.
                         ldtobject.temper_threshold = Int32.Parse(temper_threshold);
                     }
-                    string temper_set = Convert.ToString(row[20]);
+                    string temper_set = row[20];
                     if (!string.IsNullOrWhiteSpace(temper_set))
                     {
                         ldtobject.temper_set = Int32.Parse(temper_set);
                     }
-                    string temper_value = Convert.ToString(row[21]);
+                    string temper_value = row[21];
                     if (!string.IsNullOrWhiteSpace(temper_value))
                     {
                         ldtobject.temper_value = Int32.Parse(temper_value);
                     }
-                    string tic_alarm = Convert.ToString(row[22]);
+                    string tic_alarm = row[22];
                     if (!string.IsNullOrWhiteSpace(tic_alarm))
                     {
                         ldtobject.tic_alarm = byte.Parse(tic_alarm);
                     }
-                    string tic_temper_value = Convert.ToString(row[23]);
+                    string tic_temper_value = row[23];
                     if (!string.IsNullOrWhiteSpace(tic_temper_value))
                     {
                         ldtobject.tic_temper_value = double.Parse(tic_temper_value);
                     }
-                    string tic_target_temper = Convert.ToString(row[24]);
+                    string tic_target_temper = row[24];
                     if (!string.IsNullOrWhiteSpace(tic_target_temper))
                     {
                         ldtobject.tic_target_temper = double.Parse(tic_target_temper);
                     }
-                    string tic_heating = Convert.ToString(row[25]);
+                    string tic_heating = row[25];
                     if (!string.IsNullOrWhiteSpace(tic_heating))
                     {
                         ldtobject.tic_heating = Int32.Parse(tic_heating);
                     }
-                    string pm_status = Convert.ToString(row[26]);
+                    string pm_status = row[26];
                     if (!string.IsNullOrWhiteSpace(pm_status))
                     {
                         ldtobject.pm_status = byte.Parse(pm_status);
                     }
-                    string pm_value = Convert.ToString(row[27]);
+                    string pm_value = row[27];
                     if (!string.IsNullOrWhiteSpace(pm_value))
                     {
                         ldtobject.pm_value = byte.Parse(pm_value);
@@ -711,9 +711,9 @@ namespace BraveTor.DataBaseQueryBuilding
             SOLDERAAdditionDeviceDataObject? ldtobject = null;
             foreach (var row in result)
             {
-                var mac2 = Convert.ToString(row[0]);
-                var type = Convert.ToString(row[1]);
-                var create_date = Convert.ToString(row[2]);
+                var mac2 = row[0];
+                var type = row[1];
+                var create_date = row[2];
                 // mac2 is only null-checked, never parsed. The object is built from the mac
                 // argument, which the WHERE clause has already matched.
                 if (mac2 != null && type != null && create_date != null)
@@ -723,111 +723,111 @@ namespace BraveTor.DataBaseQueryBuilding
                         type,
                         create_date
                     );
-                    ldtobject.name = Convert.ToString(row[3]);
-                    ldtobject.recv_date = Convert.ToString(row[4]);
-                    ldtobject.update_date = Convert.ToString(row[5]);
-                    ldtobject.ver = Convert.ToString(row[6]);
-                    string floor_id = Convert.ToString(row[7]);
+                    ldtobject.name = row[3];
+                    ldtobject.recv_date = row[4];
+                    ldtobject.update_date = row[5];
+                    ldtobject.ver = row[6];
+                    string floor_id = row[7];
                     if (!string.IsNullOrWhiteSpace(floor_id))
                     {
                         ldtobject.floor_id = Int32.Parse(floor_id);
                     }
-                    string x_pos = Convert.ToString(row[8]);
+                    string x_pos = row[8];
                     if (!string.IsNullOrWhiteSpace(x_pos))
                     {
                         ldtobject.x_pos = Convert.ToDouble(x_pos);
                     }
-                    string y_pos = Convert.ToString(row[9]);
+                    string y_pos = row[9];
                     if (!string.IsNullOrWhiteSpace(y_pos))
                     {
                         ldtobject.y_pos = Convert.ToDouble(y_pos);
                     }
-                    string code = Convert.ToString(row[10]);
+                    string code = row[10];
                     if (!string.IsNullOrWhiteSpace(code))
                     {
                         ldtobject.code = Convert.ToByte(code);
                     }
-                    string status = Convert.ToString(row[11]);
+                    string status = row[11];
                     if (!string.IsNullOrWhiteSpace(status))
                     {
                         ldtobject.status = Convert.ToByte(status);
                     }
-                    string bat = Convert.ToString(row[12]);
+                    string bat = row[12];
                     if (!string.IsNullOrWhiteSpace(bat))
                     {
                         ldtobject.bat = Convert.ToByte(bat);
                     }
-                    string rssi = Convert.ToString(row[13]);
+                    string rssi = row[13];
                     if (!string.IsNullOrWhiteSpace(rssi))
                     {
                         ldtobject.rssi = Convert.ToByte(rssi);
                     }
-                    string mode = Convert.ToString(row[14]);
+                    string mode = row[14];
                     if (!string.IsNullOrWhiteSpace(mode))
                     {
                         ldtobject.mode = byte.Parse(mode);
                     }
-                    string gwmac = Convert.ToString(row[15]);
+                    string gwmac = row[15];
                     if (!string.IsNullOrWhiteSpace(gwmac))
                     {
                         ldtobject.gwmac = uint.Parse(gwmac);
                     }
-                    string seq_start = Convert.ToString(row[16]);
+                    string seq_start = row[16];
                     if (!string.IsNullOrWhiteSpace(seq_start))
                     {
                         ldtobject.seq_start = long.Parse(seq_start);
                     }
-                    string seq_current = Convert.ToString(row[17]);
+                    string seq_current = row[17];
                     if (!string.IsNullOrWhiteSpace(seq_current))
                     {
                         ldtobject.seq_current = long.Parse(seq_current);
                     }
-                    string seq_recv_num = Convert.ToString(row[18]);
+                    string seq_recv_num = row[18];
                     if (!string.IsNullOrWhiteSpace(seq_recv_num))
                     {
                         ldtobject.seq_recv_num = long.Parse(seq_recv_num);
                     }
-                    string temper_threshold = Convert.ToString(row[19]);
+                    string temper_threshold = row[19];
                     if (!string.IsNullOrWhiteSpace(temper_threshold))
                     {
                         ldtobject.temper_threshold = Int32.Parse(temper_threshold);
                     }
-                    string temper_set = Convert.ToString(row[20]);
+                    string temper_set = row[20];
                     if (!string.IsNullOrWhiteSpace(temper_set))
                     {
                         ldtobject.temper_set = Int32.Parse(temper_set);
                     }
-                    string temper_value = Convert.ToString(row[21]);
+                    string temper_value = row[21];
                     if (!string.IsNullOrWhiteSpace(temper_value))
                     {
                         ldtobject.temper_value = Int32.Parse(temper_value);
                     }
-                    string tic_alarm = Convert.ToString(row[22]);
+                    string tic_alarm = row[22];
                     if (!string.IsNullOrWhiteSpace(tic_alarm))
                     {
                         ldtobject.tic_alarm = byte.Parse(tic_alarm);
                     }
-                    string tic_temper_value = Convert.ToString(row[23]);
+                    string tic_temper_value = row[23];
                     if (!string.IsNullOrWhiteSpace(tic_temper_value))
                     {
                         ldtobject.tic_temper_value = double.Parse(tic_temper_value);
                     }
-                    string tic_target_temper = Convert.ToString(row[24]);
+                    string tic_target_temper = row[24];
                     if (!string.IsNullOrWhiteSpace(tic_target_temper))
                     {
                         ldtobject.tic_target_temper = double.Parse(tic_target_temper);
                     }
-                    string tic_heating = Convert.ToString(row[25]);
+                    string tic_heating = row[25];
                     if (!string.IsNullOrWhiteSpace(tic_heating))
                     {
                         ldtobject.tic_heating = Int32.Parse(tic_heating);
                     }
-                    string pm_status = Convert.ToString(row[26]);
+                    string pm_status = row[26];
                     if (!string.IsNullOrWhiteSpace(pm_status))
                     {
                         ldtobject.pm_status = byte.Parse(pm_status);
                     }
-                    string pm_value = Convert.ToString(row[27]);
+                    string pm_value = row[27];
                     if (!string.IsNullOrWhiteSpace(pm_value))
                     {
                         ldtobject.pm_value = byte.Parse(pm_value);
@@ -862,9 +862,9 @@ namespace BraveTor.DataBaseQueryBuilding
             foreach (var row in result)
             {
                 // Rows with a null or blank mac or code are skipped.
-                var mac = Convert.ToString(row[0]); if (mac != null && !mac.Trim().Equals(""))
+                var mac = row[0]; if (mac != null && !mac.Trim().Equals(""))
                 {
-                    var code = Convert.ToString(row[1]);
+                    var code = row[1];
                     if (code != null && !code.Trim().Equals(""))
                     {
                         // A non-numeric mac throws here and ends the whole call.
