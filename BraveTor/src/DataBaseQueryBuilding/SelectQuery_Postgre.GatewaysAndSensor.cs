@@ -43,63 +43,63 @@ namespace BraveTor.DataBaseQueryBuilding
             // returned. With no rows, or with a null type or create_date, the result is null.
             foreach (List<string>? data in gw_query_select_results)
             {
-                string? type = Convert.ToString(data[1]);
-                string? create_date = Convert.ToString(data[2]);
+                string? type = data[1];
+                string? create_date = data[2];
                 if (type != null && create_date != null)
                 {
                     // The mac comes from the parameter, not from the row. The WHERE clause already
                     // pins the row to that mac.
                     gateway_data = new SOLDERAGatewayDataObject(mac, type, create_date);
 
-                    string? floor_id = Convert.ToString(data[3]);
+                    string? floor_id = data[3];
                     if (floor_id != null && !floor_id.Trim().Equals(""))
                     {
                         // int.Parse and byte.Parse throw on text that is not a number or does not
                         // fit. byte only holds 0 to 255.
                         gateway_data.floor_id = int.Parse(floor_id);
                     }
-                    gateway_data.name = Convert.ToString(data[4]);
-                    string? x_pos = Convert.ToString(data[5]);
+                    gateway_data.name = data[4];
+                    string? x_pos = data[5];
                     if (x_pos != null && !x_pos.Trim().Equals(""))
                     {
                         gateway_data.x_pos = Convert.ToDouble(x_pos);
                     }
-                    string? y_pos = Convert.ToString(data[6]);
+                    string? y_pos = data[6];
                     if (y_pos != null && !y_pos.Trim().Equals(""))
                     {
                         gateway_data.y_pos = Convert.ToDouble(y_pos);
                     }
-                    gateway_data.recv_date = Convert.ToString(data[7]) ?? null;
-                    gateway_data.update_date = Convert.ToString(data[8]) ?? null;
-                    string? status = Convert.ToString(data[9]);
+                    gateway_data.recv_date = data[7] ?? null;
+                    gateway_data.update_date = data[8] ?? null;
+                    string? status = data[9];
                     if (status != null && !status.Trim().Equals(""))
                     {
                         gateway_data.status = Convert.ToByte(status);
                     }
-                    gateway_data.ip_addr = Convert.ToString(data[10]);
-                    string? id = Convert.ToString(data[11]);
+                    gateway_data.ip_addr = data[10];
+                    string? id = data[11];
                     if (id != null && !id.Trim().Equals(""))
                     {
                         gateway_data.id = byte.Parse(id);
                     }
 
-                    string? ver = Convert.ToString(data[12]);
+                    string? ver = data[12];
                     if (ver != null && !ver.Trim().Equals(""))
                     {
                         gateway_data.ver = byte.Parse(ver);
                     }
-                    string? plug = Convert.ToString(data[13]);
+                    string? plug = data[13];
                     if (plug != null && !plug.Trim().Equals(""))
                     {
                         gateway_data.plug = byte.Parse(plug);
                     }
-                    string? gid = Convert.ToString(data[14]);
+                    string? gid = data[14];
                     if (gid != null && !gid.Trim().Equals(""))
                     {
                         gateway_data.gid = byte.Parse(gid);
                     }
 
-                    string? ch = Convert.ToString(data[15]);
+                    string? ch = data[15];
                     if (ch != null && !ch.Trim().Equals(""))
                     {
                         gateway_data.ch = byte.Parse(ch);
@@ -215,9 +215,9 @@ namespace BraveTor.DataBaseQueryBuilding
                 // are parsed only when they are not blank, and a non-numeric value throws.
                 foreach (List<string>? data in gw_query_select_results)
                 {
-                    string? mac = Convert.ToString(data[0]);
-                    string? type = Convert.ToString(data[1]);
-                    string? create_date = Convert.ToString(data[2]);
+                    string? mac = data[0];
+                    string? type = data[1];
+                    string? create_date = data[2];
                     if (mac != null && type != null && create_date != null)
                     {
                         // uint.Parse throws if the mac text is negative or larger than
@@ -229,65 +229,65 @@ namespace BraveTor.DataBaseQueryBuilding
                         map["type"] = type;
                         map["create_date"] = create_date;
 
-                        string? floor_id = Convert.ToString(data[3]);
+                        string? floor_id = data[3];
                         if (floor_id != null && !floor_id.Trim().Equals(""))
                         {
                             map["floor_id"] = int.Parse(floor_id);
                         }
-                        map["name"] = Convert.ToString(data[4]);
-                        string? x_pos = Convert.ToString(data[5]);
+                        map["name"] = data[4];
+                        string? x_pos = data[5];
                         if (x_pos != null && !x_pos.Trim().Equals(""))
                         {
                             map["x_pos"] = Convert.ToDouble(x_pos);
                         }
-                        string? y_pos = Convert.ToString(data[6]);
+                        string? y_pos = data[6];
                         if (y_pos != null && !y_pos.Trim().Equals(""))
                         {
                             map["y_pos"] = Convert.ToDouble(y_pos);
                         }
-                        map["recv_date"] = Convert.ToString(data[7]) ?? null;
-                        map["update_date"] = Convert.ToString(data[8]) ?? null;
-                        string? status = Convert.ToString(data[9]);
+                        map["recv_date"] = data[7] ?? null;
+                        map["update_date"] = data[8] ?? null;
+                        string? status = data[9];
                         if (status != null && !status.Trim().Equals(""))
                         {
                             map["status"] = Convert.ToByte(status);
                         }
-                        map["ip_addr"] = Convert.ToString(data[10]);
-                        string? id = Convert.ToString(data[11]);
+                        map["ip_addr"] = data[10];
+                        string? id = data[11];
                         if (id != null && !id.Trim().Equals(""))
                         {
                             map["id"] = byte.Parse(id);
                         }
 
-                        string? ver = Convert.ToString(data[12]);
+                        string? ver = data[12];
                         if (ver != null && !ver.Trim().Equals(""))
                         {
                             map["ver"] = byte.Parse(ver);
                         }
-                        string? plug = Convert.ToString(data[13]);
+                        string? plug = data[13];
                         if (plug != null && !plug.Trim().Equals(""))
                         {
                             map["plug"] = byte.Parse(plug);
                         }
-                        string? gid = Convert.ToString(data[14]);
+                        string? gid = data[14];
                         if (gid != null && !gid.Trim().Equals(""))
                         {
                             map["gid"] = byte.Parse(gid);
                         }
 
-                        string? ch = Convert.ToString(data[15]);
+                        string? ch = data[15];
                         if (ch != null && !ch.Trim().Equals(""))
                         {
                             map["ch"] = byte.Parse(ch);
                         }
 
-                        string? site_id = Convert.ToString(data[16]);
-                        string? site_name = Convert.ToString(data[17]);
-                        string? building_id = Convert.ToString(data[18]);
-                        string? building_name = Convert.ToString(data[19]);
-                        string? floor_name = Convert.ToString(data[20]);
-                        string? url_path = Convert.ToString(data[21]);
-                        string? file_name = Convert.ToString(data[22]);
+                        string? site_id = data[16];
+                        string? site_name = data[17];
+                        string? building_id = data[18];
+                        string? building_name = data[19];
+                        string? floor_name = data[20];
+                        string? url_path = data[21];
+                        string? file_name = data[22];
 
                         // 위치정보 추가
                         List<string> locationParts = new List<string>();
@@ -381,7 +381,7 @@ namespace BraveTor.DataBaseQueryBuilding
             int gw_count = -1;
             if (gw_query_select_results.Count > 0)
             {
-                Int32.TryParse(Convert.ToString(gw_query_select_results[0][0]), out gw_count);
+                Int32.TryParse(gw_query_select_results[0][0], out gw_count);
             }
             return gw_count;
         }
@@ -478,62 +478,62 @@ namespace BraveTor.DataBaseQueryBuilding
             // failing the whole call.
             foreach (List<string>? data in gw_query_select_results)
             {
-                string? mac = Convert.ToString(data[0]);
-                string? type = Convert.ToString(data[1]);
-                string? create_date = Convert.ToString(data[2]);
+                string? mac = data[0];
+                string? type = data[1];
+                string? create_date = data[2];
                 if (mac != null && type != null && create_date != null)
                 {
                     // Here the mac is parsed from each row, because the query can return many
                     // gateways.
                     SOLDERAGatewayDataObject gateway_data = new SOLDERAGatewayDataObject(uint.Parse(mac), type, create_date);
 
-                    string? floor_id = Convert.ToString(data[3]);
+                    string? floor_id = data[3];
                     if (floor_id != null && !floor_id.Trim().Equals(""))
                     {
                         gateway_data.floor_id = int.Parse(floor_id);
                     }
-                    gateway_data.name = Convert.ToString(data[4]);
-                    string? x_pos = Convert.ToString(data[5]);
+                    gateway_data.name = data[4];
+                    string? x_pos = data[5];
                     if (x_pos != null && !x_pos.Trim().Equals(""))
                     {
                         gateway_data.x_pos = Convert.ToDouble(x_pos);
                     }
-                    string? y_pos = Convert.ToString(data[6]);
+                    string? y_pos = data[6];
                     if (y_pos != null && !y_pos.Trim().Equals(""))
                     {
                         gateway_data.y_pos = Convert.ToDouble(y_pos);
                     }
-                    gateway_data.recv_date = Convert.ToString(data[7]) ?? null;
-                    gateway_data.update_date = Convert.ToString(data[8]) ?? null;
-                    string? status = Convert.ToString(data[9]);
+                    gateway_data.recv_date = data[7] ?? null;
+                    gateway_data.update_date = data[8] ?? null;
+                    string? status = data[9];
                     if (status != null && !status.Trim().Equals(""))
                     {
                         gateway_data.status = Convert.ToByte(status);
                     }
-                    gateway_data.ip_addr = Convert.ToString(data[10]);
-                    string? id = Convert.ToString(data[11]);
+                    gateway_data.ip_addr = data[10];
+                    string? id = data[11];
                     if (id != null && !id.Trim().Equals(""))
                     {
                         gateway_data.id = byte.Parse(id);
                     }
 
-                    string? ver = Convert.ToString(data[12]);
+                    string? ver = data[12];
                     if (ver != null && !ver.Trim().Equals(""))
                     {
                         gateway_data.ver = byte.Parse(ver);
                     }
-                    string? plug = Convert.ToString(data[13]);
+                    string? plug = data[13];
                     if (plug != null && !plug.Trim().Equals(""))
                     {
                         gateway_data.plug = byte.Parse(plug);
                     }
-                    string? gid = Convert.ToString(data[14]);
+                    string? gid = data[14];
                     if (gid != null && !gid.Trim().Equals(""))
                     {
                         gateway_data.gid = byte.Parse(gid);
                     }
 
-                    string? ch = Convert.ToString(data[15]);
+                    string? ch = data[15];
                     if (ch != null && !ch.Trim().Equals(""))
                     {
                         gateway_data.ch = byte.Parse(ch);
@@ -589,198 +589,198 @@ namespace BraveTor.DataBaseQueryBuilding
             // parameter.
             foreach (List<string>? data in sensor_query_select_results)
             {
-                string? type = Convert.ToString(data[1]);
-                string? create_date = Convert.ToString(data[2]);
+                string? type = data[1];
+                string? create_date = data[2];
                 if (type != null && create_date != null)
                 {
                     sensor_data = new SOLDERASensorDataObject(mac, type, create_date);
 
-                    string? floor_id = Convert.ToString(data[3]);
+                    string? floor_id = data[3];
                     if (floor_id != null && !floor_id.Trim().Equals(""))
                     {
                         sensor_data.floor_id = int.Parse(floor_id);
                     }
-                    sensor_data.name = Convert.ToString(data[4]);
-                    string? x_pos = Convert.ToString(data[5]);
+                    sensor_data.name = data[4];
+                    string? x_pos = data[5];
                     if (x_pos != null && !x_pos.Trim().Equals(""))
                     {
                         sensor_data.x_pos = Convert.ToDouble(x_pos);
                     }
-                    string? y_pos = Convert.ToString(data[6]);
+                    string? y_pos = data[6];
                     if (y_pos != null && !y_pos.Trim().Equals(""))
                     {
                         sensor_data.y_pos = Convert.ToDouble(y_pos);
                     }
-                    sensor_data.recv_date = Convert.ToString(data[7]);
-                    sensor_data.update_date = Convert.ToString(data[8]) ;
-                    string? code = Convert.ToString(data[9]);
+                    sensor_data.recv_date = data[7];
+                    sensor_data.update_date = data[8] ;
+                    string? code = data[9];
                     if (code != null && !code.Trim().Equals(""))
                     {
                         sensor_data.code = Convert.ToByte(code);
                     }
-                    string? status = Convert.ToString(data[10]);
+                    string? status = data[10];
                     if (status != null && !status.Trim().Equals(""))
                     {
                         sensor_data.status = Convert.ToByte(status);
                     }
-                    string? flame = Convert.ToString(data[11]);
+                    string? flame = data[11];
                     if (flame != null && !flame.Trim().Equals(""))
                     {
                         sensor_data.flame = Convert.ToByte(flame);
                     }
 
-                    string? smoke = Convert.ToString(data[12]);
+                    string? smoke = data[12];
                     if (smoke != null && !smoke.Trim().Equals(""))
                     {
                         sensor_data.smoke = Convert.ToByte(smoke);
                     }
 
-                    string? temper = Convert.ToString(data[13]);
+                    string? temper = data[13];
                     if (temper != null && !temper.Trim().Equals(""))
                     {
                         sensor_data.temper = Convert.ToInt32(temper);
                     }
                         
-                    string? bat = Convert.ToString(data[14]);
+                    string? bat = data[14];
                     if (bat != null && !bat.Trim().Equals(""))
                     {
                         sensor_data.bat = Convert.ToByte(bat);
                     }
 
-                    string? rssi = Convert.ToString(data[15]);
+                    string? rssi = data[15];
                     if (rssi != null && !rssi.Trim().Equals(""))
                     {
                         sensor_data.rssi = Convert.ToByte(rssi);
                     }
-                    sensor_data.ver = Convert.ToString(data[16]);
-                    string? mode = Convert.ToString(data[17]);
+                    sensor_data.ver = data[16];
+                    string? mode = data[17];
                     if (mode != null && !mode.Trim().Equals(""))
                     {
                         sensor_data.mode = byte.Parse(mode);
                     }
 
-                    string? gwmac = Convert.ToString(data[18]);
+                    string? gwmac = data[18];
                     if (gwmac != null && !gwmac.Trim().Equals(""))
                     {
                         sensor_data.gwmac = uint.Parse(gwmac);
                     }
 
-                    string? seq_start = Convert.ToString(data[19]);
+                    string? seq_start = data[19];
                     if (seq_start != null && !seq_start.Trim().Equals(""))
                     {
                         sensor_data.seq_start = long.Parse(seq_start);
                     }
-                    string? seq_current = Convert.ToString(data[20]);
+                    string? seq_current = data[20];
                     if (seq_current != null && !seq_current.Trim().Equals(""))
                     {
                         sensor_data.seq_current = long.Parse(seq_current);
                     }
-                    string? seq_recv_num = Convert.ToString(data[21]);
+                    string? seq_recv_num = data[21];
                     if (seq_recv_num != null && !seq_recv_num.Trim().Equals(""))
                     {
                         sensor_data.seq_recv_num = long.Parse(seq_recv_num);
                     }
 
-                    string? sensor_use = Convert.ToString(data[22]);
+                    string? sensor_use = data[22];
                     if (sensor_use != null && !sensor_use.Trim().Equals(""))
                     {
                         sensor_data.sensor_use = byte.Parse(sensor_use);
                     }
 
-                    string? flame_thresh = Convert.ToString(data[23]);
+                    string? flame_thresh = data[23];
                     if (flame_thresh != null && !flame_thresh.Trim().Equals(""))
                     {
                         sensor_data.flame_thresh = byte.Parse(flame_thresh);
                     }
 
-                    string? flame_keep_thresh = Convert.ToString(data[24]);
+                    string? flame_keep_thresh = data[24];
                     if (flame_keep_thresh != null && !flame_keep_thresh.Trim().Equals(""))
                     {
                         sensor_data.flame_keep_thresh = byte.Parse(flame_keep_thresh);
                     }
-                    string? smoke_thresh = Convert.ToString(data[25]);
+                    string? smoke_thresh = data[25];
                     if (smoke_thresh != null && !smoke_thresh.Trim().Equals(""))
                     {
                         sensor_data.smoke_thresh = byte.Parse(smoke_thresh);
                     }
 
-                    string? temper_thresh = Convert.ToString(data[26]);
+                    string? temper_thresh = data[26];
                     if (temper_thresh != null && !temper_thresh.Trim().Equals(""))
                     {
                         sensor_data.temper_thresh = byte.Parse(temper_thresh);
                     }
-                    string? difftemper_thresh = Convert.ToString(data[27]);
+                    string? difftemper_thresh = data[27];
                     if (difftemper_thresh != null && !difftemper_thresh.Trim().Equals(""))
                     {
                         sensor_data.difftemper_thresh = byte.Parse(difftemper_thresh);
                     }
 
-                    string? lsnl_model = Convert.ToString(data[28]);
+                    string? lsnl_model = data[28];
                     if (lsnl_model != null && !lsnl_model.Trim().Equals(""))
                     {
                         sensor_data.lsnl_model = byte.Parse(lsnl_model);
                     }
-                    string? lsnl_24v_status = Convert.ToString(data[29]);
+                    string? lsnl_24v_status = data[29];
                     if (lsnl_24v_status != null && !lsnl_24v_status.Trim().Equals(""))
                     {
                         sensor_data.lsnl_24v_status = byte.Parse(lsnl_24v_status);
                     }
 
-                    string? lsnl_24v_value = Convert.ToString(data[30]);
+                    string? lsnl_24v_value = data[30];
                     if (lsnl_24v_value != null && !lsnl_24v_value.Trim().Equals(""))
                     {
                         sensor_data.lsnl_24v_value = double.Parse(lsnl_24v_value);
                     }
 
-                    string? lsnl_sen_adc = Convert.ToString(data[31]);
+                    string? lsnl_sen_adc = data[31];
                     if (lsnl_sen_adc != null && !lsnl_sen_adc.Trim().Equals(""))
                     {
                         sensor_data.lsnl_sen_adc = ushort.Parse(lsnl_sen_adc);
                     }
 
-                    string? lsnl_24v_adc = Convert.ToString(data[32]);
+                    string? lsnl_24v_adc = data[32];
                     if (lsnl_24v_adc != null && !lsnl_24v_adc.Trim().Equals(""))
                     {
                         sensor_data.lsnl_24v_adc = ushort.Parse(lsnl_24v_adc);
                     }
 
-                    string? lsnl_sen_ran_h = Convert.ToString(data[33]);
+                    string? lsnl_sen_ran_h = data[33];
                     if (lsnl_sen_ran_h != null && !lsnl_sen_ran_h.Trim().Equals(""))
                     {
                         sensor_data.lsnl_sen_ran_h = ushort.Parse(lsnl_sen_ran_h);
                     }
 
-                    string? lsnl_sen_ran_l = Convert.ToString(data[34]);
+                    string? lsnl_sen_ran_l = data[34];
                     if (lsnl_sen_ran_l != null && !lsnl_sen_ran_l.Trim().Equals(""))
                     {
                         sensor_data.lsnl_sen_ran_l = ushort.Parse(lsnl_sen_ran_l);
                     }
 
-                    string? lsnl_24v_ran_h = Convert.ToString(data[35]);
+                    string? lsnl_24v_ran_h = data[35];
                     if (lsnl_24v_ran_h != null && !lsnl_24v_ran_h.Trim().Equals(""))
                     {
                         sensor_data.lsnl_24v_ran_h = ushort.Parse(lsnl_24v_ran_h);
                     }
 
-                    string? lsnl_24v_ran_l = Convert.ToString(data[36]);
+                    string? lsnl_24v_ran_l = data[36];
                     if (lsnl_24v_ran_l != null && !lsnl_24v_ran_l.Trim().Equals(""))
                     {
                         sensor_data.lsnl_24v_ran_l = ushort.Parse(lsnl_24v_ran_l);
                     }
 
-                    string? lsnl_range_over = Convert.ToString(data[37]);
+                    string? lsnl_range_over = data[37];
                     if (lsnl_range_over != null && !lsnl_range_over.Trim().Equals(""))
                     {
                         sensor_data.lsnl_range_over = byte.Parse(lsnl_range_over);
                     }
 
                     // 전압부족 센서만 리스트에 추가하기
-                    string? low_battery_filter = Convert.ToString(data[38]);
+                    string? low_battery_filter = data[38];
                     if (low_battery_filter != null && !low_battery_filter.Trim().Equals(""))
                     {
                         sensor_data.low_battery_filter = Convert.ToInt32(low_battery_filter);
                     }
-                    string? low_battery_range = Convert.ToString(data[39]);
+                    string? low_battery_range = data[39];
                     if (low_battery_range != null && !low_battery_range.Trim().Equals(""))
                     {
                         sensor_data.low_battery_range = Convert.ToInt32(low_battery_range);
@@ -794,7 +794,7 @@ namespace BraveTor.DataBaseQueryBuilding
                     // that is not a number.
                     sensor_data.control_status = Convert.ToByte(data[41]);
 
-                    string? mapping_cctv_id = Convert.ToString(data[42]);
+                    string? mapping_cctv_id = data[42];
                     if (mapping_cctv_id != null && !mapping_cctv_id.Trim().Equals(""))
                     {
                         sensor_data.mapping_cctv_id = uint.Parse(mapping_cctv_id);
@@ -839,188 +839,188 @@ namespace BraveTor.DataBaseQueryBuilding
             
             foreach (List<string>? data in sensor_query_select_results)
             {
-                string? mac_ = Convert.ToString(data[0]);
-                string? type = Convert.ToString(data[1]);
-                string? create_date = Convert.ToString(data[2]);
+                string? mac_ = data[0];
+                string? type = data[1];
+                string? create_date = data[2];
                 if (mac_ != null && type != null && create_date != null)
                 {
                     // Convert.ToUInt32 throws on a negative mac or one above uint.MaxValue.
                     SOLDERASensorDataObject sensor_data = new SOLDERASensorDataObject(Convert.ToUInt32(mac_), type, create_date);
 
-                    string? floor_id = Convert.ToString(data[3]);
+                    string? floor_id = data[3];
                     if (floor_id != null && !floor_id.Trim().Equals(""))
                     {
                         sensor_data.floor_id = int.Parse(floor_id);
                     }
-                    sensor_data.name = Convert.ToString(data[4]);
-                    string? x_pos = Convert.ToString(data[5]);
+                    sensor_data.name = data[4];
+                    string? x_pos = data[5];
                     if (x_pos != null && !x_pos.Trim().Equals(""))
                     {
                         sensor_data.x_pos = Convert.ToDouble(x_pos);
                     }
-                    string? y_pos = Convert.ToString(data[6]);
+                    string? y_pos = data[6];
                     if (y_pos != null && !y_pos.Trim().Equals(""))
                     {
                         sensor_data.y_pos = Convert.ToDouble(y_pos);
                     }
-                    sensor_data.recv_date = Convert.ToString(data[7]);
-                    sensor_data.update_date = Convert.ToString(data[8]) ;
-                    string? code = Convert.ToString(data[9]);
+                    sensor_data.recv_date = data[7];
+                    sensor_data.update_date = data[8] ;
+                    string? code = data[9];
                     if (code != null && !code.Trim().Equals(""))
                     {
                         sensor_data.code = Convert.ToByte(code);
                     }
-                    string? status = Convert.ToString(data[10]);
+                    string? status = data[10];
                     if (status != null && !status.Trim().Equals(""))
                     {
                         sensor_data.status = Convert.ToByte(status);
                     }
-                    string? flame = Convert.ToString(data[11]);
+                    string? flame = data[11];
                     if (flame != null && !flame.Trim().Equals(""))
                     {
                         sensor_data.flame = Convert.ToByte(flame);
                     }
 
-                    string? smoke = Convert.ToString(data[12]);
+                    string? smoke = data[12];
                     if (smoke != null && !smoke.Trim().Equals(""))
                     {
                         sensor_data.smoke = Convert.ToByte(smoke);
                     }
 
-                    string? temper = Convert.ToString(data[13]);
+                    string? temper = data[13];
                     if (temper != null && !temper.Trim().Equals(""))
                     {
                         sensor_data.temper = Convert.ToInt32(temper);
                     }
 
-                    string? bat = Convert.ToString(data[14]);
+                    string? bat = data[14];
                     if (bat != null && !bat.Trim().Equals(""))
                     {
                         sensor_data.bat = Convert.ToByte(bat);
                     }
 
-                    string? rssi = Convert.ToString(data[15]);
+                    string? rssi = data[15];
                     if (rssi != null && !rssi.Trim().Equals(""))
                     {
                         sensor_data.rssi = Convert.ToByte(rssi);
                     }
-                    sensor_data.ver = Convert.ToString(data[16]);
-                    string? mode = Convert.ToString(data[17]);
+                    sensor_data.ver = data[16];
+                    string? mode = data[17];
                     if (mode != null && !mode.Trim().Equals(""))
                     {
                         sensor_data.mode = byte.Parse(mode);
                     }
 
-                    string? gwmac = Convert.ToString(data[18]);
+                    string? gwmac = data[18];
                     if (gwmac != null && !gwmac.Trim().Equals(""))
                     {
                         sensor_data.gwmac = uint.Parse(gwmac);
                     }
 
-                    string? seq_start = Convert.ToString(data[19]);
+                    string? seq_start = data[19];
                     if (seq_start != null && !seq_start.Trim().Equals(""))
                     {
                         sensor_data.seq_start = long.Parse(seq_start);
                     }
-                    string? seq_current = Convert.ToString(data[20]);
+                    string? seq_current = data[20];
                     if (seq_current != null && !seq_current.Trim().Equals(""))
                     {
                         sensor_data.seq_current = long.Parse(seq_current);
                     }
-                    string? seq_recv_num = Convert.ToString(data[21]);
+                    string? seq_recv_num = data[21];
                     if (seq_recv_num != null && !seq_recv_num.Trim().Equals(""))
                     {
                         sensor_data.seq_recv_num = long.Parse(seq_recv_num);
                     }
 
-                    string? sensor_use = Convert.ToString(data[22]);
+                    string? sensor_use = data[22];
                     if (sensor_use != null && !sensor_use.Trim().Equals(""))
                     {
                         sensor_data.sensor_use = byte.Parse(sensor_use);
                     }
 
-                    string? flame_thresh = Convert.ToString(data[23]);
+                    string? flame_thresh = data[23];
                     if (flame_thresh != null && !flame_thresh.Trim().Equals(""))
                     {
                         sensor_data.flame_thresh = byte.Parse(flame_thresh);
                     }
 
-                    string? flame_keep_thresh = Convert.ToString(data[24]);
+                    string? flame_keep_thresh = data[24];
                     if (flame_keep_thresh != null && !flame_keep_thresh.Trim().Equals(""))
                     {
                         sensor_data.flame_keep_thresh = byte.Parse(flame_keep_thresh);
                     }
-                    string? smoke_thresh = Convert.ToString(data[25]);
+                    string? smoke_thresh = data[25];
                     if (smoke_thresh != null && !smoke_thresh.Trim().Equals(""))
                     {
                         sensor_data.smoke_thresh = byte.Parse(smoke_thresh);
                     }
 
-                    string? temper_thresh = Convert.ToString(data[26]);
+                    string? temper_thresh = data[26];
                     if (temper_thresh != null && !temper_thresh.Trim().Equals(""))
                     {
                         sensor_data.temper_thresh = byte.Parse(temper_thresh);
                     }
-                    string? difftemper_thresh = Convert.ToString(data[27]);
+                    string? difftemper_thresh = data[27];
                     if (difftemper_thresh != null && !difftemper_thresh.Trim().Equals(""))
                     {
                         sensor_data.difftemper_thresh = byte.Parse(difftemper_thresh);
                     }
 
-                    string? lsnl_model = Convert.ToString(data[28]);
+                    string? lsnl_model = data[28];
                     if (lsnl_model != null && !lsnl_model.Trim().Equals(""))
                     {
                         sensor_data.lsnl_model = byte.Parse(lsnl_model);
                     }
-                    string? lsnl_24v_status = Convert.ToString(data[29]);
+                    string? lsnl_24v_status = data[29];
                     if (lsnl_24v_status != null && !lsnl_24v_status.Trim().Equals(""))
                     {
                         sensor_data.lsnl_24v_status = byte.Parse(lsnl_24v_status);
                     }
 
-                    string? lsnl_24v_value = Convert.ToString(data[30]);
+                    string? lsnl_24v_value = data[30];
                     if (lsnl_24v_value != null && !lsnl_24v_value.Trim().Equals(""))
                     {
                         sensor_data.lsnl_24v_value = double.Parse(lsnl_24v_value);
                     }
 
-                    string? lsnl_sen_adc = Convert.ToString(data[31]);
+                    string? lsnl_sen_adc = data[31];
                     if (lsnl_sen_adc != null && !lsnl_sen_adc.Trim().Equals(""))
                     {
                         sensor_data.lsnl_sen_adc = ushort.Parse(lsnl_sen_adc);
                     }
 
-                    string? lsnl_24v_adc = Convert.ToString(data[32]);
+                    string? lsnl_24v_adc = data[32];
                     if (lsnl_24v_adc != null && !lsnl_24v_adc.Trim().Equals(""))
                     {
                         sensor_data.lsnl_24v_adc = ushort.Parse(lsnl_24v_adc);
                     }
 
-                    string? lsnl_sen_ran_h = Convert.ToString(data[33]);
+                    string? lsnl_sen_ran_h = data[33];
                     if (lsnl_sen_ran_h != null && !lsnl_sen_ran_h.Trim().Equals(""))
                     {
                         sensor_data.lsnl_sen_ran_h = ushort.Parse(lsnl_sen_ran_h);
                     }
 
-                    string? lsnl_sen_ran_l = Convert.ToString(data[34]);
+                    string? lsnl_sen_ran_l = data[34];
                     if (lsnl_sen_ran_l != null && !lsnl_sen_ran_l.Trim().Equals(""))
                     {
                         sensor_data.lsnl_sen_ran_l = ushort.Parse(lsnl_sen_ran_l);
                     }
 
-                    string? lsnl_24v_ran_h = Convert.ToString(data[35]);
+                    string? lsnl_24v_ran_h = data[35];
                     if (lsnl_24v_ran_h != null && !lsnl_24v_ran_h.Trim().Equals(""))
                     {
                         sensor_data.lsnl_24v_ran_h = ushort.Parse(lsnl_24v_ran_h);
                     }
 
-                    string? lsnl_24v_ran_l = Convert.ToString(data[36]);
+                    string? lsnl_24v_ran_l = data[36];
                     if (lsnl_24v_ran_l != null && !lsnl_24v_ran_l.Trim().Equals(""))
                     {
                         sensor_data.lsnl_24v_ran_l = ushort.Parse(lsnl_24v_ran_l);
                     }
 
-                    string? lsnl_range_over = Convert.ToString(data[37]);
+                    string? lsnl_range_over = data[37];
                     if (lsnl_range_over != null && !lsnl_range_over.Trim().Equals(""))
                     {
                         sensor_data.lsnl_range_over = byte.Parse(lsnl_range_over);
