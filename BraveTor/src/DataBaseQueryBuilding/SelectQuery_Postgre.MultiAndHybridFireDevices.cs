@@ -101,74 +101,74 @@ namespace BraveTor.DataBaseQueryBuilding
             List<SOLDERAGatewayDataObject> SOLDERAGatewayDataList = new List<SOLDERAGatewayDataObject>();
             foreach (List<string> rowStrList in selectData)
             {
-                string mac_ = Convert.ToString(rowStrList[0]);
-                string productCode = Convert.ToString(rowStrList[1]);
-                string createDate = Convert.ToString(rowStrList[2]);
+                string mac_ = rowStrList[0];
+                string productCode = rowStrList[1];
+                string createDate = rowStrList[2];
 
                 if (mac_ != null && productCode != null && createDate != null)
                 {
                     SOLDERAGatewayDataObject SOLDERAGatewayData = new SOLDERAGatewayDataObject(UInt32.Parse(mac_), productCode, createDate);
 
-                    string floor_id_ = Convert.ToString(rowStrList[3]);
+                    string floor_id_ = rowStrList[3];
                     if (floor_id_ != null && !floor_id_.Trim().Equals(""))
                         SOLDERAGatewayData.floor_id = int.Parse(floor_id_);
 
-                    SOLDERAGatewayData.name = Convert.ToString(rowStrList[4]);
+                    SOLDERAGatewayData.name = rowStrList[4];
 
-                    string x_pos_ = Convert.ToString(rowStrList[5]);
+                    string x_pos_ = rowStrList[5];
                     if (x_pos_ != null && !x_pos_.Trim().Equals(""))
                         SOLDERAGatewayData.x_pos = Convert.ToDouble(x_pos_);
 
-                    string y_pos_ = Convert.ToString(rowStrList[6]);
+                    string y_pos_ = rowStrList[6];
                     if (y_pos_ != null && !y_pos_.Trim().Equals(""))
                         SOLDERAGatewayData.y_pos = Convert.ToDouble(y_pos_);
 
-                    SOLDERAGatewayData.recv_date = Convert.ToString(rowStrList[7]);
-                    SOLDERAGatewayData.update_date = Convert.ToString(rowStrList[8]);
+                    SOLDERAGatewayData.recv_date = rowStrList[7];
+                    SOLDERAGatewayData.update_date = rowStrList[8];
 
-                    string status_ = Convert.ToString(rowStrList[9]);
+                    string status_ = rowStrList[9];
                     if (status_ != null && !status_.Trim().Equals(""))
                         SOLDERAGatewayData.status = Convert.ToByte(status_);
 
-                    SOLDERAGatewayData.ip_addr = Convert.ToString(rowStrList[10]);
+                    SOLDERAGatewayData.ip_addr = rowStrList[10];
 
-                    string id_ = Convert.ToString(rowStrList[11]);
+                    string id_ = rowStrList[11];
                     if (id_ != null && !id_.Trim().Equals(""))
                         SOLDERAGatewayData.id = byte.Parse(id_);
 
-                    string ver_ = Convert.ToString(rowStrList[12]);
+                    string ver_ = rowStrList[12];
                     if (ver_ != null && !ver_.Trim().Equals(""))
                         SOLDERAGatewayData.ver = byte.Parse(ver_);
 
-                    string plug_ = Convert.ToString(rowStrList[13]);
+                    string plug_ = rowStrList[13];
                     if (plug_ != null && !plug_.Trim().Equals(""))
                         SOLDERAGatewayData.plug = byte.Parse(plug_);
 
-                    string gid_ = Convert.ToString(rowStrList[14]);
+                    string gid_ = rowStrList[14];
                     if (gid_ != null && !gid_.Trim().Equals(""))
                         SOLDERAGatewayData.gid = byte.Parse(gid_);
 
-                    string ch_ = Convert.ToString(rowStrList[15]);
+                    string ch_ = rowStrList[15];
                     if (ch_ != null && !ch_.Trim().Equals(""))
                         SOLDERAGatewayData.ch = byte.Parse(ch_);
 
-                    string site_id_ = Convert.ToString(rowStrList[16]);
+                    string site_id_ = rowStrList[16];
                     if (site_id_ != null && !site_id_.Trim().Equals(""))
                         SOLDERAGatewayData.site_id = int.Parse(site_id_);
 
-                    SOLDERAGatewayData.site_name = Convert.ToString(rowStrList[17]);
+                    SOLDERAGatewayData.site_name = rowStrList[17];
 
-                    string building_id_ = Convert.ToString(rowStrList[18]);
+                    string building_id_ = rowStrList[18];
                     if (building_id_ != null && !building_id_.Trim().Equals(""))
                         SOLDERAGatewayData.building_id = int.Parse(building_id_);
 
-                    SOLDERAGatewayData.building_name = Convert.ToString(rowStrList[19]);
+                    SOLDERAGatewayData.building_name = rowStrList[19];
 
-                    string floor_no_ = Convert.ToString(rowStrList[20]);
+                    string floor_no_ = rowStrList[20];
                     if (floor_no_ != null && !floor_no_.Trim().Equals(""))
                         SOLDERAGatewayData.floor_no = int.Parse(floor_no_);
 
-                    SOLDERAGatewayData.floor_name = Convert.ToString(rowStrList[21]);
+                    SOLDERAGatewayData.floor_name = rowStrList[21];
 
                     SOLDERAGatewayDataList.Add(SOLDERAGatewayData);
                 }
@@ -356,9 +356,9 @@ namespace BraveTor.DataBaseQueryBuilding
             List<SOLDERASensorDataObject> SOLDERASensorDataList = new List<SOLDERASensorDataObject>();
             foreach (List<string> rowStrList in selectData)
             {
-                string mac_ = Convert.ToString(rowStrList[0]);
-                string codeIndex = Convert.ToString(rowStrList[1]);
-                string createDate = Convert.ToString(rowStrList[2]);
+                string mac_ = rowStrList[0];
+                string codeIndex = rowStrList[1];
+                string createDate = rowStrList[2];
 
                 if (mac_ != null && codeIndex != null && createDate != null)
                 {
@@ -366,154 +366,154 @@ namespace BraveTor.DataBaseQueryBuilding
                     SOLDERASensorDataObject SOLDERASensorData = new SOLDERASensorDataObject(UInt32.Parse(mac_), codeIndex, createDate);
 
                     // 2. 세그먼트화된 각 필드 처리
-                    string floor_id_ = Convert.ToString(rowStrList[3]);
+                    string floor_id_ = rowStrList[3];
                     if (floor_id_ != null && !floor_id_.Trim().Equals(""))
                         SOLDERASensorData.floor_id = int.Parse(floor_id_);
 
-                    SOLDERASensorData.name = Convert.ToString(rowStrList[4]);
+                    SOLDERASensorData.name = rowStrList[4];
 
-                    string x_pos_ = Convert.ToString(rowStrList[5]);
+                    string x_pos_ = rowStrList[5];
                     if (x_pos_ != null && !x_pos_.Trim().Equals(""))
                         SOLDERASensorData.x_pos = Convert.ToDouble(x_pos_);
 
-                    string y_pos_ = Convert.ToString(rowStrList[6]);
+                    string y_pos_ = rowStrList[6];
                     if (y_pos_ != null && !y_pos_.Trim().Equals(""))
                         SOLDERASensorData.y_pos = Convert.ToDouble(y_pos_);
 
-                    SOLDERASensorData.recv_date = Convert.ToString(rowStrList[7]);
-                    SOLDERASensorData.update_date = Convert.ToString(rowStrList[8]);
+                    SOLDERASensorData.recv_date = rowStrList[7];
+                    SOLDERASensorData.update_date = rowStrList[8];
 
-                    string code_ = Convert.ToString(rowStrList[9]);
+                    string code_ = rowStrList[9];
                     if (code_ != null && !code_.Trim().Equals(""))
                         SOLDERASensorData.code = Convert.ToByte(code_);
 
-                    string status_ = Convert.ToString(rowStrList[10]);
+                    string status_ = rowStrList[10];
                     if (status_ != null && !status_.Trim().Equals(""))
                         SOLDERASensorData.status = Convert.ToByte(status_);
 
-                    string flame_ = Convert.ToString(rowStrList[11]);
+                    string flame_ = rowStrList[11];
                     if (flame_ != null && !flame_.Trim().Equals(""))
                         SOLDERASensorData.flame = Convert.ToByte(flame_);
 
-                    string smoke_ = Convert.ToString(rowStrList[12]);
+                    string smoke_ = rowStrList[12];
                     if (smoke_ != null && !smoke_.Trim().Equals(""))
                         SOLDERASensorData.smoke = Convert.ToByte(smoke_);
 
-                    string temper_ = Convert.ToString(rowStrList[13]);
+                    string temper_ = rowStrList[13];
                     if (temper_ != null && !temper_.Trim().Equals(""))
                         SOLDERASensorData.temper = Convert.ToInt32(temper_);
 
-                    string bat_ = Convert.ToString(rowStrList[14]);
+                    string bat_ = rowStrList[14];
                     if (bat_ != null && !bat_.Trim().Equals(""))
                         SOLDERASensorData.bat = Convert.ToByte(bat_);
 
-                    string rssi_ = Convert.ToString(rowStrList[15]);
+                    string rssi_ = rowStrList[15];
                     if (rssi_ != null && !rssi_.Trim().Equals(""))
                         SOLDERASensorData.rssi = Convert.ToByte(rssi_);
 
-                    SOLDERASensorData.ver = Convert.ToString(rowStrList[16]);
+                    SOLDERASensorData.ver = rowStrList[16];
 
-                    string mode_ = Convert.ToString(rowStrList[17]);
+                    string mode_ = rowStrList[17];
                     if (mode_ != null && !mode_.Trim().Equals(""))
                         SOLDERASensorData.mode = byte.Parse(mode_);
 
-                    string gwmac_ = Convert.ToString(rowStrList[18]);
+                    string gwmac_ = rowStrList[18];
                     if (gwmac_ != null && !gwmac_.Trim().Equals(""))
                         SOLDERASensorData.gwmac = UInt32.Parse(gwmac_);
 
-                    string seq_start_ = Convert.ToString(rowStrList[19]);
+                    string seq_start_ = rowStrList[19];
                     if (seq_start_ != null && !seq_start_.Trim().Equals(""))
                         SOLDERASensorData.seq_start = Int64.Parse(seq_start_);
 
-                    string seq_current_ = Convert.ToString(rowStrList[20]);
+                    string seq_current_ = rowStrList[20];
                     if (seq_current_ != null && !seq_current_.Trim().Equals(""))
                         SOLDERASensorData.seq_current = Int64.Parse(seq_current_);
 
-                    string seq_recv_num_ = Convert.ToString(rowStrList[21]);
+                    string seq_recv_num_ = rowStrList[21];
                     if (seq_recv_num_ != null && !seq_recv_num_.Trim().Equals(""))
                         SOLDERASensorData.seq_recv_num = Int64.Parse(seq_recv_num_);
 
-                    string sensor_use_ = Convert.ToString(rowStrList[22]);
+                    string sensor_use_ = rowStrList[22];
                     if (sensor_use_ != null && !sensor_use_.Trim().Equals(""))
                         SOLDERASensorData.sensor_use = byte.Parse(sensor_use_);
 
-                    string flame_thresh_ = Convert.ToString(rowStrList[23]);
+                    string flame_thresh_ = rowStrList[23];
                     if (flame_thresh_ != null && !flame_thresh_.Trim().Equals(""))
                         SOLDERASensorData.flame_thresh = byte.Parse(flame_thresh_);
 
-                    string flame_keep_thresh_ = Convert.ToString(rowStrList[24]);
+                    string flame_keep_thresh_ = rowStrList[24];
                     if (flame_keep_thresh_ != null && !flame_keep_thresh_.Trim().Equals(""))
                         SOLDERASensorData.flame_keep_thresh = byte.Parse(flame_keep_thresh_);
 
-                    string smoke_thresh_ = Convert.ToString(rowStrList[25]);
+                    string smoke_thresh_ = rowStrList[25];
                     if (smoke_thresh_ != null && !smoke_thresh_.Trim().Equals(""))
                         SOLDERASensorData.smoke_thresh = byte.Parse(smoke_thresh_);
 
-                    string temper_thresh_ = Convert.ToString(rowStrList[26]);
+                    string temper_thresh_ = rowStrList[26];
                     if (temper_thresh_ != null && !temper_thresh_.Trim().Equals(""))
                         SOLDERASensorData.temper_thresh = byte.Parse(temper_thresh_);
 
-                    string difftemper_thresh_ = Convert.ToString(rowStrList[27]);
+                    string difftemper_thresh_ = rowStrList[27];
                     if (difftemper_thresh_ != null && !difftemper_thresh_.Trim().Equals(""))
                         SOLDERASensorData.difftemper_thresh = byte.Parse(difftemper_thresh_);
 
-                    string lsnl_model_ = Convert.ToString(rowStrList[28]);
+                    string lsnl_model_ = rowStrList[28];
                     if (lsnl_model_ != null && !lsnl_model_.Trim().Equals(""))
                         SOLDERASensorData.lsnl_model = byte.Parse(lsnl_model_);
 
-                    string lsnl_24v_status_ = Convert.ToString(rowStrList[29]);
+                    string lsnl_24v_status_ = rowStrList[29];
                     if (lsnl_24v_status_ != null && !lsnl_24v_status_.Trim().Equals(""))
                         SOLDERASensorData.lsnl_24v_status = byte.Parse(lsnl_24v_status_);
 
-                    string lsnl_24v_value_ = Convert.ToString(rowStrList[30]);
+                    string lsnl_24v_value_ = rowStrList[30];
                     if (lsnl_24v_value_ != null && !lsnl_24v_value_.Trim().Equals(""))
                         SOLDERASensorData.lsnl_24v_value = double.Parse(lsnl_24v_value_);
 
-                    string lsnl_sen_adc_ = Convert.ToString(rowStrList[31]);
+                    string lsnl_sen_adc_ = rowStrList[31];
                     if (lsnl_sen_adc_ != null && !lsnl_sen_adc_.Trim().Equals(""))
                         SOLDERASensorData.lsnl_sen_adc = UInt16.Parse(lsnl_sen_adc_);
 
-                    string lsnl_24v_adc_ = Convert.ToString(rowStrList[32]);
+                    string lsnl_24v_adc_ = rowStrList[32];
                     if (lsnl_24v_adc_ != null && !lsnl_24v_adc_.Trim().Equals(""))
                         SOLDERASensorData.lsnl_24v_adc = UInt16.Parse(lsnl_24v_adc_);
 
-                    string lsnl_sen_ran_h_ = Convert.ToString(rowStrList[33]);
+                    string lsnl_sen_ran_h_ = rowStrList[33];
                     if (lsnl_sen_ran_h_ != null && !lsnl_sen_ran_h_.Trim().Equals(""))
                         SOLDERASensorData.lsnl_sen_ran_h = UInt16.Parse(lsnl_sen_ran_h_);
 
-                    string lsnl_sen_ran_l_ = Convert.ToString(rowStrList[34]);
+                    string lsnl_sen_ran_l_ = rowStrList[34];
                     if (lsnl_sen_ran_l_ != null && !lsnl_sen_ran_l_.Trim().Equals(""))
                         SOLDERASensorData.lsnl_sen_ran_l = UInt16.Parse(lsnl_sen_ran_l_);
 
-                    string lsnl_24v_ran_h_ = Convert.ToString(rowStrList[35]);
+                    string lsnl_24v_ran_h_ = rowStrList[35];
                     if (lsnl_24v_ran_h_ != null && !lsnl_24v_ran_h_.Trim().Equals(""))
                         SOLDERASensorData.lsnl_24v_ran_h = UInt16.Parse(lsnl_24v_ran_h_);
 
-                    string lsnl_24v_ran_l_ = Convert.ToString(rowStrList[36]);
+                    string lsnl_24v_ran_l_ = rowStrList[36];
                     if (lsnl_24v_ran_l_ != null && !lsnl_24v_ran_l_.Trim().Equals(""))
                         SOLDERASensorData.lsnl_24v_ran_l = UInt16.Parse(lsnl_24v_ran_l_);
 
-                    string lsnl_range_over_ = Convert.ToString(rowStrList[37]);
+                    string lsnl_range_over_ = rowStrList[37];
                     if (lsnl_range_over_ != null && !lsnl_range_over_.Trim().Equals(""))
                         SOLDERASensorData.lsnl_range_over = byte.Parse(lsnl_range_over_);
 
-                    string site_id_ = Convert.ToString(rowStrList[38]);
+                    string site_id_ = rowStrList[38];
                     if (site_id_ != null && !site_id_.Trim().Equals(""))
                         SOLDERASensorData.site_id = int.Parse(site_id_);
 
-                    SOLDERASensorData.site_name = Convert.ToString(rowStrList[39]);
+                    SOLDERASensorData.site_name = rowStrList[39];
 
-                    string building_id_ = Convert.ToString(rowStrList[40]);
+                    string building_id_ = rowStrList[40];
                     if (building_id_ != null && !building_id_.Trim().Equals(""))
                         SOLDERASensorData.building_id = int.Parse(building_id_);
 
-                    SOLDERASensorData.building_name = Convert.ToString(rowStrList[41]);
+                    SOLDERASensorData.building_name = rowStrList[41];
 
-                    string floor_no_ = Convert.ToString(rowStrList[42]);
+                    string floor_no_ = rowStrList[42];
                     if (floor_no_ != null && !floor_no_.Trim().Equals(""))
                         SOLDERASensorData.floor_no = int.Parse(floor_no_);
 
-                    SOLDERASensorData.floor_name = Convert.ToString(rowStrList[43]);
+                    SOLDERASensorData.floor_name = rowStrList[43];
 
                     // 3. 최종 리스트에 추가
                     SOLDERASensorDataList.Add(SOLDERASensorData);
@@ -701,74 +701,74 @@ namespace BraveTor.DataBaseQueryBuilding
             List<SOLDERAGatewayDataObject> SOLDERAGatewayDataList = new List<SOLDERAGatewayDataObject>();
             foreach (List<string> rowStrList in selectData)
             {
-                string mac_ = Convert.ToString(rowStrList[0]);
-                string productCode = Convert.ToString(rowStrList[1]);
-                string createDate = Convert.ToString(rowStrList[2]);
+                string mac_ = rowStrList[0];
+                string productCode = rowStrList[1];
+                string createDate = rowStrList[2];
 
                 if (mac_ != null && productCode != null && createDate != null)
                 {
                     SOLDERAGatewayDataObject SOLDERAGatewayData = new SOLDERAGatewayDataObject(UInt32.Parse(mac_), productCode, createDate);
 
-                    string floor_id_ = Convert.ToString(rowStrList[3]);
+                    string floor_id_ = rowStrList[3];
                     if (floor_id_ != null && !floor_id_.Trim().Equals(""))
                         SOLDERAGatewayData.floor_id = int.Parse(floor_id_);
 
-                    SOLDERAGatewayData.name = Convert.ToString(rowStrList[4]);
+                    SOLDERAGatewayData.name = rowStrList[4];
 
-                    string x_pos_ = Convert.ToString(rowStrList[5]);
+                    string x_pos_ = rowStrList[5];
                     if (x_pos_ != null && !x_pos_.Trim().Equals(""))
                         SOLDERAGatewayData.x_pos = Convert.ToDouble(x_pos_);
 
-                    string y_pos_ = Convert.ToString(rowStrList[6]);
+                    string y_pos_ = rowStrList[6];
                     if (y_pos_ != null && !y_pos_.Trim().Equals(""))
                         SOLDERAGatewayData.y_pos = Convert.ToDouble(y_pos_);
 
-                    SOLDERAGatewayData.recv_date = Convert.ToString(rowStrList[7]);
-                    SOLDERAGatewayData.update_date = Convert.ToString(rowStrList[8]);
+                    SOLDERAGatewayData.recv_date = rowStrList[7];
+                    SOLDERAGatewayData.update_date = rowStrList[8];
 
-                    string status_ = Convert.ToString(rowStrList[9]);
+                    string status_ = rowStrList[9];
                     if (status_ != null && !status_.Trim().Equals(""))
                         SOLDERAGatewayData.status = Convert.ToByte(status_);
 
-                    SOLDERAGatewayData.ip_addr = Convert.ToString(rowStrList[10]);
+                    SOLDERAGatewayData.ip_addr = rowStrList[10];
 
-                    string id_ = Convert.ToString(rowStrList[11]);
+                    string id_ = rowStrList[11];
                     if (id_ != null && !id_.Trim().Equals(""))
                         SOLDERAGatewayData.id = byte.Parse(id_);
 
-                    string ver_ = Convert.ToString(rowStrList[12]);
+                    string ver_ = rowStrList[12];
                     if (ver_ != null && !ver_.Trim().Equals(""))
                         SOLDERAGatewayData.ver = byte.Parse(ver_);
 
-                    string plug_ = Convert.ToString(rowStrList[13]);
+                    string plug_ = rowStrList[13];
                     if (plug_ != null && !plug_.Trim().Equals(""))
                         SOLDERAGatewayData.plug = byte.Parse(plug_);
 
-                    string gid_ = Convert.ToString(rowStrList[14]);
+                    string gid_ = rowStrList[14];
                     if (gid_ != null && !gid_.Trim().Equals(""))
                         SOLDERAGatewayData.gid = byte.Parse(gid_);
 
-                    string ch_ = Convert.ToString(rowStrList[15]);
+                    string ch_ = rowStrList[15];
                     if (ch_ != null && !ch_.Trim().Equals(""))
                         SOLDERAGatewayData.ch = byte.Parse(ch_);
 
-                    string site_id_ = Convert.ToString(rowStrList[16]);
+                    string site_id_ = rowStrList[16];
                     if (site_id_ != null && !site_id_.Trim().Equals(""))
                         SOLDERAGatewayData.site_id = int.Parse(site_id_);
 
-                    SOLDERAGatewayData.site_name = Convert.ToString(rowStrList[17]);
+                    SOLDERAGatewayData.site_name = rowStrList[17];
 
-                    string building_id_ = Convert.ToString(rowStrList[18]);
+                    string building_id_ = rowStrList[18];
                     if (building_id_ != null && !building_id_.Trim().Equals(""))
                         SOLDERAGatewayData.building_id = int.Parse(building_id_);
 
-                    SOLDERAGatewayData.building_name = Convert.ToString(rowStrList[19]);
+                    SOLDERAGatewayData.building_name = rowStrList[19];
 
-                    string floor_no_ = Convert.ToString(rowStrList[20]);
+                    string floor_no_ = rowStrList[20];
                     if (floor_no_ != null && !floor_no_.Trim().Equals(""))
                         SOLDERAGatewayData.floor_no = int.Parse(floor_no_);
 
-                    SOLDERAGatewayData.floor_name = Convert.ToString(rowStrList[21]);
+                    SOLDERAGatewayData.floor_name = rowStrList[21];
 
                     SOLDERAGatewayDataList.Add(SOLDERAGatewayData);
                 }
