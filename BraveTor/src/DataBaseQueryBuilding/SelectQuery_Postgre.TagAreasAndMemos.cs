@@ -219,11 +219,11 @@ namespace BraveTor.DataBaseQueryBuilding
 
             foreach (List<string> row in areaRoot)
             {
-                string? root_id = Convert.ToString(row[0]);
-                string? site_id = Convert.ToString(row[2]);
-                string? building_id = Convert.ToString(row[3]);
-                string? floor_id = Convert.ToString(row[4]);
-                string? name = Convert.ToString(row[1]);
+                string? root_id = row[0];
+                string? site_id = row[2];
+                string? building_id = row[3];
+                string? floor_id = row[4];
+                string? name = row[1];
 
 
                 if (root_id != null && site_id != null && building_id != null && floor_id != null)
@@ -243,37 +243,37 @@ namespace BraveTor.DataBaseQueryBuilding
                     area.alarm_num = Convert.ToInt32(row[21]);
                     area.fire_alarm_num = Convert.ToInt32(row[22]);
                     area.asn403_alarm_num = Convert.ToInt32(row[23]);
-                    area.tag_strct_layout = Convert.ToString(row[7]);
-                    string? tag_bubble_coord = Convert.ToString(row[8]);
+                    area.tag_strct_layout = row[7];
+                    string? tag_bubble_coord = row[8];
                     if (tag_bubble_coord != null && !tag_bubble_coord.Trim().Equals(""))
                     {
                         area.tag_bubble_xpos = Convert.ToDouble(tag_bubble_coord.Split('|')[0].Split(',')[0], CultureInfo.InvariantCulture);
                         area.tag_bubble_ypos = Convert.ToDouble(tag_bubble_coord.Split('|')[0].Split(',')[1], CultureInfo.InvariantCulture);
                     }
 
-                    area.root_str_uri = Convert.ToString(row[5]);
-                    area.root_file_name = Convert.ToString(row[6]);
+                    area.root_str_uri = row[5];
+                    area.root_file_name = row[6];
                     if (area.root_str_uri != null && area.root_file_name != null && !area.root_str_uri.Trim().Equals("") && !area.root_file_name.Trim().Equals(""))
                     {
                         area.uri = new Uri(area.root_str_uri + area.root_file_name);
                     }
 
-                    string? site_uri = Convert.ToString(row[9]);
-                    string? site_file_name = Convert.ToString(row[10]);
+                    string? site_uri = row[9];
+                    string? site_file_name = row[10];
                     if (site_uri != null && site_file_name != null && !site_uri.Trim().Equals("") && !site_file_name.Trim().Equals(""))
                     {
                         area.site_uri = new Uri(site_uri + site_file_name);
                     }
 
-                    string? building_uri = Convert.ToString(row[11]);
-                    string? building_file_name = Convert.ToString(row[12]);
+                    string? building_uri = row[11];
+                    string? building_file_name = row[12];
                     if (building_uri != null && building_file_name != null && !building_uri.Trim().Equals("") && !building_file_name.Trim().Equals(""))
                     {
                         area.building_uri = new Uri(building_uri + building_file_name);
                     }
 
-                    string? floor_uri = Convert.ToString(row[13]);
-                    string? floor_file_name = Convert.ToString(row[14]);
+                    string? floor_uri = row[13];
+                    string? floor_file_name = row[14];
                     if (floor_uri != null && floor_file_name != null && !floor_uri.Trim().Equals("") && !floor_file_name.Trim().Equals(""))
                     {
                         area.floor_uri = new Uri(floor_uri + floor_file_name);
@@ -437,17 +437,17 @@ namespace BraveTor.DataBaseQueryBuilding
 
                 TUDO.SequenceNum = userListS.Count+1; ;
                 TUDO.TagMac = Convert.ToInt32(row[0]);
-                TUDO.TagName = Convert.ToString(row[1]);
-                TUDO.Recv_date = Convert.ToString(row[3]) != "" ? Convert.ToDateTime(row[3]).ToString("yyyy-MM-dd HH:mm:ss") : "";
+                TUDO.TagName = row[1];
+                TUDO.Recv_date = row[3] != "" ? Convert.ToDateTime(row[3]).ToString("yyyy-MM-dd HH:mm:ss") : "";
                 TUDO.Battery = Convert.ToInt32(row[4]);
                 TUDO.Accel = Convert.ToInt32(row[5]);
-                TUDO.MappingWorker = Convert.ToString(row[6]);
-                TUDO.MappingWorkerPhone = Convert.ToString(row[7]);
-                TUDO.MappingWorkerType = Convert.ToString(row[8]);
-                TUDO.Alarm = Convert.ToString(row[9]);
-                TUDO.InOut = Convert.ToString(row[10]);
+                TUDO.MappingWorker = row[6];
+                TUDO.MappingWorkerPhone = row[7];
+                TUDO.MappingWorkerType = row[8];
+                TUDO.Alarm = row[9];
+                TUDO.InOut = row[10];
 
-                if (Convert.ToString(row[3]) != "")
+                if (row[3] != "")
                 {
                     TUDO.DropYN = Convert.ToDateTime(row[3]) > DateTime.Now.AddMinutes(-10) ? false : true;
                 }
@@ -492,10 +492,10 @@ namespace BraveTor.DataBaseQueryBuilding
 
             foreach (List<string> row in gatewayList)
             {
-                string? mac = Convert.ToString(row[0]);
-                string? floor_id = Convert.ToString(row[1]);
-                string? mapping_area_id = Convert.ToString(row[2]);
-                string? name = Convert.ToString(row[3]);
+                string? mac = row[0];
+                string? floor_id = row[1];
+                string? mapping_area_id = row[2];
+                string? name = row[3];
 
                 if (mac != null && floor_id != null && mapping_area_id != null)
                 {
@@ -505,12 +505,12 @@ namespace BraveTor.DataBaseQueryBuilding
 
                     TagGatewayDataObject TGDO = new TagGatewayDataObject(id, name, area);
                     TGDO.floor_id = fl;
-                    TGDO.type = Convert.ToString(row[4]);
+                    TGDO.type = row[4];
                     TGDO.xpos = Convert.ToDouble(row[5]);
                     TGDO.ypos = Convert.ToDouble(row[6]);
                     TGDO.status = Convert.ToInt32(row[7]);
-                    TGDO.recv_date = Convert.ToString(row[8]) == "" ? default(DateTime) : Convert.ToDateTime(row[8]);
-                    TGDO.updt_date = Convert.ToString(row[9]) == "" ? default(DateTime) : Convert.ToDateTime(row[9]);
+                    TGDO.recv_date = row[8] == "" ? default(DateTime) : Convert.ToDateTime(row[8]);
+                    TGDO.updt_date = row[9] == "" ? default(DateTime) : Convert.ToDateTime(row[9]);
                     TGDO.indoor = Convert.ToInt32(row[10]);
                     TGDO.alarm = Convert.ToInt32(row[11]);
                     TGDO.drop = Convert.ToInt32(row[12]);
@@ -547,20 +547,20 @@ namespace BraveTor.DataBaseQueryBuilding
 
             foreach (List<string> row in memoList)
             {
-                string? id = Convert.ToString(row[0]);
+                string? id = row[0];
 
                 if (id != null)
                 {
                     MemoDataObject MDO = new MemoDataObject(Convert.ToUInt32(id));
 
-                    MDO.text = Convert.ToString(row[1]);
+                    MDO.text = row[1];
                     MDO.floor_id = Convert.ToInt32(row[2]);
                     MDO.xpos = Convert.ToDouble(row[3]);
                     MDO.ypos = Convert.ToDouble(row[4]);
                     MDO.font_size = Convert.ToInt32(row[5]);
-                    MDO.font_weight = Convert.ToString(row[6]);
-                    MDO.font_color = Convert.ToString(row[7]);
-                    MDO.back_color = Convert.ToString(row[8]);
+                    MDO.font_weight = row[6];
+                    MDO.font_color = row[7];
+                    MDO.back_color = row[8];
 
                     memo.Add(MDO);
                 }
