@@ -69,7 +69,7 @@ namespace BraveTor.DataBaseQueryBuilding
             int cnt = -1;
             if (selectedSet.Count > 0)
             {
-                int.TryParse(Convert.ToString(selectedSet[0][0]), out cnt);
+                int.TryParse(selectedSet[0][0], out cnt);
             }
             return cnt;
         }
@@ -208,9 +208,9 @@ namespace BraveTor.DataBaseQueryBuilding
 
                 foreach (List<string> record in selectedSet)
                 {
-                    string str_mac = Convert.ToString(record[0]);
-                    string str_name = Convert.ToString(record[1]);
-                    string str_mapping = Convert.ToString(record[2]);
+                    string str_mac = record[0];
+                    string str_name = record[1];
+                    string str_mapping = record[2];
 
                     if ((str_mac != null) && (str_name != null) && str_mapping != null)
                     {
@@ -222,22 +222,22 @@ namespace BraveTor.DataBaseQueryBuilding
                         tagGatewayData["mac"] = mac;
                         tagGatewayData["name"] = str_name;
                         tagGatewayData["mapping_area_id"] = mapping_area_id;
-                        tagGatewayData["type"] = Convert.ToString(record[3]);
+                        tagGatewayData["type"] = record[3];
 
                         // floor_id
-                        string floorIdStr = Convert.ToString(record[4]);
+                        string floorIdStr = record[4];
                         if (!string.IsNullOrWhiteSpace(floorIdStr))
                         {
                             tagGatewayData["floor_id"] = int.Parse(floorIdStr);
                         }
 
                         // xpos, ypos (numeric로 가정하고 double 변환)
-                        string xposStr = Convert.ToString(record[5]);
+                        string xposStr = record[5];
                         if (!string.IsNullOrWhiteSpace(xposStr))
                         {
                             tagGatewayData["xpos"] = double.Parse(xposStr);
                         }
-                        string yposStr = Convert.ToString(record[6]);
+                        string yposStr = record[6];
                         if (!string.IsNullOrWhiteSpace(yposStr))
                         {
                             tagGatewayData["ypos"] = double.Parse(yposStr);
@@ -263,7 +263,7 @@ namespace BraveTor.DataBaseQueryBuilding
                         }
 
                         // status
-                        string statusStr = Convert.ToString(record[10]);
+                        string statusStr = record[10];
                         if (!string.IsNullOrWhiteSpace(statusStr))
                         {
                             tagGatewayData["status"] = int.Parse(statusStr);
@@ -274,17 +274,17 @@ namespace BraveTor.DataBaseQueryBuilding
                         }
 
                         // site_id, site_name
-                        string siteIdStr = Convert.ToString(record[11]);
-                        string siteName = Convert.ToString(record[12]);
+                        string siteIdStr = record[11];
+                        string siteName = record[12];
 
                         // building_id, building_name
-                        string buildingIdStr = Convert.ToString(record[13]);
-                        string buildingName = Convert.ToString(record[14]);
+                        string buildingIdStr = record[13];
+                        string buildingName = record[14];
 
                         // floor_name, url_path, file_name
-                        string floorName = Convert.ToString(record[15]);
-                        string urlPath = Convert.ToString(record[16]);
-                        string fileName = Convert.ToString(record[17]);
+                        string floorName = record[15];
+                        string urlPath = record[16];
+                        string fileName = record[17];
 
                         List<string> locations = new List<string>();
                         if (!string.IsNullOrWhiteSpace(siteName) && !string.IsNullOrWhiteSpace(siteIdStr))
@@ -355,7 +355,7 @@ namespace BraveTor.DataBaseQueryBuilding
             int cnt = -1;
             if (selectedSet.Count > 0)
             {
-                int.TryParse(Convert.ToString(selectedSet[0][0]), out cnt);
+                int.TryParse(selectedSet[0][0], out cnt);
             }
             return cnt;
         }
@@ -440,7 +440,7 @@ namespace BraveTor.DataBaseQueryBuilding
             foreach (var record in selectedSet)
             {
                 SOLDERASensorDataObject ldtlog = new SOLDERASensorDataObject(mac, "", "");
-                ldtlog.recv_date = Convert.ToString(record[1]);
+                ldtlog.recv_date = record[1];
                 ldtlog.flame = Convert.ToByte(record[2]);
                 ldtlog.temper = Convert.ToInt32(record[3]);
                 ldtlog.smoke = Convert.ToByte(record[4]);
