@@ -100,11 +100,11 @@ namespace BraveTor.DataBaseQueryBuilding
                 TagUserListDataObject ds = new TagUserListDataObject();
                 ds.SequenceNum = dsList.Count + 1;
                 ds.TagMac = Convert.ToInt32(row[0]);
-                ds.MappingWorker = Convert.ToString(row[1]);
-                ds.MappingWorkerPhone = Convert.ToString(row[2]);
-                ds.MappingWorkerType = Convert.ToString(row[3]);
+                ds.MappingWorker = row[1];
+                ds.MappingWorkerPhone = row[2];
+                ds.MappingWorkerType = row[3];
                 ds.Accel = Convert.ToInt32(row[4]);
-                ds.InOut = Convert.ToString(row[5]);
+                ds.InOut = row[5];
                 ds.site_id = Convert.ToInt32(row[6]);
                 ds.site_name = row[7];
                 ds.building_id = Convert.ToInt32(row[8]);
@@ -173,11 +173,11 @@ namespace BraveTor.DataBaseQueryBuilding
                 TagUserListDataObject ds = new TagUserListDataObject();
                 ds.SequenceNum = dsList.Count + 1;
                 ds.TagMac = Convert.ToInt32(row[1]);
-                ds.MappingWorker = Convert.ToString(row[2]);
-                ds.MappingWorkerPhone = Convert.ToString(row[3]);
-                ds.MappingWorkerType = Convert.ToString(row[4]);
+                ds.MappingWorker = row[2];
+                ds.MappingWorkerPhone = row[3];
+                ds.MappingWorkerType = row[4];
                 ds.Accel = Convert.ToInt32(row[5]);
-                ds.InOut = Convert.ToString(row[6]);
+                ds.InOut = row[6];
                 ds.site_id = Convert.ToInt32(row[7]);
                 ds.site_name = row[8];
                 ds.building_id = Convert.ToInt32(row[9]);
@@ -625,9 +625,9 @@ namespace BraveTor.DataBaseQueryBuilding
 
             foreach (var row in QueryResult)
             {
-                rowMac = Convert.ToString(row[0]);
-                rowType = Convert.ToString(row[2]);
-                rowMacAddr = Convert.ToString(row[3]);
+                rowMac = row[0];
+                rowType = row[2];
+                rowMacAddr = row[3];
                 if (rowMac != null)
                 {
                     SOLDERASensorDataObject ds = new SOLDERASensorDataObject(UInt32.Parse(rowMac), rowType, rowMacAddr);
@@ -663,7 +663,7 @@ namespace BraveTor.DataBaseQueryBuilding
                     }
 
                     //DB에서 받아오는 데이터가 null이 될 때 에러 메세지 출력을 피하기 위함
-                    string rowSiteID = Convert.ToString(row[21]);
+                    string rowSiteID = row[21];
                     if (rowSiteID != null)
                     {
                         if (!rowSiteID.Trim().Equals(""))
@@ -671,9 +671,9 @@ namespace BraveTor.DataBaseQueryBuilding
                             ds.site_id = int.Parse(rowSiteID);  //site_id
                         }
                     }
-                    ds.site_name = Convert.ToString(row[22]);  //site_name
+                    ds.site_name = row[22];  //site_name
 
-                    string rowBuildingID = Convert.ToString(row[23]);
+                    string rowBuildingID = row[23];
                     if (rowBuildingID != null)
                     {
                         if (!rowBuildingID.Trim().Equals(""))
@@ -681,9 +681,9 @@ namespace BraveTor.DataBaseQueryBuilding
                             ds.building_id = int.Parse(rowBuildingID);  //building_id
                         }
                     }
-                    ds.building_name = Convert.ToString(row[24]);  //building_name
+                    ds.building_name = row[24];  //building_name
 
-                    string rowFloorId = Convert.ToString(row[25]);
+                    string rowFloorId = row[25];
                     if (rowFloorId != null)
                     {
                         if (!rowFloorId.Trim().Equals(""))
@@ -692,7 +692,7 @@ namespace BraveTor.DataBaseQueryBuilding
                         }
                     }
 
-                    string rowFloorNo = Convert.ToString(row[26]);
+                    string rowFloorNo = row[26];
                     if (rowFloorNo != null)
                     {
                         if (!rowFloorNo.Trim().Equals(""))
@@ -700,7 +700,7 @@ namespace BraveTor.DataBaseQueryBuilding
                             ds.floor_no = int.Parse(rowFloorNo);  //floor_no
                         }
                     }
-                    ds.floor_name = Convert.ToString(row[27]);  //floor_name
+                    ds.floor_name = row[27];  //floor_name
                     dsList.Add(ds);
                 }
             }
