@@ -46,9 +46,9 @@ namespace BraveTor.DataBaseQueryBuilding
             // If several rows come back, the last one wins.
             foreach (var item in data)
             {
-                ret = new UserDataObject(int.Parse(Convert.ToString(item[0])!), Convert.ToString(item[1])!, int.Parse(Convert.ToString(item[2])!));
-                ret.str_url = Convert.ToString(item[3]);
-                ret.file_name = Convert.ToString(item[4]);
+                ret = new UserDataObject(int.Parse(item[0]!), item[1]!, int.Parse(item[2]!));
+                ret.str_url = item[3];
+                ret.file_name = item[4];
                 if (ret.str_url != null && ret.file_name != null && !ret.str_url.Trim().Equals("") && !ret.file_name.Trim().Equals(""))
                 {
                     ret.url = new Uri(ret.str_url + ret.file_name);
@@ -164,13 +164,13 @@ namespace BraveTor.DataBaseQueryBuilding
             List<SiteDataObject> ret = new List<SiteDataObject>();
             foreach (var item in data)
             {
-                var index = Convert.ToString(item[0]);
+                var index = item[0];
                 if (index != null)
                 {
                     SiteDataObject site_dt = new SiteDataObject(int.Parse(index));
-                    site_dt.name = Convert.ToString(item[1]);
-                    site_dt.str_uri = Convert.ToString(item[2]);
-                    site_dt.file_name = Convert.ToString(item[3]);
+                    site_dt.name = item[1];
+                    site_dt.str_uri = item[2];
+                    site_dt.file_name = item[3];
                     // The flag columns are read as integers and mapped to bool: 0 is false, and
                     // any non-zero value is true.
                     site_dt.single_alarm_filter = Convert.ToBoolean(Convert.ToInt32(item[4]));
@@ -214,13 +214,13 @@ namespace BraveTor.DataBaseQueryBuilding
             List<SiteDataObject> ret = new List<SiteDataObject>();
             foreach (var item in data)
             {
-                var idx = Convert.ToString(item[0]);
+                var idx = item[0];
                 if (idx != null)
                 {
                     SiteDataObject site_dt = new SiteDataObject(int.Parse(idx));
-                    site_dt.name = Convert.ToString(item[1]);
-                    site_dt.str_uri = Convert.ToString(item[2]);
-                    site_dt.file_name = Convert.ToString(item[3]);
+                    site_dt.name = item[1];
+                    site_dt.str_uri = item[2];
+                    site_dt.file_name = item[3];
                     if (site_dt.str_uri != null && site_dt.file_name != null && !site_dt.str_uri.Trim().Equals("") && !site_dt.file_name.Trim().Equals(""))
                     {
                         site_dt.uri = new Uri(site_dt.str_uri + site_dt.file_name);
@@ -267,13 +267,13 @@ namespace BraveTor.DataBaseQueryBuilding
             ObservableCollection<SiteDataObject> ret = new ObservableCollection<SiteDataObject>();
             foreach (var item in data)
             {
-                var index = Convert.ToString(item[0]);
+                var index = item[0];
                 if (index != null)
                 {
                     SiteDataObject site_dt = new SiteDataObject(int.Parse(index));
-                    site_dt.name = Convert.ToString(item[1]);
-                    site_dt.str_uri = Convert.ToString(item[2]);
-                    site_dt.file_name = Convert.ToString(item[3]);
+                    site_dt.name = item[1];
+                    site_dt.str_uri = item[2];
+                    site_dt.file_name = item[3];
                     site_dt.oblalix_4in1_total = Convert.ToInt32(item[4]);
                     site_dt.oblalix_4in1_normal = Convert.ToInt32(item[5]);
                     site_dt.oblalix_4in1_alarm = Convert.ToInt32(item[6]);
@@ -320,28 +320,28 @@ namespace BraveTor.DataBaseQueryBuilding
             List<BuildingDataObject> ret = new List<BuildingDataObject>();
             foreach (var item in data)
             {
-                var index_item = Convert.ToString(item[0]);
-                var index_site = Convert.ToString(item[2]);
+                var index_item = item[0];
+                var index_site = item[2];
                 if(index_item!= null && index_site != null)
                 {
                     int iidx = int.Parse(index_item);
                     int sidx = int.Parse(index_site);
                     BuildingDataObject building_dt = new BuildingDataObject(iidx, sidx);
-                    building_dt.name = Convert.ToString(item[1]);
+                    building_dt.name = item[1];
                     // x_pos and y_pos are optional. A blank or NULL value leaves the object's
                     // default coordinate in place instead of failing the conversion.
-                    var xpos = Convert.ToString(item[5]);
+                    var xpos = item[5];
                     if (xpos != null && !xpos.Trim().Equals(""))
                     {
                         building_dt.x_pos = Convert.ToDouble(xpos)!;
                     }
-                    var ypos = Convert.ToString(item[6]);
+                    var ypos = item[6];
                     if (ypos != null && !ypos.Trim().Equals(""))
                     {
                         building_dt.y_pos = Convert.ToDouble(ypos)!;
                     }
-                    building_dt.str_uri = Convert.ToString(item[3]);
-                    building_dt.file_name = Convert.ToString(item[4]);
+                    building_dt.str_uri = item[3];
+                    building_dt.file_name = item[4];
                     if (building_dt.str_uri != null && building_dt.file_name != null && !building_dt.str_uri.Trim().Equals("") && !building_dt.file_name.Trim().Equals(""))
                     {
                         building_dt.uri = new Uri(building_dt.str_uri + building_dt.file_name);
@@ -368,7 +368,7 @@ namespace BraveTor.DataBaseQueryBuilding
 
             foreach (var item in data)
             {
-                var idx = Convert.ToString(item[0]);
+                var idx = item[0];
                 if(idx!= null && !idx.Trim().Equals(""))
                 {
                     ret = Convert.ToInt64(idx);
@@ -410,17 +410,17 @@ namespace BraveTor.DataBaseQueryBuilding
             List<FloorDataObject> ret = new List<FloorDataObject>();
             foreach (var item in data)
             {
-                var index_item = Convert.ToString(item[0]);
-                var index_building = Convert.ToString(item[3]);
+                var index_item = item[0];
+                var index_building = item[3];
                 if (index_item != null && index_building != null)
                 {
                     int iidx = Convert.ToInt32(index_item);
                     int bidx = int.Parse(index_building);
                     FloorDataObject floor_dt = new FloorDataObject(site_id, bidx, iidx);
-                    floor_dt.no = Convert.ToString(item[1]);
-                    floor_dt.name = Convert.ToString(item[2]);
-                    floor_dt.str_uri = Convert.ToString(item[4]);
-                    floor_dt.file_name = Convert.ToString(item[5]);
+                    floor_dt.no = item[1];
+                    floor_dt.name = item[2];
+                    floor_dt.str_uri = item[4];
+                    floor_dt.file_name = item[5];
                     if (floor_dt.str_uri != null && floor_dt.file_name != null && !floor_dt.str_uri.Trim().Equals("") && !floor_dt.file_name.Trim().Equals(""))
                     {
                         floor_dt.uri = new Uri(floor_dt.str_uri + floor_dt.file_name);
@@ -450,7 +450,7 @@ namespace BraveTor.DataBaseQueryBuilding
             List<TagAreaDataObject> ret = new List<TagAreaDataObject>();
             foreach (var item in data)
             {
-                var idx = Convert.ToString(item[0]);
+                var idx = item[0];
                 if (idx != null)
                 {
                     int area_id = Convert.ToInt32(idx);
@@ -481,13 +481,13 @@ namespace BraveTor.DataBaseQueryBuilding
             SiteDataObject? ret = null;
             foreach (var item in data)
             {
-                var idx = Convert.ToString(item[0]);
+                var idx = item[0];
                 if (idx != null)
                 {
                     ret = new SiteDataObject(int.Parse(idx));
-                    ret.name = Convert.ToString(item[1]);
-                    ret.str_uri = Convert.ToString(item[2]);
-                    ret.file_name = Convert.ToString(item[3]);
+                    ret.name = item[1];
+                    ret.str_uri = item[2];
+                    ret.file_name = item[3];
                     if (ret.str_uri != null && ret.file_name != null && !ret.str_uri.Trim().Equals("") && !ret.file_name.Trim().Equals(""))
                     {
                         ret.uri = new Uri(ret.str_uri + ret.file_name);
@@ -520,26 +520,26 @@ namespace BraveTor.DataBaseQueryBuilding
             BuildingDataObject? ret = null;
             foreach (var item in data)
             {
-                var index_item = Convert.ToString(item[0]);
-                var index_site = Convert.ToString(item[2]);
+                var index_item = item[0];
+                var index_site = item[2];
                 if (index_item != null && index_site != null)
                 {
                     int iidx = int.Parse(index_item);
                     int sidx = int.Parse(index_site);
                     ret = new BuildingDataObject(iidx, sidx);
-                    ret.name = Convert.ToString(item[1]);
-                    ret.str_uri = Convert.ToString(item[3]);
-                    ret.file_name = Convert.ToString(item[4]);
+                    ret.name = item[1];
+                    ret.str_uri = item[3];
+                    ret.file_name = item[4];
                     if (ret.str_uri != null && ret.file_name != null && !ret.str_uri.Trim().Equals("") && !ret.file_name.Trim().Equals(""))
                     {
                         ret.uri = new Uri(ret.str_uri + ret.file_name) ;
                     }
-                    var xpos = Convert.ToString(item[5]);
+                    var xpos = item[5];
                     if (xpos != null && !xpos.Trim().Equals(""))
                     {
                         ret.x_pos = Convert.ToDouble(xpos)!;
                     }
-                    var ypos = Convert.ToString(item[6]);
+                    var ypos = item[6];
                     if (ypos != null && !ypos.Trim().Equals(""))
                     {
                         ret.y_pos = Convert.ToDouble(ypos)!;
@@ -573,17 +573,17 @@ namespace BraveTor.DataBaseQueryBuilding
             FloorDataObject? ret = null;
             foreach (var item in data)
             {
-                var index_item = Convert.ToString(item[0]);
-                var index_building = Convert.ToString(item[3]);
+                var index_item = item[0];
+                var index_building = item[3];
                 if (index_item != null && index_building != null)
                 {
                     int iidx = Convert.ToInt32(index_item);
                     int bidx = int.Parse(index_building);
                     ret = new FloorDataObject(site_id, bidx, iidx);
-                    ret.no = Convert.ToString(item[1]);
-                    ret.name = Convert.ToString(item[2]);
-                    ret.str_uri = Convert.ToString(item[4]);
-                    ret.file_name = Convert.ToString(item[5]);
+                    ret.no = item[1];
+                    ret.name = item[2];
+                    ret.str_uri = item[4];
+                    ret.file_name = item[5];
                     ret.icon_size = int.Parse(item[6]);
                     ret.device_info = int.Parse(item[7]);
                     if (ret.str_uri != null && ret.file_name != null && !ret.str_uri.Trim().Equals("") && !ret.file_name.Trim().Equals(""))
