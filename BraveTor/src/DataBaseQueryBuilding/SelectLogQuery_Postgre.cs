@@ -1772,7 +1772,7 @@ namespace BraveTor.DataBaseQueryBuilding
                     string value_recv_date = "";
 
                     DateTime parsedRecvDate;
-                    if (row[2] != null && DateTime.TryParse(row[2].ToString(), out parsedRecvDate))
+                    if (row[2] != null && DateTime.TryParse(row[2], out parsedRecvDate))
                     {
                         value_recv_date = parsedRecvDate.ToString("yyyy-MM-dd HH:mm:ss");
                     }
@@ -2039,7 +2039,7 @@ namespace BraveTor.DataBaseQueryBuilding
                     string value_recv_date = "";
 
                     DateTime parsedRecvDate;
-                    if (row[2] != null && DateTime.TryParse(row[2].ToString(), out parsedRecvDate))
+                    if (row[2] != null && DateTime.TryParse(row[2], out parsedRecvDate))
                     {
                         value_recv_date = parsedRecvDate.ToString("yyyy-MM-dd HH:mm:ss");
                     }
@@ -2388,9 +2388,9 @@ namespace BraveTor.DataBaseQueryBuilding
                 fileData.gwmac = Convert.ToInt32(item[2]);
                 fileData.time = Convert.ToInt32(item[4]);
 
-                fileData.message = item[6].ToString();
+                fileData.message = item[6];
 
-                fileData.msg_type = item[7].ToString();
+                fileData.msg_type = item[7];
 
                 re.Add(fileData);
             }
@@ -2477,7 +2477,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 fileData.confirm_cause = item[5];
                 fileData.confirm_user = item[6];
 
-                fileData.worker_name = item[7].ToString();
+                fileData.worker_name = item[7];
                 fileData.worker_type = item[8];
 
                 re.Add(fileData);
@@ -2609,11 +2609,11 @@ namespace BraveTor.DataBaseQueryBuilding
                 fileData.gwmac = Convert.ToInt32(item[5]);
                 fileData.lf_id = Convert.ToInt32(item[6]);
 
-                fileData.mapping_user_name = item[1].ToString();
-                fileData.mapping_user_dept = item[2].ToString();
+                fileData.mapping_user_name = item[1];
+                fileData.mapping_user_dept = item[2];
 
-                fileData.location_mac = item[7].ToString();
-                fileData.location_area_name = item[8].ToString();
+                fileData.location_mac = item[7];
+                fileData.location_area_name = item[8];
 
                 re.Add(fileData);
             }
@@ -2788,17 +2788,17 @@ namespace BraveTor.DataBaseQueryBuilding
                 fileData.Company = item[2];
                 fileData.Phone = item[3];
                 fileData.VisitGate = item[4];
-                fileData.Guard = item[5].ToString();
-                fileData.VisitPurpose = item[6].ToString();
-                fileData.VehicleKind = item[7].ToString();
-                fileData.VehicleNumber = item[8].ToString();
+                fileData.Guard = item[5];
+                fileData.VisitPurpose = item[6];
+                fileData.VehicleKind = item[7];
+                fileData.VehicleNumber = item[8];
 
-                fileData.InTime = item[9].ToString() != "" ? Convert.ToDateTime(item[9]).ToString("yyyy-MM-dd HH:mm:ss") : "";
-                fileData.OutTime = item[10].ToString() != "" ? Convert.ToDateTime(item[10]).ToString("yyyy-MM-dd HH:mm:ss") : "";
+                fileData.InTime = item[9] != "" ? Convert.ToDateTime(item[9]).ToString("yyyy-MM-dd HH:mm:ss") : "";
+                fileData.OutTime = item[10] != "" ? Convert.ToDateTime(item[10]).ToString("yyyy-MM-dd HH:mm:ss") : "";
 
-                fileData.Phone_sticker_y = item[11].ToString() == "Y" ? true : false;
-                fileData.Visit_ppe_pay_y = item[12].ToString() == "Y" ? true : false;
-                fileData.Visit_ppe_rtr_y = item[13].ToString() == "Y" ? true : false;
+                fileData.Phone_sticker_y = item[11] == "Y" ? true : false;
+                fileData.Visit_ppe_pay_y = item[12] == "Y" ? true : false;
+                fileData.Visit_ppe_rtr_y = item[13] == "Y" ? true : false;
                 resultBox.Add(fileData);
 
             }
