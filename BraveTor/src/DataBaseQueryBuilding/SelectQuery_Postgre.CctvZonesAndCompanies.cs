@@ -195,18 +195,18 @@ namespace BraveTor.DataBaseQueryBuilding
                     Company = ob[2],
                     Phone = ob[3],
                     VisitGate = ob[4],
-                    Guard = ob[5].ToString(),
-                    VisitPurpose = ob[6].ToString(),
-                    VehicleKind = ob[7].ToString(),
-                    VehicleNumber = ob[8].ToString(),
+                    Guard = ob[5],
+                    VisitPurpose = ob[6],
+                    VehicleKind = ob[7],
+                    VehicleNumber = ob[8],
 
                     // 비어있을 시 ""로 넘겨줌 
-                    InTime = ob[9].ToString() != "" ? Convert.ToDateTime(ob[9]).ToString("yyyy-MM-dd HH:mm:ss") : "",
-                    OutTime = ob[10].ToString() != "" ? Convert.ToDateTime(ob[10]).ToString("yyyy-MM-dd HH:mm:ss") : "",
+                    InTime = ob[9] != "" ? Convert.ToDateTime(ob[9]).ToString("yyyy-MM-dd HH:mm:ss") : "",
+                    OutTime = ob[10] != "" ? Convert.ToDateTime(ob[10]).ToString("yyyy-MM-dd HH:mm:ss") : "",
 
-                    Phone_sticker_y = ob[11].ToString() == "Y" ? true : false,
-                    Visit_ppe_pay_y = ob[12].ToString() == "Y" ? true : false,
-                    Visit_ppe_rtr_y = ob[13].ToString() == "Y" ? true : false
+                    Phone_sticker_y = ob[11] == "Y" ? true : false,
+                    Visit_ppe_pay_y = ob[12] == "Y" ? true : false,
+                    Visit_ppe_rtr_y = ob[13] == "Y" ? true : false
                 };
 
                 list.Add(vdata);
@@ -244,10 +244,10 @@ namespace BraveTor.DataBaseQueryBuilding
                     , TagMac = Convert.ToInt32(ob[0])
                     , TagName = ob[1]
                     , Type = ob[2]
-                    , MappingWorker = ob[3].ToString()
-                    , MappingYN = ob[3].ToString() != ""
+                    , MappingWorker = ob[3]
+                    , MappingYN = ob[3] != ""
                     ,
-                    MappingWorkerType = ob[4].ToString()
+                    MappingWorkerType = ob[4]
                 };
 
                 taglist.Add(tdata);
@@ -375,11 +375,11 @@ namespace BraveTor.DataBaseQueryBuilding
                 TagZoneLevelDataObject data = new TagZoneLevelDataObject();
 
                 data.id = Convert.ToInt32(ob[0]);
-                data.zone_level_name = ob[1].ToString();
-                data.create_date = ob[2].ToString();
-                data.create_user = ob[3].ToString();
-                data.update_date = ob[4].ToString();
-                data.update_user = ob[5].ToString();
+                data.zone_level_name = ob[1];
+                data.create_date = ob[2];
+                data.create_user = ob[3];
+                data.update_date = ob[4];
+                data.update_user = ob[5];
 
                 list.Add(data);
             }
@@ -409,10 +409,10 @@ namespace BraveTor.DataBaseQueryBuilding
                 TagZoneLevelInfoDataObject data = new TagZoneLevelInfoDataObject();
 
                 data.id = Convert.ToInt32(ob[0]);
-                data.site_id = ob[1].ToString();
-                data.building_id = ob[2].ToString();
-                data.floor_id = ob[3].ToString();
-                data.area_id = ob[4].ToString();
+                data.site_id = ob[1];
+                data.building_id = ob[2];
+                data.floor_id = ob[3];
+                data.area_id = ob[4];
 
                 list.Add(data);
             }
@@ -445,11 +445,11 @@ namespace BraveTor.DataBaseQueryBuilding
                 CompanyDataObject data = new CompanyDataObject();
 
                 data.id = Convert.ToInt32(ob[0]);
-                data.CompanyName = ob[1].ToString();
-                data.CeoName = ob[2].ToString();
-                data.BusinessNumber = ob[3].ToString();
-                data.Phone = ob[4].ToString();
-                data.Bigo = ob[5].ToString();
+                data.CompanyName = ob[1];
+                data.CeoName = ob[2];
+                data.BusinessNumber = ob[3];
+                data.Phone = ob[4];
+                data.Bigo = ob[5];
 
                 list.Add(data);
             }
