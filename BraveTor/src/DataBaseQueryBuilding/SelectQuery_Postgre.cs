@@ -454,7 +454,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 if (idx != null)
                 {
                     int area_id = Convert.ToInt32(idx);
-                    var area_name = item[1].ToString();
+                    var area_name = item[1];
                     TagAreaDataObject tag_dt = new TagAreaDataObject(area_id, building_id, index, site_id, area_name!, AreaLevel.Area);                    
                     ret.Add(tag_dt);
                 }
