@@ -82,8 +82,7 @@ namespace BraveTor.DataBaseQueryBuilding
             tmpSb.Append(", '" + floor.name.Replace("'", "''") + "', " + floor.building_id.ToString() + ", '" + floor.str_uri.Replace("'", "''") + "', '" + floor.file_name.Replace("'", "''") + "', '50,50|150,50|150,150|50,150', '100,100') ")
                 .Append(";");
 
-            var str = tmpSb.ToString();
-            return await SOLDERAQueryClient.Instance.TryExecuteQuery(str);
+            return await SOLDERAQueryClient.Instance.TryExecuteQuery(tmpSb.ToString());
         }
 
         public async Task<int> AddDataAsyncRet(AreaDataObject area)

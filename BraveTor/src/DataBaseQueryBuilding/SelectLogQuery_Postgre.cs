@@ -67,9 +67,7 @@ namespace BraveTor.DataBaseQueryBuilding
             string mquery = query.ToString();
             var box = await SOLDERAQueryClient.Instance.TrySelectQuery(mquery);
 
-            long ret = Convert.ToInt32(box[0][0]);
-
-            return ret;
+            return Convert.ToInt32(box[0][0]);
         }
 
         public async Task<ObservableCollection<ASNLogDataObject>?> GetASNLogDataAsync(int currentPage, int pageLow, string mac_and_name,
@@ -320,9 +318,7 @@ namespace BraveTor.DataBaseQueryBuilding
             string mquery = query.ToString();
             var box = await SOLDERAQueryClient.Instance.TrySelectQuery(mquery);
 
-            long ret = Convert.ToInt32(box[0][0]);
-
-            return ret;
+            return Convert.ToInt32(box[0][0]);
         }
 
         public async Task<ObservableCollection<LSNLogDataObject>?> GetLSNLogDataAsync(int currentPage, int pageLow, string mac_and_name,
@@ -592,9 +588,7 @@ namespace BraveTor.DataBaseQueryBuilding
             string mquery = query.ToString();
             var box = await SOLDERAQueryClient.Instance.TrySelectQuery(mquery);
 
-            long ret = Convert.ToInt32(box[0][0]);
-
-            return ret;
+            return Convert.ToInt32(box[0][0]);
         }
         public async Task<ObservableCollection<AlarmLogDataObject>?> GetAlarmLogDataAsync(int currentPage, int pageLow, string mac_and_name,
             DateTime startDate, DateTime endDate, string strDateNow, int type, int node_type, string sortQuery,
@@ -789,9 +783,7 @@ namespace BraveTor.DataBaseQueryBuilding
             string mquery = query.ToString();
             var box = await SOLDERAQueryClient.Instance.TrySelectQuery(mquery);
 
-            long ret = Convert.ToInt32(box[0][0]);
-
-            return ret;
+            return Convert.ToInt32(box[0][0]);
         }
         public async Task<ObservableCollection<ScheduleLogDataObject>> GetScheduleLogDataAsync(int currentPage, int pageLow, string mac_and_name,
             DateTime startDate, DateTime endDate, string strDateNow, int type, int deviceType, string sortQuery,
@@ -981,9 +973,7 @@ namespace BraveTor.DataBaseQueryBuilding
             string mquery = query.ToString();
             var box = await SOLDERAQueryClient.Instance.TrySelectQuery(mquery);
 
-            long ret = Convert.ToInt32(box[0][0]);
-
-            return ret;
+            return Convert.ToInt32(box[0][0]);
         }
 
         public async Task<ObservableCollection<ControlLogDataObject>?> GetControlLogDataAsync(int currentPage, int pageLow, string mac_and_name,
@@ -1332,9 +1322,7 @@ namespace BraveTor.DataBaseQueryBuilding
             string mquery = query.ToString();
             var box = await SOLDERAQueryClient.Instance.TrySelectQuery(mquery);
 
-            long ret = Convert.ToInt32(box[0][0]);
-
-            return ret;
+            return Convert.ToInt32(box[0][0]);
         }
 
         public async Task<ObservableCollection<PendingLogDataObject>> GetPendingLogDataAsync(int currentPage, int pageLow, string mac_and_name,

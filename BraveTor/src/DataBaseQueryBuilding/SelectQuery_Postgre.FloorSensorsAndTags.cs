@@ -47,8 +47,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 .Append(" AND sen.type in ('ASN-400M') ")
                 .Append(";")
                 .ToString();
-            var _QueryClient = SOLDERAQueryClient.Instance;
-            var result = await _QueryClient.TrySelectQuery(query);
+            var result = await SOLDERAQueryClient.Instance.TrySelectQuery(query);
             var objList = new List<SOLDERASensorDataObject>();
             // An empty result gives an empty list, never null.
             foreach (var row in result)
@@ -293,8 +292,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 .Append(" AND sen.type in ('LSN-404L','LSN-405L','LSN-406L') ")
                 .Append(";")
                 .ToString();
-            var _QueryClient = SOLDERAQueryClient.Instance;
-            var result = await _QueryClient.TrySelectQuery(query);
+            var result = await SOLDERAQueryClient.Instance.TrySelectQuery(query);
             var objList = new List<SOLDERASensorDataObject>();
             foreach (var row in result)
             {
@@ -501,8 +499,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 .Append(";")
                 .ToString();
 
-            var _QueryClient = SOLDERAQueryClient.Instance;
-            var result = await _QueryClient.TrySelectQuery(query);
+            var result = await SOLDERAQueryClient.Instance.TrySelectQuery(query);
             // Stays null when the result is empty, so callers must check for null.
             TagNormalLogDataObject ldtobject = null;
             foreach (var row in result)
@@ -547,8 +544,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 .Append(FloorDataObjectID)
                 .Append(";")
                 .ToString();
-            var _QueryClient = SOLDERAQueryClient.Instance;
-            var result = await _QueryClient.TrySelectQuery(query);
+            var result = await SOLDERAQueryClient.Instance.TrySelectQuery(query);
             var objList = new List<SOLDERAAdditionDeviceDataObject?>();
             foreach (var row in result)
             {
@@ -704,8 +700,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 .Append(mac)
                 .Append(";")
                 .ToString();
-            var _QueryClient = SOLDERAQueryClient.Instance;
-            var result = await _QueryClient.TrySelectQuery(query);
+            var result = await SOLDERAQueryClient.Instance.TrySelectQuery(query);
             // Stays null unless a row passes the key-field check. If several rows pass, the last
             // one replaces the earlier ones.
             SOLDERAAdditionDeviceDataObject? ldtobject = null;
@@ -856,8 +851,7 @@ namespace BraveTor.DataBaseQueryBuilding
                 .Append(floorDataObject_id)
                 .Append(";")
                 .ToString();
-            var _QueryClient = SOLDERAQueryClient.Instance;
-            var result = await _QueryClient.TrySelectQuery(query);
+            var result = await SOLDERAQueryClient.Instance.TrySelectQuery(query);
             Dictionary<uint, byte> alarmMacList = new Dictionary<uint, byte>();
             foreach (var row in result)
             {

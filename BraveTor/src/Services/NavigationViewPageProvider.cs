@@ -24,8 +24,7 @@ namespace BraveTor.Services
             // instead of an exception.
             try
             {
-                object? createdPage = Activator.CreateInstance(pageType);
-                return createdPage;
+                return Activator.CreateInstance(pageType);
             }
             catch(System.Exception)
             {
