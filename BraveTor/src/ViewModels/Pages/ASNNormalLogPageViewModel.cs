@@ -1412,7 +1412,7 @@ namespace BraveTor.ViewModels.Pages
             // xlsx sheets stop at 1,048,576 rows, so one million or more logs are refused before
             // any file is chosen. Total comes from the last count query, not from the rows fetched
             // below.
-            if (Convert.ToInt64(Total) >= 1000000)
+            if (Total >= 1000000)
             {
                 MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "Excel은 백만 개 이상의 로그를 저장할 수 없습니다.", "");
                 messageBoxWindow.ShowDialog();

@@ -1297,11 +1297,11 @@ namespace BraveTor.ViewModels.Pages
                     // Total 0 gives LastPage 0, and VISI_ListUI is already collapsed in that case.
                     if (Total % mListPageRow > 0)
                     {
-                        LastPage = Convert.ToInt32((Total / mListPageRow)) + 1;
+                        LastPage = (Total / mListPageRow) + 1;
                     }
                     else
                     {
-                        LastPage = Convert.ToInt32((Total / mListPageRow));
+                        LastPage = (Total / mListPageRow);
                     }
                     // Must run after LastPage is set, because the button visibility is derived
                     // from LastPage and mPageBtnGroupCount.

@@ -977,7 +977,7 @@ public class AlarmLogPageViewModel : NotifyPropertyChanged
     internal async Task ShowSaveFileDialog_Excel(LogSaveLoadingWindowViewModel logSaveLoadingWindowViewModel) {
         // Stops before the save dialog opens when the last counted total is 1,000,000 or more; the
         // CSV export has no such limit.
-        if (Convert.ToInt64(Total) >= 1000000)
+        if (Total >= 1000000)
         {
             MessageBoxWindow mbw = new MessageBoxWindow("에러", "Excel은 백만 개 이상의 로그를 저장할 수 없습니다.");
             mbw.ShowDialog();

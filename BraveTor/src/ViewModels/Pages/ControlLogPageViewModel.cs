@@ -1085,7 +1085,7 @@ namespace BraveTor.ViewModels.Pages
         {
             // An Excel sheet holds at most 1,048,576 rows, so large results are refused here
             // before any query. This uses the last counted Total.
-            if (Convert.ToInt64(Total) >= 1000000)
+            if (Total >= 1000000)
             {
                 new MessageBoxWindow("에러", "Excel은 백만 개 이상의 로그를 저장할 수 없습니다.", "").ShowDialog();
                 logSaveLoadingWindowViewModel._logSaveLoadingWindow.Close();

@@ -1101,7 +1101,7 @@ namespace BraveTor.ViewModels.Pages
         {
             // An xlsx sheet holds at most 1,048,576 rows, so one million logs plus the header is
             // refused before any query runs.
-            if (Convert.ToInt64(Total) >= 1000000)
+            if (Total >= 1000000)
             {
                 MessageBoxWindow messageBox = new MessageBoxWindow("에러", "Excel은 백만 개 이상의 로그를 저장할 수 없습니다.", "");
                 messageBox.ShowDialog();

@@ -406,7 +406,7 @@ namespace BraveTor.ViewModels.Pages
         {
             // Checked against the last counted Total, not the exported rows; at a million rows or
             // more the save is refused because Excel cannot hold that many in one sheet.
-            if (Convert.ToInt64(Total) >= 1000000)
+            if (Total >= 1000000)
             {
                 MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "Excel은 백만 개 이상의 로그를 저장할 수 없습니다.", "");
                 messageBoxWindow.ShowDialog();

@@ -1379,7 +1379,7 @@ namespace BraveTor.ViewModels.Pages
         {
             // Uses the Total from the last count. The limit is checked before the save dialog
             // opens, so the user is not asked for a path that cannot be used.
-            if (Convert.ToInt64(Total) >= 1000000)
+            if (Total >= 1000000)
             {
                 MessageBoxWindow messageBox = new MessageBoxWindow("에러", "Excel은 백만 개 이상의 로그를 저장할 수 없습니다.", "");
                 messageBox.ShowDialog();

@@ -1508,7 +1508,7 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         internal async Task ShowSaveFileDialog_Excel(LogSaveLoadingWindowViewModel logSaveLoadingWindowViewModel)
         {
-            if (Convert.ToInt64(Total) >= 1000000)
+            if (Total >= 1000000)
             {
                 new MessageBoxWindow("에러", "Excel은 백만 개 이상의 로그를 저장할 수 없습니다.").ShowDialog();
                 logSaveLoadingWindowViewModel._logSaveLoadingWindow.Close();

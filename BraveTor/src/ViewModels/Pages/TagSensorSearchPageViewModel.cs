@@ -690,7 +690,7 @@ namespace BraveTor.ViewModels.Pages
                         // Last page is the ceiling of Total / 15. For example, 47 rows give 3 + 1
                         // = 4 and 45 rows give 3. A Total of 0 makes this page 0, and
                         // UpdatePageButtons skips a zero Total.
-                        NewPageIndex = (int)(Convert.ToInt32(Total) / _recordsPerPage);
+                        NewPageIndex = Convert.ToInt32(Total) / _recordsPerPage;
                         if (Convert.ToInt32(Total) % _recordsPerPage > 0)
                         {
                             NewPageIndex++;

@@ -1111,7 +1111,7 @@ namespace BraveTor.ViewModels.Pages
         {
             // The block at one million rows is checked against Total, the count from the last
             // search. Only the spreadsheet export has this limit; the CSV export has none.
-            if (Convert.ToInt64(Total) >= 1000000)
+            if (Total >= 1000000)
             {
                 var mesageBoxWindow = new MessageBoxWindow("에러", "Excel은 백만 개 이상의 로그를 저장할 수 없습니다.");
                 mesageBoxWindow.ShowDialog();
