@@ -526,10 +526,10 @@ namespace BraveTor.ViewModels.Pages
                     int percent = (int)(((i + 1) * 100.0) / logData.Count);
                     // Invoke blocks the worker until the UI thread applies the value, so this runs
                     // once per row on the dispatcher.
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         logSaveLoadingWindowViewModel.ProgressValue = percent;
-                    }));
+                    });
                 }
                 // Widths are in 1/256 of a character, so 2000 is about 7.8 characters and 6000
                 // about 23.
@@ -548,13 +548,13 @@ namespace BraveTor.ViewModels.Pages
                 sheet.SetColumnWidth(12, 2000);
                 sheet.SetColumnWidth(13, 3000);
 
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     logSaveLoadingWindowViewModel.LoadingText = "거의 완료되었습니다...";
                     // Cancel is hidden before the file is written because writing is no longer
                     // checked for cancellation.
                     logSaveLoadingWindowViewModel.VISI_CloseBtn = Visibility.Hidden;
-                }));
+                });
 
                 // FileMode.Create overwrites an existing file at the chosen path.
                 using (var fileWirter = new FileStream(filePath, FileMode.Create, FileAccess.Write))
@@ -666,17 +666,17 @@ namespace BraveTor.ViewModels.Pages
                     csvBuilder.AppendLine(line);
 
                     int percent = (int)(((i + 1) * 100.0) / logData.Count);
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         logSaveLoadingWindowViewModel.ProgressValue = percent;
-                    }));
+                    });
                 }
 
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     logSaveLoadingWindowViewModel.LoadingText = "거의 완료되었습니다...";
                     logSaveLoadingWindowViewModel.VISI_CloseBtn = Visibility.Hidden;
-                }));
+                });
 
                 // Encoding.UTF8 writes a byte-order mark, which lets spreadsheet programs detect
                 // UTF-8 when they open the file.
