@@ -1195,8 +1195,7 @@ namespace BraveTor.ViewModels.Pages
                 // paging reuses Total and LastPage, while a new search resets it to true.
                 if (mTotalRefresh)
                 {
-                    long count = await selectLogQuery_Postgre.GetTagNormalLogCountDataListAsync(CurrentPage, mListPageRow, recvSearchMac, startDate, endDate, dateNow, _mainWindowViewModel.user);
-                    Total = count;
+                    Total = await selectLogQuery_Postgre.GetTagNormalLogCountDataListAsync(CurrentPage, mListPageRow, recvSearchMac, startDate, endDate, dateNow, _mainWindowViewModel.user);
                     // With no rows the list area is hidden; LastPage then becomes 0, which the
                     // page buttons below must tolerate.
                     if (Total < 1)

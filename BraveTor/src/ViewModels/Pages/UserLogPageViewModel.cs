@@ -838,8 +838,7 @@ namespace BraveTor.ViewModels.Pages
                 // only the rows.
                 if (mTotalRefresh)
                 {
-                    var temp = await this.selectLogQuery_Postgre.GetUserEditLogCountDataListAsync(CurrentPage, mListPageRow, searchText, startDate, endDate, this.dateNow, _mainWindowViewModel.user);
-                    Total = temp;
+                    Total = await this.selectLogQuery_Postgre.GetUserEditLogCountDataListAsync(CurrentPage, mListPageRow, searchText, startDate, endDate, this.dateNow, _mainWindowViewModel.user);
 
                     if (Total < 1)
                     {
