@@ -60,7 +60,7 @@ namespace BraveTor.ViewModels.Pages
 
         /// <summary>
         /// This is the number of rows per page sent to the list query. The LastPage calculation
-        /// uses the same number as a literal.
+        /// divides by it too.
         /// </summary>
         private int mListPageRow = 30; //row 30개씩 보여줌
         /// <summary>
@@ -843,13 +843,13 @@ namespace BraveTor.ViewModels.Pages
                     }
 
                     //총 로그갯수를 30으로 나눴을 때 나머지가 0이 아니면 마지막 페이지는 몫 + 1
-                    if (Total % 30 > 0)
+                    if (Total % mListPageRow > 0)
                     {
-                        LastPage = (Total / 30) + 1;
+                        LastPage = (Total / mListPageRow) + 1;
                     }
                     else
                     {
-                        LastPage = (Total / 30);
+                        LastPage = (Total / mListPageRow);
                     }
 
                     getPageVisibility();
