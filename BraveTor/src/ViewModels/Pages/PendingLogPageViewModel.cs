@@ -551,8 +551,8 @@ namespace BraveTor.ViewModels.Pages
             SiteCategories = new ObservableCollection<SiteDataObject>();
             if(_mainWindowViewModel.user.level == 1)    //최고관리자
             {
-                var coordinate = await selectQuery_Postgre.GetSiteDataListAsync();
-                SiteCategories = new ObservableCollection<SiteDataObject>(coordinate.Select(x => new SiteDataObject(x.id) { name = x.name}));
+                var sites = await selectQuery_Postgre.GetSiteDataListAsync();
+                SiteCategories = new ObservableCollection<SiteDataObject>(sites.Select(x => new SiteDataObject(x.id) { name = x.name}));
 
                 return;
             }
@@ -579,15 +579,15 @@ namespace BraveTor.ViewModels.Pages
                 BuildingCategories = new ObservableCollection<BuildingDataObject>();
                 if (_mainWindowViewModel.user.level == 1)   //최고관리자
                 {
-                    var coordinate = await selectQuery_Postgre.GetBuildingDataListAsync(SelectedSiteSearch.id);
-                    BuildingCategories = new ObservableCollection<BuildingDataObject>(coordinate.Select(x => new BuildingDataObject(x.id, x.site_id) { name = x.name }));
+                    var buildings = await selectQuery_Postgre.GetBuildingDataListAsync(SelectedSiteSearch.id);
+                    BuildingCategories = new ObservableCollection<BuildingDataObject>(buildings.Select(x => new BuildingDataObject(x.id, x.site_id) { name = x.name }));
 
                     return;
                 }
                 else if (_mainWindowViewModel.user.level == 2)  //사업장 관리자
                 {
-                    var coordinate = await selectQuery_Postgre.GetBuildingDataListAsync(SelectedSiteSearch.id);
-                    BuildingCategories = new ObservableCollection<BuildingDataObject>(coordinate.Select(x => new BuildingDataObject(x.id, x.site_id) { name = x.name }));
+                    var buildings = await selectQuery_Postgre.GetBuildingDataListAsync(SelectedSiteSearch.id);
+                    BuildingCategories = new ObservableCollection<BuildingDataObject>(buildings.Select(x => new BuildingDataObject(x.id, x.site_id) { name = x.name }));
 
                     return;
                 }
@@ -604,11 +604,11 @@ namespace BraveTor.ViewModels.Pages
         {
             if (SelectedBuildingSearch != null)
             {
-                var coordinate = await selectQuery_Postgre.GetFloorDataListAsync(SelectedBuildingSearch.id, SelectedBuildingSearch.site_id);
+                var floors = await selectQuery_Postgre.GetFloorDataListAsync(SelectedBuildingSearch.id, SelectedBuildingSearch.site_id);
 
                 FloorCategories = new ObservableCollection<FloorDataObject>();
                 // 결과를 코드에서 바로 저장
-                FloorCategories = new ObservableCollection<FloorDataObject>(coordinate.Select(x => new FloorDataObject(x.site_id, x.building_id, x.id) { name = x.name, no = x.no }));
+                FloorCategories = new ObservableCollection<FloorDataObject>(floors.Select(x => new FloorDataObject(x.site_id, x.building_id, x.id) { name = x.name, no = x.no }));
             }
         }
         /// <summary>
