@@ -1618,21 +1618,19 @@ namespace BraveTor.ViewModels.Pages
                         log.device_name = "삭제된 감지기";
                     }
 
-                    // This variable holds the start time and feeds the Start_Time column. The next
-                    // one holds the end time.
-                    var eTime = log.s_time;
-                    if (!string.IsNullOrWhiteSpace(eTime))
+                    var startTime = log.s_time;
+                    if (!string.IsNullOrWhiteSpace(startTime))
                     {
-                        eTime = log.s_time.Substring(0, 19);
+                        startTime = log.s_time.Substring(0, 19);
                     }
 
-                    var sTime = log.e_time;
-                    if (!string.IsNullOrWhiteSpace(sTime))
+                    var endTime = log.e_time;
+                    if (!string.IsNullOrWhiteSpace(endTime))
                     {
-                        sTime = log.e_time.Substring(0, 19);
+                        endTime = log.e_time.Substring(0, 19);
                     }
 
-                    csvContent.AppendLine($"{i+1},{log.mac},{CsvText.Field(log.device_name)},{eTime},{sTime},{log.r_time}");
+                    csvContent.AppendLine($"{i+1},{log.mac},{CsvText.Field(log.device_name)},{startTime},{endTime},{log.r_time}");
                     int percent = (int)((i + 1) * 100d / logData.Count);
 
                     Application.Current.Dispatcher.Invoke(() =>
