@@ -1354,20 +1354,20 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async Task initSuggestions()
         {
-            int isType = 0;
+            int deviceType = 0;
 
             switch (type)
             {
                 case 1:
-                    isType = 1;
+                    deviceType = 1;
                     break;
                 case 2:
-                    isType = 2;
+                    deviceType = 2;
                     break;
             }
 
             MacAndNameSearch = "";
-            Suggestions = await selectQuery_Postgre.GetFireSensorSuggestionsAsync(SelectedSiteSearch, SelectedBuildingSearch, SelectedFloorSearch, isType);
+            Suggestions = await selectQuery_Postgre.GetFireSensorSuggestionsAsync(SelectedSiteSearch, SelectedBuildingSearch, SelectedFloorSearch, deviceType);
         }
         #region -> Task Classes
         /// <summary>
