@@ -1498,7 +1498,7 @@ namespace BraveTor.ViewModels.Pages {
             byte[]? imgData = null;
             using HttpClient client = new HttpClient();
             try { imgData = await client.GetByteArrayAsync(uri); }
-            catch { var dic1 = (Dictionary<string, object>)mainWindowViewModel.setting_json.GetOrCreateNestedValue("Local"); if(dic1 != null && dic1.ContainsKey(settingKey)) { var dic = (Dictionary<string, object>)dic1[settingKey]; if (dic.ContainsKey("LocalImgPath")) { StringBuilder sb = new StringBuilder();
+            catch { var localSetting = (Dictionary<string, object>)mainWindowViewModel.setting_json.GetOrCreateNestedValue("Local"); if(localSetting != null && localSetting.ContainsKey(settingKey)) { var dic = (Dictionary<string, object>)localSetting[settingKey]; if (dic.ContainsKey("LocalImgPath")) { StringBuilder sb = new StringBuilder();
                         // On Windows the first list entry is a drive letter, written as "X:\";
                         // middle entries end with a backslash and the last is appended as is. For
                         // ["C","maps","fl"] the path is "C:\maps\fl", joined to the file name with
