@@ -115,10 +115,10 @@ namespace BraveTor.ViewModels.Pages
                                         {
                                             if (i == 0)
                                             {
-                                                string temp = Convert.ToString(localImgPathList[i]).Trim();
-                                                if (temp != null && !temp.Equals(""))
+                                                string driveLetter = Convert.ToString(localImgPathList[i]).Trim();
+                                                if (driveLetter != null && !driveLetter.Equals(""))
                                                 {
-                                                    sb.Append(temp).Append(":\\");
+                                                    sb.Append(driveLetter).Append(":\\");
                                                 }
                                             }
                                             else if (i == localImgPathListSize - 1)
@@ -251,10 +251,10 @@ namespace BraveTor.ViewModels.Pages
                                         {
                                             if (i == 0)
                                             {
-                                                string temp = Convert.ToString(localImgPathList[i]).Trim();
-                                                if (temp != null && !temp.Equals(""))
+                                                string driveLetter = Convert.ToString(localImgPathList[i]).Trim();
+                                                if (driveLetter != null && !driveLetter.Equals(""))
                                                 {
-                                                    sb.Append(temp).Append(":\\");
+                                                    sb.Append(driveLetter).Append(":\\");
                                                 }
                                             }
                                             else if (i == localImgPathListSize - 1)
