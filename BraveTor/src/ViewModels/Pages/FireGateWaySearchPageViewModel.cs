@@ -659,16 +659,16 @@ namespace BraveTor.ViewModels.Pages
                 {
                     // Any missing or wrongly typed setting in this block is swallowed by the
                     // catch, and the image is then fetched from the server instead.
-                    var setting_want = (Dictionary<string, object>)_mainWindowViewModel.setting_json.GetOrCreateNestedValue("Local");
-                    if (setting_want.ContainsKey($"FloorSetting_{floor_id}"))
+                    var localSetting = (Dictionary<string, object>)_mainWindowViewModel.setting_json.GetOrCreateNestedValue("Local");
+                    if (localSetting.ContainsKey($"FloorSetting_{floor_id}"))
                     {
-                        var floor_want = setting_want[$"FloorSetting_{floor_id}"] as Dictionary<string, object>;
-                        if (floor_want.ContainsKey("LocalImgPath"))
+                        var floorSetting = localSetting[$"FloorSetting_{floor_id}"] as Dictionary<string, object>;
+                        if (floorSetting.ContainsKey("LocalImgPath"))
                         {
                             StringBuilder localImgPath = new StringBuilder();
                             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                             {
-                                var values = floor_want["LocalImgPath"] as List<object>;
+                                var values = floorSetting["LocalImgPath"] as List<object>;
                                 if (values != null)
                                 {
                                     for (int i = 0, iLen = values.Count; i < iLen; i++)
@@ -703,10 +703,10 @@ namespace BraveTor.ViewModels.Pages
 
                             // local_path is only set when a file name is also configured. Without
                             // one, local_path stays empty and the remote URL is used.
-                            if (floor_want.ContainsKey("LocalImgFile"))
+                            if (floorSetting.ContainsKey("LocalImgFile"))
                             {
                                 local_path = localImgPath.ToString();
-                                local_file = Convert.ToString(floor_want["LocalImgFile"]);
+                                local_file = Convert.ToString(floorSetting["LocalImgFile"]);
                             }
                         }
                     }
