@@ -1014,14 +1014,14 @@ namespace BraveTor.ViewModels.Pages
 
         private void UpdatePageButtons(long currentPage)
         {
-            if (!int.TryParse(Total, out int maxPage) || maxPage < 1)
+            if (!int.TryParse(Total, out int totalRecords) || totalRecords < 1)
             {
                 return;
             }
 
             // Ceiling division of the record count by the page size: 31 records at 15 per page
             // gives (31+14)/15 = 3 pages.
-            int maxPages = (maxPage + Convert.ToInt32(_recordsPerPage.ToString()) - 1) / Convert.ToInt32(_recordsPerPage.ToString());
+            int maxPages = (totalRecords + Convert.ToInt32(_recordsPerPage.ToString()) - 1) / Convert.ToInt32(_recordsPerPage.ToString());
 
             if (currentPage < 1) currentPage = 1;
             if (currentPage > maxPages) currentPage = maxPages;

@@ -1169,48 +1169,48 @@ namespace BraveTor.ViewModels.Pages
         // 페이지 넘버링 갱신
         private void UpdatePageButtons(long currentPage)
         {
-            int num = 0;
+            int totalRecords = 0;
 
             // A zero, negative or unparsable Total leaves the button numbers, checks and
             // visibility untouched. An empty result therefore keeps whatever buttons were showing
             // before.
-            if (!int.TryParse(Total, out num) || num < 1)
+            if (!int.TryParse(Total, out totalRecords) || totalRecords < 1)
             {
                 return;
             }
 
             // This is ceiling division of the record count by the page size. For 31 records and 15
             // per page, (31 + 14) / 15 = 3 pages. For exactly 30 records it gives 2.
-            int total = (num + Convert.ToInt32(RecordsPerPage.ToString()) - 1) / Convert.ToInt32(RecordsPerPage.ToString());
+            int totalPages = (totalRecords + Convert.ToInt32(RecordsPerPage.ToString()) - 1) / Convert.ToInt32(RecordsPerPage.ToString());
             if (currentPage < 1)
             {
                 currentPage = 1;
             }
-            if (currentPage > total)
+            if (currentPage > totalPages)
             {
-                currentPage = total;
+                currentPage = totalPages;
             }
             int startPage = 1;
             // Page groups are blocks of five starting at 1, 6, 11, and so on. This branch handles
             // only the last, partial block. With total 12 pages, 12 - (12 % 5) = 10, so pages 11
             // and 12 enter here and startPage becomes 11. For pages in full blocks startPage stays
             // 1 and the button numbers and checks are left as they are.
-            if (currentPage > total - (total % 5))
+            if (currentPage > totalPages - (totalPages % 5))
             {
-                var startPage_remain = total % 5;
+                var startPage_remain = totalPages % 5;
                 switch (startPage_remain)
                 {
                     case 1:
-                        startPage = total;
+                        startPage = totalPages;
                         break;
                     case 2:
-                        startPage = total - 1;
+                        startPage = totalPages - 1;
                         break;
                     case 3:
-                        startPage = total - 2;
+                        startPage = totalPages - 2;
                         break;
                     case 4:
-                        startPage = total - 3;
+                        startPage = totalPages - 3;
                         break;
                 }
                 IsCheckPageBtn1 = currentPage == startPage;
@@ -1225,13 +1225,13 @@ namespace BraveTor.ViewModels.Pages
                 NumPageBtn4 = (startPage + 3).ToString();
                 NumPageBtn5 = (startPage + 4).ToString();
             }
-            // A button is shown only when its page number exists. With startPage 11 and total 12,
+            // A button is shown only when its page number exists. With startPage 11 and totalPages 12,
             // buttons 3 to 5 are hidden.
-            VISI_PageBtn1 = (startPage <= total) ? Visibility.Visible : Visibility.Hidden;
-            VISI_PageBtn2 = (startPage + 1 <= total) ? Visibility.Visible : Visibility.Hidden;
-            VISI_PageBtn3 = (startPage + 2 <= total) ? Visibility.Visible : Visibility.Hidden;
-            VISI_PageBtn4 = (startPage + 3 <= total) ? Visibility.Visible : Visibility.Hidden;
-            VISI_PageBtn5 = (startPage + 4 <= total) ? Visibility.Visible : Visibility.Hidden;
+            VISI_PageBtn1 = (startPage <= totalPages) ? Visibility.Visible : Visibility.Hidden;
+            VISI_PageBtn2 = (startPage + 1 <= totalPages) ? Visibility.Visible : Visibility.Hidden;
+            VISI_PageBtn3 = (startPage + 2 <= totalPages) ? Visibility.Visible : Visibility.Hidden;
+            VISI_PageBtn4 = (startPage + 3 <= totalPages) ? Visibility.Visible : Visibility.Hidden;
+            VISI_PageBtn5 = (startPage + 4 <= totalPages) ? Visibility.Visible : Visibility.Hidden;
         }
 
         /// <summary>

@@ -1417,48 +1417,48 @@ namespace BraveTor.ViewModels.Pages
         {
             if (int.TryParse(Total, out int total) && total >= 1)
             {
-                int edit_total = (total / Convert.ToInt32(_recordsPerPage.ToString())) + (total % Convert.ToInt32(_recordsPerPage.ToString()) == 0 ? 0 : 1);
-                // The page is clamped to 1 .. edit_total for the layout only. _currentPage itself
+                int totalPages = (total / Convert.ToInt32(_recordsPerPage.ToString())) + (total % Convert.ToInt32(_recordsPerPage.ToString()) == 0 ? 0 : 1);
+                // The page is clamped to 1 .. totalPages for the layout only. _currentPage itself
                 // is not changed here.
                 if (currentPage < 1)
                 {
                     currentPage = 1;
                 }
-                if (currentPage > edit_total)
+                if (currentPage > totalPages)
                 {
-                    currentPage = edit_total;
+                    currentPage = totalPages;
                 }
                 int startPage = 1;
                 // The tail branch runs only when the current page falls in the last, incomplete
                 // block of five. With 7 pages the threshold is 7 - 2 = 5, so pages 6 and 7 use it,
                 // while pages 1 to 5 keep the numbers set by the move handlers. When the page
-                // count is a multiple of five the threshold equals edit_total, and the clamp above
+                // count is a multiple of five the threshold equals totalPages, and the clamp above
                 // means this branch never runs.
-                if (currentPage > (edit_total - (edit_total % 5)))
+                if (currentPage > (totalPages - (totalPages % 5)))
                 {
                     // The remainder decides where the last block starts, so that its first button
                     // is the first page after the last full block of five. For 7 pages the
                     // remainder is 2 and startPage is 6; for 4 pages the remainder is 4 and
                     // startPage is 1.
-                    var edit_div = edit_total % 5;
-                    if (edit_div == 1)
+                    var remainder = totalPages % 5;
+                    if (remainder == 1)
                     {
-                        startPage = edit_total;
+                        startPage = totalPages;
                     }
-                    else if (edit_div == 2)
+                    else if (remainder == 2)
                     {
-                        startPage = edit_total - 1;
+                        startPage = totalPages - 1;
                     }
-                    else if (edit_div == 3)
+                    else if (remainder == 3)
                     {
-                        startPage = edit_total - 2;
+                        startPage = totalPages - 2;
                     }
-                    else if(edit_div == 4)
+                    else if(remainder == 4)
                     {
-                        startPage = edit_total - 3;
+                        startPage = totalPages - 3;
                     }
                     // Exactly one of these comparisons is true, because currentPage lies between
-                    // startPage and edit_total here. Each assignment goes through a setter, so
+                    // startPage and totalPages here. Each assignment goes through a setter, so
                     // only flags that change raise notifications.
                     IsCheckPageBtn1 = currentPage == startPage;
                     IsCheckPageBtn2 = currentPage == startPage + 1;
@@ -1476,11 +1476,11 @@ namespace BraveTor.ViewModels.Pages
                 // startPage is still 1 outside the tail branch, so in that case these checks only
                 // hide buttons past the page count. For example, 4 pages hide button 5, and 7
                 // pages on page 6 show 6 and 7 and hide the buttons labelled 8 to 10.
-                VISI_PageBtn1 = (startPage) <= edit_total ? Visibility.Visible : Visibility.Collapsed;
-                VISI_PageBtn2 = (startPage + 1) <= edit_total ? Visibility.Visible : Visibility.Collapsed;
-                VISI_PageBtn3 = (startPage + 2) <= edit_total ? Visibility.Visible : Visibility.Collapsed;
-                VISI_PageBtn4 = (startPage + 3) <= edit_total ? Visibility.Visible : Visibility.Collapsed;
-                VISI_PageBtn5 = (startPage + 4) <= edit_total ? Visibility.Visible : Visibility.Collapsed;
+                VISI_PageBtn1 = (startPage) <= totalPages ? Visibility.Visible : Visibility.Collapsed;
+                VISI_PageBtn2 = (startPage + 1) <= totalPages ? Visibility.Visible : Visibility.Collapsed;
+                VISI_PageBtn3 = (startPage + 2) <= totalPages ? Visibility.Visible : Visibility.Collapsed;
+                VISI_PageBtn4 = (startPage + 3) <= totalPages ? Visibility.Visible : Visibility.Collapsed;
+                VISI_PageBtn5 = (startPage + 4) <= totalPages ? Visibility.Visible : Visibility.Collapsed;
             }
         }
     }
