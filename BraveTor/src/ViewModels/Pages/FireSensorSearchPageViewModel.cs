@@ -795,7 +795,7 @@ namespace BraveTor.ViewModels.Pages
         private async void PageMove_Click(string param)
         {
             int flagIndex = Convert.ToInt32(param);
-            int sumPage = -1;
+            int targetPage = -1;
 
             switch (flagIndex)
             {
@@ -806,9 +806,9 @@ namespace BraveTor.ViewModels.Pages
                 case 1:
                     if (_currentPage > 1)
                     {
-                        sumPage = (int)_currentPage - 1;
-                        _currentPage = sumPage;
-                        this.AdjustPageButtons(sumPage, -1);
+                        targetPage = (int)_currentPage - 1;
+                        _currentPage = targetPage;
+                        this.AdjustPageButtons(targetPage, -1);
                     }
                     break;
                 case 2:
@@ -819,26 +819,26 @@ namespace BraveTor.ViewModels.Pages
                     {
                         // Integer division and modulo by the byte page size. This branch works out
                         // the same page count as the ceiling formula in UpdatePageButtons.
-                        int sumPageInt = Convert.ToInt32(Total) / _recordsPerPage;
+                        int fullPages = Convert.ToInt32(Total) / _recordsPerPage;
                         int remainingInt = Convert.ToInt32(Total) % _recordsPerPage;
-                        sumPage = (int)_currentPage + 1;
+                        targetPage = (int)_currentPage + 1;
 
                         if (remainingInt > 0)
                         {
-                            if (sumPage <= sumPageInt + 1)
+                            if (targetPage <= fullPages + 1)
                             {
-                                _currentPage = sumPage;
-                                this.AdjustPageButtons(sumPage, 1);
+                                _currentPage = targetPage;
+                                this.AdjustPageButtons(targetPage, 1);
                             }
                         }
                         else
                         {
                             // With no remainder, the last page is the quotient itself. For
                             // example, Total 30 gives 2 pages, so moving to page 3 is refused.
-                            if (sumPage <= sumPageInt)
+                            if (targetPage <= fullPages)
                             {
-                                _currentPage = sumPage;
-                                this.AdjustPageButtons(sumPage, 1);
+                                _currentPage = targetPage;
+                                this.AdjustPageButtons(targetPage, 1);
                             }
                         }
                     }
@@ -848,19 +848,19 @@ namespace BraveTor.ViewModels.Pages
                     {
                         // Last page = ceil(Total / 15). For example, Total 76 gives 5 remainder 1,
                         // so 6. A Total of 0 gives page 0 here.
-                        sumPage = Convert.ToInt32(Total) / _recordsPerPage;
+                        targetPage = Convert.ToInt32(Total) / _recordsPerPage;
                         if (Convert.ToInt32(Total) % _recordsPerPage > 0)
                         {
-                            sumPage++;
+                            targetPage++;
                         }
-                        _currentPage = sumPage;
+                        _currentPage = targetPage;
 
                         // With five or more pages, the buttons are renumbered so the last page
                         // sits on button 5. With fewer pages the numbers 1..5 are kept and
                         // UpdatePageButtons sets the visibility.
-                        if (sumPage >= 5)
+                        if (targetPage >= 5)
                         {
-                            this.PreShiftPageNumbers(sumPage);
+                            this.PreShiftPageNumbers(targetPage);
                         }
                     }
                     break;

@@ -479,7 +479,7 @@ namespace BraveTor.ViewModels.Pages
         private async void PageMove_Click(string param)
         {
             int flag = Convert.ToInt32(param);
-            int move_flag = -1;
+            int targetPage = -1;
             switch (flag)
             {
                 case 0: //처음 page 버튼
@@ -489,13 +489,13 @@ namespace BraveTor.ViewModels.Pages
                 case 1: // 전 page 버튼
                     if(_currentPage > 1)
                     {
-                        move_flag= (int)(_currentPage - 1);
-                        _currentPage = move_flag;
+                        targetPage= (int)(_currentPage - 1);
+                        _currentPage = targetPage;
                         // Moving left or right shifts the check one button along. Only when the
                         // edge button is already checked do the numbers scroll, through PreShift
                         // or NextShift. This relies on exactly one IsCheckPageBtn being true, as a
                         // radio group would keep it.
-                        this.AdjustPageButtons(move_flag, -1);
+                        this.AdjustPageButtons(targetPage, -1);
                     }
                     break;
                 case 2: // 다음 page 버튼
@@ -506,21 +506,21 @@ namespace BraveTor.ViewModels.Pages
                     {
                         int page_count = Convert.ToInt32(Total) / RecordsPerPage;
                         int remain = Convert.ToInt32(Total) % RecordsPerPage;
-                        move_flag = (int)(_currentPage + 1);
+                        targetPage = (int)(_currentPage + 1);
                         if (remain > 0)
                         {
-                            if (move_flag <= (page_count + 1))
+                            if (targetPage <= (page_count + 1))
                             {
-                                _currentPage = move_flag;
-                                this.AdjustPageButtons(move_flag, 1);
+                                _currentPage = targetPage;
+                                this.AdjustPageButtons(targetPage, 1);
                             }
                         }
                         else
                         {
-                            if (move_flag <= page_count)
+                            if (targetPage <= page_count)
                             {
-                                _currentPage = move_flag;
-                                this.AdjustPageButtons(move_flag, 1);
+                                _currentPage = targetPage;
+                                this.AdjustPageButtons(targetPage, 1);
                             }
                         }
                     }
@@ -531,19 +531,19 @@ namespace BraveTor.ViewModels.Pages
                         // The last page is the ceiling of Total over the page size. It is only
                         // pre-shifted when it is 5 or more. LoadDataAsync then realigns the
                         // buttons through UpdatePageButtons.
-                        move_flag = (Convert.ToInt32(Total) / RecordsPerPage);
+                        targetPage = (Convert.ToInt32(Total) / RecordsPerPage);
                         int remain = Convert.ToInt32(Total) % RecordsPerPage;
                         if (remain > 0)
                         {
-                            move_flag += 1;
+                            targetPage += 1;
                         }
-                        _currentPage = move_flag;
+                        _currentPage = targetPage;
                         // Below 5 the button numbers and checks are left as they were. The
                         // reload's UpdatePageButtons handles visibility but not the check in a
                         // full block.
-                        if (move_flag >= 5)
+                        if (targetPage >= 5)
                         {
-                            this.PreShiftPageNumbers(move_flag);
+                            this.PreShiftPageNumbers(targetPage);
                         }
                     }
                     break;
@@ -554,12 +554,12 @@ namespace BraveTor.ViewModels.Pages
         //page list 이동
         private async void ListPageChange(string param)
         {
-            int flag = Convert.ToInt32(param);
-            if (flag > -1)
+            int pageNumber = Convert.ToInt32(param);
+            if (pageNumber > -1)
             {
                 // The value is the page number written on the clicked button. Negative values are
                 // ignored, and zero is accepted and passed to the query as page 0.
-                _currentPage = flag;
+                _currentPage = pageNumber;
                 await LoadDataAsync();
             }
         }
@@ -1025,7 +1025,7 @@ namespace BraveTor.ViewModels.Pages
         private void PreShiftPageNumbers(int page_index)
         {
             // For page_index below 5 this would produce zero or negative labels. The last-page
-            // caller guards with move_flag >= 5.
+            // caller guards with targetPage >= 5.
             NumPageBtn5 = page_index.ToString();
             NumPageBtn4 = (page_index - 1).ToString();
             NumPageBtn3 = (page_index - 2).ToString();

@@ -661,14 +661,12 @@ namespace BraveTor.ViewModels.Pages
                     // page 4 is also allowed.
                     if (_currentPage > -1 && IsValidInteger(Total))
                     {
-                        // Despite its name, recordPerPage holds the number of full pages, not a
-                        // row count.
-                        var recordPerPage = Convert.ToInt32(Total) / _recordsPerPage;
-                        var detailPage = Convert.ToInt32(Total) % _recordsPerPage;
+                        var fullPages = Convert.ToInt32(Total) / _recordsPerPage;
+                        var remainder = Convert.ToInt32(Total) % _recordsPerPage;
                         NewPageIndex = (int)(_currentPage + 1);
-                        if (detailPage > 0)
+                        if (remainder > 0)
                         {
-                            if (NewPageIndex <= recordPerPage + 1)
+                            if (NewPageIndex <= fullPages + 1)
                             {
                                 _currentPage = NewPageIndex;
                                 AdjustPageButtons(NewPageIndex, 1);
@@ -676,7 +674,7 @@ namespace BraveTor.ViewModels.Pages
                         }
                         else
                         {
-                            if (NewPageIndex <= recordPerPage)
+                            if (NewPageIndex <= fullPages)
                             {
                                 _currentPage = NewPageIndex;
                                 AdjustPageButtons(NewPageIndex, 1);
