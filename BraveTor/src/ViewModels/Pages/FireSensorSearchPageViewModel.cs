@@ -904,7 +904,7 @@ namespace BraveTor.ViewModels.Pages
 
             List<ObservableDictionary> sensorDataObjectList = null;
             int sensorDataObjectListCount = 0;
-            int concatenateNum = 0;
+            int pagesBefore = 0;
 
             // The code mask and the status text are rebuilt from the checkboxes before querying,
             // since NumCode and TxtStatus are not kept in step when boxes change.
@@ -916,190 +916,190 @@ namespace BraveTor.ViewModels.Pages
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "mac", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 2:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 3:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "type", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 4:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "site_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 5:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "building_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 6:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "floor_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 7:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "bat", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 8:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "rssi", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 9:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "gwmac", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 10:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "code", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 11:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "status", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 12:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "flame", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 13:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "smoke", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 14:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "temper", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 15:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "flame_thresh", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 16:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "flame_keep_thresh", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 17:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "smoke_thresh", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 18:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "temper_thresh", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 case 19:
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "difftemper_thresh", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
                 default:
@@ -1108,10 +1108,10 @@ namespace BraveTor.ViewModels.Pages
                     sensorDataObjectList = await selectQuery_Postgre.GetFireSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd, _currentPage, _recordsPerPage, "create_date", true);
                     Total = (await selectQuery_Postgre.GetFireSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtGmac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, NumCode, TxtFlameStart, TxtFlameEnd, TxtFlameThreshStart, TxtFlameThreshEnd, TxtRssiStart, TxtRssiEnd, TxtStatus, TxtSmokeStart, TxtSmokeEnd, TxtFlameKeepThreshStart, TxtFlameKeepThreshEnd, TxtTemperStart, TxtTemperEnd, TxtSmokeThreshStart, TxtSmokeThreshEnd, TxtTemperThreshStart, TxtTemperThreshEnd, TxtDiffTemperThreshStart, TxtDiffTemperThreshEnd)).ToString();
                     sensorDataObjectListCount = sensorDataObjectList.Count;
-                    concatenateNum = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < sensorDataObjectListCount; i++)
                     {
-                        sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                        sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                     }
                     break;
             }
@@ -1600,10 +1600,10 @@ namespace BraveTor.ViewModels.Pages
                 int sensorDataObjectListCount = sensorDataObjectList.Count;
                 // Row numbers continue across pages. For example, on page 3 with 15 rows per page,
                 // the first row gets (2 * 15) + 1 = 31 and the last gets 45.
-                int concatenateNum = (int)(_currentPage - 1);
+                int pagesBefore = (int)(_currentPage - 1);
                 for (int i = 0; i < sensorDataObjectListCount; i++)
                 {
-                    sensorDataObjectList[i]["no"] = (concatenateNum * _recordsPerPage) + (i + 1);
+                    sensorDataObjectList[i]["no"] = (pagesBefore * _recordsPerPage) + (i + 1);
                 }
 
                 // This check comes after both queries and the row numbering, so a load whose token

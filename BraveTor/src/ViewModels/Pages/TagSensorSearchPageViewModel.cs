@@ -745,7 +745,7 @@ namespace BraveTor.ViewModels.Pages
             // semaphore or check a token, and it does not call UpdatePageButtons.
             List<ObservableDictionary> tagDataObjectList = null;
             int tagDataObjectCount = 0;
-            int curpage;
+            int pagesBefore;
             try
             {
             switch (switch_index)
@@ -754,160 +754,160 @@ namespace BraveTor.ViewModels.Pages
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "mac", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 2:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 3:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "type", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 4:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "site_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 5:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "building_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 6:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "floor_name", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 7:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "bat", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 8:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "rssi", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 9:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "lf_id", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 10:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "ch", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 11:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "temper", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 12:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "gwmac", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 13:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "grp", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 14:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "location_mac", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 case 15:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "accel", _isAscending_flag);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
                 default:
                     tagDataObjectList = await selectQuery_Postgre.GetTagSensorDataListAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac, _currentPage, _recordsPerPage, "create_date", true);
                     Total = (await selectQuery_Postgre.GetTagSensorDataCountAsync(_mainWindowViewModel.user, TxtMac, TxtName, TxtType, TxtBatteryStart, TxtBatteryEnd, TxtCodeStart, TxtCodeEnd, TxtStatus, TxtGmac, TxtLfId, TxtLfRssiStart, TxtLfRssiEnd, TxtCh, TxtGrp, TxtRssiStart, TxtRssiEnd, TxtAccel, TxtTemperStart, TxtTemperEnd, TxtMsgId, TxtTagAddress, TxtLocationMac)).ToString();
                     tagDataObjectCount = tagDataObjectList.Count;
-                    curpage = (int)(_currentPage - 1);
+                    pagesBefore = (int)(_currentPage - 1);
                     for (int i = 0; i < tagDataObjectCount; i++)
                     {
-                        tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                        tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                     }
                     break;
             }
@@ -1366,10 +1366,10 @@ namespace BraveTor.ViewModels.Pages
                 // Row numbers continue across pages. With 15 rows per page, page 3 numbers its
                 // rows 31 to 45: (3 - 1) * 15 + 1 up to (3 - 1) * 15 + 15. A last page with fewer
                 // rows simply stops early.
-                int curpage = (int)(_currentPage - 1);
+                int pagesBefore = (int)(_currentPage - 1);
                 for (int i = 0; i < tagDataObjectCount; i++)
                 {
-                    tagDataObjectList[i]["no"] = curpage * _recordsPerPage + (i + 1);
+                    tagDataObjectList[i]["no"] = pagesBefore * _recordsPerPage + (i + 1);
                 }
                 
                 // Only a load whose token has been replaced stops here. Because of the semaphore
