@@ -1077,8 +1077,8 @@ namespace BraveTor.ViewModels.Pages
 
                     if (logData == null || logData.Count == 0)
                     {
-                        MessageBoxWindow messageBoxWindow_1 = new MessageBoxWindow("에러", "저장할 데이터가 존재하지 않습니다.");
-                        messageBoxWindow_1.ShowDialog();
+                        MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "저장할 데이터가 존재하지 않습니다.");
+                        messageBoxWindow.ShowDialog();
 
                         logSaveLoadingWindowViewModel._logSaveLoadingWindow.Close();
                         return;
@@ -1093,19 +1093,19 @@ namespace BraveTor.ViewModels.Pages
                     {
                         if (await SaveToExcelAsync(logData, selectedFilePath_temp, logSaveLoadingWindowViewModel))
                         {
-                            MessageBoxWindow messageBoxWindow_1 = new MessageBoxWindow("알림", "로그파일 저장에 성공했습니다.");
-                            messageBoxWindow_1.ShowDialog();
+                            MessageBoxWindow messageBoxWindow = new MessageBoxWindow("알림", "로그파일 저장에 성공했습니다.");
+                            messageBoxWindow.ShowDialog();
                         }
                         else
                         {
-                            MessageBoxWindow messageBoxWindow_1 = new MessageBoxWindow("알림", "로그파일 저장을 취소하였습니다.");
-                            messageBoxWindow_1.ShowDialog();
+                            MessageBoxWindow messageBoxWindow = new MessageBoxWindow("알림", "로그파일 저장을 취소하였습니다.");
+                            messageBoxWindow.ShowDialog();
                         }                       
                     }
                     catch
                     {
-                        MessageBoxWindow messageBoxWindow_1 = new MessageBoxWindow("에러", "로그파일 저장에 실패했습니다.");
-                        messageBoxWindow_1.ShowDialog();
+                        MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "로그파일 저장에 실패했습니다.");
+                        messageBoxWindow.ShowDialog();
                     }
 
                     logSaveLoadingWindowViewModel._logSaveLoadingWindow.Close();
@@ -1220,8 +1220,8 @@ namespace BraveTor.ViewModels.Pages
 
                     if (logData == null || logData.Count == 0)
                     {
-                        MessageBoxWindow messageBoxWindow_1 = new MessageBoxWindow("에러", "저장할 데이터가 존재하지 않습니다.");
-                        messageBoxWindow_1.ShowDialog();
+                        MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "저장할 데이터가 존재하지 않습니다.");
+                        messageBoxWindow.ShowDialog();
 
                         logSaveLoadingWindowViewModel._logSaveLoadingWindow.Close();
                         return;
@@ -1236,19 +1236,19 @@ namespace BraveTor.ViewModels.Pages
                     {
                         if (await SaveToCsvAsync(logData, selectedFilePath_temp, logSaveLoadingWindowViewModel))
                         {
-                            MessageBoxWindow messageBoxWindow_1 = new MessageBoxWindow("알림", "로그파일 저장에 성공했습니다.");
-                            messageBoxWindow_1.ShowDialog();
+                            MessageBoxWindow messageBoxWindow = new MessageBoxWindow("알림", "로그파일 저장에 성공했습니다.");
+                            messageBoxWindow.ShowDialog();
                         }
                         else
                         {
-                            MessageBoxWindow messageBoxWindow_1 = new MessageBoxWindow("알림", "로그파일 저장을 취소하였습니다.");
-                            messageBoxWindow_1.ShowDialog();
+                            MessageBoxWindow messageBoxWindow = new MessageBoxWindow("알림", "로그파일 저장을 취소하였습니다.");
+                            messageBoxWindow.ShowDialog();
                         }
                     }
                     catch
                     {
-                        MessageBoxWindow messageBoxWindow_1 = new MessageBoxWindow("에러", "로그파일 저장에 실패했습니다.");
-                        messageBoxWindow_1.ShowDialog();
+                        MessageBoxWindow messageBoxWindow = new MessageBoxWindow("에러", "로그파일 저장에 실패했습니다.");
+                        messageBoxWindow.ShowDialog();
                     }
 
                     logSaveLoadingWindowViewModel._logSaveLoadingWindow.Close();
