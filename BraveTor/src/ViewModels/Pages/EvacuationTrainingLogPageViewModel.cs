@@ -497,9 +497,9 @@ namespace BraveTor.ViewModels.Pages
                 dialog.ShowDialog();
                 return;
             }
-            int i = Convert.ToInt32(param);
-            OrderByflagIndex = i;
-            switch (i)
+            int orderIndex = Convert.ToInt32(param);
+            OrderByflagIndex = orderIndex;
+            switch (orderIndex)
             {
                 case 1: // Name
                 {
@@ -672,8 +672,8 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async void PageMove_Click(string param)
         {
-            int i = Convert.ToInt32(param);
-            if (i == 1) //first
+            int pageMoveType = Convert.ToInt32(param);
+            if (pageMoveType == 1) //first
             {
                 if (CurrentPage == 1)
                 {
@@ -691,7 +691,7 @@ namespace BraveTor.ViewModels.Pages
                 NumPageBtn5 = CurrentPage + 4;
                 IsCheckPageBtn1 = true;
             }
-            else if (i == 2) //prev
+            else if (pageMoveType == 2) //prev
             {
                 if (CurrentPage == 1)
                 {
@@ -734,7 +734,7 @@ namespace BraveTor.ViewModels.Pages
                     CurrentPage = CurrentPage - 1;
                 }
             }
-            else if (i == 3) //next
+            else if (pageMoveType == 3) //next
             {
                 if (CurrentPage == LastPage)
                 {
@@ -774,7 +774,7 @@ namespace BraveTor.ViewModels.Pages
                     NumPageBtn5 = CurrentPage + 4;
                 }
             }
-            else if (i == 4) //last
+            else if (pageMoveType == 4) //last
             {
                 if (CurrentPage == LastPage)
                 {
@@ -848,10 +848,10 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async void ListPageChange(object param)
         {
-            int i = Convert.ToInt32(param);
-            if (i > -1)
+            int pageNumber = Convert.ToInt32(param);
+            if (pageNumber > -1)
             {
-                CurrentPage = i;
+                CurrentPage = pageNumber;
                 mTotalRefresh = false;
                 await LoadMessageLogDataAsync();
             }

@@ -787,7 +787,7 @@ namespace BraveTor.ViewModels.Pages
         /// </summary>
         private async void ColumnHeader_Click(string param)
         {
-            int page = Convert.ToInt32(param);
+            int orderIndex = Convert.ToInt32(param);
 
             // A date edited into a bad format since the last search stops the sort with a
             // message.
@@ -798,7 +798,7 @@ namespace BraveTor.ViewModels.Pages
                 return;
             }
 
-            switch (page)
+            switch (orderIndex)
             {
                 case 1: // MAC
                     {

@@ -941,11 +941,11 @@ namespace BraveTor.ViewModels.Pages
         //리스트 페이지 클릭, -1 이면 무시.
         private async void ListPageChange(object param)
         {
-            int i = Convert.ToInt32(param);
+            int pageNumber = Convert.ToInt32(param);
             // -1 means a click that should be ignored.
-            if (i > -1)
+            if (pageNumber > -1)
             {
-                this.CurrentPage = i;
+                this.CurrentPage = pageNumber;
                 mTotalRefresh = false;
                 await LoadMessageLogDataAsync();
             }
