@@ -1672,25 +1672,25 @@ namespace BraveTor.ViewModels.Pages
             // visible.
             if (currentPage > totalPages - (totalPages % 5))
             {
-                // When totalPages is a multiple of 5, val is 0 and the condition above can never
+                // When totalPages is a multiple of 5, remainder is 0 and the condition above can never
                 // hold after clamping. In that case startPage stays 1 and the numbers set
                 // elsewhere are left as they are.
-                int val = totalPages % 5;
-                if (val == 1)
+                int remainder = totalPages % 5;
+                if (remainder == 1)
                 {
                     // Each branch puts the first page of the last partial block on button 1. In
-                    // general startPage = totalPages - val + 1.
+                    // general startPage = totalPages - remainder + 1.
                     startPage = totalPages - 0;
                 }
-                else if (val == 2)
+                else if (remainder == 2)
                 {
                     startPage = totalPages - 1;
                 }
-                else if (val == 3)
+                else if (remainder == 3)
                 {
                     startPage = totalPages - 2;
                 }
-                else if (val == 4)
+                else if (remainder == 4)
                 {
                     startPage = totalPages - 3;
                 }
