@@ -293,15 +293,15 @@ namespace BraveTor.ViewModels.Pages.Settings
                         // the same site, building or floor level that was being edited.
                         if (selectedTreeData is SiteDataObject siteDataObject)
                         {
-                            getZoneInformation(image, siteDataObject.id, (int)AreaLevel.Site);
+                            getZoneInformation(image, siteDataObject.id, AreaLevel.Site);
                         }
                         else if (selectedTreeData is BuildingDataObject buildingDataObject)
                         {
-                            getZoneInformation(image, buildingDataObject.id, (int)AreaLevel.Building);
+                            getZoneInformation(image, buildingDataObject.id, AreaLevel.Building);
                         }
                         else if (selectedTreeData is FloorDataObject floorDataObject)
                         {
-                            getZoneInformation(image, floorDataObject.id, (int)AreaLevel.Floor);
+                            getZoneInformation(image, floorDataObject.id, AreaLevel.Floor);
                         }
                     }
                     else
@@ -487,7 +487,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         {
             // The root node has null Data. OnItemMouseRightButtonUp relies on that to tell the
             // root apart from site nodes.
-            TreeNode<object> rootNode = new TreeNode<object>("Root", null, 0, (int)AreaLevel.Admin);
+            TreeNode<object> rootNode = new TreeNode<object>("Root", null, 0, AreaLevel.Admin);
             this.Nodes = new ObservableCollection<TreeNode<object>> { rootNode };
 
             List<SiteDataObject>? siteDataObjects = null;
@@ -518,11 +518,11 @@ namespace BraveTor.ViewModels.Pages.Settings
                     {
                         siteNode.Name = siteDataObject.name;
                         siteNode.Data = siteDataObject;
-                        siteNode.AreaLevel = (Int32)AreaLevel.Site;
+                        siteNode.AreaLevel = AreaLevel.Site;
                     }
                     else
                     {
-                        siteNode = new TreeNode<object>(siteDataObject.name, siteDataObject, siteDataObject.id, (int)AreaLevel.Site);
+                        siteNode = new TreeNode<object>(siteDataObject.name, siteDataObject, siteDataObject.id, AreaLevel.Site);
                         rootNode.AddChild(siteNode);
                     }
 
@@ -535,11 +535,11 @@ namespace BraveTor.ViewModels.Pages.Settings
                         {
                             buildingNode.Name = buildingDataObject.name;
                             buildingNode.Data = buildingDataObject;
-                            buildingNode.AreaLevel = (Int32)AreaLevel.Building;
+                            buildingNode.AreaLevel = AreaLevel.Building;
                         }
                         else
                         {
-                            buildingNode = new TreeNode<object>(buildingDataObject.name, buildingDataObject, buildingDataObject.id, (int)AreaLevel.Building);
+                            buildingNode = new TreeNode<object>(buildingDataObject.name, buildingDataObject, buildingDataObject.id, AreaLevel.Building);
                             siteNode.AddChild(buildingNode);
                         }
 
@@ -554,11 +554,11 @@ namespace BraveTor.ViewModels.Pages.Settings
                             {
                                 floorNode.Name = floorDataObject.name;
                                 floorNode.Data = floorDataObject;
-                                floorNode.AreaLevel = (Int32)AreaLevel.Floor;
+                                floorNode.AreaLevel = AreaLevel.Floor;
                             }
                             else
                             {
-                                floorNode = new TreeNode<object>(floorDataObject.name, floorDataObject, floorDataObject.id, (int)AreaLevel.Floor);
+                                floorNode = new TreeNode<object>(floorDataObject.name, floorDataObject, floorDataObject.id, AreaLevel.Floor);
                                 buildingNode.AddChild(floorNode);
                             }
 
@@ -573,12 +573,12 @@ namespace BraveTor.ViewModels.Pages.Settings
                                 {
                                     areaNode.Name = areaDataObject.name;
                                     areaNode.Data = areaDataObject;
-                                    areaNode.AreaLevel = (int)AreaLevel.Area;
+                                    areaNode.AreaLevel = AreaLevel.Area;
                                     areaNode.IsChecked = areaDataObject.safe_zone;
                                 }
                                 else
                                 {
-                                    areaNode = new TreeNode<object>(areaDataObject.name, areaDataObject, areaDataObject.id, (int)AreaLevel.Area);
+                                    areaNode = new TreeNode<object>(areaDataObject.name, areaDataObject, areaDataObject.id, AreaLevel.Area);
                                     areaNode.IsChecked = areaDataObject.safe_zone;
                                     floorNode.AddChild(areaNode);
                                 }
@@ -1396,7 +1396,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                             if (image != null)
                             {
                                 selectedTreeData = siteDataObject;
-                                getZoneInformation(image, siteDataObject.id, (Int32)AreaLevel.Site);
+                                getZoneInformation(image, siteDataObject.id, AreaLevel.Site);
                             }
                         }
                         else
@@ -1463,7 +1463,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                                 {
                                                     if (i == 0)
                                                     {
-                                                        string drive = Convert.ToString((object)tempLocalImgPathList[i]).Trim();
+                                                        string drive = Convert.ToString(tempLocalImgPathList[i]).Trim();
                                                         if (drive != null && !drive.Equals(""))
                                                         {
                                                             sb.Append(drive).Append(@":\");
@@ -1482,7 +1482,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                         localImgPath = sb.ToString();
                                         if (localImgPath != null && !localImgPath.Trim().Equals(""))
                                         {
-                                            treeNode.LocalImgPath = localImgPath.ToString();
+                                            treeNode.LocalImgPath = localImgPath;
                                         }
                                     }
                                     string localImgFileExt = null;
@@ -1525,7 +1525,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                 if (image != null)
                                 {
                                     selectedTreeData = siteDataObject;
-                                    getZoneInformation(image, siteDataObject.id, (Int32)AreaLevel.Site);
+                                    getZoneInformation(image, siteDataObject.id, AreaLevel.Site);
                                 }
                             }
                             catch (Exception ex)
@@ -1579,7 +1579,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                             {
                                                 if (i == 0)
                                                 {
-                                                    string drive = Convert.ToString((object)tempLocalImgPathList[i]).Trim();
+                                                    string drive = Convert.ToString(tempLocalImgPathList[i]).Trim();
                                                     if (drive != null && !drive.Equals(""))
                                                     {
                                                         sb.Append(drive).Append(@":\");
@@ -1598,7 +1598,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                     localImgPath = sb.ToString();
                                     if (localImgPath != null && !localImgPath.Trim().Equals(""))
                                     {
-                                        treeNode.LocalImgPath = localImgPath.ToString();
+                                        treeNode.LocalImgPath = localImgPath;
                                     }
                                 }
                                 string localImgFileExt = null;
@@ -1634,7 +1634,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                     if (image != null)
                                     {
                                         selectedTreeData = siteDataObject;
-                                        getZoneInformation(image, siteDataObject.id, (Int32)AreaLevel.Site);
+                                        getZoneInformation(image, siteDataObject.id, AreaLevel.Site);
                                     }
                                 }
                                 else
@@ -1675,7 +1675,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                 if (image != null)
                                 {
                                     selectedTreeData = buildingDataObject;
-                                    getZoneInformation(image, buildingDataObject.id, (Int32)AreaLevel.Building);
+                                    getZoneInformation(image, buildingDataObject.id, AreaLevel.Building);
                                 }
                                 else
                                     content.Background = null;
@@ -1735,7 +1735,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                                     {
                                                         if (i == 0)
                                                         {
-                                                            string drive = Convert.ToString((object)tempLocalImgPathList[i]).Trim();
+                                                            string drive = Convert.ToString(tempLocalImgPathList[i]).Trim();
                                                             if (drive != null && !drive.Equals(""))
                                                             {
                                                                 sb.Append(drive).Append(@":\");
@@ -1755,7 +1755,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                             localImgPath = sb.ToString();
                                             if (localImgPath != null && !localImgPath.Trim().Equals(""))
                                             {
-                                                treeNode.LocalImgPath = localImgPath.ToString();
+                                                treeNode.LocalImgPath = localImgPath;
                                             }
                                         }
                                         string localImgFileExt = null;
@@ -1797,7 +1797,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                     if (image != null)
                                     {
                                         selectedTreeData = buildingDataObject;
-                                        getZoneInformation(image, buildingDataObject.id, (Int32)AreaLevel.Building);
+                                        getZoneInformation(image, buildingDataObject.id, AreaLevel.Building);
                                         // The building and floor URI branches return here after
                                         // drawing. The site branch does not. Both paths still end
                                         // the handler.
@@ -1854,7 +1854,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                                 {
                                                     if (i == 0)
                                                     {
-                                                        string drive = Convert.ToString((object)tempLocalImgPathList[i]).Trim();
+                                                        string drive = Convert.ToString(tempLocalImgPathList[i]).Trim();
                                                         if (drive != null && !drive.Equals(""))
                                                         {
                                                             sb.Append(drive).Append(@":\");
@@ -1873,7 +1873,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                         localImgPath = sb.ToString();
                                         if (localImgPath != null && !localImgPath.Trim().Equals(""))
                                         {
-                                            treeNode.LocalImgPath = localImgPath.ToString();
+                                            treeNode.LocalImgPath = localImgPath;
                                         }
                                     }
                                     string localImgFileExt = null;
@@ -1908,7 +1908,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                         if (image != null)
                                         {
                                             selectedTreeData = buildingDataObject;
-                                            getZoneInformation(image, buildingDataObject.id, (Int32)AreaLevel.Building);
+                                            getZoneInformation(image, buildingDataObject.id, AreaLevel.Building);
                                         }
                                     }
                                     else
@@ -1948,7 +1948,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                     if (image != null)
                                     {
                                         selectedTreeData = floorDataObject;
-                                        getZoneInformation(image, floorDataObject.id, (Int32)AreaLevel.Floor);
+                                        getZoneInformation(image, floorDataObject.id, AreaLevel.Floor);
                                     }
                                     else
                                         content.Background = null;
@@ -2008,7 +2008,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                                         {
                                                             if (i == 0)
                                                             {
-                                                                string drive = Convert.ToString((object)tempLocalImgPathList[i]).Trim();
+                                                                string drive = Convert.ToString(tempLocalImgPathList[i]).Trim();
                                                                 if (drive != null && !drive.Equals(""))
                                                                 {
                                                                     sb.Append(drive).Append(@":\");
@@ -2028,7 +2028,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                                 localImgPath = sb.ToString();
                                                 if (localImgPath != null && !localImgPath.Trim().Equals(""))
                                                 {
-                                                    treeNode.LocalImgPath = localImgPath.ToString();
+                                                    treeNode.LocalImgPath = localImgPath;
                                                 }
                                             }
                                             string localImgFileExt = null;
@@ -2068,7 +2068,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                         if (image != null)
                                         {
                                             selectedTreeData = floorDataObject;
-                                            getZoneInformation(image, floorDataObject.id, (Int32)AreaLevel.Floor);
+                                            getZoneInformation(image, floorDataObject.id, AreaLevel.Floor);
                                             return;
                                         }
                                         else
@@ -2124,7 +2124,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                                     {
                                                         if (i == 0)
                                                         {
-                                                            string drive = Convert.ToString((object)tempLocalImgPathList[i]).Trim();
+                                                            string drive = Convert.ToString(tempLocalImgPathList[i]).Trim();
                                                             if (drive != null && !drive.Equals(""))
                                                             {
                                                                 sb.Append(drive).Append(@":\");
@@ -2144,7 +2144,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                             localImgPath = sb.ToString();
                                             if (localImgPath != null && !localImgPath.Trim().Equals(""))
                                             {
-                                                treeNode.LocalImgPath = localImgPath.ToString();
+                                                treeNode.LocalImgPath = localImgPath;
                                             }
                                         }
                                         string localImgFileExt = null;
@@ -2180,7 +2180,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                                             if (image != null)
                                             {
                                                 selectedTreeData = floorDataObject;
-                                                getZoneInformation(image, floorDataObject.id, (Int32)AreaLevel.Floor);
+                                                getZoneInformation(image, floorDataObject.id, AreaLevel.Floor);
                                             }
                                         }
                                         else
@@ -2370,15 +2370,15 @@ namespace BraveTor.ViewModels.Pages.Settings
             {
                 if (selectedTreeData is SiteDataObject siteDataObject)
                 {
-                    getZoneInformation(image, siteDataObject.id, (Int32)AreaLevel.Site);
+                    getZoneInformation(image, siteDataObject.id, AreaLevel.Site);
                 }
                 else if (selectedTreeData is BuildingDataObject buildingDataObject)
                 {
-                    getZoneInformation(image, buildingDataObject.id, (Int32)AreaLevel.Building);
+                    getZoneInformation(image, buildingDataObject.id, AreaLevel.Building);
                 }
                 else if (selectedTreeData is FloorDataObject floorDataObject)
                 {
-                    getZoneInformation(image, floorDataObject.id, (Int32)AreaLevel.Floor);
+                    getZoneInformation(image, floorDataObject.id, AreaLevel.Floor);
                 }
             }
         }
@@ -2417,15 +2417,15 @@ namespace BraveTor.ViewModels.Pages.Settings
             {
                 if (selectedTreeData is SiteDataObject siteDataObject)
                 {
-                    getZoneInformation(image, siteDataObject.id, (Int32)AreaLevel.Site);
+                    getZoneInformation(image, siteDataObject.id, AreaLevel.Site);
                 }
                 else if (selectedTreeData is BuildingDataObject buildingDataObject)
                 {
-                    getZoneInformation(image, buildingDataObject.id, (Int32)AreaLevel.Building);
+                    getZoneInformation(image, buildingDataObject.id, AreaLevel.Building);
                 }
                 else if (selectedTreeData is FloorDataObject floorDataObject)
                 {
-                    getZoneInformation(image, floorDataObject.id, (Int32)AreaLevel.Floor);
+                    getZoneInformation(image, floorDataObject.id, AreaLevel.Floor);
                 }
             }
         }
@@ -2493,7 +2493,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         /// </summary>
         internal void setMousePoint(Point MovePoint)
         {
-            tbMousePoint.Text = ((double)(MovePoint.X / areaScaleX)).ToString("0.00") + "," + ((double)(MovePoint.Y / areaScaleY)).ToString("0.00");
+            tbMousePoint.Text = (MovePoint.X / areaScaleX).ToString("0.00") + "," + (MovePoint.Y / areaScaleY).ToString("0.00");
             bdMousePoint.Visibility = Visibility.Visible;
             // ft is built but never used. Only the fixed 122×22 size decides where the badge goes.
             FormattedText ft = new FormattedText(
