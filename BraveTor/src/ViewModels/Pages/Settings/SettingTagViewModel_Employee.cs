@@ -1132,8 +1132,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                 // sends an empty query.
                 query += $"delete from ds_employee WHERE id = {Employees[i].ID.ToString()}; ";
             }
-            int _result = await SOLDERAQueryClient.Instance.TryExecuteQuery(query);
-            return _result;
+            return await SOLDERAQueryClient.Instance.TryExecuteQuery(query);
         }
 
         private bool DeleteResult(int result)

@@ -837,8 +837,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             {
                 if (SelectedVisitor == null)
                 {
-                    Task<int> task1 = InsertVisitor();
-                    int result1 = await task1;
+                    int result1 = await InsertVisitor();
                     if (!InsertResult(result1))
                     {
                         return;
@@ -852,8 +851,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                 }
                 else
                 {
-                    Task<int> task1 = UpdateVisitor();
-                    int result1 = await task1;
+                    int result1 = await UpdateVisitor();
                     if (!UpdateResult(result1))
                     {
                         return;
@@ -862,8 +860,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                     PageClear();
                 }
 
-                Task task5 = GetVisitors();
-                await task5;
+                await GetVisitors();
             }
         }
 
@@ -880,8 +877,7 @@ namespace BraveTor.ViewModels.Pages.Settings
 
             if (messageBox.ShowDialog().GetValueOrDefault())
             {
-                Task<int> task1 = DeleteVisitor(SelectedVisitor);
-                int result = await task1;
+                int result = await DeleteVisitor(SelectedVisitor);
                 if (!DeleteResult(result))
                 {
                     return;
@@ -889,8 +885,7 @@ namespace BraveTor.ViewModels.Pages.Settings
 
                 PageClear();
                 ListPaginationReset();
-                Task task5 = GetVisitors();
-                await task5;
+                await GetVisitors();
             }
         }
 
@@ -1078,8 +1073,7 @@ namespace BraveTor.ViewModels.Pages.Settings
                 return;
             }
             mTotalRefresh = false;
-            Task task1 = GetVisitors();
-            await task1;
+            await GetVisitors();
         }
 
         private async void CmdListPageChange(System.Object parameter)
@@ -1094,8 +1088,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             }
 
             mTotalRefresh = false;
-            Task task1 = GetVisitors();
-            await task1;
+            await GetVisitors();
         }
 
         private void CmdListOrderChange(string parameter)
