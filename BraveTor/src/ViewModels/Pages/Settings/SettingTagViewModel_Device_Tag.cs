@@ -789,10 +789,10 @@ namespace BraveTor.ViewModels.Pages.Settings
         #region [ 리스트 컨트롤 기능 ]
         private void CmdListOrderChange(string parameter)
         {
-            int selectedList = Convert.ToInt32(parameter);
-            _listOrderColumnIndex = selectedList;
+            int columnIndex = Convert.ToInt32(parameter);
+            _listOrderColumnIndex = columnIndex;
 
-            switch (selectedList)
+            switch (columnIndex)
             {
                 case 1:
                     if (_isAscending_TypeColumn == true)
