@@ -1298,8 +1298,8 @@ namespace BraveTor.ViewModels.Pages.Settings
             //선택된 아이템들을 데이터그리드 아이템 컬렉션 객체로 수동 저장
             foreach (var item in selectedItems)
             {
-                if (item is FilterDataObject shortTalkingData)
-                    SelectedFilteredSensors_List.Add(shortTalkingData);
+                if (item is FilterDataObject filteredSensor)
+                    SelectedFilteredSensors_List.Add(filteredSensor);
             }
 
             // Editing works on one row at a time. The multi-selection from the grid is counted
