@@ -1512,9 +1512,9 @@ namespace BraveTor.ViewModels.Pages.Settings
 
                     if (memoResult == true)
                     {
-                        int updateResult = await deleteQuery_Postgre.DeleteFilterDataAsync(SelectedFilteredSensor);
+                        int deleteResult = await deleteQuery_Postgre.DeleteFilterDataAsync(SelectedFilteredSensor);
 
-                        if (DeleteResult(updateResult) == false)
+                        if (DeleteResult(deleteResult) == false)
                         { return; }
 
                         await insertQuery_Postgre.InsertFilterLogAsync(SelectedFilteredSensor, 1, 3, _mainWindowViewModel.user.id, memoWindow.MemoContent);
