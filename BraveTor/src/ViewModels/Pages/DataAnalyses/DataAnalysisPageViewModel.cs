@@ -173,14 +173,14 @@ namespace BraveTor.ViewModels.Pages.DataAnalyses
             // The parameter comes from the menu item's command binding and is parsed with
             // int.Parse, so a null or non-numeric value throws here before any state changes;
             // valid values are 1, 11, 12, 21 and 22.
-            int x = int.Parse(parameter);
-            SelectedMenu = x;
+            int menu = int.Parse(parameter);
+            SelectedMenu = menu;
             // The highlight is refreshed from SelectedMenu, so SelectedMenu must be set first;
             // swapping these two lines would highlight the previously chosen entry.
             NavItemAutoActive();
             // A number outside the five cases still updates SelectedMenu, but the frame keeps the
             // previous page and NavItemAutoActive leaves every IsActive flag as it was.
-            switch (x)
+            switch (menu)
             {
                 case 1:
                     DataAnalysisFrame = _dataAnalysis_Report_Fire;
