@@ -109,7 +109,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         /// </summary>
         private void CmdNavigateCommand(object para)
         {
-            if (Convert.ToInt32(para) == 0)
+            if (Convert.ToInt32(para) == (int)Enums.NavigationFlag.Back)
             {
                 _mainWindowViewModel.FramePage = _mainWindowViewModel.settingsPage;
             }

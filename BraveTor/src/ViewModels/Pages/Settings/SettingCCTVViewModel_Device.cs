@@ -703,7 +703,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         private void CmdNavigateCommand(object para)
         {
             // Only parameter 0 navigates, back to the settings page.
-            if (Convert.ToInt32(para) == 0)
+            if (Convert.ToInt32(para) == (int)Enums.NavigationFlag.Back)
             {
                 _mainWindowViewModel.FramePage = _mainWindowViewModel.settingsPage;
             }

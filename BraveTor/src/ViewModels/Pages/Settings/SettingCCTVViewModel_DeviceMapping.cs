@@ -414,7 +414,7 @@ internal class SettingCCTVViewModel_DeviceMapping : NotifyPropertyChanged
 		// Index 0 returns to the settings page; any other value reloads this page.
 		int idx = Convert.ToInt32(para);
 
-		if (idx == 0)
+		if (idx == (int)Enums.NavigationFlag.Back)
 		{
 			_mainWindowViewModel.FramePage = _mainWindowViewModel.settingsPage;
 		}

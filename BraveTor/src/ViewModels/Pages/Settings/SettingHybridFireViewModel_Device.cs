@@ -125,7 +125,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         {
             int idx = Convert.ToInt32(para);
 
-            if (idx == 0)
+            if (idx == (int)Enums.NavigationFlag.Back)
             {
                 _mainWindowViewModel.FramePage = _mainWindowViewModel.settingsPage;
             }

@@ -1130,7 +1130,7 @@ internal class SettingHybridFireViewModel_Schedule : NotifyPropertyChanged
     /// </summary>
     private void CmdNavigateCommand(object para)
     {
-        if (Convert.ToInt32(para) == 0)
+        if (Convert.ToInt32(para) == (int)Enums.NavigationFlag.Back)
             _mainWindowViewModel.FramePage = _mainWindowViewModel.settingsPage;
         else
             CmdPageLoaded();

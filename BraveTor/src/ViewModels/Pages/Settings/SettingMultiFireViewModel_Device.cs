@@ -108,7 +108,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         /// </summary>
         void CmdNavigateCommand(object para)
         {
-            if (Convert.ToInt32(para) == 0)
+            if (Convert.ToInt32(para) == (int)Enums.NavigationFlag.Back)
             {
                 this._mainWindowViewModel.FramePage = this._mainWindowViewModel.settingsPage;
                 return;

@@ -1262,7 +1262,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         /// </summary>
         private void CmdNavigateCommand(Object para)
         {
-            if(Convert.ToInt32(para) == 0)
+            if(Convert.ToInt32(para) == (int)Enums.NavigationFlag.Back)
             {
                 _mainWindowViewModel.FramePage = _mainWindowViewModel.settingsPage;
             }

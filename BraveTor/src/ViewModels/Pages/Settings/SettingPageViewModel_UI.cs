@@ -415,7 +415,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         private void CmdNavigateCommand(Object para)
         {
             /// below navigate is for local menu ///
-            if (Convert.ToInt32(para) == 0)
+            if (Convert.ToInt32(para) == (int)Enums.NavigationFlag.Back)
             {
                 _mainWindowViewModel.FramePage = _mainWindowViewModel.settingsPage;
                 return;

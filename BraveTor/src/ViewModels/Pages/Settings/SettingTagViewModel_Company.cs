@@ -574,7 +574,7 @@ namespace BraveTor.ViewModels.Pages.Settings
 
         private void CmdNavigateCommand(object para)
         {
-            if (System.Convert.ToInt32(para) == 0)
+            if (System.Convert.ToInt32(para) == (int)Enums.NavigationFlag.Back)
             {
                 _mainWindowViewModel.FramePage = _mainWindowViewModel.settingsPage;
             }

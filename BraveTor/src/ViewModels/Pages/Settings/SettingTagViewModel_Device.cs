@@ -93,7 +93,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             // The command parameter comes from XAML and is converted with Convert.ToInt32, so "0"
             // or 0 both mean back to settings; a null parameter also converts to 0.
             var navigationFlag = Convert.ToInt32(para);
-            if (navigationFlag == 0) // btn_BackToSettings_Click
+            if (navigationFlag == (int)Enums.NavigationFlag.Back) // btn_BackToSettings_Click
             {
                 mainWindowViewModel.FramePage = mainWindowViewModel.settingsPage;
             }

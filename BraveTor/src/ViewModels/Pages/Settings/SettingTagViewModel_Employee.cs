@@ -370,7 +370,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         {
             // Parameter 0 returns to the settings page; any other value reloads this page from
             // scratch.
-            if (Convert.ToInt32(para) == 0)
+            if (Convert.ToInt32(para) == (int)Enums.NavigationFlag.Back)
             {
                 _mainWindowViewModel.FramePage = _mainWindowViewModel.settingsPage;
             }

@@ -685,7 +685,7 @@ namespace BraveTor.ViewModels.Pages.Settings
         private void CmdNavigateCommand(object para)
         {
             // Parameter 0 returns to the settings page. Any other value reloads this page.
-            if (Convert.ToInt32(para) == 0)
+            if (Convert.ToInt32(para) == (int)Enums.NavigationFlag.Back)
             {
                 _mainWindowViewModel.FramePage = _mainWindowViewModel.settingsPage;
             }

@@ -229,7 +229,7 @@ namespace BraveTor.ViewModels.Pages.Settings
             // Only 0 is handled, returning to the main settings page; any other value does
             // nothing.
             int flag = Convert.ToInt32(para);
-            if (flag == 0)
+            if (flag == (int)Enums.NavigationFlag.Back)
             {
                 _mainWindowViewModel.FramePage = _mainWindowViewModel.settingsPage;
             }
