@@ -1074,11 +1074,11 @@ namespace BraveTor.ViewModels.Windows
                         // The accel bit field is reduced to one level, and a higher bit overrides
                         // a lower one. For example, raw 0x3 gives 2 and raw 0x5 gives 4. Raw 0
                         // gives 0.
-                        if ((Convert.ToInt32(sensorDataList[i].accel) & 0x1) != 0)
+                        if ((sensorDataList[i].accel & 0x1) != 0)
                             accel = 1;
-                        if ((Convert.ToInt32(sensorDataList[i].accel) & 0x2) != 0)
+                        if ((sensorDataList[i].accel & 0x2) != 0)
                             accel = 2;
-                        if ((Convert.ToInt32(sensorDataList[i].accel) & 0x4) != 0)
+                        if ((sensorDataList[i].accel & 0x4) != 0)
                             accel = 4;
 
                         AccelValues.Add(accel);
@@ -1134,11 +1134,11 @@ namespace BraveTor.ViewModels.Windows
                     int accel = 0;
                     // This applies the same bit-to-level rule as the history load, so live points
                     // match the scale of the loaded ones. With accel = 0x6 the result is 4.
-                    if ((Convert.ToInt32(sensorData.accel) & 0x1) != 0)
+                    if ((sensorData.accel & 0x1) != 0)
                         accel = 1;
-                    if ((Convert.ToInt32(sensorData.accel) & 0x2) != 0)
+                    if ((sensorData.accel & 0x2) != 0)
                         accel = 2;
-                    if ((Convert.ToInt32(sensorData.accel) & 0x4) != 0)
+                    if ((sensorData.accel & 0x4) != 0)
                         accel = 4;
 
                     SensorAccel = accel;

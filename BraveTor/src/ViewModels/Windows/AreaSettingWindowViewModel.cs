@@ -55,7 +55,7 @@ namespace BraveTor.ViewModels.Windows
 
             // The label's tree node supplies the starting name only when it holds an area; for a
             // floor the name starts empty.
-            if ( ( (FrameworkElement)textBlock ).DataContext is TreeNode<object> treeNode )
+            if ( textBlock.DataContext is TreeNode<object> treeNode )
             {
                 if(treeNode.Data is AreaDataObject areaDataObject )
                 {
@@ -81,7 +81,7 @@ namespace BraveTor.ViewModels.Windows
 
         private async void Confirm()
         {
-            object selectedObject = ( (FrameworkElement)_textBlock ).DataContext;
+            object selectedObject = _textBlock.DataContext;
 
             if (selectedObject is TreeNode<object> node )
             {

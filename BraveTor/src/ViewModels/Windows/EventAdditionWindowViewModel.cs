@@ -397,7 +397,7 @@ namespace BraveTor.ViewModels.Windows
                 }
                 if (additionData.type != null)
                 {
-                    AdditionType = additionData.type.ToString();
+                    AdditionType = additionData.type;
                 }
                 else
                 {
@@ -405,7 +405,7 @@ namespace BraveTor.ViewModels.Windows
                 }
                 if (additionData.name != null)
                 {
-                    AdditionName = additionData.name.ToString();
+                    AdditionName = additionData.name;
                 }
                 else
                 {

@@ -121,7 +121,7 @@ namespace BraveTor.ViewModels.Windows
             _siteSettingWindow = siteSettingWindow;
             _mainWindowViewModel = mainWindowViewModel;
 
-            if (((System.Windows.FrameworkElement)textBlock).DataContext is TreeNode<Object> data)
+            if (textBlock.DataContext is TreeNode<Object> data)
             {
                 if (data.Data is SiteDataObject siteData)
                 {
@@ -302,7 +302,7 @@ namespace BraveTor.ViewModels.Windows
 
             if (SiteLocalImgPath.Trim().Equals(""))
             {
-                if (((System.Windows.FrameworkElement)_textBlock).DataContext is TreeNode<Object> node)
+                if (_textBlock.DataContext is TreeNode<Object> node)
                 {
                     var data = node.Data;
                     if (data is SiteDataObject site)
@@ -474,7 +474,7 @@ namespace BraveTor.ViewModels.Windows
                     _siteSettingWindow.PreviewImage.Background = imageBrush;
 
                     // The node keeps the local choice so Confirm can fall back to it.
-                    if (((System.Windows.FrameworkElement)_textBlock).DataContext is TreeNode<object> data)
+                    if (_textBlock.DataContext is TreeNode<object> data)
                     {
                         data.LocalImgPath = SiteLocalImgPath;
                         data.LocalImgFile = SiteImgName;
@@ -563,7 +563,7 @@ namespace BraveTor.ViewModels.Windows
                     SiteLocalImgPath = builder.ToString();
                     SiteImgName = fileName;
 
-                    if (((System.Windows.FrameworkElement)_textBlock).DataContext is TreeNode<object> data)
+                    if (_textBlock.DataContext is TreeNode<object> data)
                     {
                         data.LocalImgPath = SiteLocalImgPath;
                         data.LocalImgFile = SiteImgName;
@@ -581,7 +581,7 @@ namespace BraveTor.ViewModels.Windows
         {
             if (_siteSettingWindow.ImageList.SelectedItem != null)
             {
-                if (((System.Windows.FrameworkElement)_textBlock).DataContext is TreeNode<Object> node)
+                if (_textBlock.DataContext is TreeNode<Object> node)
                 {
                     if (node.Data is SiteDataObject site)
                     {
@@ -623,7 +623,7 @@ namespace BraveTor.ViewModels.Windows
             {
                 if (_siteSettingWindow.ImageList.SelectedItem != null)
                 {
-                    if (((System.Windows.FrameworkElement)_textBlock).DataContext is TreeNode<Object> node)
+                    if (_textBlock.DataContext is TreeNode<Object> node)
                     {
                         if (node.Data is SiteDataObject site)
                         {
@@ -678,7 +678,7 @@ namespace BraveTor.ViewModels.Windows
         {
             if (!SiteName.Trim().Equals(""))
             {
-                if (((System.Windows.FrameworkElement)_textBlock).DataContext is TreeNode<Object> node)
+                if (_textBlock.DataContext is TreeNode<Object> node)
                 {
                     var data = node.Data;
 
