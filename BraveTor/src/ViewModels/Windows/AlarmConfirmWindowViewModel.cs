@@ -679,7 +679,7 @@ namespace BraveTor.ViewModels.Windows
         {
             // The 2-second interval sets how often the chart moves. The window it shows spans the
             // history length times 2 seconds.
-            _refresh_timer.Interval = TimeSpan.FromSeconds(2); //2초로 수정
+            _refresh_timer.Interval = TimeSpan.FromSeconds(2);
             _refresh_timer.Tick += OnRefreshTimerTick;
         }
 
