@@ -272,7 +272,7 @@ namespace BraveTor.ViewModels.UserControls
 
                 // Level 1 looks up "BuildingSetting_" plus building_id, and level 2 looks up
                 // "FloorSetting_" plus floor_id. Level 3 returns without changing anything.
-                if (LEVEL == 1)
+                if (LEVEL == AreaLevel.Building)
                 {
                     if (LocalSetting != null)
                     {
@@ -357,7 +357,7 @@ namespace BraveTor.ViewModels.UserControls
                         }
                     }
                 }
-                else if (LEVEL == 2)
+                else if (LEVEL == AreaLevel.Floor)
                 {
                     if (LocalSetting != null)
                     {
@@ -436,7 +436,7 @@ namespace BraveTor.ViewModels.UserControls
                         }
                     }
                 }
-                else if (LEVEL == 3)
+                else if (LEVEL == AreaLevel.Area)
                 {
                     return;
                 }
