@@ -128,8 +128,8 @@ namespace BraveTor.ViewModels.Windows
                     SiteName = siteData.name;
                     if (siteData.uri != null)
                     {
-                        var dddf = siteData.uri.ToString().Split('/');
-                        SiteImgName = dddf[dddf.Length - 1];
+                        var uriSegments = siteData.uri.ToString().Split('/');
+                        SiteImgName = uriSegments[uriSegments.Length - 1];
                     }
                     // A site with no image base URL falls back to the shared base, so later
                     // str_uri + name concatenations form a full URL.
@@ -348,16 +348,16 @@ namespace BraveTor.ViewModels.Windows
                                 // The text between the first pair of double quotes in the anchor
                                 // markup is the href value. A "/" href points to the parent or
                                 // root and is not an image, so it is skipped.
-                                var forming = link.OuterHtml.Split("\"")[1];
-                                if (!forming.Trim().Equals("/"))
+                                var href = link.OuterHtml.Split("\"")[1];
+                                if (!href.Trim().Equals("/"))
                                 {
                                     // Only the last segment of base + link text is listed. An
                                     // empty segment, as from a folder link ending in '/', is
                                     // dropped.
-                                    var dddf = new Uri(MainWindowViewModel._baseImageUrl + link.InnerHtml).ToString().Split('/');
-                                    var a = dddf[dddf.Length - 1];
-                                    if (!a.Trim().Equals(""))
-                                        _siteSettingWindow.ImageList.Items.Add(a);
+                                    var uriSegments = new Uri(MainWindowViewModel._baseImageUrl + link.InnerHtml).ToString().Split('/');
+                                    var imageName = uriSegments[uriSegments.Length - 1];
+                                    if (!imageName.Trim().Equals(""))
+                                        _siteSettingWindow.ImageList.Items.Add(imageName);
                                 }
                             }
 
@@ -413,13 +413,13 @@ namespace BraveTor.ViewModels.Windows
 
                         foreach (var link in links)
                         {
-                            var forming = link.OuterHtml.Split("\"")[1];
-                            if (!forming.Trim().Equals("/"))
+                            var href = link.OuterHtml.Split("\"")[1];
+                            if (!href.Trim().Equals("/"))
                             {
-                                var dddf = new Uri(MainWindowViewModel._baseImageUrl + link.InnerHtml).ToString().Split('/');
-                                var a = dddf[dddf.Length - 1];
-                                if (!a.Trim().Equals(""))
-                                    _siteSettingWindow.ImageList.Items.Add(a);
+                                var uriSegments = new Uri(MainWindowViewModel._baseImageUrl + link.InnerHtml).ToString().Split('/');
+                                var imageName = uriSegments[uriSegments.Length - 1];
+                                if (!imageName.Trim().Equals(""))
+                                    _siteSettingWindow.ImageList.Items.Add(imageName);
                             }
                         }
 
