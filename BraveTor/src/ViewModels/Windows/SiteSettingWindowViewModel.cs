@@ -142,25 +142,25 @@ namespace BraveTor.ViewModels.Windows
                     // it at once. Later reads in this class can then look up the key directly.
                     if (!_mainWindowViewModel.setting_json.ContainsKey("Local"))
                     {
-                        Dictionary<string, Object> ret1 = new Dictionary<string, Object>();
-                        Dictionary<string, Object> ret2 = new Dictionary<string, Object>();
+                        Dictionary<string, Object> local = new Dictionary<string, Object>();
+                        Dictionary<string, Object> siteSetting = new Dictionary<string, Object>();
 
-                        ret1.Add("SiteSetting_" + siteData.id.ToString(), ret2);
+                        local.Add("SiteSetting_" + siteData.id.ToString(), siteSetting);
 
-                        _mainWindowViewModel.setting_json.SetNestedValue(["Local"], ret1);
+                        _mainWindowViewModel.setting_json.SetNestedValue(["Local"], local);
                         Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                         Settings.Default.Save();
                     }
                     else
                     {
-                        var ret01 = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local"]) as Dictionary<String, Object>;
+                        var local = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local"]) as Dictionary<String, Object>;
 
-                        if (!ret01.ContainsKey("SiteSetting_" + siteData.id.ToString()))
+                        if (!local.ContainsKey("SiteSetting_" + siteData.id.ToString()))
                         {
-                            Dictionary<string, Object> ret2 = new Dictionary<string, Object>();
-                            ret01.Add("SiteSetting_" + siteData.id.ToString(), ret2);
+                            Dictionary<string, Object> siteSetting = new Dictionary<string, Object>();
+                            local.Add("SiteSetting_" + siteData.id.ToString(), siteSetting);
 
-                            _mainWindowViewModel.setting_json.SetNestedValue(["Local"], ret01);
+                            _mainWindowViewModel.setting_json.SetNestedValue(["Local"], local);
                             Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                             Settings.Default.Save();
                         }
@@ -169,9 +169,9 @@ namespace BraveTor.ViewModels.Windows
                             // The entry exists, so a stored local image is read back from it.
                             // LocalImgPath is stored as a list of path segments with the drive
                             // colon removed.
-                            var ret02 = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local", "SiteSetting_" + siteData.id.ToString()]) as Dictionary<String, Object>;
+                            var siteSetting = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local", "SiteSetting_" + siteData.id.ToString()]) as Dictionary<String, Object>;
 
-                            if (ret02.ContainsKey("LocalImgPath"))
+                            if (siteSetting.ContainsKey("LocalImgPath"))
                             {
                                 // Rebuilds a Windows directory from the segments. The first one is
                                 // the drive letter plus ":\", middle ones get a trailing '\', and
@@ -182,7 +182,7 @@ namespace BraveTor.ViewModels.Windows
                                 StringBuilder ret = new StringBuilder();
                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                 {
-                                    var values = ret02["LocalImgPath"] as List<Object>;
+                                    var values = siteSetting["LocalImgPath"] as List<Object>;
                                     if (values != null)
                                     {
                                         var len = values.Count;
@@ -219,9 +219,9 @@ namespace BraveTor.ViewModels.Windows
                                 }
                             }
 
-                            if (ret02.ContainsKey("LocalImgFile"))
+                            if (siteSetting.ContainsKey("LocalImgFile"))
                             {
-                                var result = Convert.ToString(ret02["LocalImgFile"]);
+                                var result = Convert.ToString(siteSetting["LocalImgFile"]);
                                 if (result != null)
                                 {
                                     data.LocalImgFile = result;
@@ -753,15 +753,15 @@ namespace BraveTor.ViewModels.Windows
                                     {
                                         if (_mainWindowViewModel.setting_json.ContainsKey("Local"))
                                         {
-                                            var ret01 = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local"]) as Dictionary<String, Object>;
+                                            var local = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local"]) as Dictionary<String, Object>;
 
                                             // Removing the local entry makes the server image win
                                             // the next time the dialog is built, because the
                                             // constructor only uses a local path found in this
                                             // entry.
-                                            if (ret01.ContainsKey("SiteSetting_" + site.id.ToString()))
+                                            if (local.ContainsKey("SiteSetting_" + site.id.ToString()))
                                             {
-                                                ret01.Remove("SiteSetting_" + site.id.ToString());
+                                                local.Remove("SiteSetting_" + site.id.ToString());
                                             }
 
                                             Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
@@ -798,41 +798,41 @@ namespace BraveTor.ViewModels.Windows
                             // an existing entry.
                             if (!_mainWindowViewModel.setting_json.ContainsKey("Local"))
                             {
-                                Dictionary<string, Object> ret1 = new Dictionary<string, Object>();
-                                Dictionary<string, Object> ret2 = new Dictionary<string, Object>();
+                                Dictionary<string, Object> local = new Dictionary<string, Object>();
+                                Dictionary<string, Object> siteSetting = new Dictionary<string, Object>();
 
                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                 {
                                     var second = SiteLocalImgPath.Split('\\');
                                     second[0] = second[0].Replace(":", "");
-                                    ret2.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                    siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
                                 }
-                                ret2.Add("LocalImgFile", SiteImgName);
+                                siteSetting.Add("LocalImgFile", SiteImgName);
 
-                                ret1.Add("SiteSetting_" + site.id.ToString(), ret2);
+                                local.Add("SiteSetting_" + site.id.ToString(), siteSetting);
 
-                                _mainWindowViewModel.setting_json.SetNestedValue(["Local"], ret1);
+                                _mainWindowViewModel.setting_json.SetNestedValue(["Local"], local);
                                 Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                                 Settings.Default.Save();
                             }
                             else
                             {
-                                var ret01 = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local"]) as Dictionary<String, Object>;
+                                var local = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local"]) as Dictionary<String, Object>;
 
-                                if (!ret01.ContainsKey("SiteSetting_" + site.id.ToString()))
+                                if (!local.ContainsKey("SiteSetting_" + site.id.ToString()))
                                 {
-                                    Dictionary<string, Object> ret2 = new Dictionary<string, Object>();
+                                    Dictionary<string, Object> siteSetting = new Dictionary<string, Object>();
                                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                     {
                                         var second = SiteLocalImgPath.Split('\\');
                                         second[0] = second[0].Replace(":", "");
-                                        ret2.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                        siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
                                     }
-                                    ret2.Add("LocalImgFile", SiteImgName);
+                                    siteSetting.Add("LocalImgFile", SiteImgName);
 
-                                    ret01.Add("SiteSetting_" + site.id.ToString(), ret2);
+                                    local.Add("SiteSetting_" + site.id.ToString(), siteSetting);
 
-                                    _mainWindowViewModel.setting_json.SetNestedValue(["Local"], ret01);
+                                    _mainWindowViewModel.setting_json.SetNestedValue(["Local"], local);
                                     Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                                     Settings.Default.Save();
                                 }
@@ -840,24 +840,24 @@ namespace BraveTor.ViewModels.Windows
                                 {
                                     // The existing entry is updated in place. LocalImgPath is
                                     // replaced and LocalImgFile is added or overwritten.
-                                    var ret02 = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local", "SiteSetting_" + site.id.ToString()]) as Dictionary<String, Object>;
+                                    var siteSetting = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local", "SiteSetting_" + site.id.ToString()]) as Dictionary<String, Object>;
 
                                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                     {
                                         var second = SiteLocalImgPath.Split('\\');
                                         second[0] = second[0].Replace(":", "");
-                                        ret02.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                        siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
                                     }
-                                    if (!ret02.ContainsKey("LocalImgFile"))
+                                    if (!siteSetting.ContainsKey("LocalImgFile"))
                                     {
-                                        ret02.Add("LocalImgFile", SiteImgName);
+                                        siteSetting.Add("LocalImgFile", SiteImgName);
                                     }
                                     else
                                     {
-                                        ret02["LocalImgFile"] = SiteImgName;
+                                        siteSetting["LocalImgFile"] = SiteImgName;
                                     }
 
-                                    _mainWindowViewModel.setting_json.SetNestedValue(["Local", "SiteSetting_" + site.id.ToString()], ret02);
+                                    _mainWindowViewModel.setting_json.SetNestedValue(["Local", "SiteSetting_" + site.id.ToString()], siteSetting);
                                     Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                                     Settings.Default.Save();
                                 }
@@ -989,64 +989,64 @@ namespace BraveTor.ViewModels.Windows
                                     {
                                         if (!_mainWindowViewModel.setting_json.ContainsKey("Local"))
                                         {
-                                            Dictionary<string, Object> ret1 = new Dictionary<string, Object>();
-                                            Dictionary<string, Object> ret2 = new Dictionary<string, Object>();
+                                            Dictionary<string, Object> local = new Dictionary<string, Object>();
+                                            Dictionary<string, Object> siteSetting = new Dictionary<string, Object>();
 
                                             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                             {
                                                 var second = SiteLocalImgPath.Split('\\');
                                                 second[0] = second[0].Replace(":", "");
-                                                ret2.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                                siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
                                             }
-                                            ret2.Add("LocalImgFile", SiteImgName);
+                                            siteSetting.Add("LocalImgFile", SiteImgName);
 
-                                            ret1.Add("SiteSetting_" + addedSiteData.id.ToString(), ret2);
+                                            local.Add("SiteSetting_" + addedSiteData.id.ToString(), siteSetting);
 
-                                            _mainWindowViewModel.setting_json.SetNestedValue(["Local"], ret1);
+                                            _mainWindowViewModel.setting_json.SetNestedValue(["Local"], local);
                                             Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                                             Settings.Default.Save();
                                         }
                                         else
                                         {
-                                            var ret01 = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local"]) as Dictionary<String, Object>;
+                                            var local = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local"]) as Dictionary<String, Object>;
 
-                                            if (!ret01.ContainsKey("SiteSetting_" + addedSiteData.id.ToString()))
+                                            if (!local.ContainsKey("SiteSetting_" + addedSiteData.id.ToString()))
                                             {
-                                                Dictionary<string, Object> ret2 = new Dictionary<string, Object>();
+                                                Dictionary<string, Object> siteSetting = new Dictionary<string, Object>();
                                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                                 {
                                                     var second = SiteLocalImgPath.Split('\\');
                                                     second[0] = second[0].Replace(":", "");
-                                                    ret2.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                                    siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
                                                 }
-                                                ret2.Add("LocalImgFile", SiteImgName);
+                                                siteSetting.Add("LocalImgFile", SiteImgName);
 
-                                                ret01.Add("SiteSetting_" + addedSiteData.id.ToString(), ret2);
+                                                local.Add("SiteSetting_" + addedSiteData.id.ToString(), siteSetting);
 
-                                                _mainWindowViewModel.setting_json.SetNestedValue(["Local"], ret01);
+                                                _mainWindowViewModel.setting_json.SetNestedValue(["Local"], local);
                                                 Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                                                 Settings.Default.Save();
                                             }
                                             else
                                             {
-                                                var ret02 = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local", "SiteSetting_" + addedSiteData.id.ToString()]) as Dictionary<String, Object>;
+                                                var siteSetting = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local", "SiteSetting_" + addedSiteData.id.ToString()]) as Dictionary<String, Object>;
 
                                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                                 {
                                                     var second = SiteLocalImgPath.Split('\\');
                                                     second[0] = second[0].Replace(":", "");
-                                                    ret02.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                                    siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
                                                 }
-                                                if (!ret02.ContainsKey("LocalImgFile"))
+                                                if (!siteSetting.ContainsKey("LocalImgFile"))
                                                 {
-                                                    ret02.Add("LocalImgFile", SiteImgName);
+                                                    siteSetting.Add("LocalImgFile", SiteImgName);
                                                 }
                                                 else
                                                 {
-                                                    ret02["LocalImgFile"] = SiteImgName;
+                                                    siteSetting["LocalImgFile"] = SiteImgName;
                                                 }
 
-                                                _mainWindowViewModel.setting_json.SetNestedValue(["Local", "SiteSetting_" + addedSiteData.id.ToString()], ret02);
+                                                _mainWindowViewModel.setting_json.SetNestedValue(["Local", "SiteSetting_" + addedSiteData.id.ToString()], siteSetting);
                                                 Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                                                 Settings.Default.Save();
                                             }
@@ -1114,64 +1114,64 @@ namespace BraveTor.ViewModels.Windows
                                 {
                                     if (!_mainWindowViewModel.setting_json.ContainsKey("Local"))
                                     {
-                                        Dictionary<string, Object> ret1 = new Dictionary<string, Object>();
-                                        Dictionary<string, Object> ret2 = new Dictionary<string, Object>();
+                                        Dictionary<string, Object> local = new Dictionary<string, Object>();
+                                        Dictionary<string, Object> siteSetting = new Dictionary<string, Object>();
 
                                         if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                         {
                                             var second = SiteLocalImgPath.Split('\\');
                                             second[0] = second[0].Replace(":", "");
-                                            ret2.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                            siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
                                         }
-                                        ret2.Add("LocalImgFile", SiteImgName);
+                                        siteSetting.Add("LocalImgFile", SiteImgName);
 
-                                        ret1.Add("SiteSetting_" + addedSiteData.id.ToString(), ret2);
+                                        local.Add("SiteSetting_" + addedSiteData.id.ToString(), siteSetting);
 
-                                        _mainWindowViewModel.setting_json.SetNestedValue(["Local"], ret1);
+                                        _mainWindowViewModel.setting_json.SetNestedValue(["Local"], local);
                                         Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                                         Settings.Default.Save();
                                     }
                                     else
                                     {
-                                        var ret01 = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local"]) as Dictionary<String, Object>;
+                                        var local = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local"]) as Dictionary<String, Object>;
 
-                                        if (!ret01.ContainsKey("SiteSetting_" + addedSiteData.id.ToString()))
+                                        if (!local.ContainsKey("SiteSetting_" + addedSiteData.id.ToString()))
                                         {
-                                            Dictionary<string, Object> ret2 = new Dictionary<string, Object>();
+                                            Dictionary<string, Object> siteSetting = new Dictionary<string, Object>();
                                             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                             {
                                                 var second = SiteLocalImgPath.Split('\\');
                                                 second[0] = second[0].Replace(":", "");
-                                                ret2.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                                siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
                                             }
-                                            ret2.Add("LocalImgFile", SiteImgName);
+                                            siteSetting.Add("LocalImgFile", SiteImgName);
 
-                                            ret01.Add("SiteSetting_" + addedSiteData.id.ToString(), ret2);
+                                            local.Add("SiteSetting_" + addedSiteData.id.ToString(), siteSetting);
 
-                                            _mainWindowViewModel.setting_json.SetNestedValue(["Local"], ret01);
+                                            _mainWindowViewModel.setting_json.SetNestedValue(["Local"], local);
                                             Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                                             Settings.Default.Save();
                                         }
                                         else
                                         {
-                                            var ret02 = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local", "SiteSetting_" + addedSiteData.id.ToString()]) as Dictionary<String, Object>;
+                                            var siteSetting = _mainWindowViewModel.setting_json.GetOrCreateNestedValue(["Local", "SiteSetting_" + addedSiteData.id.ToString()]) as Dictionary<String, Object>;
 
                                             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                             {
                                                 var second = SiteLocalImgPath.Split('\\');
                                                 second[0] = second[0].Replace(":", "");
-                                                ret02.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                                siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
                                             }
-                                            if (!ret02.ContainsKey("LocalImgFile"))
+                                            if (!siteSetting.ContainsKey("LocalImgFile"))
                                             {
-                                                ret02.Add("LocalImgFile", SiteImgName);
+                                                siteSetting.Add("LocalImgFile", SiteImgName);
                                             }
                                             else
                                             {
-                                                ret02["LocalImgFile"] = SiteImgName;
+                                                siteSetting["LocalImgFile"] = SiteImgName;
                                             }
 
-                                            _mainWindowViewModel.setting_json.SetNestedValue(["Local", "SiteSetting_" + addedSiteData.id.ToString()], ret02);
+                                            _mainWindowViewModel.setting_json.SetNestedValue(["Local", "SiteSetting_" + addedSiteData.id.ToString()], siteSetting);
                                             Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                                             Settings.Default.Save();
                                         }
