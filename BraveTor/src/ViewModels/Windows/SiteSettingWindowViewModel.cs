@@ -803,9 +803,9 @@ namespace BraveTor.ViewModels.Windows
 
                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                 {
-                                    var second = SiteLocalImgPath.Split('\\');
-                                    second[0] = second[0].Replace(":", "");
-                                    siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                    var pathSegments = SiteLocalImgPath.Split('\\');
+                                    pathSegments[0] = pathSegments[0].Replace(":", "");
+                                    siteSetting.SetNestedValue(["LocalImgPath"], pathSegments.Cast<Object>().ToList());
                                 }
                                 siteSetting.Add("LocalImgFile", SiteImgName);
 
@@ -824,9 +824,9 @@ namespace BraveTor.ViewModels.Windows
                                     Dictionary<string, Object> siteSetting = new Dictionary<string, Object>();
                                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                     {
-                                        var second = SiteLocalImgPath.Split('\\');
-                                        second[0] = second[0].Replace(":", "");
-                                        siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                        var pathSegments = SiteLocalImgPath.Split('\\');
+                                        pathSegments[0] = pathSegments[0].Replace(":", "");
+                                        siteSetting.SetNestedValue(["LocalImgPath"], pathSegments.Cast<Object>().ToList());
                                     }
                                     siteSetting.Add("LocalImgFile", SiteImgName);
 
@@ -844,9 +844,9 @@ namespace BraveTor.ViewModels.Windows
 
                                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                     {
-                                        var second = SiteLocalImgPath.Split('\\');
-                                        second[0] = second[0].Replace(":", "");
-                                        siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                        var pathSegments = SiteLocalImgPath.Split('\\');
+                                        pathSegments[0] = pathSegments[0].Replace(":", "");
+                                        siteSetting.SetNestedValue(["LocalImgPath"], pathSegments.Cast<Object>().ToList());
                                     }
                                     if (!siteSetting.ContainsKey("LocalImgFile"))
                                     {
@@ -994,9 +994,9 @@ namespace BraveTor.ViewModels.Windows
 
                                             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                             {
-                                                var second = SiteLocalImgPath.Split('\\');
-                                                second[0] = second[0].Replace(":", "");
-                                                siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                                var pathSegments = SiteLocalImgPath.Split('\\');
+                                                pathSegments[0] = pathSegments[0].Replace(":", "");
+                                                siteSetting.SetNestedValue(["LocalImgPath"], pathSegments.Cast<Object>().ToList());
                                             }
                                             siteSetting.Add("LocalImgFile", SiteImgName);
 
@@ -1015,9 +1015,9 @@ namespace BraveTor.ViewModels.Windows
                                                 Dictionary<string, Object> siteSetting = new Dictionary<string, Object>();
                                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                                 {
-                                                    var second = SiteLocalImgPath.Split('\\');
-                                                    second[0] = second[0].Replace(":", "");
-                                                    siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                                    var pathSegments = SiteLocalImgPath.Split('\\');
+                                                    pathSegments[0] = pathSegments[0].Replace(":", "");
+                                                    siteSetting.SetNestedValue(["LocalImgPath"], pathSegments.Cast<Object>().ToList());
                                                 }
                                                 siteSetting.Add("LocalImgFile", SiteImgName);
 
@@ -1033,9 +1033,9 @@ namespace BraveTor.ViewModels.Windows
 
                                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                                 {
-                                                    var second = SiteLocalImgPath.Split('\\');
-                                                    second[0] = second[0].Replace(":", "");
-                                                    siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                                    var pathSegments = SiteLocalImgPath.Split('\\');
+                                                    pathSegments[0] = pathSegments[0].Replace(":", "");
+                                                    siteSetting.SetNestedValue(["LocalImgPath"], pathSegments.Cast<Object>().ToList());
                                                 }
                                                 if (!siteSetting.ContainsKey("LocalImgFile"))
                                                 {
@@ -1119,9 +1119,9 @@ namespace BraveTor.ViewModels.Windows
 
                                         if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                         {
-                                            var second = SiteLocalImgPath.Split('\\');
-                                            second[0] = second[0].Replace(":", "");
-                                            siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                            var pathSegments = SiteLocalImgPath.Split('\\');
+                                            pathSegments[0] = pathSegments[0].Replace(":", "");
+                                            siteSetting.SetNestedValue(["LocalImgPath"], pathSegments.Cast<Object>().ToList());
                                         }
                                         siteSetting.Add("LocalImgFile", SiteImgName);
 
@@ -1140,9 +1140,9 @@ namespace BraveTor.ViewModels.Windows
                                             Dictionary<string, Object> siteSetting = new Dictionary<string, Object>();
                                             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                             {
-                                                var second = SiteLocalImgPath.Split('\\');
-                                                second[0] = second[0].Replace(":", "");
-                                                siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                                var pathSegments = SiteLocalImgPath.Split('\\');
+                                                pathSegments[0] = pathSegments[0].Replace(":", "");
+                                                siteSetting.SetNestedValue(["LocalImgPath"], pathSegments.Cast<Object>().ToList());
                                             }
                                             siteSetting.Add("LocalImgFile", SiteImgName);
 
@@ -1158,9 +1158,9 @@ namespace BraveTor.ViewModels.Windows
 
                                             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                             {
-                                                var second = SiteLocalImgPath.Split('\\');
-                                                second[0] = second[0].Replace(":", "");
-                                                siteSetting.SetNestedValue(["LocalImgPath"], second.Cast<Object>().ToList());
+                                                var pathSegments = SiteLocalImgPath.Split('\\');
+                                                pathSegments[0] = pathSegments[0].Replace(":", "");
+                                                siteSetting.SetNestedValue(["LocalImgPath"], pathSegments.Cast<Object>().ToList());
                                             }
                                             if (!siteSetting.ContainsKey("LocalImgFile"))
                                             {
