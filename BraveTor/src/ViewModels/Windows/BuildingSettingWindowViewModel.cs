@@ -149,9 +149,9 @@ namespace BraveTor.ViewModels.Windows
                     if (!_mainWindowViewModel.setting_json.ContainsKey("Local"))
                     {
                         Dictionary<string, object> local = new Dictionary<string, object>();
-                        Dictionary<string, object> floor_element = new Dictionary<string, object>();
+                        Dictionary<string, object> buildingSetting = new Dictionary<string, object>();
 
-                        local.Add("BuildingSetting_" + building.id, floor_element);
+                        local.Add("BuildingSetting_" + building.id, buildingSetting);
 
                         DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local" }, local);
 
@@ -163,8 +163,8 @@ namespace BraveTor.ViewModels.Windows
                         Dictionary<string, object> local = (Dictionary<string, object>)DictionaryExtensions.GetOrCreateNestedValue(_mainWindowViewModel.setting_json, new[] { "Local" });
                         if (!local.ContainsKey("BuildingSetting_" + building.id))
                         {
-                            Dictionary<string, object> floor_element = new Dictionary<string, object>();
-                            local.Add("BuildingSetting_" + building.id, floor_element);
+                            Dictionary<string, object> buildingSetting = new Dictionary<string, object>();
+                            local.Add("BuildingSetting_" + building.id, buildingSetting);
 
                             DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local" }, local);
 
@@ -173,8 +173,8 @@ namespace BraveTor.ViewModels.Windows
                         }
                         else
                         {
-                            Dictionary<string, object> floor_element = (Dictionary<string, object>)DictionaryExtensions.GetOrCreateNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + building.id });
-                            if (floor_element.ContainsKey("LocalImgPath"))
+                            Dictionary<string, object> buildingSetting = (Dictionary<string, object>)DictionaryExtensions.GetOrCreateNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + building.id });
+                            if (buildingSetting.ContainsKey("LocalImgPath"))
                             {
                                 // The local folder is stored as a list of path parts with the
                                 // drive colon removed, and is rebuilt here only on Windows. For
@@ -185,7 +185,7 @@ namespace BraveTor.ViewModels.Windows
                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                 {
                                     // 获取当前操作系统的路径信息
-                                    var pathInfo = floor_element["LocalImgPath"] as List<object>;
+                                    var pathInfo = buildingSetting["LocalImgPath"] as List<object>;
 
                                     if (pathInfo != null)
                                     {
@@ -224,9 +224,9 @@ namespace BraveTor.ViewModels.Windows
 
 
                             }
-                            if (floor_element.ContainsKey("LocalImgFile"))
+                            if (buildingSetting.ContainsKey("LocalImgFile"))
                             {
-                                string isFile = Convert.ToString(floor_element["LocalImgFile"]);
+                                string isFile = Convert.ToString(buildingSetting["LocalImgFile"]);
                                 if (isFile != null)
                                 {
                                     node.LocalImgFile = isFile;
@@ -941,22 +941,22 @@ namespace BraveTor.ViewModels.Windows
                             if (!_mainWindowViewModel.setting_json.ContainsKey("Local"))
                             {
                                 Dictionary<string, object> local = new Dictionary<string, object>();
-                                Dictionary<string, object> floor_element = new Dictionary<string, object>();
+                                Dictionary<string, object> buildingSetting = new Dictionary<string, object>();
                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                 {
 
                                     string[] strTemp = this.BuildingLocalImgPath.Split('\\');
                                     strTemp[0] = strTemp[0].Replace(":", "");
 
-                                    DictionaryExtensions.SetNestedValue(floor_element, new[] { "LocalImgPath" },
+                                    DictionaryExtensions.SetNestedValue(buildingSetting, new[] { "LocalImgPath" },
                                       strTemp.Cast<object>().ToList());
 
 
                                 }
 
-                                floor_element.Add("LocalImgFile", this.BuildingImgName);
+                                buildingSetting.Add("LocalImgFile", this.BuildingImgName);
 
-                                local.Add("BuildingSetting_" + building.id, floor_element);
+                                local.Add("BuildingSetting_" + building.id, buildingSetting);
 
 
 
@@ -971,7 +971,7 @@ namespace BraveTor.ViewModels.Windows
 
                                 if (!local.ContainsKey("BuildingSetting_" + building.id))
                                 {
-                                    Dictionary<string, object> floor_element = new Dictionary<string, object>();
+                                    Dictionary<string, object> buildingSetting = new Dictionary<string, object>();
 
                                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                     {
@@ -979,15 +979,15 @@ namespace BraveTor.ViewModels.Windows
                                         string[] strTemp = this.BuildingLocalImgPath.Split('\\');
                                         strTemp[0] = strTemp[0].Replace(":", "");
 
-                                        DictionaryExtensions.SetNestedValue(floor_element, new[] { "LocalImgPath" },
+                                        DictionaryExtensions.SetNestedValue(buildingSetting, new[] { "LocalImgPath" },
                                           strTemp.Cast<object>().ToList());
 
 
                                     }
 
-                                    floor_element.Add("LocalImgFile", this.BuildingImgName);
+                                    buildingSetting.Add("LocalImgFile", this.BuildingImgName);
 
-                                    local.Add("BuildingSetting_" + building.id, floor_element);
+                                    local.Add("BuildingSetting_" + building.id, buildingSetting);
 
                                     DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local" }, local);
 
@@ -996,7 +996,7 @@ namespace BraveTor.ViewModels.Windows
                                 }
                                 else
                                 {
-                                    Dictionary<string, object> floor_element = (Dictionary<string, object>)DictionaryExtensions.GetOrCreateNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + building.id });
+                                    Dictionary<string, object> buildingSetting = (Dictionary<string, object>)DictionaryExtensions.GetOrCreateNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + building.id });
 
                                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                     {
@@ -1004,7 +1004,7 @@ namespace BraveTor.ViewModels.Windows
                                         string[] strTemp = this.BuildingLocalImgPath.Split('\\');
                                         strTemp[0] = strTemp[0].Replace(":", "");
 
-                                        DictionaryExtensions.SetNestedValue(floor_element, new[] { "LocalImgPath" },
+                                        DictionaryExtensions.SetNestedValue(buildingSetting, new[] { "LocalImgPath" },
                                           strTemp.Cast<object>().ToList());
 
 
@@ -1012,15 +1012,15 @@ namespace BraveTor.ViewModels.Windows
 
                                     // An existing entry is overwritten, so only the latest local
                                     // choice per building is kept.
-                                    if (!floor_element.ContainsKey("LocalImgFile"))
+                                    if (!buildingSetting.ContainsKey("LocalImgFile"))
                                     {
-                                        floor_element.Add("LocalImgFile", this.BuildingImgName);
+                                        buildingSetting.Add("LocalImgFile", this.BuildingImgName);
                                     }
                                     else
                                     {
-                                        floor_element["LocalImgFile"] = this.BuildingImgName;
+                                        buildingSetting["LocalImgFile"] = this.BuildingImgName;
                                     }
-                                    DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + building.id }, floor_element);
+                                    DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + building.id }, buildingSetting);
 
                                     Properties.Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                                     Properties.Settings.Default.Save();
@@ -1186,22 +1186,22 @@ namespace BraveTor.ViewModels.Windows
                                             if (!_mainWindowViewModel.setting_json.ContainsKey("Local"))
                                             {
                                                 Dictionary<string, object> local = new Dictionary<string, object>();
-                                                Dictionary<string, object> floor_element = new Dictionary<string, object>();
+                                                Dictionary<string, object> buildingSetting = new Dictionary<string, object>();
                                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                                 {
 
                                                     string[] strTemp = this.BuildingLocalImgPath.Split('\\');
                                                     strTemp[0] = strTemp[0].Replace(":", "");
 
-                                                    DictionaryExtensions.SetNestedValue(floor_element, new[] { "LocalImgPath" },
+                                                    DictionaryExtensions.SetNestedValue(buildingSetting, new[] { "LocalImgPath" },
                                                       strTemp.Cast<object>().ToList());
 
 
                                                 }
 
-                                                floor_element.Add("LocalImgFile", this.BuildingImgName);
+                                                buildingSetting.Add("LocalImgFile", this.BuildingImgName);
 
-                                                local.Add("BuildingSetting_" + buildingDataObject.id, floor_element);
+                                                local.Add("BuildingSetting_" + buildingDataObject.id, buildingSetting);
 
                                                 DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local" }, local);
 
@@ -1214,7 +1214,7 @@ namespace BraveTor.ViewModels.Windows
 
                                                 if (!local.ContainsKey("BuildingSetting_" + buildingDataObject.id))
                                                 {
-                                                    Dictionary<string, object> floor_element = new Dictionary<string, object>();
+                                                    Dictionary<string, object> buildingSetting = new Dictionary<string, object>();
 
                                                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                                     {
@@ -1222,15 +1222,15 @@ namespace BraveTor.ViewModels.Windows
                                                         string[] strTemp = this.BuildingLocalImgPath.Split('\\');
                                                         strTemp[0] = strTemp[0].Replace(":", "");
 
-                                                        DictionaryExtensions.SetNestedValue(floor_element, new[] { "LocalImgPath" },
+                                                        DictionaryExtensions.SetNestedValue(buildingSetting, new[] { "LocalImgPath" },
                                                           strTemp.Cast<object>().ToList());
 
 
                                                     }
 
-                                                    floor_element.Add("LocalImgFile", this.BuildingImgName);
+                                                    buildingSetting.Add("LocalImgFile", this.BuildingImgName);
 
-                                                    local.Add("BuildingSetting_" + buildingDataObject.id, floor_element);
+                                                    local.Add("BuildingSetting_" + buildingDataObject.id, buildingSetting);
 
                                                     DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local" }, local);
 
@@ -1241,7 +1241,7 @@ namespace BraveTor.ViewModels.Windows
                                                 }
                                                 else
                                                 {
-                                                    Dictionary<string, object> floor_element = (Dictionary<string, object>)DictionaryExtensions.GetOrCreateNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + buildingDataObject.id });
+                                                    Dictionary<string, object> buildingSetting = (Dictionary<string, object>)DictionaryExtensions.GetOrCreateNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + buildingDataObject.id });
 
                                                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                                     {
@@ -1249,21 +1249,21 @@ namespace BraveTor.ViewModels.Windows
                                                         string[] strTemp = this.BuildingLocalImgPath.Split('\\');
                                                         strTemp[0] = strTemp[0].Replace(":", "");
 
-                                                        DictionaryExtensions.SetNestedValue(floor_element, new[] { "LocalImgPath" },
+                                                        DictionaryExtensions.SetNestedValue(buildingSetting, new[] { "LocalImgPath" },
                                                           strTemp.Cast<object>().ToList());
 
 
                                                     }
 
-                                                    if (!floor_element.ContainsKey("LocalImgFile"))
+                                                    if (!buildingSetting.ContainsKey("LocalImgFile"))
                                                     {
-                                                        floor_element.Add("LocalImgFile", this.BuildingImgName);
+                                                        buildingSetting.Add("LocalImgFile", this.BuildingImgName);
                                                     }
                                                     else
                                                     {
-                                                        floor_element["LocalImgFile"] = this.BuildingImgName;
+                                                        buildingSetting["LocalImgFile"] = this.BuildingImgName;
                                                     }
-                                                    DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + buildingDataObject.id }, floor_element);
+                                                    DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + buildingDataObject.id }, buildingSetting);
 
                                                     Properties.Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                                                     Properties.Settings.Default.Save();
@@ -1372,22 +1372,22 @@ namespace BraveTor.ViewModels.Windows
                                         if (!_mainWindowViewModel.setting_json.ContainsKey("Local"))
                                         {
                                             Dictionary<string, object> local = new Dictionary<string, object>();
-                                            Dictionary<string, object> floor_element = new Dictionary<string, object>();
+                                            Dictionary<string, object> buildingSetting = new Dictionary<string, object>();
                                             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                             {
 
                                                 string[] strTemp = this.BuildingLocalImgPath.Split('\\');
                                                 strTemp[0] = strTemp[0].Replace(":", "");
 
-                                                DictionaryExtensions.SetNestedValue(floor_element, new[] { "LocalImgPath" },
+                                                DictionaryExtensions.SetNestedValue(buildingSetting, new[] { "LocalImgPath" },
                                                   strTemp.Cast<object>().ToList());
 
 
                                             }
 
-                                            floor_element.Add("LocalImgFile", this.BuildingImgName);
+                                            buildingSetting.Add("LocalImgFile", this.BuildingImgName);
 
-                                            local.Add("BuildingSetting_" + buildingDataObject.id, floor_element);
+                                            local.Add("BuildingSetting_" + buildingDataObject.id, buildingSetting);
 
                                             DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local" }, local);
 
@@ -1400,7 +1400,7 @@ namespace BraveTor.ViewModels.Windows
 
                                             if (!local.ContainsKey("BuildingSetting_" + buildingDataObject.id))
                                             {
-                                                Dictionary<string, object> floor_element = new Dictionary<string, object>();
+                                                Dictionary<string, object> buildingSetting = new Dictionary<string, object>();
 
                                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                                 {
@@ -1408,15 +1408,15 @@ namespace BraveTor.ViewModels.Windows
                                                     string[] strTemp = this.BuildingLocalImgPath.Split('\\');
                                                     strTemp[0] = strTemp[0].Replace(":", "");
 
-                                                    DictionaryExtensions.SetNestedValue(floor_element, new[] { "LocalImgPath" },
+                                                    DictionaryExtensions.SetNestedValue(buildingSetting, new[] { "LocalImgPath" },
                                                       strTemp.Cast<object>().ToList());
 
 
                                                 }
 
-                                                floor_element.Add("LocalImgFile", this.BuildingImgName);
+                                                buildingSetting.Add("LocalImgFile", this.BuildingImgName);
 
-                                                local.Add("BuildingSetting_" + buildingDataObject.id, floor_element);
+                                                local.Add("BuildingSetting_" + buildingDataObject.id, buildingSetting);
 
                                                 DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local" }, local);
 
@@ -1427,7 +1427,7 @@ namespace BraveTor.ViewModels.Windows
                                             }
                                             else
                                             {
-                                                Dictionary<string, object> floor_element = (Dictionary<string, object>)DictionaryExtensions.GetOrCreateNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + buildingDataObject.id });
+                                                Dictionary<string, object> buildingSetting = (Dictionary<string, object>)DictionaryExtensions.GetOrCreateNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + buildingDataObject.id });
 
                                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                                                 {
@@ -1435,21 +1435,21 @@ namespace BraveTor.ViewModels.Windows
                                                     string[] strTemp = this.BuildingLocalImgPath.Split('\\');
                                                     strTemp[0] = strTemp[0].Replace(":", "");
 
-                                                    DictionaryExtensions.SetNestedValue(floor_element, new[] { "LocalImgPath" },
+                                                    DictionaryExtensions.SetNestedValue(buildingSetting, new[] { "LocalImgPath" },
                                                       strTemp.Cast<object>().ToList());
 
 
                                                 }
 
-                                                if (!floor_element.ContainsKey("LocalImgFile"))
+                                                if (!buildingSetting.ContainsKey("LocalImgFile"))
                                                 {
-                                                    floor_element.Add("LocalImgFile", this.BuildingImgName);
+                                                    buildingSetting.Add("LocalImgFile", this.BuildingImgName);
                                                 }
                                                 else
                                                 {
-                                                    floor_element["LocalImgFile"] = this.BuildingImgName;
+                                                    buildingSetting["LocalImgFile"] = this.BuildingImgName;
                                                 }
-                                                DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + buildingDataObject.id }, floor_element);
+                                                DictionaryExtensions.SetNestedValue(_mainWindowViewModel.setting_json, new[] { "Local", "BuildingSetting_" + buildingDataObject.id }, buildingSetting);
 
                                                 Properties.Settings.Default.str_conn_setting = JsonParser.Stringify(_mainWindowViewModel.setting_json);
                                                 Properties.Settings.Default.Save();
