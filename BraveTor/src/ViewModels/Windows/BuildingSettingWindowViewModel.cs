@@ -214,10 +214,10 @@ namespace BraveTor.ViewModels.Windows
 
                                 }
 
-                                string isPath = sb.ToString();
+                                string localImgPath = sb.ToString();
                                 // An empty rebuilt path leaves node.LocalImgPath unchanged, so a
                                 // missing or non-Windows path does not blank out an earlier value.
-                                if (isPath != null && !isPath.Trim().Equals(""))
+                                if (localImgPath != null && !localImgPath.Trim().Equals(""))
                                 {
                                     node.LocalImgPath = sb.ToString();
                                 }
@@ -226,10 +226,10 @@ namespace BraveTor.ViewModels.Windows
                             }
                             if (buildingSetting.ContainsKey("LocalImgFile"))
                             {
-                                string isFile = Convert.ToString(buildingSetting["LocalImgFile"]);
-                                if (isFile != null)
+                                string localImgFile = Convert.ToString(buildingSetting["LocalImgFile"]);
+                                if (localImgFile != null)
                                 {
-                                    node.LocalImgFile = isFile;
+                                    node.LocalImgFile = localImgFile;
                                 }
                             }
 
