@@ -636,12 +636,12 @@ namespace BraveTor.ViewModels.Windows
             // Callback fires when a XAML element sets the attached property; the first element
             // registered under a name wins and later ones are ignored.
             string name = (string)dependency.GetValue(eventProperty);
-            var str = (System.Windows.FrameworkElement)dependency;
+            var element = (System.Windows.FrameworkElement)dependency;
             // _eventDic is static, so elements from the first window stay registered and a second
             // main window would hook the old controls.
             if (!_eventDic.ContainsKey(name))
             {
-                _eventDic.Add(name, str);
+                _eventDic.Add(name, element);
             }
         }
         public static string GetMainWindowEvent(System.Windows.DependencyObject dependency)
