@@ -93,7 +93,7 @@ namespace BraveTor.ViewModels.Windows
         /// </summary>
         string sortQuery = "";
 
-        private TagUserListWindow _tagUserListViewModel = null;
+        private TagUserListWindow _tagUserListWindow = null;
         internal MainWindowViewModel _mainWindowViewModel = null;
 
         /// <summary>
@@ -107,9 +107,9 @@ namespace BraveTor.ViewModels.Windows
         /// Used when the caller gives site and building names. Admin and Site levels show only the
         /// site name, and Building shows "site 〉 building". Any other level leaves Title null.
         /// </summary>
-        public TagUserListWindowViewModel(TagUserListWindow tagUserListViewModel, MainWindowViewModel mainWindowViewModel, int level, int id, string site_name, string building_name, string type)
+        public TagUserListWindowViewModel(TagUserListWindow tagUserListWindow, MainWindowViewModel mainWindowViewModel, int level, int id, string site_name, string building_name, string type)
         {
-            _tagUserListViewModel = tagUserListViewModel;
+            _tagUserListWindow = tagUserListWindow;
             _mainWindowViewModel = mainWindowViewModel;
             search_type = type;
 
@@ -126,15 +126,15 @@ namespace BraveTor.ViewModels.Windows
             ListOrderChangeCommand = new RelayCommand<string>(CmdListOrderChange);
             AllMessageSendCommand = new RelayCommand(CmdAllMessageSend);
 
-            tagUserListViewModel.Loaded += TagUserListViewModel_Loaded;
+            tagUserListWindow.Loaded += TagUserListWindow_Loaded;
         }
 
         /// <summary>
         /// Used when the caller already has a single display name for the area.
         /// </summary>
-        public TagUserListWindowViewModel(TagUserListWindow tagUserListViewModel, MainWindowViewModel mainWindowViewModel, int level, int id, string root_name, string type)
+        public TagUserListWindowViewModel(TagUserListWindow tagUserListWindow, MainWindowViewModel mainWindowViewModel, int level, int id, string root_name, string type)
         {
-            _tagUserListViewModel = tagUserListViewModel;
+            _tagUserListWindow = tagUserListWindow;
             _mainWindowViewModel = mainWindowViewModel;
             search_type = type;
 
@@ -146,7 +146,7 @@ namespace BraveTor.ViewModels.Windows
             ListOrderChangeCommand = new RelayCommand<string>(CmdListOrderChange);
             AllMessageSendCommand = new RelayCommand(CmdAllMessageSend);
 
-            tagUserListViewModel.Loaded += TagUserListViewModel_Loaded;
+            tagUserListWindow.Loaded += TagUserListWindow_Loaded;
         }
 
         /// <summary>
@@ -154,9 +154,9 @@ namespace BraveTor.ViewModels.Windows
         /// Every other level, including levels above Site, falls to the three-part site &gt;
         /// building &gt; floor title.
         /// </summary>
-        public TagUserListWindowViewModel(TagUserListWindow tagUserListViewModel, MonitoringPageViewModel_Total monitoringPageViewModel_Total, string type)
+        public TagUserListWindowViewModel(TagUserListWindow tagUserListWindow, MonitoringPageViewModel_Total monitoringPageViewModel_Total, string type)
         {
-            _tagUserListViewModel = tagUserListViewModel;
+            _tagUserListWindow = tagUserListWindow;
             _mainWindowViewModel = monitoringPageViewModel_Total.mainWindowViewModel;
 
             root_level = monitoringPageViewModel_Total.ROOT_LEVEL;
@@ -174,7 +174,7 @@ namespace BraveTor.ViewModels.Windows
             ListOrderChangeCommand = new RelayCommand<string>(CmdListOrderChange);
             AllMessageSendCommand = new RelayCommand(CmdAllMessageSend);
 
-            tagUserListViewModel.Loaded += TagUserListViewModel_Loaded;
+            tagUserListWindow.Loaded += TagUserListWindow_Loaded;
         }
 
         /// <summary>
@@ -182,9 +182,9 @@ namespace BraveTor.ViewModels.Windows
         /// digits only. Convert.ToInt32 throws FormatException for hex letters or separators and
         /// OverflowException above int.MaxValue, and it returns 0 for null.
         /// </summary>
-        public TagUserListWindowViewModel(TagUserListWindow tagUserListViewModel, MainWindowViewModel mainWindowViewModel, string mac, string name, string type)
+        public TagUserListWindowViewModel(TagUserListWindow tagUserListWindow, MainWindowViewModel mainWindowViewModel, string mac, string name, string type)
         {
-            _tagUserListViewModel = tagUserListViewModel;
+            _tagUserListWindow = tagUserListWindow;
             _mainWindowViewModel = mainWindowViewModel;
             search_type = type;
 
@@ -196,10 +196,10 @@ namespace BraveTor.ViewModels.Windows
             ListOrderChangeCommand = new RelayCommand<string>(CmdListOrderChange);
             AllMessageSendCommand = new RelayCommand(CmdAllMessageSend);
 
-            tagUserListViewModel.Loaded += TagUserListViewModel_Loaded;
+            tagUserListWindow.Loaded += TagUserListWindow_Loaded;
         }
 
-        private void TagUserListViewModel_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void TagUserListWindow_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
             GetDevices();
         }
