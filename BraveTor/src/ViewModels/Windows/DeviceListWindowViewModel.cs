@@ -130,12 +130,11 @@ namespace BraveTor.ViewModels.Windows
 
             ListOrderChangeCommand = new RelayCommand<string>(CmdListOrderChange);
 
-            // The handler name does not match this class, but it only triggers the first load once
-            // the window is shown.
-            _deviceListWindow.Loaded += TagUserListViewModel_Loaded;
+            // The first load runs once the window is shown.
+            _deviceListWindow.Loaded += DeviceListWindow_Loaded;
         }
 
-        private void TagUserListViewModel_Loaded(object sender, RoutedEventArgs e)
+        private void DeviceListWindow_Loaded(object sender, RoutedEventArgs e)
         {
             GetDevices();
         }
