@@ -295,8 +295,8 @@ namespace BraveTor.ViewModels.UserControls
                                         // the rest as folders. ["D","maps","site"] becomes
                                         // "D:\maps\site", and ["D"] alone becomes "D:\". A blank
                                         // first element drops the drive prefix.
-                                        int ii = LocalImgPathList.Count;
-                                        for (int i = 0; i < ii; i++)
+                                        int count = LocalImgPathList.Count;
+                                        for (int i = 0; i < count; i++)
                                         {
                                             if (i == 0)
                                             {
@@ -306,7 +306,7 @@ namespace BraveTor.ViewModels.UserControls
                                                     strArrayString.Append(strTemp).Append(":\\");
                                                 }
                                             }
-                                            else if (i == ii - 1)
+                                            else if (i == count - 1)
                                             {
                                                 // The last element gets no trailing separator, and
                                                 // strFile is appended directly after it below.
@@ -377,8 +377,8 @@ namespace BraveTor.ViewModels.UserControls
                                         // Same path assembly as the building branch: the first
                                         // element is the drive, the middle elements are followed
                                         // by '\', and the last element is appended as is.
-                                        int ii = LocalImgPathList.Count;
-                                        for (int i = 0; i < ii; i++)
+                                        int count = LocalImgPathList.Count;
+                                        for (int i = 0; i < count; i++)
                                         {
                                             if (i == 0)
                                             {
@@ -388,7 +388,7 @@ namespace BraveTor.ViewModels.UserControls
                                                     strArrayString.Append(strTemp).Append(":\\");
                                                 }
                                             }
-                                            else if (i == ii - 1)
+                                            else if (i == count - 1)
                                             {
                                                 strArrayString.Append(LocalImgPathList[i]);
                                             }
