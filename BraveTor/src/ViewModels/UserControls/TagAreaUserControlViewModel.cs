@@ -150,8 +150,8 @@ namespace BraveTor.ViewModels.UserControls
 
             if (_settingPageViewModel_Zone != null)
             {
-                _tagAreaUserControl.MouseLeftButtonUp -= new MouseButtonEventHandler(tagAreaUserControl_MouseLeftButtonUp2);
-                _tagAreaUserControl.MouseLeftButtonUp += new MouseButtonEventHandler(tagAreaUserControl_MouseLeftButtonUp2);
+                _tagAreaUserControl.MouseLeftButtonUp -= new MouseButtonEventHandler(tagAreaUserControl_MouseLeftButtonUp_Zone);
+                _tagAreaUserControl.MouseLeftButtonUp += new MouseButtonEventHandler(tagAreaUserControl_MouseLeftButtonUp_Zone);
 
             }
         }
@@ -207,7 +207,7 @@ namespace BraveTor.ViewModels.UserControls
             await HandleClickAsync();
         }
         // 설정 > 공간 설정 페이지
-        private void tagAreaUserControl_MouseLeftButtonUp2(object sender, MouseButtonEventArgs e)
+        private void tagAreaUserControl_MouseLeftButtonUp_Zone(object sender, MouseButtonEventArgs e)
         {
             // changeTrue is cleared before the text fields are filled.
             _settingPageViewModel_Zone.changeTrue = false;
