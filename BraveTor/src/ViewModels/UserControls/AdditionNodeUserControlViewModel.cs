@@ -383,13 +383,13 @@ namespace BraveTor.ViewModels.UserControls
         }
         internal void SelectSingleNodeMove(Point p)
         {
-            var pT = (FrameworkElement)_additionNodeUserControl.Parent;
+            var parent = (FrameworkElement)_additionNodeUserControl.Parent;
 
-            if (pT != null)
+            if (parent != null)
             {
                 // Translating a point to the same element leaves p unchanged, so start is the
                 // press position in parent coordinates.
-                start = pT.TranslatePoint(p, pT);
+                start = parent.TranslatePoint(p, parent);
                 origin = new Point(tt.X, tt.Y);
 
                 X = tt.X / ARX;
@@ -398,7 +398,7 @@ namespace BraveTor.ViewModels.UserControls
                 _additionData.x_pos = X;
                 _additionData.y_pos = Y;
 
-                pT.Cursor = Cursors.Hand;
+                parent.Cursor = Cursors.Hand;
 
                 if (_monitoringPageViewModel_Total != null)
                 {
