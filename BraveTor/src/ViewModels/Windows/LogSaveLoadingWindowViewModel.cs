@@ -306,9 +306,9 @@ namespace BraveTor.ViewModels.Windows
             // The command parameter comes from the view as a string: "1" means spreadsheet and "2"
             // means CSV. A null parameter becomes 0 and runs neither branch. Text that is not a
             // number throws a FormatException.
-            var x = Convert.ToInt32(parameter);
+            var fileType = Convert.ToInt32(parameter);
 
-            if (x == 1)
+            if (fileType == 1)
             {
                 // Dispatch on the runtime type of the page that opened the dialog. A page type
                 // with no case here falls through silently and exports nothing, leaving the dialog
@@ -391,7 +391,7 @@ namespace BraveTor.ViewModels.Windows
                         break;
                 }
             }
-            else if (x == 2)
+            else if (fileType == 2)
             {
                 // This switch must list the same page types as the spreadsheet switch above.
                 // Otherwise a page could export to one format but not the other.
