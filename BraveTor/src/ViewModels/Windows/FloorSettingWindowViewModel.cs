@@ -110,8 +110,8 @@ internal class FloorSettingWindowViewModel : NotifyPropertyChanged
                 FloorName = floor.name;
                 FloorNo = floor.no;
                 if (floor.uri != null) {
-                    string[] uri = floor.uri.ToString().Split('/');
-                    FloorImgName = uri[uri.Length - 1];
+                    string[] uriSegments = floor.uri.ToString().Split('/');
+                    FloorImgName = uriSegments[uriSegments.Length - 1];
                 }
                 // A blank base URI is replaced with the shared image base so that later
                 // Uri(floor.str_uri) calls and URL joins have a base to work from.
@@ -264,8 +264,8 @@ internal class FloorSettingWindowViewModel : NotifyPropertyChanged
                             if (!linkNode.OuterHtml.Split("\"")[1].Trim().Equals("/")) {
                                 // Keeps the last URL segment of base + link text. Links ending in
                                 // "/" give an empty segment and are not listed.
-                                string[] uri = new Uri(new StringBuilder().Append(MainWindowViewModel._baseImageUrl).Append(linkNode.InnerHtml).ToString()).ToString().Split('/');
-                                string last = uri[uri.Length - 1];
+                                string[] uriSegments = new Uri(new StringBuilder().Append(MainWindowViewModel._baseImageUrl).Append(linkNode.InnerHtml).ToString()).ToString().Split('/');
+                                string last = uriSegments[uriSegments.Length - 1];
                                 if (!last.Trim().Equals("")) {
                                     _floorSettingWindow.ImageList.Items.Add(last);
                                 }
@@ -311,8 +311,8 @@ internal class FloorSettingWindowViewModel : NotifyPropertyChanged
                     foreach (var linkNode in htmlDoc.DocumentNode.SelectNodes("//a[@href]") ?? Enumerable.Empty<HtmlAgilityPack.HtmlNode>()) {
 
                         if (!linkNode.OuterHtml.Split("\"")[1].Trim().Equals("/")) {
-                            string[] uri = new Uri(new StringBuilder().Append(MainWindowViewModel._baseImageUrl).Append(linkNode.InnerHtml).ToString()).ToString().Split('/');
-                            string last = uri[uri.Length - 1];
+                            string[] uriSegments = new Uri(new StringBuilder().Append(MainWindowViewModel._baseImageUrl).Append(linkNode.InnerHtml).ToString()).ToString().Split('/');
+                            string last = uriSegments[uriSegments.Length - 1];
                             if (!last.Trim().Equals("")) {
                                 _floorSettingWindow.ImageList.Items.Add(last);
                             }
