@@ -1493,9 +1493,9 @@ namespace BraveTor.ViewModels.Windows
                 SeqRecvNum = sensorData.seq_recv_num.ToString();
                 // This counts the sequence numbers expected in the span, inclusive. For example,
                 // start 101 and current 200 give 100.
-                double tmpNum = (sensorData.seq_current - sensorData.seq_start) + 1;
+                double SeqAllNum = (sensorData.seq_current - sensorData.seq_start) + 1;
                 // A zero received count or a zero span shows 0 and avoids dividing by zero.
-                if (sensorData.seq_recv_num == 0 || tmpNum == 0)
+                if (sensorData.seq_recv_num == 0 || SeqAllNum == 0)
                 {
                     SeqRate = "0";
                 }
@@ -1504,7 +1504,7 @@ namespace BraveTor.ViewModels.Windows
                     // The reception rate is received over expected, as a percentage with no
                     // decimals. For example, 95 received out of 100 gives "95". It can exceed 100
                     // if seq_recv_num is larger than the span.
-                    SeqRate = ((sensorData.seq_recv_num / tmpNum) * 100).ToString("N0");
+                    SeqRate = ((sensorData.seq_recv_num / SeqAllNum) * 100).ToString("N0");
                 }
 
                 if (sensorData.lsnl_24v_value == 0)
