@@ -17,8 +17,8 @@ public partial class ASNNodeUserControl : UserControl
     /// </summary>
     private void nodeText_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
     {
-        if (sender is StackPanel tb &&
-            tb.RenderTransform is TranslateTransform tRotate)
-            tRotate.X = -tb.ActualWidth / 2;
+        if (sender is StackPanel panel &&
+            panel.RenderTransform is TranslateTransform translate)
+            translate.X = -panel.ActualWidth / 2;
     }
 }

@@ -19,8 +19,8 @@ public partial class AdditionNodeUserControl : UserControl
     private void nodeText_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
     {
           if (sender is TextBlock tb &&
-                tb.RenderTransform is TranslateTransform tRotate)
-                tRotate.X = -tb.ActualWidth / 2;
+                tb.RenderTransform is TranslateTransform translate)
+                translate.X = -tb.ActualWidth / 2;
     }
 
 }
