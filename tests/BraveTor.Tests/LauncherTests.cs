@@ -7,7 +7,7 @@ namespace BraveTor.Tests;
 [Collection(nameof(Sandbox))]
 public class LauncherTests
 {
-    // L1 and L3: start BraveTor.exe from the launcher's own folder and wait for it; APP NOT FOUND without it.
+    // Start BraveTor.exe from the launcher's own folder and wait for it; APP NOT FOUND without it; one log file a day.
     [Fact]
     public void StartsClientFromOwnFolderAndWaits_LogsAppNotFoundWithoutIt()
     {
@@ -27,7 +27,7 @@ public class LauncherTests
         Assert.Matches(@"^(\[\d\d:\d\d:\d\d\] [^\n]+\n)+$", box.Log);
     }
 
-    // L2 up to the elevated start of the updater, which throws on Linux (Win32Exception 1155) before the flag is deleted.
+    // A staged update up to the elevated start of the updater, which throws on Linux (Win32Exception 1155) before the flag is deleted.
     [Fact]
     public void VerifiesAndCopiesStagedUpdater_ThenStartsIt()
     {
@@ -52,7 +52,7 @@ public class LauncherTests
         Assert.True(File.Exists(Path.Combine(box.AppData, "update.flag")));
     }
 
-    // L2: each failure deletes the flag, logs why and starts no updater.
+    // A staged update: each failure deletes the flag, logs why and starts no updater.
     [Theory]
     [InlineData("staging missing", "STAGING PATH NOT FOUND : ")]
     [InlineData("version.json fetch fails", "FETCH VERSION.JSON FAILED : ")]

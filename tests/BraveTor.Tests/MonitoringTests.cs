@@ -30,7 +30,7 @@ public class MonitoringTests : QueryTestBase
         return value;
     }
 
-    // Job 26/27: SitePageViewModel_Total's cards (SiteDeviceDataInit) and the map a click on a card loads (site.uri).
+    // SitePageViewModel_Total's cards (SiteDeviceDataInit) and the map a click on a card loads (site.uri).
     [Fact]
     public async Task SiteList_CountsDevicesByFamilyAndState_AndGivesTheMapUri()
     {
@@ -52,7 +52,7 @@ public class MonitoringTests : QueryTestBase
         Assert.Equal((1, 1), (card.asn403_total, card.asn403_drop));
     }
 
-    // Job 28/29: setNode draws the areas of the level shown (GetTagAreaInfoDataListAsync), a click on one goes a level
+    // setNode draws the areas of the level shown (GetTagAreaInfoDataListAsync), a click on one goes a level
     // down with its ids and map uris; on a floor getFloorNode places the nodes and marks the unconfirmed alarms.
     [Fact]
     public async Task Map_EachLevelListsTheNextOne_TheFloorListsItsNodesAndOpenAlarms()
@@ -82,7 +82,7 @@ public class MonitoringTests : QueryTestBase
         Assert.Equal("게이트웨이", (await select.GetGatewayDataAsync(floor.id, gateway)).name);
     }
 
-    // Job 32/33: IconSizeCommand and FloorDeviceInfoTextWindow save per floor what the floor's area row gives back
+    // IconSizeCommand and FloorDeviceInfoTextWindow save per floor what the floor's area row gives back
     // to the map when it is opened (floor_icon_size, floor_device_info).
     [Fact]
     public async Task IconSizeAndLabel_AreSavedForTheFloorOnly()
@@ -98,7 +98,7 @@ public class MonitoringTests : QueryTestBase
         Assert.Equal((100, 0), floors.Where(f => f.floor_id != floor.id).Select(f => (f.floor_icon_size, f.floor_device_info)).Single());
     }
 
-    // Job 34: dropping dragged icons saves each one's map position (Set*PosAsync), read back when the floor reloads.
+    // Dropping dragged icons saves each one's map position (Set*PosAsync), read back when the floor reloads.
     [Fact]
     public async Task Positions_OfDraggedIcons_AreReadBackByTheFloor()
     {
@@ -120,7 +120,7 @@ public class MonitoringTests : QueryTestBase
         Assert.Equal((55.5, 66.5), await Eventually(async () => { var m = Assert.Single(await select.GetMemoDataListAsync(floor.id)); return (m.xpos, m.ypos); }, p => p.Item1 != 100));
     }
 
-    // Job 35: the tag search of FloorDeviceSearchWindow finds, by name or MAC, the area whose tag gateway last saw a
+    // The tag search of FloorDeviceSearchWindow finds, by name or MAC, the area whose tag gateway last saw a
     // worker's tag; that area's bubble counts it.
     [Fact]
     public async Task TagSearch_FindsTheAreaOfAWorkersTag_ByNameOrMac()
@@ -144,7 +144,7 @@ public class MonitoringTests : QueryTestBase
         Assert.Equal((1, 1), (area.total_num, area.in_num));
     }
 
-    // Jobs 36-38 for an add-on device (quick menu 1, 3, 2): duplicate check, insert (dropped until it reports), edit,
+    // An add-on device (quick menu 1, 3, 2): duplicate check, insert (dropped until it reports), edit,
     // the detail the add-on window reads, delete.
     [Fact]
     public async Task AddOnDevice_RegisterDuplicateEditDetailDelete()
@@ -164,7 +164,7 @@ public class MonitoringTests : QueryTestBase
         Assert.Null(await select.GetAdditionNodeDataAsync(floor.id, mac));
     }
 
-    // Jobs 42-44: FloorMemoEditWindow adds (the new id places the memo) and edits a memo, quick menu 10 deletes it.
+    // FloorMemoEditWindow adds (the new id places the memo) and edits a memo, quick menu 10 deletes it.
     [Fact]
     public async Task Memos_AddEditDelete()
     {
@@ -182,7 +182,7 @@ public class MonitoringTests : QueryTestBase
         Assert.Empty(await select.GetMemoDataListAsync(floor.id));
     }
 
-    // Job 45: quick menu 12 resets the sequence statistics of the listed sensors ("mac, mac") and of no other.
+    // Quick menu 12 resets the sequence statistics of the listed sensors ("mac, mac") and of no other.
     [Fact]
     public async Task StatisticsReset_ClearsTheListedSensorsOnly()
     {
@@ -205,7 +205,7 @@ public class MonitoringTests : QueryTestBase
         Assert.Equal((5L, 40L, 30L), (kept.seq_start, kept.seq_current, kept.seq_recv_num));
     }
 
-    // Jobs 46/47: the sensor detail windows read the sensor, its three newest alarms and the last minutes of its log
+    // The sensor detail windows read the sensor, its three newest alarms and the last minutes of its log
     // spread over 2-second steps for the chart.
     [Fact]
     public async Task SensorDetail_NewestThreeAlarms_AndTheChartFromTheLog()
@@ -227,7 +227,7 @@ public class MonitoringTests : QueryTestBase
         Assert.All(chart, point => Assert.Equal(((byte)2, (byte)15, 24), (point.flame, point.smoke, point.temper)));
     }
 
-    // Job 50: the camera window reads the camera of the floor and builds its stream address from the maker.
+    // The camera window reads the camera of the floor and builds its stream address from the maker.
     [Fact]
     public async Task Camera_DetailAndStreamAddressByMaker()
     {
@@ -244,7 +244,7 @@ public class MonitoringTests : QueryTestBase
         Assert.Equal("", FFmpegBinariesHelper.getCameraUrl("admin", "pw", "127.0.0.1", 554, 2, "기타"));
     }
 
-    // Job 40 (database half; the frame is in ScProtocolTests): a sent control is pending on the sensor and its values
+    // Remote control, database half (the frame is in ScProtocolTests): a sent control is pending on the sensor and its values
     // are shown instead of the sensor's; the reset closes the request and the sensor's own values come back.
     [Fact]
     public async Task RemoteControl_PendingRequestShowsItsValues_ResetRestoresTheSensors()

@@ -27,7 +27,7 @@ public class TagSettingsTests : QueryTestBase
         return Assert.Single(await select.GetZoneLevelDataListAsync(), level => level.zone_level_name == name).id;
     }
 
-    // Jobs 136-137: a zone level saves one info row per checked node under checked parents (an area under an
+    // A zone level saves one info row per checked node under checked parents (an area under an
     // unchecked floor is left out); saving again renames it and rebuilds the rows; deleting removes both.
     [Fact]
     public async Task ZoneLevels_SaveCheckedZones_RenameDelete()
@@ -73,7 +73,7 @@ public class TagSettingsTests : QueryTestBase
         Assert.Empty(await select.GetZoneLevelInfoDataListAsync(id));
     }
 
-    // Jobs 138-140 (visitor desk): consent, tag issue (a held tag can no more be issued), and the tag's return.
+    // The visitor desk: consent, tag issue (a held tag can no more be issued), and the tag's return.
     [Fact]
     public async Task VisitorDesk_ConsentIssueTagReturnTag()
     {

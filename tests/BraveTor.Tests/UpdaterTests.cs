@@ -9,8 +9,8 @@ namespace BraveTor.Tests;
 [Collection(nameof(Sandbox))]
 public class UpdaterTests
 {
-    // U1-U3, U5, U7: stop BraveTor, back up, copy the staging tree over the install folder without the launcher's
-    // and the updater's own files, clean up and restart BraveTor.exe. U4 (DisplayVersion) runs on Windows only.
+    // Stop BraveTor, back up, copy the staging tree over the install folder without the launcher's
+    // and the updater's own files, clean up and restart BraveTor.exe. The DisplayVersion update runs on Windows only.
     [Fact]
     public void StopsClient_CopiesUpdateOverInstall_CleansUpAndRestartsClient()
     {
@@ -52,7 +52,7 @@ public class UpdaterTests
         Assert.Equal(box.InstallDir, File.ReadAllText(restarted).Trim());
     }
 
-    // U6: an error while copying rolls the install folder back from the backup and leaves TEMP/updater_error.log.
+    // An error while copying rolls the install folder back from the backup and leaves TEMP/updater_error.log.
     [Fact]
     public void CopyErrorRollsBackFromBackup()
     {
