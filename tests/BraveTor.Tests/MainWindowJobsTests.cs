@@ -49,7 +49,7 @@ public class MainWindowQueryTests : QueryTestBase
         Assert.Equal(1, await update.SetAlarmData(alarmId, 7, 3, "현장 확인 'A' 완료\n"));
 
         SOLDERASensorDataObject sensor = await select.GetSensorDataAsync(floor.id, mac);
-        Assert.Equal((0, (byte)0), ((int)sensor.status, sensor.code));
+        Assert.Equal((0, (byte)0), (sensor.status, sensor.code));
         AlarmDataObject confirmed = Assert.Single(await select.GetRecentAlarmMacDataAsync(mac));
         Assert.Equal((alarmId, 7, 3, "현장 확인 'A' 완료\n"), (confirmed.id, confirmed.user_id, confirmed.confirm_id, confirmed.message));
         Assert.False(string.IsNullOrEmpty(confirmed.confirm_date));

@@ -100,7 +100,7 @@ public class ScProtocolTests
         Assert.Equal((40100001L, "ASN-400", 1), Head(asnSensor));
         Assert.True(asnSensor.CodeSmokeBitFlag);
         Assert.False(asnSensor.CodeTemperBitFlag);
-        Assert.Equal((-25, 60), ((int)asnSensor.temper, (int)asnSensor.smoke));
+        Assert.Equal((-25, 60), (asnSensor.temper, (int)asnSensor.smoke));
         asn[1] = 0xFA;
         Assert.Equal(0u, new SOLDERAServer2ClientASN40X(asn).SMAC);
 
@@ -111,7 +111,7 @@ public class ScProtocolTests
         Assert.Equal((40100002u, (byte)0x01), (asn40xm.SMAC, asn40xm.MODE));
         Assert.Equal((40100002L, "ASN-400M", 1), Head(asnMSensor));
         Assert.True(asnMSensor.CodeFlameBitFlag);
-        Assert.Equal((77, 24), ((int)asnMSensor.flame, (int)asnMSensor.temper));
+        Assert.Equal((77, 24), ((int)asnMSensor.flame, asnMSensor.temper));
         Assert.Equal(((byte)0x87, (byte)5, (byte)30, (byte)70, (byte)10), (asnMSensor.sensor_use, asnMSensor.flame_thresh, asnMSensor.smoke_thresh, asnMSensor.temper_thresh, asnMSensor.difftemper_thresh));
 
         // Two unread bytes, GMAC, VER, ID, PLUG, RSV, GroupID, CH.
@@ -136,7 +136,7 @@ public class ScProtocolTests
         SOLDERASensorDataObject lsn20 = Sensor(lsn20x);
         Assert.Equal((20400001L, "LSN-206", 1), Head(lsn20));
         Assert.True(lsn20.CodeTemperBitFlag);
-        Assert.Equal(72, (int)lsn20.temper);
+        Assert.Equal(72, lsn20.temper);
 
         // Same header with SMAC 40.4M range, LSN_MODEL 5, nine unread bytes, flame factor (alarm bit) and value.
         SOLDERAServer2ClientLSN40X lsn40x = new SOLDERAServer2ClientLSN40X(Frame(0x02, [1, 2, .. Be(10000001), .. Be(40400001), 0x00, 0x09, 3, 0xC8, 0x06, 0x5A, 5, .. new byte[9], 0x20, 9]));
@@ -150,7 +150,7 @@ public class ScProtocolTests
         Assert.Equal(0x24, low[3]);
         SOLDERASensorDataObject lsn40l = Sensor(new SOLDERAServer2ClientLSN40XL(low));
         Assert.Equal((40400002L, "LSN-404L", 0), Head(lsn40l));
-        Assert.Equal(24.0, (double)lsn40l.lsnl_24v_value);
+        Assert.Equal(24.0, lsn40l.lsnl_24v_value);
 
         // Type 6: 28 plain bytes (CH, Group, GMAC, SMAC, SEQ, VER, RSSI, MODE, BAT, SEN_USE, five thresholds, temperature,
         // smoke (alarm), flame) under the key of the client's code, the IV, filler up to len 0x50.
@@ -160,7 +160,7 @@ public class ScProtocolTests
         SOLDERASensorDataObject asnA = Sensor(asn40xa);
         Assert.Equal((40100003L, "ASN-400", 1), Head(asnA));
         Assert.True(asnA.CodeSmokeBitFlag);
-        Assert.Equal((61, 26), ((int)asnA.smoke, (int)asnA.temper));
+        Assert.Equal((61, 26), ((int)asnA.smoke, asnA.temper));
         Assert.Equal(((byte)0x87, (byte)5, (byte)30), (asnA.sensor_use, asnA.flame_thresh, asnA.smoke_thresh));
 
         // 0xA1: SMAC, flame keep time, sensor use, smoke, temperature, differential and flame thresholds.

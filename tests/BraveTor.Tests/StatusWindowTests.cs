@@ -133,7 +133,7 @@ public class StatusWindowTests : QueryTestBase
         Assert.Equal(1, await update.UpdateControlDataAsync(mac, 1));
 
         SOLDERASensorDataObject pending = Assert.Single(await select.GetMainControlSensorDataListAsync(AreaLevel.Site, site.id, ""));
-        Assert.Equal((mac, 1, (byte)30, "제어 사이트", "3F"), (pending.mac, (int)pending.control_status, (byte)pending.smoke_thresh, pending.site_name, pending.floor_name));
+        Assert.Equal((mac, 1, (byte)30, "제어 사이트", "3F"), (pending.mac, pending.control_status, pending.smoke_thresh, pending.site_name, pending.floor_name));
 
         Assert.Equal(1, await update.UpdateControlLogDataAsync(mac, 5));
         Assert.Equal(1, await update.UpdateControlDataAsync(mac, 0));
