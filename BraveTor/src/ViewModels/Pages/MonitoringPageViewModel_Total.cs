@@ -1137,7 +1137,7 @@ namespace BraveTor.ViewModels.Pages {
         /// Shifts item i of the selection by v from its drag origin; for sensors and CCTV the
         /// stored position is the translate divided by ARX and ARY.
         /// </summary>
-        internal void MoveMultipleNodesAsync(int i, Vector v)
+        internal void MoveMultipleNodes(int i, Vector v)
         {
             // buf_frameworkElement_dic and buf_mac_list must stay in step; index i must be valid
             // in the list and its key present in the dictionary, or this throws.
@@ -1205,7 +1205,7 @@ namespace BraveTor.ViewModels.Pages {
         /// Commits item i after a drag: the new translate becomes the origin and the position is
         /// written to the database without waiting for the result.
         /// </summary>
-        internal void UpdateMultipleSensorsAsync(int i)
+        internal void UpdateMultipleSensors(int i)
         {
             var elem = buf_frameworkElement_dic[buf_mac_list[i]];
             if (elem.DataContext is ASNNodeUserControlViewModel asn) { asn.origin = new System.Windows.Point(asn.tt.X, asn.tt.Y); asn.X = asn.tt.X / asn.ARX; asn.Y = asn.tt.Y / asn.ARY; asn.sensorData.x_pos = asn.X; asn.sensorData.y_pos = asn.Y; updateQuery_Postgre.SetSensorPosAsync(asn.sensorData.x_pos, asn.sensorData.y_pos, asn.sensorData.mac); return; }

@@ -515,7 +515,7 @@ namespace BraveTor.ViewModels.UserControls
                     {
                         if (monitoringPageViewModel_Total.buf_mac_list[i] != sensorData.mac)
                         {
-                            monitoringPageViewModel_Total.MoveMultipleNodesAsync(i, v);
+                            monitoringPageViewModel_Total.MoveMultipleNodes(i, v);
                         }
                     }
                 }
@@ -601,7 +601,7 @@ namespace BraveTor.ViewModels.UserControls
                         {
                             // Skips this node because its position was just saved above; the
                             // others are saved by index into buf_mac_list.
-                            monitoringPageViewModel_Total.UpdateMultipleSensorsAsync(i);
+                            monitoringPageViewModel_Total.UpdateMultipleSensors(i);
                         }
                     }
                 }

@@ -441,7 +441,7 @@ namespace BraveTor.ViewModels.UserControls
                     {
                         if (_monitoringPageViewModel_Total.buf_mac_list[i] != _additionData.mac)
                         {
-                            _monitoringPageViewModel_Total.MoveMultipleNodesAsync(i, v);
+                            _monitoringPageViewModel_Total.MoveMultipleNodes(i, v);
                         }
                     }
                 }
@@ -526,7 +526,7 @@ namespace BraveTor.ViewModels.UserControls
                 {
                     if (_monitoringPageViewModel_Total.buf_mac_list[i] != _additionData.mac)
                     {
-                        _monitoringPageViewModel_Total.UpdateMultipleSensorsAsync(i);
+                        _monitoringPageViewModel_Total.UpdateMultipleSensors(i);
                     }
                 }
             }

@@ -287,7 +287,7 @@ namespace BraveTor.ViewModels.UserControls
                     {
                         if (monitoringPageViewModel_Total.buf_mac_list[c] != cctvData.id)
                         {
-                            monitoringPageViewModel_Total.MoveMultipleNodesAsync(c, v);
+                            monitoringPageViewModel_Total.MoveMultipleNodes(c, v);
                         }
                     }
                 }
@@ -386,7 +386,7 @@ namespace BraveTor.ViewModels.UserControls
                     {
                         if (monitoringPageViewModel_Total.buf_mac_list[c] != cctvData.id)
                         {
-                            monitoringPageViewModel_Total.UpdateMultipleSensorsAsync(c);
+                            monitoringPageViewModel_Total.UpdateMultipleSensors(c);
                         }
                     }
                 }

@@ -315,7 +315,7 @@ namespace BraveTor.ViewModels.UserControls
                     {
                         if (monitoringPageViewModel_Total.buf_mac_list[c] != gatewayData.mac)
                         {
-                            monitoringPageViewModel_Total.MoveMultipleNodesAsync(c, v);
+                            monitoringPageViewModel_Total.MoveMultipleNodes(c, v);
                         }
                     }
                 }
@@ -403,7 +403,7 @@ namespace BraveTor.ViewModels.UserControls
                     {
                         if (monitoringPageViewModel_Total.buf_mac_list[c] != gatewayData.mac)
                         {
-                            monitoringPageViewModel_Total.UpdateMultipleSensorsAsync(c);
+                            monitoringPageViewModel_Total.UpdateMultipleSensors(c);
                         }
                     }
                 }

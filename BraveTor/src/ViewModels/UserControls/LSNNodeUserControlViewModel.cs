@@ -579,7 +579,7 @@ namespace BraveTor.ViewModels.UserControls
                     {
                         if (monitoringPageViewModel_Total.buf_mac_list[i] != sensorData.mac)
                         {
-                            monitoringPageViewModel_Total.MoveMultipleNodesAsync(i, v);
+                            monitoringPageViewModel_Total.MoveMultipleNodes(i, v);
                         }
                     }
                 }
@@ -668,7 +668,7 @@ namespace BraveTor.ViewModels.UserControls
                     {
                         if (monitoringPageViewModel_Total.buf_mac_list[i] != sensorData.mac)
                         {
-                            monitoringPageViewModel_Total.UpdateMultipleSensorsAsync(i);
+                            monitoringPageViewModel_Total.UpdateMultipleSensors(i);
                         }
                     }
                 }

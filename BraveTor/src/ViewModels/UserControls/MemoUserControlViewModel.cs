@@ -230,7 +230,7 @@ namespace BraveTor.ViewModels.UserControls
                     {
                         if (_monitoringPageViewModel_Total.buf_mac_list[i] != _memoData.id)
                         {
-                            _monitoringPageViewModel_Total.MoveMultipleNodesAsync(i, v);
+                            _monitoringPageViewModel_Total.MoveMultipleNodes(i, v);
                         }
                     }
                 }
@@ -311,7 +311,7 @@ namespace BraveTor.ViewModels.UserControls
                     {
                         if (_monitoringPageViewModel_Total.buf_mac_list[i] != _memoData.id)
                         {
-                            _monitoringPageViewModel_Total.UpdateMultipleSensorsAsync(i);
+                            _monitoringPageViewModel_Total.UpdateMultipleSensors(i);
                         }
                     }
                 }

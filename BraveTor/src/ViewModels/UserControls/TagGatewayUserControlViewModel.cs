@@ -660,7 +660,7 @@ namespace BraveTor.ViewModels.UserControls
                     {
                         if (_monitoringPageViewModel_Total.buf_mac_list[i] != _tagGatewayData.mac)
                         {
-                            _monitoringPageViewModel_Total.MoveMultipleNodesAsync(i, v);
+                            _monitoringPageViewModel_Total.MoveMultipleNodes(i, v);
                         }
                     }
                 }
@@ -722,7 +722,7 @@ namespace BraveTor.ViewModels.UserControls
                     {
                         if (_monitoringPageViewModel_Total.buf_mac_list[i] != _tagGatewayData.mac)
                         {
-                            _monitoringPageViewModel_Total.UpdateMultipleSensorsAsync(i);
+                            _monitoringPageViewModel_Total.UpdateMultipleSensors(i);
                         }
                     }
                 }
