@@ -1162,31 +1162,31 @@ namespace BraveTor.ViewModels.Pages {
                     int count = buf_mac_list.Count;
                     ASNNodeUserControlViewModel asnNodeViewModel = buf_frameworkElement.DataContext as ASNNodeUserControlViewModel;
                     if (asnNodeViewModel != null) {
-                        if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { asnNodeViewModel.SelectReleaseMouseCaptureeMouse(); }
+                        if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { asnNodeViewModel.SelectReleaseCaptureMouse(); }
                     } else {
                         LSNNodeUserControlViewModel lsnNodeViewModel = buf_frameworkElement.DataContext as LSNNodeUserControlViewModel;
                         if (lsnNodeViewModel != null) {
-                            if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { lsnNodeViewModel.SelectReleaseMouseCaptureeMouse(); }
+                            if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { lsnNodeViewModel.SelectReleaseCaptureMouse(); }
                         } else {
                             AdditionNodeUserControlViewModel additionNodeViewModel = buf_frameworkElement.DataContext as AdditionNodeUserControlViewModel;
                             if (additionNodeViewModel != null) {
-                                if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { additionNodeViewModel.SelectReleaseMouseCaptureeMouse(); }
+                                if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { additionNodeViewModel.SelectReleaseCaptureMouse(); }
                             } else {
                                 GWNodeUserControlViewModel gwNodeViewModel = buf_frameworkElement.DataContext as GWNodeUserControlViewModel;
                                 if (gwNodeViewModel != null) {
-                                    if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { gwNodeViewModel.SelectReleaseMouseCaptureeMouse(); }
+                                    if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { gwNodeViewModel.SelectReleaseCaptureMouse(); }
                                 } else {
                                     TagGatewayUserControlViewModel tagGWNodeViewModel = buf_frameworkElement.DataContext as TagGatewayUserControlViewModel;
                                     if (tagGWNodeViewModel != null) {
-                                        if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { tagGWNodeViewModel.SelectReleaseMouseCaptureeMouse(); }
+                                        if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { tagGWNodeViewModel.SelectReleaseCaptureMouse(); }
                                     } else {
                                         MemoUserControlViewModel memoNodeViewModel = buf_frameworkElement.DataContext as MemoUserControlViewModel;
                                         if (memoNodeViewModel != null) {
-                                            if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { memoNodeViewModel.SelectReleaseMouseCaptureeMouse(); }
+                                            if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { memoNodeViewModel.SelectReleaseCaptureMouse(); }
                                         } else {
                                             CCTVUserControlViewModel cctvNodeViewModel = buf_frameworkElement.DataContext as CCTVUserControlViewModel;
                                             if (cctvNodeViewModel != null) {
-                                                if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { cctvNodeViewModel.SelectReleaseMouseCaptureeMouse(); }
+                                                if (Checked_NodeMove && buf_frameworkElement.IsMouseCaptured) { cctvNodeViewModel.SelectReleaseCaptureMouse(); }
                                             }
                                         }
                                     }

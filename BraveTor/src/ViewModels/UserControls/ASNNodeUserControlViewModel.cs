@@ -573,7 +573,7 @@ namespace BraveTor.ViewModels.UserControls
                 if (monitoringPageViewModel_Total.buf_frameworkElement != null) monitoringPageViewModel_Total.buf_frameworkElement.CaptureMouse();
             }
         }
-        internal void SelectReleaseMouseCaptureeMouse()
+        internal void SelectReleaseCaptureMouse()
         {
             FrameworkElement parent = asnNodeUserControl.Parent as FrameworkElement;
 

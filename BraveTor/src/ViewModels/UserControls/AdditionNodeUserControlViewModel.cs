@@ -357,7 +357,7 @@ namespace BraveTor.ViewModels.UserControls
             {
                 if (NodeMove)
                 {
-                    SelectReleaseMouseCaptureeMouse();
+                    SelectReleaseCaptureMouse();
                 }
             }
         }
@@ -497,7 +497,7 @@ namespace BraveTor.ViewModels.UserControls
                 _monitoringPageViewModel_Total.buf_frameworkElement.CaptureMouse();
             }
         }
-        internal void SelectReleaseMouseCaptureeMouse()
+        internal void SelectReleaseCaptureMouse()
         {
             FrameworkElement p = (FrameworkElement)_additionNodeUserControl.Parent;
 

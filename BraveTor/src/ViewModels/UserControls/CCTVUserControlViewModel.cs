@@ -356,7 +356,7 @@ namespace BraveTor.ViewModels.UserControls
         /// Ends a drag. The final pixel offset becomes the new origin and is saved as map units for
         /// this marker.
         /// </summary>
-        internal void SelectReleaseMouseCaptureeMouse()
+        internal void SelectReleaseCaptureMouse()
         {
             var parent = cctvUserControl.Parent as FrameworkElement;
             origin.X = tt.X;

@@ -375,7 +375,7 @@ namespace BraveTor.ViewModels.UserControls
         /// Ends a drag. Saves this gateway's final map position, then saves every other selected
         /// node by its index.
         /// </summary>
-        internal void SelectReleaseMouseCaptureeMouse()
+        internal void SelectReleaseCaptureMouse()
         {
             var parent = gwNodeUserControl.Parent as FrameworkElement;
             origin.X = tt.X;

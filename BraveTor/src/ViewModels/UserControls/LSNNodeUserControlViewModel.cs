@@ -646,7 +646,7 @@ namespace BraveTor.ViewModels.UserControls
         /// coordinates, so it does not depend on the current screen ratio. The save is started
         /// without being awaited.
         /// </summary>
-        internal async void SelectReleaseMouseCaptureeMouse() // leftbuttonup
+        internal async void SelectReleaseCaptureMouse() // leftbuttonup
         {
             var parent = lsnNodeUserControl.Parent as FrameworkElement;
             origin = new Point(tt.X, tt.Y);

@@ -278,7 +278,7 @@ namespace BraveTor.ViewModels.UserControls
             }
         }
 
-        internal async void SelectReleaseMouseCaptureeMouse()
+        internal async void SelectReleaseCaptureMouse()
         {
             FrameworkElement _page = _memoUserControl.Parent as FrameworkElement;
 

@@ -692,7 +692,7 @@ namespace BraveTor.ViewModels.UserControls
             
         }
 
-        internal void SelectReleaseMouseCaptureeMouse()
+        internal void SelectReleaseCaptureMouse()
         {
             FrameworkElement f = (FrameworkElement)_tagGatewayUserControl.Parent;
             origin = new Point(tt.X, tt.Y);
