@@ -1856,7 +1856,7 @@ namespace BraveTor.ViewModels.Pages
                         _CodeType += "차동 ";
                     }
 
-                    csvBuilder.AppendLine($"{i + 1},{CsvText.Field(data.mac.ToString())},{CsvText.Field(data.device_name)},{CsvText.Field(data.site_name)},{CsvText.Field(data.building_name)},{CsvText.Field(data.floor_name)},{CsvText.Field(data.start_date)},{CsvText.Field(data.confirm_date)},{CsvText.Field(_CodeType)},{CsvText.Field(data.user_name)},{CsvText.Field(data.Confirm_name)},{CsvText.Field(data.message)}");
+                    csvBuilder.AppendLine($"{i + 1},{CsvText.Field(data.mac)},{CsvText.Field(data.device_name)},{CsvText.Field(data.site_name)},{CsvText.Field(data.building_name)},{CsvText.Field(data.floor_name)},{CsvText.Field(data.start_date)},{CsvText.Field(data.confirm_date)},{CsvText.Field(_CodeType)},{CsvText.Field(data.user_name)},{CsvText.Field(data.Confirm_name)},{CsvText.Field(data.message)}");
                     int percent = (int)(((i + 1) * 100.0) / logData.Count);
                     System.Windows.Application.Current.Dispatcher.Invoke(() => logSaveLoadingWindowViewModel.ProgressValue = percent);
                 }
