@@ -467,7 +467,7 @@ namespace BraveTor.ViewModels.Pages
         private void UpdateDynamicColumns(double pageWidth)
         {
             // 웹사이트의 열 개수 계산 방식 적용
-            DynamicColumns = System.Convert.ToString(pageWidth / 300).Split('.')[0];
+            DynamicColumns = System.Convert.ToString(pageWidth / 300, System.Globalization.CultureInfo.InvariantCulture).Split('.')[0];
             // The value above is width divided by 300 with the fraction cut off. 950 px gives
             // "3.1666…" and so "3", 250 px gives "0" and is raised to 1, and 1200 px gives "4" and
             // is lowered to 3.
